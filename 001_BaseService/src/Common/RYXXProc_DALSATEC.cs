@@ -1,0 +1,7 @@
+namespace BaseService.Common
+{
+    internal class RYXXProc_DALSATEC
+    {
+
+    }
+}

@@ -1,0 +1,22 @@
+using CommonService.PubData;
+
+namespace ThirdPartyInterface.DZFP_LORROZA_CH_YC
+{
+    public class DZFPCH_YCProc
+    {
+        /// <summary>
+        /// CY通用接口
+        /// </summary>
+        public static bool General(object reqObj, out object resObj, out MsgInfo msgInfo)
+        {
+            resObj = null;
+            msgInfo = null;
+            // The downstream call fills msgInfo itself, so it is passed through unchanged.
+            if (CYInterface_DZFP_LORROZA_CH_YC.Proc.PosProc.General(reqObj, out resObj, out msgInfo))
+            {
+                return true;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using CommonService.PubData;
+
+namespace ThirdPartyInterface.SHDDHNCRM
+{
+    /// <summary>
+    /// Plain pass-through; the callee fills msgInfo on failure.
+    /// </summary>
+    public class SHDDHNCRMProc
+    {
+        public static bool General(object reqObj, out object resObj, out MsgInfo msgInfo)
+        {
+            resObj = null;
+            msgInfo = null;
+            if (CYInterface_SHDDHNCRM.Proc.PosProc.General(reqObj, ref resObj, ref msgInfo))
+            {
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

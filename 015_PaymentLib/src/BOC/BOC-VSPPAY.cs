@@ -1,0 +1,9 @@
+namespace PaymentLib.BOC
+{
+    class BOCInfo
+    {
+    }
+    class BOCPay
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace PaymentLib.MAli
+{
+    /// <summary>
+    /// 手机支付宝退款信息
+    /// </summary>
+    public class MAliRefundInfo
+    {
+    }
+}
