@@ -1,4 +1,3 @@
-using DataProvider.datasaving.brabetor.com;
 using Exceptions;
 using System.Data;
 

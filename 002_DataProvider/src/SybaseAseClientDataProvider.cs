@@ -183,7 +183,7 @@ namespace DataProvider
         {
             SQLConstruct SQLMapping = new SQLConstruct(this.PRE_PARAM);
             string SQL = SQLMapping.ConvertToLOCK(modelInfo);
-            base.ExecuteNonQuery(SQL);
+            base.ExecuteNonQuery(SQL, null);
         }
         #endregion
     }

@@ -298,7 +298,7 @@ namespace DataProvider
 					IPD = CreateDataParameter(field,tt.Value,fieldvalue);
 				}
 				ParameterDirectionAttribute pdd =(ParameterDirectionAttribute)vv1[0];
-				IPD.Direction=pdd.Value;
+				IPD.Direction=(ParameterDirection)pdd.Value;
 				if(IPD.Direction==ParameterDirection.Output)
 				{
 					IPD.Size=1000;

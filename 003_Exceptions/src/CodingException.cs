@@ -6,7 +6,10 @@ namespace Exceptions
     {
         Forget,     // 只是忘记编写相关的代码
         Missing,    // 忘记编写相关处理代码
-        Wrong       // 处理代码写错了
+        Wrong,      // 处理代码写错了
+        DEV_EXCEPTIONS_DEF_ERR, DEV_EXCEPTIONS_PARAM_ERR, Error, FileNotFount, InvalidEleMeet, KeyNotFoundException,
+        MissingParameter, NoPara, NoSupportedGrammar, NotImplementedException, NotSupportSyntax, SQLParamNotExists,
+        SQLParameterUnDefinedException, SupportedExSql, UnknownValueException, Unsupport, UnsupportedInstruct
     }
 
 	/// <summary>

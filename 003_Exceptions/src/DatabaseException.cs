@@ -6,7 +6,8 @@ namespace Exceptions
     #region 由系统开发人员发现，并需要开发者做出解决的数据库处理错误
     public enum DatabaseExceptionType
     {
-        Wrong       //数据库操作错误
+        Wrong,      //数据库操作错误
+        DatabaseExceptShow, ExecuteNonQuery, SQLExecuteError, SQLExecuteFailure, UNKNOW
     }
     #endregion
 
@@ -39,6 +40,11 @@ namespace Exceptions
         /// </summary>
         public DatabaseException(string msg)
             : this(msg, null, DatabaseExceptionType.Wrong)
+        {
+        }
+
+        public DatabaseException(string msg, System.Data.IDbCommand comm)
+            : this(msg, comm, DatabaseExceptionType.Wrong)
         {
         }
 

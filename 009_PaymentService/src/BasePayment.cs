@@ -4,15 +4,11 @@ using System.Runtime.Serialization.Json;
 using DataProvider;
 using CommonService.Utils.Db;
 using CommonService.Utils.Common;
-using CommonService.Utils.Thread;
-using CommonService.Utils.MD5;
-using CommonService.Utils.Json;
 using CommonService;
 using CommonService.PubData;
 using CommonService.CommonProc;
 
 using CrmService.Model;
-using CrmService.Dao;
 using CrmService.Deal;
 using CrmService.Data;
 using CrmService;
@@ -771,7 +767,7 @@ namespace PaymentService
                     }
                     resData = new R_Payment_Query();
                     //扫码支付
-                    bo_return = BaseService.Common.OrderPaymentProc.GetOrderPayment_o2o(reqData, out resData.o2oList, out msgInfo);
+                    bo_return = BaseService.Common.OrderPaymentProc.GetOrderPayment_o2o(reqData, ref resData.o2oList, out msgInfo);
                 }
                 if (bo_return == false)
                 {

@@ -1,6 +1,4 @@
 using CommonService.PubData;
-using CommonService.Utils.BasicData;
-using CommonService.Utils.Cache;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using System;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using CommonService;
 using CommonService.PubData;
-using CommonService.PubData.PlatformERPData;
+using static CommonService.PubData.PlatformERPData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using BaseService.Common;

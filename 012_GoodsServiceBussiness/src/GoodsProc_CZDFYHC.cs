@@ -1,6 +1,5 @@
 using CommonService.PubData;
 using CommonService.Utils.Common;
-using CommonService.PubData.Sql;
 using CommonService.Utils.Db;
 using CommonService;
 using CommonService.Utils;

@@ -1,6 +1,5 @@
 using CommonService;
 using CommonService.PubData;
-using CommonService.PubData.Sql;
 using CommonService.Utils.Db;
 using System.Data.Common;
 using System.Collections.Concurrent;

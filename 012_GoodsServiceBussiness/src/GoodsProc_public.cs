@@ -1,11 +1,7 @@
 using CommonService;
-using CommonService.Constant;
 using CommonService.PubData;
-using CommonService.PubData.Sql;
-using CommonService.Utils.BaseParam;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
-using PlatformService.PubData.Sql;
 
 namespace GoodsService.Bussiness
 {

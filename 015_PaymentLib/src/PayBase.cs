@@ -1,7 +1,6 @@
 using System.Web;
 using PaymentLib.ABC;
 using PaymentLib.ALiPay2;
-using PaymentLib.WxPay;
 namespace PaymentLib
 {
     /// <summary>
@@ -76,7 +75,9 @@ namespace PaymentLib
         /// <summary>
         /// This is the value the Alipay AOP class reports as its bank type.
         /// </summary>
-        AliPay2=19
+        AliPay2=19,
+        WXMINI = 20,      //微信小程序
+        ALIPAY_PAY = 21   //支付宝小程序
     }
     public enum CurrencyType
     {
@@ -84,7 +85,12 @@ namespace PaymentLib
         /// RMB is 0, so an unset currency reads as RMB.
         /// </summary>
         RMB = 0,
-        Other = 1
+        Other = 1,
+        HKD = 2,
+        USD = 3,
+        人民 = RMB,
+        美元 = USD,
+        MB = USD
     }
 }
 namespace PaymentLib.MChinaUms

@@ -1,12 +1,10 @@
 using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Crypto;
-using DataProvider.DAO.System;
 using Newtonsoft.Json;
 using System;
 using System.Web;
 using WZFProfitShareService.Data.CommReqAndRes;
-using WZFProfitShareService.Data.DataObj;
 
 namespace WZFProfitShareService.Proc
 {

@@ -2,13 +2,11 @@ using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Crypto;
-using DataProvider.DAO.System;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Web;
 using WZFProfitShareService.Data.CommReqAndRes;
-using WZFProfitShareService.Data.DataObj;
 
 namespace WZFProfitShareService.Proc
 {

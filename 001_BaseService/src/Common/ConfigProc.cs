@@ -49,7 +49,7 @@ namespace BaseService.Common
                 // JLBH is passed even when the filter is not appended, so the parameter object
                 // always carries both names.
                 paramValues = new { FDBH = fdbh, JLBH = jlbh.ToString() };
-                System.Data.DataTable ds = DbHelper.SelectAll(SqlBuilder.ToString(), paramValues);
+                global::System.Data.DataTable ds = DbHelper.SelectAll(SqlBuilder.ToString(), paramValues);
                 if (ds != null && ds.Rows.Count > 0)
                 {
                     result = new List<ConfigData.ConfigInfo>();
@@ -146,7 +146,7 @@ namespace BaseService.Common
                 SqlBuilder.Append("," + 1101002005);
                 SqlBuilder.Append(")");
                 paramValues = new { FDBH = fdbh };
-                System.Data.DataTable ds = DbHelper.SelectAll(SqlBuilder.ToString(), paramValues);
+                global::System.Data.DataTable ds = DbHelper.SelectAll(SqlBuilder.ToString(), paramValues);
                 if (ds != null && ds.Rows.Count > 0)
                 {
                     // An item is created only when at least one row returns; fields with no row

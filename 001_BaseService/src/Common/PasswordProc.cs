@@ -9,9 +9,7 @@ using BaseUtilsNew;
 using CommonService.Utils.Crypto;
 using System.Configuration;
 using CommonService.Utils.Common;
-using CommonService.Utils.Cache;
-using CommonService.Utils.Common.ConfigData;
-using CommonService.Pda.PdaPub;
+using static CommonService.Utils.Common.ConfigData;
 using CommonService.PubData;
 using Bf.Base.Crypto;
 

@@ -6,7 +6,7 @@ using System.Text;
 using CommonService.Utils;
 using CommonService.Utils.Common;
 using CommonService.PubData;
-using CommonService.Utils.Common.ConfigData;
+using static CommonService.Utils.Common.ConfigData;
 using System.Collections.Generic;
 
 namespace BaseService.Common

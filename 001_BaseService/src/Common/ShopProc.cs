@@ -4,10 +4,7 @@ using System.Data;
 using CommonService;
 using System.Data.Common;
 using CommonService.Utils.Db;
-using BaseUtilsNew;
-using CommonService.Utils.Crypto;
 using CommonService.Utils.Common;
-using CommonService.Utils.Cache;
 using CommonService.PubData;
 
 namespace BaseService.Common

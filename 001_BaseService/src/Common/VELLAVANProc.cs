@@ -55,7 +55,7 @@ namespace BaseService.Common
 				
 				object param = new object();
 			
-				string strConfig = System.Configuration.ConfigurationManager.AppSettings["ConfigGroup"];
+				string strConfig = global::System.Configuration.ConfigurationManager.AppSettings["ConfigGroup"];
 				// ConfigGroup chooses the query shape. A non-empty value other than "Y" reads the
 				// permission columns straight from VELLAVAN. A missing value or "Y" reads the register
 				// group and its items instead.
@@ -122,7 +122,7 @@ namespace BaseService.Common
 						// Defaults to "2". In the group branch this can be replaced by config item
 						// lx 8 / id 6.
 						vellavan.ztcxms          = "2"; //款台折扣默认是“2 订单级折扣”
-						string novipSptype = System.Configuration.ConfigurationManager.AppSettings["NOVIP_SPTYPE"];
+						string novipSptype = global::System.Configuration.ConfigurationManager.AppSettings["NOVIP_SPTYPE"];
 						vellavan.novip_sptype    = novipSptype; //会员类型
 
 						//存在的话优先获取csmc的名称
@@ -361,7 +361,7 @@ namespace BaseService.Common
 
 							// This re-reads the same app setting for every row. The result is the
 							// same as the one-time read in the direct-VELLAVAN branch.
-							string novipSptype = System.Configuration.ConfigurationManager.AppSettings["NOVIP_SPTYPE"];
+							string novipSptype = global::System.Configuration.ConfigurationManager.AppSettings["NOVIP_SPTYPE"];
 							vellavan.novip_sptype    = novipSptype; //会员类型
 
 							// 27.项目控制配置项 () ; 获取会员信息的时候是否验证会员绑号
@@ -522,7 +522,7 @@ namespace BaseService.Common
 				dt = DbHelper.SelectAll(strSql.ToString(), param);
 				if (dt != null && dt.Rows.Count > 0)
 				{
-					string bTestVellavanNormal = System.Configuration.ConfigurationManager.AppSettings["TESTSKT"];
+					string bTestVellavanNormal = global::System.Configuration.ConfigurationManager.AppSettings["TESTSKT"];
 					// When TESTSKT is "Y", the occupancy, device and department checks are all
 					// skipped and the update still runs.
 					if (!string.IsNullOrEmpty(bTestVellavanNormal) && bTestVellavanNormal.ToUpper() == "Y")
@@ -843,7 +843,7 @@ namespace BaseService.Common
 		/// 获取项目代码（配置文件或者SKT）
 		/// </summary>
 		/// <returns></returns>
-		public static string GetProjectCode(string sktno, string version = "105")
+		public static string GetProjectCode(string sktno = "", string version = "105")
 		{
 			string strProjectCode = "";
 
@@ -861,7 +861,7 @@ namespace BaseService.Common
 			{
 				object param = new object();
 
-				strProjectCode = System.Configuration.ConfigurationManager.AppSettings["PROJECTCODE"];
+				strProjectCode = global::System.Configuration.ConfigurationManager.AppSettings["PROJECTCODE"];
 
 				//如果为空那么获取SKT的项目代码
 				if (string.IsNullOrEmpty(strProjectCode) && !string.IsNullOrEmpty(sktno) && version.Equals("105"))

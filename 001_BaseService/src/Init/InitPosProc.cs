@@ -7,7 +7,6 @@ using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
-using CommonService.MD5;
 using BaseService.Common;
 
 namespace BaseService.Init
@@ -61,7 +60,7 @@ namespace BaseService.Init
             try
             {
                 resultInfo = new R_Init();
-                resultInfo.databaseTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                resultInfo.databaseTime = global::System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 // Overwrites the local time just set, so the result always carries the database
                 // clock; if that call throws, the catch reports a missing device configuration
                 // instead.

@@ -9,7 +9,7 @@ using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
-using CommonService.PubData.LoginData;
+using static CommonService.PubData.LoginData;
 using BaseService.Common.DB;
 using DataProvider;
 namespace BaseService.Inventory

@@ -4,7 +4,6 @@ using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
-using CommonService.MD5;
 using BaseService.LoginAndLogout.DB;
 
 namespace BaseService.LoginAndLogout

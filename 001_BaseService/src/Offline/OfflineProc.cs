@@ -299,7 +299,7 @@ namespace BaseService.Offline
                 int OfflinePageSize = 1000;
                 try
                 {
-                    OfflinePageSize = int.Parse(System.Configuration.ConfigurationManager.AppSettings["TESTDOWNLOAD"]);
+                    OfflinePageSize = int.Parse(global::System.Configuration.ConfigurationManager.AppSettings["TESTDOWNLOAD"]);
                 }
                 catch
                 {
@@ -395,7 +395,7 @@ namespace BaseService.Offline
             String check2 = @" WHERE 1=1";
             try
             {
-                StringBuilder sb = new System.Text.StringBuilder();
+                StringBuilder sb = new global::System.Text.StringBuilder();
                 sb.Append(sqlStr);
                 if (sqlStr.ToUpper().IndexOf("WHERE") > 0)
                 {
@@ -438,7 +438,7 @@ namespace BaseService.Offline
             String check2 = @" WHERE 1=1";
             try
             {
-                StringBuilder sb = new System.Text.StringBuilder();
+                StringBuilder sb = new global::System.Text.StringBuilder();
                 sb.Append(sqlStr);
                 if (sqlStr.ToUpper().IndexOf("WHERE") > 0)
                 {
@@ -623,7 +623,7 @@ namespace BaseService.Offline
                                     {
                                         pass = EncryptUtils.SignMd5(Encoding.UTF8, pass);
                                     }
-                                    string isOffline = System.Configuration.ConfigurationManager.AppSettings["isOffline"];
+                                    string isOffline = global::System.Configuration.ConfigurationManager.AppSettings["isOffline"];
                                     if (!string.IsNullOrEmpty(isOffline) && isOffline.ToUpper() == "Y")
                                     {
                                     }
@@ -804,7 +804,7 @@ namespace BaseService.Offline
                                     {
                                         pass = EncryptUtils.SignMd5(Encoding.UTF8, pass);
                                     }
-                                    string isOffline = System.Configuration.ConfigurationManager.AppSettings["isOffline"];
+                                    string isOffline = global::System.Configuration.ConfigurationManager.AppSettings["isOffline"];
                                     if (!string.IsNullOrEmpty(isOffline) && isOffline.ToUpper() == "Y")
                                     {
                                     }
@@ -868,7 +868,7 @@ namespace BaseService.Offline
                                         string syncTime = dt.Rows[i][dc.ColumnName].ToString();
                                         if (!string.IsNullOrEmpty(syncTime))
                                         {
-                                            DateTimeFormatInfo dtFormat = new System.Globalization.DateTimeFormatInfo();
+                                            DateTimeFormatInfo dtFormat = new global::System.Globalization.DateTimeFormatInfo();
                                             dtFormat.ShortDatePattern = "yyyy/MM/dd HH:mm:ss";
                                             DateTime times = Convert.ToDateTime(syncTime, dtFormat);
                                             sync = ConvertDateTimeInt(times);
@@ -956,13 +956,13 @@ namespace BaseService.Offline
         /// </summary>
         /// <param name="time"></param>
         /// <returns></returns>
-        public static int ConvertDateTimeInt(System.DateTime time)
+        public static int ConvertDateTimeInt(global::System.DateTime time)
         {
             if (time == DateTime.MinValue)
             {
                 return 0;
             }
-            System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
+            global::System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new global::System.DateTime(1970, 1, 1));
             return (int)(time - startTime).TotalSeconds;
         }
 

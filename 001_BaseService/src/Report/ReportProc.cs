@@ -6,13 +6,9 @@ using System.Text;
 using System.Timers;
 
 using CommonService;
-using CommonService.Utils.Common.BaseUtlis;
 using CommonService.PubData;
 using CommonService.Utils.Db;
-using CommonService.Utils.Config;
-using CommonService.DbDal.Sys.BaseService;
 using CommonService.Utils.Common;
-using BaseService.Common.BaseBll.Params;
 using DbType = CommonService.Utils.Db.DbType;
 
 namespace BaseService.Report
@@ -1617,7 +1613,7 @@ namespace BaseService.Report
                 };
                 // A null result makes the method return false with msgInfo filled by GetSQLResult.
                 // GetReport ignores that flag and only checks the object.
-                info = DbUtils.GetSQLResult(strSql, param, ref msgInfo);
+                info = DbUtils.GetSQLResult(strSql, param, out msgInfo);
                 if (info == null)
                 {
                     return false;
@@ -1705,7 +1701,7 @@ namespace BaseService.Report
                     SKTNO = sktno,
                     SKY = personId
                 };
-                info = DbUtils.GetSQLResult(strSql, param, ref msgInfo);
+                info = DbUtils.GetSQLResult(strSql, param, out msgInfo);
                 if (info == null)
                 {
                     return false;
@@ -1781,7 +1777,7 @@ namespace BaseService.Report
                     SKTNO = sktno,
                     SKY = personId
                 };
-                info = DbUtils.GetSQLResult(strSql, param, ref msgInfo);
+                info = DbUtils.GetSQLResult(strSql, param, out msgInfo);
                 if (info == null)
                 {
                     return false;

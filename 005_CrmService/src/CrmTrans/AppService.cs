@@ -227,7 +227,7 @@ namespace CrmService.CrmTrans
             }
         }
 
-        public static string submitToServer(string url,string strXml, string appCode, bool bRespBack)
+        public static string submitToServer(string url,string strXml, string appCode, bool bRespBack = true)
         {
             // Any CRMMode value other than "HTTP", including a missing one, selects the raw TCP
             // path.

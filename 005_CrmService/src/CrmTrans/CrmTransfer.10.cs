@@ -5,7 +5,6 @@ using System.Text;
 using System.Configuration;
 using System.Xml;
 using BaseService.Common;
-using CommonService.PMS_Env;
 using CommonService.PubData;
 using CommonService;
 using System.Xml.Serialization;

@@ -1,16 +1,13 @@
 using CommonService;
 using CommonService.Utils.Common;
-using Manager;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Xml;
-using DataProvider.DBInstance;
 
 using ApiConfig = System.Configuration.ConfigurationManager;
 using CrmService.Data;
 using CommonService.PubData;
-using CrmManager;
 using CommonService.CrmData;
 
 namespace CrmService.CrmTrans

@@ -7,13 +7,12 @@ using BaseService.Common;
 using CommonService;
 using CommonService.Utils;
 using CommonService.Utils.Crypto;
-using CommonService.Utils.DB;
 using CommonService.PubData;
 using CommonService.CrmData;
 
 namespace CrmService.CrmTrans
 {
-    public class CrmTransfer
+    public partial class CrmTransfer
     {
         /// <summary>
         /// Returns true only when the root carries success="N" and its fail_type child is exactly

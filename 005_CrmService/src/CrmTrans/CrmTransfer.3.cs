@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using CommonService.PubData.Crm;
 using CommonService.PubData;
-using ThirdPartyInterface.Sys_Start.Entity;
-using DataProvider.Services;
 using CommonService.CrmData;
 using CommonService;
 using CommonService.Utils.Common;
@@ -13,7 +10,6 @@ using BaseService.Common;
 using CrmService.Data;
 using System.Configuration;
 using CommonService.Utils.Crypto;
-using CommonService.Utils.Sql;
 using DataProvider;
 
 namespace CrmService.CrmTrans

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Xml;
 using CommonService;
-using CommonService.SQLDataProcess;
 using CommonService.Utils.Common;
 using CommonService.PubData;
 using System.Configuration;

@@ -3,19 +3,15 @@ using CommonService;
 using CommonService.CrmData;
 using CommonService.PubData;
 using CommonService.Utils;
-using CommonService.Utils.ThirdPartyUtils.CRM;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Text;
-using System.Web.Services.Ext;
 using System.Xml;
 using CommonService.Utils.Crypto;
 using CrmService.Data;
 using CommonService.Utils.Common;
-using static CrmService.CrmTrans.TransClient;
-using CommonService.Init;
 
 namespace CrmService.CrmTrans
 {

@@ -5,17 +5,10 @@ using System.Text;
 using System.Linq;
 using CommonService;
 using CommonService.CrmData;
-using CommonService.CrmData.CrmSale;
 using CommonService.PubData;
 using CommonService.Utils;
 using CommonService.Utils.Common;
-using CrmService.CrmWebService;
 using System.Configuration;
-using CommonService.CrmData.CrmSale.CacheData;
-using CommonService.Timer;
-using CommonService.BasicData.Cache;
-using CommonService.CrmData.CrmSale.BLL;
-using WebServiceCall;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 

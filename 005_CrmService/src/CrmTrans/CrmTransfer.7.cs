@@ -1,4 +1,3 @@
-using AppService;
 using BaseService.Common;
 using CommonService;
 using CommonService.CrmData;
@@ -169,7 +168,7 @@ namespace CrmService.CrmTrans
             {
                 // Card requests go to czkUrl, not url. Voucher and discount lookups post to url
                 // instead.
-                resXml = AppService.AppService.submitToServer(loginData.czkUrl, postXml, app, true);
+                resXml = AppService.submitToServer(loginData.czkUrl, postXml, app, true);
                 if (string.IsNullOrEmpty(resXml))
                 {
                     msg = "访问CRM前置机失败！";
@@ -318,7 +317,7 @@ namespace CrmService.CrmTrans
             resXml = string.Empty;
             try
             {
-                resXml = AppService.AppService.submitToServer(loginData.czkUrl, postXml, app, true);
+                resXml = AppService.submitToServer(loginData.czkUrl, postXml, app, true);
                 if (string.IsNullOrEmpty(resXml))
                 {
                     msg = "访问CRM前置机失败！";
@@ -394,7 +393,7 @@ namespace CrmService.CrmTrans
                 string resXml = string.Empty;
                 try
                 {
-                    resXml = AppService.AppService.submitToServer(loginData.czkUrl, postXml, app, true);
+                    resXml = AppService.submitToServer(loginData.czkUrl, postXml, app, true);
                     if (string.IsNullOrEmpty(resXml))
                     {
                         msg = "访问CRM前置机失败！";
@@ -635,7 +634,7 @@ namespace CrmService.CrmTrans
             resXml = string.Empty;
             try
             {
-                resXml = AppService.AppService.submitToServer(loginData.url, postXml, app, true);
+                resXml = AppService.submitToServer(loginData.url, postXml, app, true);
                 if (string.IsNullOrEmpty(resXml))
                 {
                     msg = "访问CRM前置机失败！";
@@ -794,7 +793,7 @@ namespace CrmService.CrmTrans
             resXml = string.Empty;
             try
             {
-                resXml = AppService.AppService.submitToServer(loginData.url, postXml, app, true);
+                resXml = AppService.submitToServer(loginData.url, postXml, app, true);
                 if (string.IsNullOrEmpty(resXml))
                 {
                     msg = "访问CRM前置机失败！";

@@ -7,9 +7,7 @@ using CommonService;
 using System.Configuration;
 using CommonService.PubData;
 using DataProvider;
-using ThirdPartyInterface.NewYinLian;
 using ThirdPartyInterface;
-using CrmService.OpenInterface;
 using CrmService.Data;
 using CommonService.CrmData;
 

@@ -1,26 +1,15 @@
 using BaseService.Common;
 using CommonService;
-using CommonService.Common.PubData;
-using CommonService.Common.Utils;
 using CommonService.CrmData;
-using CommonService.ERPLog;
 using CommonService.PubData;
 using CommonService.Utils;
 using CommonService.Utils.Common;
 using CrmService.Data;
-using CrmService.MemberCard;
-using DataEntity;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Timers;
 using System.Xml;
-using ThirdInterfaceEntity.Entity;
-using ThirdInterfaceEntity.RequestEn;
-using ThirdInterfaceEntity.RequestEn.Offer;
-using UWS.Base.Query.Entity;
-using Utils;
-using static CrmService.Data.ResSaleCoupon;
 
 namespace CrmService.CrmTrans
 {

@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CommonService.Cache;
 using BaseService.Common;
-using CommonService.PubData.Member;
 
 namespace CrmService.CrmTrans
 {

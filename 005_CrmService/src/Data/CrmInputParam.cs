@@ -1,5 +1,4 @@
 using System;
-using CommonService.Data;
 using System.Collections.Generic;
 
 namespace CrmService.Data

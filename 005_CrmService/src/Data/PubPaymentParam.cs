@@ -1,4 +1,3 @@
-using CommonService.ClassLibrary;
 
 namespace CrmService.Data
 {

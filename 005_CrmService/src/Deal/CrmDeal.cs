@@ -791,7 +791,7 @@ namespace CrmService.Deal
         /// 储值卡支付交易方法
         /// </summary>
         /// <returns></returns>
-        public static bool CashCardCouponOrCodeCouponTraceToCrm(SaveSaleCrmData req, ref MsgInfo message, ref int cashCardTransId, ref int couponTransId, ref int codeCouponTrandsId)
+        public static bool CashCardCouponOrCodeCouponTraceToCrm(SaveSaleCrmData req, out MsgInfo message, out int cashCardTransId, out int couponTransId, out int codeCouponTrandsId)
         {
             LogHelper.Debug("储值卡、优惠券、编码券交易请求");
 

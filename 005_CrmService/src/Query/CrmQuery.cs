@@ -61,7 +61,7 @@ namespace CrmService.Query
                 }
 
                 object result = null;
-                if (!MaoKuProcNew.QueryMember_MaoKu(reqObj, ref result, ref messageInfo))
+                if (!MaoKuProcNew.QueryMember_MaoKu(reqObj, out result, out messageInfo))
                 {
                     return false;
                 }
@@ -98,7 +98,7 @@ namespace CrmService.Query
                     var reqinfo = new { code = param.condValue, timestamp = "1" };
                     var req = new {code= 16.ToString(), sktno = param.sktno, storeid=param.storeCode, reqinfo= reqinfo };
                     object responseData = null;
-                    if (!MoBoYunZhouProc.Proc_CardInquiryInfo(req, ref responseData, ref message))
+                    if (!MoBoYunZhouProc.Proc_CardInquiryInfo(req, out responseData, out message))
                     {
                         // A message set by the scan lookup is kept. The generic one is used only
                         // when the lookup left message null.
@@ -176,7 +176,7 @@ namespace CrmService.Query
                 var reqinfo = new { code = param.condValue, timestamp = "1" };
                 var req = new { code = 16.ToString(), sktno = param.sktno, storeid = param.storeCode, reqinfo = reqinfo };
                 object responseData = null;
-                if (!MoBoYunZhouProc.Proc_CardInquiryInfo(req, ref responseData, ref message))
+                if (!MoBoYunZhouProc.Proc_CardInquiryInfo(req, out responseData, out message))
                 {
                     if (message == null)
                     {
@@ -282,7 +282,7 @@ namespace CrmService.Query
                     var reqinfo = new { code = param.condValue, timestamp = "1" };
                     var req = new { code = 16.ToString(), sktno = param.sktno, storeid = param.storeCode, reqinfo = reqinfo };
                     object responseData1 = null;
-                    if (!MoBoYunZhouProc.Proc_CardInquiryInfo(req, ref responseData1, ref message))
+                    if (!MoBoYunZhouProc.Proc_CardInquiryInfo(req, out responseData1, out message))
                     {
                         if (message == null)
                         {

@@ -7,16 +7,12 @@ using CommonService;
 using CommonService.Cache;
 using CommonService.Utils.Db;
 using CommonService.Utils.Common;
-using OrderService.Data.SMG_Data;
-using OrderService.Data.SMG_DataReqAndRes;
+using static OrderService.Data.SMG_Data;
+using static OrderService.Data.SMG_DataReqAndRes;
 using PaymentLib;
 using PromotionService;
 using CommonService.PubData;
-using OrderService.Data.CrmData;
-using OrderService.Data.ThirdParty.IEGO;
-using OrderService.Data.ThirdParty.HNKAB;
 using System.Reflection;
-using OrderService.Data.ThirdParty.ZHX.Res;
 
 namespace OrderService.Common
 {

@@ -10,12 +10,10 @@ using CommonService.Utils.Db;
 using CommonService.Utils.Common;
 using CommonService.Cache;
 
-using PlatformService.Tax.Common;
 using OrderService.Data;
-using OrderService.Data.Common;
-using OrderService.Data.Tax_Data;
+using static OrderService.Data.Tax_Data;
 
-using CommonService.Utils.Common.ConfigData;
+using static CommonService.Utils.Common.ConfigData;
 
 
 ///功能：NU公共处理过程
@@ -534,7 +532,7 @@ namespace OrderService.Common
                 // so no row is returned by both queries.
                 strSql.Append(" where FSCS>3 and FSCS<10");
                 strSql.Append(" AND STATUS =1");
-                if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.MYSQL)
+                if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.MySql)
                 {
                     // The age test is written twice, once for MySQL and once for the Oracle-style
                     // sysdate. The hour count is rounded, so a row 4.4 hours old gives 4 and fails

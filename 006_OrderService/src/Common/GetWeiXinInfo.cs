@@ -14,8 +14,8 @@ using CommonService.CrmData;
 
 using WeiXinApi;
 
-using OrderService.Data.SMG_Data;
-using OrderService.Data.SMG_DataReqAndRes;
+using static OrderService.Data.SMG_Data;
+using static OrderService.Data.SMG_DataReqAndRes;
 
 
 namespace OrderService.Common

@@ -2,14 +2,14 @@ using CommonService.PubData;
 using CYInterface_ZHX.Proc;
 using CYInterface_HNKAB.Proc;
 using CommonService.Utils.Common;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 
 using CommonService;
 
 using System;
 using System.Configuration;
 
-using CommonService.PubData.CYInterfaceData;
+using static CommonService.PubData.CYInterfaceData;
 using System.Web.Script.Serialization;
 
 namespace OrderService.Common

@@ -1,24 +1,13 @@
 using System;
 using System.Collections.Generic;
 using CommonService.CrmData;
-using CommonService.MSPubData;
 using CommonService.PubData;
-using ThirdPartyInterface.DataEnum;
-using TELDAZAFramework;
 using PlatformService.Data;
-using ELREVIA.BLL;
 using OrderService.Data;
-using CommonService.Framework;
-using CommonService.WXPayData;
 using System.ServiceModel;
-using ThirdPartyInterface.BaseData;
-using ThirdPartyInterface.HNBHInterface;
 using ThirdPartyInterface;
-using ThirdPartyInterface.JDInterface.Data;
-using ThirdPartyInterface.CYInterface.Data;
-using CommonService.PubData.CYInterfaceData;
+using static CommonService.PubData.CYInterfaceData;
 using CrmService.Data;
-using ExternalApi.Util;
 
 namespace OrderService.Data
 {

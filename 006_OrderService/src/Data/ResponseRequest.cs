@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using ThirdPartyInterface.MTSmg.Data.Request;
-using ThirdPartyInterface.MTSmg.Data.Response;
 
 namespace OrderService.Data
 {

@@ -1,7 +1,6 @@
 using CommonService.CrmData;
 using CommonService.PubData;
 using CrmService.Data;
-using GoodsService.Data;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -11,7 +10,6 @@ using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Timers;
 using System.Web.Configuration;
-using static DataProvider.DataHelper;
 
 namespace OrderService.Data
 {

@@ -5,7 +5,6 @@ using OrderService.Data;
 using CommonService.PubData;
 using CrmService.Data;
 using CommonService.Utils.Common;
-using CommonService.Utils.JSON;
 using System.Configuration;
 
 

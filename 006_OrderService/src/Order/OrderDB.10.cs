@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using OrderService.Services;
 using OrderService.Data;
 using System.Data;
 using CommonService.Utils.Db;
@@ -11,11 +10,8 @@ using System.Media;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using CommonService.Utils.Common;
-using CommonService.Utils.Db.DbParameter;
 using System.Drawing.Drawing2D;
 using System.Drawing.Printing;
-using GoodsService.Data;
-using CommonService.Utils.Log;
 using TicketInfo = OrderService.Data.TicketInfo;
 
 namespace OrderService.Order

@@ -5,21 +5,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using CommonService.Utils.Db;
-using PayService.Utils;
-using CommonService.Message;
-using OrderService.Data.OrderData;
 using GoodsService.Bussiness;
 using BaseService.Common;
-using NetworkHelper;
-using CommonService.PSJ;
 using Newtonsoft.Json;
-using CrmService.Bussiness.Crm.Cus.MarketingProc;
-using CrmService.Bussiness.ECRM;
 using OrderService.Order.OBRANOR;
 using Newtonsoft.Json.Linq;
-using CYInterface_ODERSDAOBDAO;
-using CommItemInterface;
-using OrderService.Order.YQH;
 
 
 namespace OrderService.Order

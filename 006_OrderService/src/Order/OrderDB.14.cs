@@ -11,7 +11,7 @@ using CommonService.PubData;
 
 using DataProvider;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using CrmService;
 using CrmService.Data;
 

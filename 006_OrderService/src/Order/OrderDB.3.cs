@@ -7,7 +7,6 @@ using System.Data;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using DataProvider;
-using CommonService.BaseClass;
 
 namespace OrderService.Order
 {

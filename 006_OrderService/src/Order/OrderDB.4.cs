@@ -647,7 +647,7 @@ namespace OrderService.Order
                     }
                     if (_flag)
                     {
-                        int _nCrmResult = CrmDeal.UpdateStatus(_dataProvider, ticketInfo.VellavanNo, -1, ticketInfo.Jlbh, 1, ref _info);
+                        int _nCrmResult = CrmDeal.UpdateStatus(_dataProvider, ticketInfo.VellavanNo, -1, ticketInfo.Jlbh, 1, out _info);
                     }
                 }
             }

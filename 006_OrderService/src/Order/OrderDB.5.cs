@@ -4,23 +4,14 @@ using System.Data;
 using System.Text;
 using CommonService;
 using CommonService.CrmData;
-using CommonService.PlatformData;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
-using DataProvider.Common;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
-using AopSdk;
+using static OrderService.Data.OrderCommReqAndRes;
 using DataProvider;
-using PaymentService.Order;
-using PaymentService.Payment;
-using CommonService.Utils.Network;
 using BaseService.Common.DB;
 using BaseService.Common;
-using OrderService.Common.DB;
-using CommonService.Security;
-using CommonService.DbService;
 
 namespace OrderService.Order
 {

@@ -9,11 +9,8 @@ using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using CrmService.Data;
-using PaymentLib.Payment;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
-using CommonService.Utils.Other;
-using CommonService.Utils.Cache;
+using static OrderService.Data.OrderCommReqAndRes;
 using CommonService.Cache;
 using System.Linq;
 

@@ -11,7 +11,7 @@ using DataProvider;
 
 namespace OrderService.Order
 {
-    public class OrderDB
+    public partial class OrderDB
     {
         /// <summary>
         /// Lists sales contracts with their store and order numbers whose child orders fall in the

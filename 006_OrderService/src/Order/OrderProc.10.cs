@@ -12,9 +12,9 @@ using CrmService.Query;
 using DataProvider;
 using GoodsService.Bussiness;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using PlatformService.Data;
-using PlatformService.Data.PlatformDiscountData;
+using static PlatformService.Data.PlatformDiscountData;
 using PromotionService.Proc;
 using PromotionService.Proc.VipDiscount.Proc;
 

@@ -4,22 +4,17 @@ using System.Linq;
 using System.Text;
 using CommonService.Utils.Db;
 using CommonService.Utils.Common;
-using CommonService.FileManager;
 using CommonService.PubData;
 using OrderService.Data;
 using OrderService.Proc;
 using BaseService.Common;
-using BaseService.Common.Data;
 using GoodsService.Bussiness;
-using GoodsService.Data;
 using CrmService.Data;
 using System.Data;
 using CommonService;
 using CommonService.CrmData;
 using PaymentService;
-using PromotionService.Bussiness;
 using ThirdPartyInterface;
-using ExternalApiLib.JD;
 
 namespace OrderService.Order
 {
@@ -302,7 +297,7 @@ namespace OrderService.Order
                                 R_Payment_Consume jfResult = null;
                                 foreach (var payCon in czkConsumeList)
                                 {
-                                    var isSuccess = BasePayment.SavePayment(payCon, ref jfResult, ref msgInfo);
+                                    var isSuccess = BasePayment.SavePayment(payCon, out jfResult, out msgInfo);
                                     if (!isSuccess)
                                     {
                                         isPayed = true;
@@ -438,7 +433,7 @@ namespace OrderService.Order
                         {
                             R_Payment_Consume paymentResult = null;
                             MsgInfo paymentMsgInfo = null;
-                            BasePayment.CancelPayment(payment, ref paymentResult, ref paymentMsgInfo);
+                            BasePayment.CancelPayment(payment, out paymentResult, out paymentMsgInfo);
                         }
                     }
                 }

@@ -6,9 +6,6 @@ using System.Linq.Expressions;
 using System.Text;
 using BaseService.Common;
 using BaseService.Report;
-using BaseService.StoreInfo;
-using BaseService.SysSetting;
-using BaseService.WebService.Proc;
 using CommonService;
 using CommonService.CrmData;
 using CommonService.PubData;
@@ -16,26 +13,11 @@ using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using CrmService.Query;
 using DataProvider;
-using DataProvider.Oracle;
-using GoodsService.Query;
 using Newtonsoft.Json.Linq;
-using OrderService.Application;
-using OrderService.Application.Dto;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
-using PaymentService.Proc;
-using PaymentService.Query;
+using static OrderService.Data.OrderCommReqAndRes;
 using PlatformService;
-using PlatformService.BaseData;
-using PlatformService.Exception;
-using PromotionService.Application;
-using PromotionService.Application.Dto;
-using PromotionService.Promotion;
-using PromotionService.Query;
-using ThirdPartyInterface.ICTInterface;
 using ThirdPartyInterface.ThirdPay;
-using ThirdPartyInterface.v2.Common;
-using ThirdPartyInterface.v2.IEInterface;
 
 namespace OrderService.Order
 {
@@ -864,7 +846,7 @@ namespace OrderService.Order
                     {
                         object obj = new { vipPhoneNumber = paramInfo.cardNo, sktno = paramInfo.sktno, storeCode = paramInfo.storeCode };
 
-                        if (!MaoKuProcNew.QueryMember_MaoKu(obj, ref result, ref msgInfo))
+                        if (!MaoKuProcNew.QueryMember_MaoKu(obj, out result, out msgInfo))
                         {
                             return false;
                         }
@@ -873,7 +855,7 @@ namespace OrderService.Order
                     {
                         object obj = new { vipCardNo = paramInfo.cardNo, sktno = paramInfo.sktno, storeCode = paramInfo.storeCode };
 
-                        if (!MaoKuProcNew.QueryMember_MaoKu(obj, ref result, ref msgInfo))
+                        if (!MaoKuProcNew.QueryMember_MaoKu(obj, out result, out msgInfo))
                         {
                             return false;
                         }

@@ -6,7 +6,7 @@ using CommonService.PubData;
 using CommonService.Utils.Common;
 using CrmService.Data;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using OrderService.Proc;
 
 namespace OrderService.Order {

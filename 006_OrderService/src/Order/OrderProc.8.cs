@@ -1,29 +1,21 @@
 using System;
 using System.Collections.Generic;
 using CommonService.PubData;
-using CommonService.Utils.Common.ConfigData;
+using static CommonService.Utils.Common.ConfigData;
 using CommonService.Utils.Db;
 using DataProvider;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using OrderService.Order.OBRANOR;
 using BaseService.Common;
 using CrmService.Query;
 using CommonService.CrmData;
 using PromotionService.Data;
-using PromotionService.Data.ZTCX.QueryData;
 using CommonService.Utils.Common;
 using OrderService.Proc;
-using PromotionService.Data.ZTCX.ReqData;
-using BaseService.Query;
-using OrderService.Order.HNKAB;
 using System.Configuration;
 using PlatformService.Data;
 using PromotionService.Proc;
-using CrmService.MessageServices;
-using PlatformService.MQServices;
-using CommonService.Utils.OrderID;
-using PromotionService.QueryData;
 
 namespace OrderService.Order
 {

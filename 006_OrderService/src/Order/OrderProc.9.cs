@@ -9,21 +9,11 @@ using BaseService.Common;
 using OrderService.Proc;
 using CommonService.Pos_Interface;
 using Newtonsoft.Json.Linq;
-using CommonService.Utils.SerializeUtil;
-using SysCommInterfaceService.Proc;
 using OrderService.Print;
-using ExternalApiLib.Alipay;
 using BaseService.Table;
-using Top.Api.Domain;
-using CommonService.JrtParam;
 using System.Configuration;
 using CommonService;
-using BaseService.Second;
-using CommonService.ThreadUtils;
-using PaymentLib.PaymentManage.ERPayment.CommBossPay;
 using PaymentService;
-using PaymentLib.PaymentManage.ERPayment;
-using CommonCRMService;
 using CrmService.Data;
 
 namespace OrderService.Order
@@ -179,7 +169,7 @@ namespace OrderService.Order
                     accountDate = ticketInfo.Oldjzrq,
                     yhkCard = paramInfo.yhkCard
                 };
-                bool r_out = BasePayment.SavePayment_new(param_Payment_Consume, ref out_ret, ref msgInfo);
+                bool r_out = BasePayment.SavePayment_new(param_Payment_Consume, out out_ret, out msgInfo);
 
                 if (!r_out)
                 {
@@ -637,7 +627,7 @@ namespace OrderService.Order
                     R_Payment_Consume payResult = null;
                     foreach (P_Payment_Consume pc_tmp in taskPaymentConsumeCrm)
                     {
-                        bool pcresult = BasePayment.SavePayment(pc_tmp, ref payResult, ref msgInfo);
+                        bool pcresult = BasePayment.SavePayment(pc_tmp, out payResult, out msgInfo);
                         if (!pcresult)
                         {
                             isnotSavePaymentConsume = true;
@@ -1120,13 +1110,13 @@ namespace OrderService.Order
                     {
                         foreach (P_Payment_Consume pc_tmp in paymentConsumeRecordList)
                         {
-                            BasePayment.CancelPayment(pc_tmp, ref out_ret, ref out_msg);
+                            BasePayment.CancelPayment(pc_tmp, out out_ret, out out_msg);
                         }
                     }
                     //交易成功还要撤回 
                     if (ticketInfo.Jylx == (int)CommonService.PubData.OrderTypeEnum.退款)
                     {
-                        CrmService.Deal.CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, Convert.ToInt32(CrmCancelType.CrmConfirm), ticketInfo.Jlbh, ref ret_msg);
+                        CrmService.Deal.CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, Convert.ToInt32(CrmCancelType.CrmConfirm), ticketInfo.Jlbh, out ret_msg);
                     }
                 }
             }

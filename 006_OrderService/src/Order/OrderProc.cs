@@ -15,10 +15,8 @@ using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using OrderService.Proc;
 using OrderService.Data;
-using CommonService.Resources;
 using System.Net.Sockets;
 using DataProvider;
-using PlatformService.Utils;
 
 namespace OrderService.Order
 {
@@ -358,7 +356,7 @@ namespace OrderService.Order
 
             TicketInfo tOrder = OrderDB.GetOrderInfo(int.Parse(paramInfo.storeCode), paramInfo.orderNo, out msgInfo);
             if (tOrder == null) return false;
-            if (tOrder.Status != OrderStatus.CREAT && tOrder.Status != OrderStatus.SAVE && tOrder.Status != OrderStatus.TEMPHOLD && tOrder.Status != OrderStatus.RECEIPT)
+            if (tOrder.Status != (int)OrderStatus.CREAT && tOrder.Status != (int)OrderStatus.SAVE && tOrder.Status != (int)OrderStatus.TEMPHOLD && tOrder.Status != (int)OrderStatus.RECEIPT)
             {
                 msgInfo = ErrorMsg.E2001("订单状态不允许此操作！");
                 return false;

@@ -10,7 +10,6 @@ using CommonService.Utils;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using CommonService.PubData;
-using CommonService.Utils.Reflect;
 
 using DataProvider;
 using CommonService;

@@ -8,9 +8,7 @@ using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using DataProvider;
 using OrderService.Data;
-using OrderService.Data.DBSql.OrderSql;
 using static OrderService.Data.OrderCommReqAndRes;
-using static OrderService.Data.PaymentReqAndRes;
 
 namespace OrderService.Order
 {

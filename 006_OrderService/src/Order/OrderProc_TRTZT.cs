@@ -6,7 +6,7 @@ using System.Text;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
-using CommonService.PubData.CYInterfaceData;
+using static CommonService.PubData.CYInterfaceData;
 using CommonService;
 
 namespace OrderService.Order

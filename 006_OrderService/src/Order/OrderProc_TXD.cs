@@ -8,10 +8,6 @@ using PaymentLib;
 using PaymentService;
 using CommonService;
 using CommonService.PubData;
-using CommonService.BLL;
-using CommonService.Utils.Xml;
-using CommonService.EncryptUtils;
-using OrderService.Data.TxdPrint;
 
 namespace OrderService.Order
 {

@@ -1,7 +1,7 @@
 using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
-using PlatformService.Data.PlatformOrderData;
+using static PlatformService.Data.PlatformOrderData;
 using System;
 using System.Collections.Generic;
 

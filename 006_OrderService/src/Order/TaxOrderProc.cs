@@ -8,27 +8,24 @@ using CommonService.Utils;
 using CommonService.Utils.Db;
 using DataProvider;
 using CommonService.Utils.Common;
-using CommonService.Utils.Common.ConfigData;
+using static CommonService.Utils.Common.ConfigData;
 using CommonService.PubData;
-using CommonService.PubData.PlatformERPData;
-using CommonService.PubData.CYInterfaceData;
+using static CommonService.PubData.PlatformERPData;
+using static CommonService.PubData.CYInterfaceData;
 using static CommonService.PubData.CYInterfaceData_HNKAB;
 using BaseService.Common;
 using GoodsService;
 using OrderService.Data;
 using OrderService.Common;
-using CrmService.Proc;
-using CommonService.Utils.Time;
-using PaymentService.Common;
 using PromotionService.Proc;
 using ExternalApiLib;
-using OrderService.Data.Tax_Data;
+using static OrderService.Data.Tax_Data;
 using CYInterface_HNKAB.Proc;
 using PlatformService.Data;
+using static PlatformService.Data.PlatformOrderData;
 using PlatformService.Proc;
-using PlatformService.Data.PlatformOrderData;
 
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 
 namespace OrderService.Order
 {

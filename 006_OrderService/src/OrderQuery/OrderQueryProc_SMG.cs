@@ -7,8 +7,8 @@ using CommonService.PubData;
 using CommonService.Utils.Db;
 using OrderService.Common;
 using OrderService.Data;
-using OrderService.Data.SMG_Data;
-using OrderService.Data.SMG_DataReqAndRes;
+using static OrderService.Data.SMG_Data;
+using static OrderService.Data.SMG_DataReqAndRes;
 
 namespace OrderService.OrderQuery
 {

@@ -8,7 +8,6 @@ using OrderService.Order;
 using OrderService.OrderQuery;
 using OrderService.Proc;
 using Stimulsoft.Report;
-using Stimulsoft.Report.Components;
 using Stimulsoft.Report.Dictionary;
 using Stimulsoft.Report.Export;
 using System;
@@ -182,7 +181,7 @@ namespace OrderService.Print
                 // The inner join to BM drops any printer row whose DEPTID has no department, so
                 // such a printer never appears in the list.
                 sb.Append(" AND A.DEPTID=B.DEPTID");
-                parm = new OracleParameter<string>(fdbh);
+                parm = new { FDBH = fdbh };
                 DataTable dt = DbHelper.SelectAll(sb.ToString(), parm);
                 // A query with no rows returns null, and null is not cached, so a store with no
                 // printers hits the database on every call.
@@ -244,10 +243,9 @@ namespace OrderService.Print
             {
                 sb.Append("insert into SMG_PRINT(FDBH,SKTNO,JLBH,ORDERNO,PRINTTIME,PRINTSTATUS,PRINTMSG)");
                 sb.Append(" values (:FDBH,:SKTNO,:JLBH,:ORDERNO,:PRINTTIME,:PRINTSTATUS,:PRINTMSG)");
-                // The generic arguments must match the order of the :parameters in the SQL text.
                 // PRINTTIME is the server's local time at insert.
-                parm = new OracleParameterCollection<string, string, string, string, DateTime, int, string>
-                    (paramInfo.storeId, paramInfo.sktno, paramInfo.jlbh, paramInfo.orderNo, DateTime.Now, paramInfo.printStatus, paramInfo.printMsg);
+                parm = new { FDBH = paramInfo.storeId, SKTNO = paramInfo.sktno, JLBH = paramInfo.jlbh, ORDERNO = paramInfo.orderNo,
+                    PRINTTIME = DateTime.Now, PRINTSTATUS = paramInfo.printStatus, PRINTMSG = paramInfo.printMsg };
                 result1 = DbHelper.InsertOrUpdateSqlWithTran(sb.ToString(), parm);
                 // Success means exactly one row was inserted. Any other count is reported as a
                 // save failure.

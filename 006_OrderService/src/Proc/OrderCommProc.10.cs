@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CommonService.PubData;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using CommonService.Utils.Common;
 using DataProvider;
 using BaseService.Common;
@@ -13,18 +13,13 @@ using CrmService.Query;
 using CrmService.Deal;
 using CommonService.CrmData;
 using CrmService.Data;
-using StimulsoftPubApi;
 using OrderService.Order.GARDELIX;
 using OrderService.Proc;
 using CommonService;
 using System.Data.SqlClient;
 using ThirdPartyInterface;
 using System.Configuration;
-using OrderService.Order.SaveOrder;
 using System.ServiceModel;
-using OrderService.Promotion;
-using GoodsService.Query;
-using GoodsService.Proc;
 namespace OrderService.Proc
 {
     public partial class OrderCommProc
@@ -1421,7 +1416,7 @@ namespace OrderService.Proc
                     {
                         // When a refund fails to save, this checks for an outstanding cancellation
                         // flag in the loyalty system.
-                        CrmDeal.CheckCRMJYBZIsExist(ticketInfo.cashierNo, (int)CrmCancelType.Sales_refund, ticketInfo.flowNo, ref crmMsg);
+                        CrmDeal.CheckCRMJYBZIsExist(ticketInfo.cashierNo, (int)CrmCancelType.Sales_refund, ticketInfo.flowNo, out crmMsg);
                     }
                     return false;
                 }

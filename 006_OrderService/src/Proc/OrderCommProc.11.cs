@@ -11,12 +11,10 @@ using CommonService.Utils.Db;
 using System.Collections;
 using OrderService.Order;
 using CommonService.CrmData;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using CrmService.Query;
 using OrderService.Order.GARDELIX;
 using BaseService.Common;
-using GoodsService.Query;
-using GoodsService.Proc;
 
 namespace OrderService.Proc
 {

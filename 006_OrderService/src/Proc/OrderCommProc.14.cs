@@ -1,14 +1,14 @@
 using CommonService;
 using CommonService.PubData;
-using CommonService.PubData.CYInterfaceData;
+using static CommonService.PubData.CYInterfaceData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using DataProvider;
 using Newtonsoft.Json.Linq;
 using OrderService.Common;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
-using OrderService.Data.Tax_Data;
+using static OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.Tax_Data;
 using OrderService.Order;
 using System;
 using System.Collections.Generic;
@@ -78,7 +78,7 @@ namespace OrderService.Proc
                         Receipt = ticketInfo.VellavanNo + ticketInfo.OrderNo
                     };
                     object outParam = null;
-                    if (MaoKuProcNew.Return(inParam, ref outParam, ref msgInfo))
+                    if (MaoKuProcNew.Return(inParam, out outParam, out msgInfo))
                     {
                         var resultObj = JsonHelper.FromJson<JObject>(JsonHelper.ToJson(outParam));
                         if (resultObj != null)
@@ -124,7 +124,7 @@ namespace OrderService.Proc
                         TotalPreferentialMoney= CommonUtils.MoneyToDouble(ticketInfo.TotalPreferentialMoney)
                     };
                     object outParam = null;
-                    if (MaoKuProcNew.AddCent(inParam, ref outParam, ref msgInfo))
+                    if (MaoKuProcNew.AddCent(inParam, out outParam, out msgInfo))
                     {
                         var resultObj = JsonHelper.FromJson<JObject>(JsonHelper.ToJson(outParam));
                         if (resultObj != null)
@@ -527,6 +527,41 @@ namespace OrderService.Proc
                             TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 1, "成功！", out msgInfo);
                         }
                     }
+                }
+            }
+            catch (Exception) { }
+
+            return true;
+        }
+        /// <summary>
+        /// 批量回流收单订单
+        /// </summary>
+        /// <returns></returns>
+        public static bool BackgroundThreadPostOrderList_TOXSJL_Receive()
+        {
+            MsgInfo msgInfo = null;
+            try
+            {
+                List<TicketInfo> ticketInfoLists = OrderDB.GetPostOrderInfoList(out msgInfo, (int)OrderFunction.Receive);
+                if (ticketInfoLists == null)
+                {
+                    return false;
+                }
+                foreach (TicketInfo ticketInfo in ticketInfoLists)
+                {
+                    if (ticketInfo.Status != 1)
+                    {
+                        LogHelper.Info("订单回流接口：订单状态不正确：[" + ticketInfo.OrderNo + "]");
+                        TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 0, "订单状态错误：" + ticketInfo.Status, out msgInfo);
+                        continue;
+                    }
+                    //锁置为-1，用于并发问题处理
+                    TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", -1, "订单回流中" + DateTime.Now, out msgInfo);
+                    if (!DoPostOrdertoXSJL(ticketInfo, out msgInfo))
+                    {
+                        return false;
+                    }
+                    TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 1, "成功！", out msgInfo);
                 }
             }
             catch (Exception) { }

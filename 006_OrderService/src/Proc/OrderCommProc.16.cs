@@ -3,7 +3,6 @@ using OrderService.Data;
 using System;
 using System.Collections.Generic;
 using CommonService.Utils.Crypto;
-using CommonService.Utils.XML;
 
 using CommonService.CrmData;
 using CommonService.Utils;
@@ -11,20 +10,11 @@ using System.ServiceModel;
 using CommonService.PubData;
 using OrderService.Order;
 using CommonService;
-using CommonService.Utils.CrmTranslate;
 using BaseService.Common;
-using PlatformService.Data.PlatformDiscountData;
+using static PlatformService.Data.PlatformDiscountData;
 using PlatformService.Data;
 using static OrderService.Data.OrderCommReqAndRes;
-using PlatformService.Data.NBFG;
-using static CommonService.PubData.CXYSDGOODSGIFT;
-using static CommonService.PubData.CXYSDGOODSBUY;
-using static CommonService.PubData.CXYSDGOODSJF;
-using static CommonService.PubData.CXYSDPAY;
-using static CommonService.PubData.CXYSDAGGR;
-using PlatformService.Data.PlatformOrderData;
-using Stimulsoft.Report.Components;
-using PlatformService.Data.KAB;
+using static PlatformService.Data.PlatformOrderData;
 using PromotionService.Proc;
 
 namespace OrderService.Proc
@@ -564,10 +554,10 @@ namespace OrderService.Proc
                             // A login is attempted only when checkHasLogin returns true. If it
                             // returns false, isCrmSuccess stays false and the order is marked Yes,
                             // with the failure message.
-                            bool nopos = CrmService.CrmTrans.CrmTransfer.checkHasLogin(ticketInfo.VellavanNo, ref crmInfo, ref respMsg, "-1");
+                            bool nopos = CrmService.CrmTrans.CrmTransfer.checkHasLogin(ticketInfo.VellavanNo, out crmInfo, out respMsg, "-1");
                             if (nopos)
                             {
-                                isCrmSuccess = CrmService.CrmTrans.CrmTransfer.Login(ticketInfo.VellavanNo, crmInfo, ref respMsg, ref lginType, ref loginFailNum, ref poslistencounts, ref isCrmSuccess, ref posindex);
+                                isCrmSuccess = CrmService.CrmTrans.CrmTransfer.Login(ticketInfo.VellavanNo, crmInfo, out respMsg, out lginType, out loginFailNum, out poslistencounts, out isCrmSuccess, out posindex);
                             }
                             if (isCrmSuccess)
                             {

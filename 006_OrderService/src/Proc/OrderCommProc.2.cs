@@ -5,21 +5,15 @@ using CommonService.PubData;
 using CommonService;
 using BaseService.Common;
 using CommonService.CrmData;
-using ThirdPartyInterface.Payment;
-using CommonService.Utils.Platform;
 using OrderService.Data;
 using ThirdPartyInterface;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using OrderService.Order;
 using CrmService.Query;
-using CrmService.Creat;
 using GoodsService.Bussiness;
-using GoodsService.Query;
-using PlatformService.Data.PlatFormParam;
 using DataProvider;
 using PlatformService.Data;
 using PlatformService.Proc;
-using BaseService.Query;
 
 namespace OrderService.Proc
 {

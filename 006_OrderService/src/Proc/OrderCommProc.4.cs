@@ -4,13 +4,10 @@ using System.Linq;
 using OrderService.Data;
 using CommonService;
 using CommonService.Utils.Common;
-using N_Resource;
 using CommonService.PubData;
 using DataProvider;
 using OrderService.Order;
-using ExternalApiLib.TaoBao;
-using OrderService.Data.OrderCommReqAndRes;
-using OrderService.Data.OrderProc;
+using static OrderService.Data.OrderCommReqAndRes;
 namespace OrderService.Proc
 {
     public partial class OrderCommProc

@@ -1,20 +1,17 @@
 using CommonService.Pos_Interface;
 using CommonService.PubData;
-using CommonService.PubData.CYInterfaceData;
+using static CommonService.PubData.CYInterfaceData;
 using CommonService.Utils.Common;
 using CrmService.Data;
-using CrmService.Proc;
 using HXNNWLibrary.Data;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using OrderService.Order;
 using System;
 using System.Collections.Generic;
 using CommonService;
 using System.Linq;
 using System.ServiceModel;
-using Stimulsoft.Report.CrossTab;
-using BaseService.Data.CustomerEntity;
 using BaseService.Common;
 
 namespace OrderService.Proc
@@ -128,7 +125,7 @@ namespace OrderService.Proc
                     if (iscscz)
                     {
                         string msg = null;
-                        List<InterfaceParamBase> interfaceParamBase = PosInterfaceProc.GetInterfaceParamBase(R_TicketInfoBase.StoreCode, 800, ref msg);
+                        List<InterfaceParamBase> interfaceParamBase = PosInterfaceProc.GetInterfaceParamBase(R_TicketInfoBase.StoreCode, 800, out msg);
                         if (interfaceParamBase != null)
                         {
                             // Every configured interface is checked in order, and each match
@@ -218,7 +215,7 @@ namespace OrderService.Proc
                         try
                         {
                             string errMsg = null;
-                            List<InterfaceParamBase> interfaceParamBase = PosInterfaceProc.GetInterfaceParamBase(paramInfo.storeCode, 800, ref errMsg);
+                            List<InterfaceParamBase> interfaceParamBase = PosInterfaceProc.GetInterfaceParamBase(paramInfo.storeCode, 800, out errMsg);
                             if (interfaceParamBase != null)
                             {
                                 // One msg object is shared across all interfaces in the loop, so a
@@ -236,7 +233,7 @@ namespace OrderService.Proc
                                         P_CancelFP p_CancelFP = new P_CancelFP();
                                         p_CancelFP.orderno = paramInfo.orderNo;
                                         object objR = null;
-                                        flag = ThirdPartyInterface.DZFP.DZFPProc.Cancel(p_CancelFP, ref objR, ref msg);
+                                        flag = ThirdPartyInterface.DZFP.DZFPProc.Cancel(p_CancelFP, out objR, out msg);
                                     }
                                     //bwy接口冲红
                                     if (item.Id == (int)InterfaceIDEnum.八维富发票接口)
@@ -251,7 +248,7 @@ namespace OrderService.Proc
                                         // reversal instead of a normal issue.
                                         p_FPKJ.invoiceType = "2";
                                         object objR = null;
-                                        flag = ThirdPartyInterface.DZFP_BWY.DZFPProc_BWY.FPKJ_BWY(p_FPKJ, ref objR, ref msg);
+                                        flag = ThirdPartyInterface.DZFP_BWY.DZFPProc_BWY.FPKJ_BWY(p_FPKJ, out objR, out msg);
                                     }
                                     //17世纪冲红
                                     if (item.Id == (int)InterfaceIDEnum.深圳微校发票接口)
@@ -262,7 +259,7 @@ namespace OrderService.Proc
                                         Data.SZWX_FPCH szwx_fpch = new Data.SZWX_FPCH(R_TicketInfoBase.StoreCode + "-" + R_TicketInfoBase.OldVellavanNo + "-" + R_TicketInfoBase.OldJlbh,R_TicketInfoBase.StoreCode + "-" + R_TicketInfoBase.VellavanNo + "-" + R_TicketInfoBase.Jlbh ,R_TicketInfoBase.StoreCode);
                                         LogHelper.Info("DZFP_LORROZA_CH=" + szwx_fpch.ToString());
                                         object R_fpch = null;
-                                        flag = ThirdPartyInterface.DZFP_LORROZA_CH.DZFPCHProc.General(szwx_fpch, ref R_fpch, ref msg);
+                                        flag = ThirdPartyInterface.DZFP_LORROZA_CH.DZFPCHProc.General(szwx_fpch, out R_fpch, out msg);
                                     }
                                     //17世纪冲红预处理
                                     if (item.Id == (int)InterfaceIDEnum.深圳微校发票预处理接口)
@@ -270,7 +267,7 @@ namespace OrderService.Proc
                                         Data.SZWX_FPCH szwx_fpch = new Data.SZWX_FPCH(R_TicketInfoBase.StoreCode + "-" + R_TicketInfoBase.OldVellavanNo + "-" + R_TicketInfoBase.OldJlbh, R_TicketInfoBase.StoreCode + "-" + R_TicketInfoBase.VellavanNo + "-" + R_TicketInfoBase.Jlbh, R_TicketInfoBase.StoreCode);
                                         LogHelper.Info("DZFP_LORROZA_CH_YC=" + szwx_fpch.ToString());
                                         object R_fpch = null;
-                                        flag = ThirdPartyInterface.DZFP_LORROZA_CH_YC.DZFPCH_YCProc.General(szwx_fpch, ref R_fpch, ref msg);
+                                        flag = ThirdPartyInterface.DZFP_LORROZA_CH_YC.DZFPCH_YCProc.General(szwx_fpch, out R_fpch, out msg);
                                     }
                                     //物联码企集成冲红
                                     if (item.Id == (int)InterfaceIDEnum.物联码企集成电子发票)
@@ -285,7 +282,7 @@ namespace OrderService.Proc
                                             request.Data = wlmqjc_fpch;
                                             LogHelper.Info("DZFP_WLMQJC=" + wlmqjc_fpch.ToString());
                                             object R_fpch = null;
-                                            flag = ThirdPartyInterface.DZFP_WLMQJC.DZFP_WLMQJCProc.General(request, ref R_fpch, ref msg);
+                                            flag = ThirdPartyInterface.DZFP_WLMQJC.DZFP_WLMQJCProc.General(request, out R_fpch, out msg);
                                         }
                                     }
 
@@ -459,7 +456,7 @@ namespace OrderService.Proc
                     string msg = null;
                     // The interface setup is read once for the store and reused for every ticket
                     // in the result.
-                    List<InterfaceParamBase> interfaceParamBase = PosInterfaceProc.GetInterfaceParamBase(paramInfo.storeCode, 800, ref msg);
+                    List<InterfaceParamBase> interfaceParamBase = PosInterfaceProc.GetInterfaceParamBase(paramInfo.storeCode, 800, out msg);
                     foreach (var item in R_TicketInfoBase)
                     {
                         //MES只能上传冷零单的发票金额，需要计算发票金额

@@ -12,15 +12,12 @@ using BaseService.Common;
 using CommonService.Utils.Db;
 using CrmService.Deal;
 using CrmService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using DataProvider;
-using PromotionService.PromotionRule;
 using CommonService.Pos_Interface;
-using PaymentService.Order;
 using ThirdPartyInterface.DZFP_LORROZA_CH;
 using ThirdPartyInterface.ThirdPay;
 using CommonService;
-using PaymentService.Proc;
 
 namespace OrderService.Proc
 {
@@ -612,7 +609,7 @@ namespace OrderService.Proc
                     }
                     object retObj = null;
 
-                    if (!MaoKuProcNew.QueryMember_MaoKu(obj, ref retObj, ref msgInfo))
+                    if (!MaoKuProcNew.QueryMember_MaoKu(obj, out retObj, out msgInfo))
                     {
                         return false;
                     }
@@ -669,7 +666,7 @@ namespace OrderService.Proc
                 try
                 {
                     string sqlStr = null;
-                    List<InterfaceParamBase> paramList = CommonService.Pos_Interface.PosInterfaceProc.GetInterfaceParamBase(paramInfo.storeCode, 800, ref sqlStr);
+                    List<InterfaceParamBase> paramList = CommonService.Pos_Interface.PosInterfaceProc.GetInterfaceParamBase(paramInfo.storeCode, 800, out sqlStr);
                     if (paramList != null)
                     {
                         foreach (var param in paramList)
@@ -688,7 +685,7 @@ namespace OrderService.Proc
                                 MsgInfo chMsgInfo = null;
                                 // A failed reversal returns the service's message when one was
                                 // given, otherwise a generic one. In either case the return stops.
-                                if (!DZFPCHProc.General(oldObj, ref newObjRes, ref chMsgInfo))
+                                if (!DZFPCHProc.General(oldObj, out newObjRes, out chMsgInfo))
                                 {
                                     if (chMsgInfo == null)
                                     {

@@ -1,14 +1,12 @@
 using CommonService.PubData;
 using CommonService.Utils;
 using CommonService.Utils.Db;
-using CommonService.Utils.Db.Operations;
-using PaymentLib.Utils;
 using System;
 using System.Data.SqlClient;
 using DataProvider;
 using ExternalApiLib;
 using OrderService.Order;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using CommonService;
 
 namespace OrderService.Proc

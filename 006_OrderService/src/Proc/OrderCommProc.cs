@@ -4,7 +4,7 @@ using CommonService.PubData;
 using CommonService.Utils.Common;
 using OrderService.Common;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using OrderService.Order;
 using System;
 using System.Collections.Generic;

@@ -1273,7 +1273,7 @@ namespace OrderService.Proc
                         CommonService.PubData.R_Payment_Consume consumeResult = null;
                         foreach (CommonService.PubData.P_Payment_Consume pay in pConsumeList)
                         {
-                            if (!PaymentService.BasePayment.SavePayment(pay, ref consumeResult, ref msgInfo))
+                            if (!PaymentService.BasePayment.SavePayment(pay, out consumeResult, out msgInfo))
                             {
                                 error = true;
                                 break;
@@ -1333,7 +1333,7 @@ namespace OrderService.Proc
                     foreach (CommonService.PubData.P_Payment_Consume pay in pConsumeList)
                     {
                         CommonService.PubData.R_Payment_Consume temp = null;
-                        PaymentService.BasePayment.CancelPayment(pay, ref temp, ref msgInfo);
+                        PaymentService.BasePayment.CancelPayment(pay, out temp, out msgInfo);
                     }
 
                     return false;
@@ -1537,7 +1537,7 @@ namespace OrderService.Proc
                         if (pay.PayType == (int)CommonService.PubData.PayType.PAY_CASH)
                         {
                             //取消储值退款
-                            if (!CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, (int)CrmCancelType.CASH, ticketInfo.Jlbh, ref errMsg))
+                            if (!CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, (int)CrmCancelType.CASH, ticketInfo.Jlbh, out errMsg))
                             {
                                 msgInfo = ErrorMsg.E2001("订单取消失败！" + errMsg);
                                 return false;
@@ -1546,7 +1546,7 @@ namespace OrderService.Proc
                         else if (pay.PayType == (int)CommonService.PubData.PayType.PAY_BANK)
                         {
                             //返储值对应
-                            if (!CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, (int)CrmCancelType.BANK, ticketInfo.Jlbh, ref errMsg))
+                            if (!CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, (int)CrmCancelType.BANK, ticketInfo.Jlbh, out errMsg))
                             {
                                 msgInfo = ErrorMsg.E2001("订单取消失败！" + errMsg);
                                 return false;
@@ -1555,7 +1555,7 @@ namespace OrderService.Proc
                         else if (pay.PayType == (int)CommonService.PubData.PayType.PAY_MONEYAPP && pay.Iscoded == 1)
                         {
                             //返储值对应
-                            if (CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, (int)CrmCancelType.MONEYAPPCODE, ticketInfo.Jlbh, ref errMsg))
+                            if (CrmDeal.CheckCRMJYBZIsExist(ticketInfo.VellavanNo, (int)CrmCancelType.MONEYAPPCODE, ticketInfo.Jlbh, out errMsg))
                             {
                                 msgInfo = ErrorMsg.E2001("订单取消失败！" + errMsg);
                                 return false;

@@ -1,4 +1,3 @@
-using CommonService.LogHelp;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 

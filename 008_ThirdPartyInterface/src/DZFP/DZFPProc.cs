@@ -36,7 +36,7 @@ namespace ThirdPartyInterface.DZFP
         /// <summary>
         /// 开具发票接口
         /// </summary>
-        public static bool IssueInvoice(object reqObj, out object resObj, out MsgInfo msgInfo)
+        public static bool FPKJ(object reqObj, out object resObj, out MsgInfo msgInfo)
         {
             resObj = null;
             msgInfo = null;
@@ -49,7 +49,7 @@ namespace ThirdPartyInterface.DZFP
         /// <summary>
         /// 发票查验接口
         /// </summary>
-        public static bool QueryInvoice(object reqObj, out object resObj, out MsgInfo msgInfo)
+        public static bool FPCX(object reqObj, out object resObj, out MsgInfo msgInfo)
         {
             resObj = null;
             msgInfo = null;

@@ -11,7 +11,7 @@ namespace ThirdPartyInterface.DZFP_BWY
         /// <summary>
         /// 开具发票接口
         /// </summary>
-        public static bool IssueInvoiceBwy(object reqObj, out object resObj, out MsgInfo msgInfo)
+        public static bool FPKJ_BWY(object reqObj, out object resObj, out MsgInfo msgInfo)
         {
             resObj = null;
             msgInfo = null;
@@ -27,7 +27,7 @@ namespace ThirdPartyInterface.DZFP_BWY
         /// <summary>
         /// 发票查验接口
         /// </summary>
-        public static bool QueryInvoiceBwy(object reqObj, out object resObj, out MsgInfo msgInfo)
+        public static bool FPCX_BWY(object reqObj, out object resObj, out MsgInfo msgInfo)
         {
             resObj = null;
             msgInfo = null;

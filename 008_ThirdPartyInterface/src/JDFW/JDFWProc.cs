@@ -1,4 +1,3 @@
-using CommonService.Db.PObject;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;

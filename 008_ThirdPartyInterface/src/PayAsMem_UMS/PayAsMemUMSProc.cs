@@ -1,7 +1,6 @@
 using CYInterface_PayAsMember_UMS.Proc;
 using CommonService.PubData;
 using CommonService.Utils.Common;
-using PosProcLibrary.Enum;
 
 namespace ThirdPartyInterface.PayAsMem_UMS
 {

@@ -54,7 +54,7 @@ namespace ThirdPartyInterface.PrivoLix
                 }
                 // Cancel goes through O2OSaleProc_PrivoLix. Every other operation in this class
                 // goes through O2OSaleProc.
-                iResult = PosProcLibrary.Proc.O2OSaleProc_PrivoLix.PosPay_o2o_PrivoLix(req, ref res);
+                iResult = PosProcLibrary.Proc.O2OSaleProc_PrivoLix.PosPay_o2o_PrivoLix(req, out res);
                 // A missing reply counts as failure even if the call returned a success code. The
                 // response then keeps only its default values, with no returnMsg.
                 if (res == null) { iResult = -1; }
@@ -96,7 +96,7 @@ namespace ThirdPartyInterface.PrivoLix
                 // ToLogJson masks the merchant key before logging, so the key never reaches the
                 // log.
                 LogHelper.Info(logCateogory + deviceId, "消费请求：", ToLogJson(req));
-                iResult = O2OSaleProc.PosPay_o2o(req, ref res);
+                iResult = O2OSaleProc.PosPay_o2o(req, out res);
                 // Here a null reply also sets returnMsg, unlike the other operations, which return
                 // -1 with an empty message.
                 if (res == null)
@@ -147,7 +147,7 @@ namespace ThirdPartyInterface.PrivoLix
                         }
                         string json = ToLogJson(req);
                         LogHelper.Info(logCateogory +"  "+ deviceId, " [时间:2021.05.07_1] 输入数据:" + json, "O2O");
-                        iResult = O2OSaleProc.PosPay_o2o(req, ref res);
+                        iResult = O2OSaleProc.PosPay_o2o(req, out res);
                         if (res == null) { iResult = -1; }
                         else
                         {
@@ -164,7 +164,7 @@ namespace ThirdPartyInterface.PrivoLix
                         }
                         string json1 = ToLogJson(req);
                         LogHelper.Info(logCateogory +"  "+ deviceId, " [时间:2021.05.07_1] 输入数据:" + json1, "O2O");
-                        iResult = O2OSaleProc.PosPay_o2o(req, ref res);
+                        iResult = O2OSaleProc.PosPay_o2o(req, out res);
                         if (res == null) { iResult = -1; }
                         else
                         {
@@ -179,7 +179,7 @@ namespace ThirdPartyInterface.PrivoLix
                             response.returnMsg = "查询失败：入参失败";
                             return -1;
                         }
-                        iResult = O2OSaleProc.PosPay_o2o(req, ref res);
+                        iResult = O2OSaleProc.PosPay_o2o(req, out res);
                         if (res == null) { iResult = -1; }
                         else
                         {
@@ -225,7 +225,7 @@ namespace ThirdPartyInterface.PrivoLix
                     response.returnMsg = "退款失败：入参失败";
                     return -1;
                 }
-                iResult = O2OSaleProc.PosPay_o2o(req, ref res);
+                iResult = O2OSaleProc.PosPay_o2o(req, out res);
                 if (res == null) { iResult = -1; }
                 else
                 {
@@ -263,7 +263,7 @@ namespace ThirdPartyInterface.PrivoLix
                     response.returnMsg = "终端信息采集失败：入参失败";
                     return -1;
                 }
-                iResult = O2OSaleProc.PosPay_o2o(req, ref res);
+                iResult = O2OSaleProc.PosPay_o2o(req, out res);
                 if (res == null) { iResult = -1; }
                 else
                 {
@@ -300,7 +300,7 @@ namespace ThirdPartyInterface.PrivoLix
                     response.returnMsg = "终端信息采集查询失败：入参失败";
                     return -1;
                 }
-                iResult = O2OSaleProc.PosPay_o2o(req, ref res);
+                iResult = O2OSaleProc.PosPay_o2o(req, out res);
                 if (res == null) { iResult = -1; }
                 else
                 {

@@ -2,7 +2,6 @@ using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CYInterface_SAVETOWECHATCARDS.PubData;
-using PosProcLibrary.Enum;
 using System;
 using System.Configuration;
 using System.IO;

@@ -1,4 +1,3 @@
-using CommonService.Proc;
 
 namespace ThirdPartyInterface.SyviRa
 {

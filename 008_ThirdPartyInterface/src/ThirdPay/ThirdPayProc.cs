@@ -1,7 +1,7 @@
 using System;
 using CommonService;
 using CommonService.PubData;
-using CommonService.PubData.CYInterfaceData;
+using static CommonService.PubData.CYInterfaceData;
 using CommonService.Utils.Common;
 using Newtonsoft.Json.Linq;
 

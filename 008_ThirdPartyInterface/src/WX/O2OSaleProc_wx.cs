@@ -6,7 +6,8 @@ using System.Web;
 using System.Drawing.Imaging;
 using CommonService;
 using CommonService.Utils.Common;
-using CommonService.DBUtility;
+using BuildRequest = PosProcLibrary.Utils.BuildRequest;
+using Core = ThirdPartyInterface.Core;
 using CommonService.PubData;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
@@ -71,16 +72,16 @@ namespace WX
         {
             // Charset and sign type are upper-cased after trimming, so the signing helper receives
             // them in one case.
-            input_charset = PubData.Config.Input_charset_Utf8.Trim().ToUpper();
-            sign_type = PubData.Config.Sign_type_Md5.Trim().ToUpper();
+            input_charset = Config.Input_charset_Utf8.Trim().ToUpper();
+            sign_type = Config.Sign_type_Md5.Trim().ToUpper();
             appId = "YOUR_WX_APP_ID";
             mch_id = "YOUR_MCH_ID";
             key = "YOUR_API_KEY";
-            certificate = PubData.Config.Certificate.Trim();
+            certificate = Config.Certificate.Trim();
             certificateKey = "YOUR_CERT_PASSWORD";
             op_user_id = "YOUR_MCH_ID";
-            goods_tag = PubData.Config.Goods_tag.Trim();
-            picWidthHeight = PubData.Config.PicWidthHeight;
+            goods_tag = Config.Goods_tag.Trim();
+            picWidthHeight = Config.PicWidthHeight;
             // A configured size of 0 falls back to 100 pixels for the QR image.
             if (picWidthHeight == 0) picWidthHeight = 100;
 

@@ -1,6 +1,7 @@
 using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
+using BuildRequest = PosProcLibrary.Utils.BuildRequest;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -130,6 +131,31 @@ namespace ThirdPartyInterface.Wechat
             else
             {
                 LogHelper.Info(pro, "退款失败" + response.returnMsg);
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// 撤销
+        /// </summary>
+        /// <param name="request"></param>
+        /// <param name="basePrivoLix"></param>
+        /// <param name="response"></param>
+        /// <returns></returns>
+        public int Cancel(P_PosO2OPay request, BasePrivoLixCFG basePrivoLix, out R_PosO2OPay response)
+        {
+            int result = -1;
+            string pro = "[微信撤销]";
+            LogHelper.Info(pro, "撤销开始");
+            result = PosPay_o2o_wx_Cancel(request, out response);
+            if (result == 0)
+            {
+                LogHelper.Info(pro, "撤销成功" + response.returnMsg);
+                return result;
+            }
+            else
+            {
+                LogHelper.Info(pro, "撤销失败" + response.returnMsg);
                 return result;
             }
         }

@@ -8,11 +8,9 @@ using System.IO;
 
 using CommonService;
 using CommonService.PubData;
-using CommonService.Db.PObject;
 using CommonService.Utils.Db;
 using CommonService.Utils.Common;
 using System.Data;
-using CommonService.NetHelper;
 using Newtonsoft.Json.Linq;
 
 namespace ThirdPartyInterface.dianping

@@ -9,7 +9,6 @@ using CommonService.Utils.Common;
 using CommonService.PubData;
 
 using CrmService.Model;
-using CrmService.Dao;
 using CrmService.Deal;
 using CrmService.Data;
 using CrmService;

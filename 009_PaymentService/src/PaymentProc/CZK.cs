@@ -1,8 +1,7 @@
 using System;
 using System.Text;
 using System.Data;
-using CommonService.Utils.Ps;
-using BasePayment;
+using static PaymentService.BasePayment;
 using CrmService.Deal;
 using CommonService.Utils.Db;
 using CommonService.PubData;

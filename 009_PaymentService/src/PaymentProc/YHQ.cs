@@ -175,7 +175,7 @@ namespace PaymentService.PaymentProc
             string orderdate = null;int statue=0;
             // The loyalty bill id read here is sent with the sale; a later out parameter of the
             // loyalty call overwrites the local copy, but nothing after that uses it.
-            CommonService.CommonProc.CommonProc.GetOrderBaseInfo(0, payitem.orderno, ref orderdate, ref statue, ref crmInnerBillId, ref msgInfo);
+            CommonService.CommonProc.CommonProc.GetOrderBaseInfo(0, payitem.orderno, out orderdate, out statue, out crmInnerBillId, out msgInfo);
             saleData.CrmBillId = crmInnerBillId;
             saleData.Jlbh =  Convert.ToInt32(payitem.jlbh);
             // Sale type 0 is a normal sale; any other value, not just one fixed code, is sent as a

@@ -4,7 +4,7 @@ namespace CommonService.Cache
 {
     public class CacheProc
     {
-        public static void AddCache(string key,int? timeout, object obj, params string[] values)
+        public static void AddCache(string key,int? timeout = null, object obj = null, params string[] values)
         {
             if (obj == null) return;
             string first_key = "BLL_" + key + "_" + PubData.GlobalData.GetAuthid() + "_" + string.Join("_", values);

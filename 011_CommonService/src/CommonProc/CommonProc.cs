@@ -1,8 +1,5 @@
 using CommonService.CommonProc;
-using CommonService.LogInfo.ErrorLog;
 using CommonService.PubData;
-using CommonService.RestManager;
-using CommonService.RestManager.Crm;
 using CommonService.Utils;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;

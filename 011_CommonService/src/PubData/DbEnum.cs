@@ -18,7 +18,24 @@ namespace CommonService.PubData
         NOCRMSale=7,
         Receive=8,
         DATA =9,
-        POS_CancleQMQ=10
+        POS_CancleQMQ=10,
+        //以下为各项目使用的业务类型，编号顺延
+        DJDCreate2 = 11,
+        BaoGuo = 12,
+        Rebate = 13,
+        WriteOff = 14,
+        开单 = 15,
+        退定金单 = 16,
+        yingyeyuan = 17,
+        QTSTPOS退配 = 18,
+        QTSTPOS提配 = 19,
+        Exchange = 20,
+        QTSTTH = 21,
+        E_xchange = 22,
+        THSUBTYPEPOS = 23,
+        Divertinvoice = 24,
+        THSUBTYPE = 25,
+        OFFLINE_SALE = 26
     }
 
     public enum PayItemJYType
@@ -91,7 +108,22 @@ namespace CommonService.PubData
     public enum OrderJYLX
     {
         Sale = 0,
-        Back = 1
+        Back = 1,
+        //同义名：销售
+        SALE = Sale,
+        NORMAL = Sale,
+        JYLX_SALE = Sale,
+        order_xstk = Sale,
+        FastTransaction = Sale,
+        CREATE = Sale,
+        KPDD = Sale,
+        YD = Sale,
+        JYLX_02 = Sale,
+        //同义名：退货
+        TH = Back,
+        order_xsth = Back,
+        BackTransaction = Back,
+        JYLX_01 = Back
     }
     /// <summary>
     /// 外卖发货方式
@@ -151,13 +183,26 @@ namespace CommonService.PubData
         DownPriceDiscount = 23,     //满减促销
         DiscountCouponDiscount = 24,    //优惠券优惠
         GroupBuyDiscount = 26,  //组合优惠
+        //按ZKLX取优惠时的中文名
+        前台让利 = FrontDiscount,
+        全局后台折扣 = BackDiscount,
+        单品减价折扣 = DecreaseDiscount,
+        会员折扣 = VipDiscount,
+        直接改价 = SL_Discount,
+        头饰折扣 = FrontDiscount_TS,
+        导购折扣 = TourGuideDiscount,
+        加工费折扣 = GoldProcessingDiscount,
+        优惠券 = DiscountCouponDiscount,
+        XJM_PromitionDiscountType = 27,  //降价码促销
     }
 
     //会员消息来源
     public enum CHCZLX
     {
         KAB = 0,//会员卡系统
-        ERPKC = 1//ERP库存系统
+        ERPKC = 1,//ERP库存系统
+        口岸办 = KAB,
+        海关erp = ERPKC
     }
     public enum CH_Status
     {
@@ -165,7 +210,19 @@ namespace CommonService.PubData
         YSD = 1,
         YWC = 2,
         YCH = 3,
-        DCH =9
+        DCH =9,
+        未锁定 = KSSD,
+        已锁定 = YSD,
+        提交 = YWC,
+        SUCCESS = YWC,
+        已冲红 = YCH,
+        待冲红 = DCH,
+        //撤销锁定的原因
+        WAIT_CLOSED = 10,
+        CANCEL = 11,
+        CancelOrderAmountPay = 12,
+        提交支付超时 = 13,
+        厅ERP推送订单失败 = 14
     }
     public enum ProjectCode
     {
@@ -197,7 +254,112 @@ namespace CommonService.PubData
         SZRMSC,
         XJYH,
         HXGC,
-        HZLHHS
+        HZLHHS,
+        RALRAREL,
+        TORBENO,
+        RENTETRA,
+        RALLATRA,
+        SYTEVO,
+        OTHER,
+        LT,
+        GARDETEC,
+        pelmeno,
+        PARA00105,
+        Project_DF,
+        Project_HengYang,
+        Project_CzDFYHC,
+        Project_CZYH,
+        Project_HT,
+        Project_Sys,
+        Project_CZ,
+        Project_BOBS,
+        FENRAVIA,
+        OBDATIX,
+        HFEXP,
+        HF,
+        LLHYL,
+        玖玖玖,
+        TONGTU,
+        CQ,
+        NOVIP,
+        VELROVIA,
+        SZGX,
+        Enterprise,
+        Personal,
+        UNPLATFORM,
+        ZQHOP,
+        SSL,
+        dianjingdian,
+        BHZX,
+        YZNZ,
+        ZHST,
+        yz,
+        zt,
+        jd,
+        N,
+        quavolio,
+        LanbeRix,
+        PelraLin,
+        HaveParkService,
+        CyteLor,
+        FZHX,
+        JMRH,
+        KILALA,
+        MQZAL,
+        QZWH,
+        WYHH,
+        Diverting,
+        GGWL,
+        WTKJ,
+        GD,
+        HX,
+        HB,
+        BWY,
+        X,
+        NCR_XM_JS_JSL,
+        NCR_XM_JX_BLHX,
+        NCR_XM_HZ_STYX,
+        CRM,
+        Chevron,
+        HuzhuTc,
+        ZZLY,
+        Hzty,
+        ZB,
+        MK,
+        FENNOLOR,
+        CYRERIO_BG,
+        CJWLYY,
+        Caldaria,
+        IXRATIX_ZDY,
+        FENNOLOR_YY,
+        CYRERIO,
+        BREAD,
+        ElveTra,
+        Quareren,
+        Caldanex,
+        TGJH,
+        花王,
+        GM,
+        LANSAZO,
+        jallelix,
+        dalvaren,
+        qualenor,
+        dlys,
+        TT,
+        BLGZ,
+        JxxmAi,
+        ZSSHang,
+        HNJYS,
+        JYJM,
+        gangzhou,
+        jiameng,
+        Obranor,
+        HNKABFIRST,
+        YF24,
+        YF8,
+        YF11,
+        YF1,
+        YF2
     }
     /// <summary>
     /// CRM渠道

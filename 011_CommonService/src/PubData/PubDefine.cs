@@ -1,8 +1,5 @@
 using CommonService.CrmData;
-using CommonService.Utils.Common.ConfigData;
-using DataProvider.ConvertProvider.DataConvert;
-using DataProvider.RequestPay;
-using DataProvider.SqlProvider;
+using static CommonService.Utils.Common.ConfigData;
 using System;
 using System.Collections.Generic;
 
@@ -415,6 +412,7 @@ namespace CommonService.PubData
         /// </summary>
         public string orderNo; //交易单号，仅X类型查询时有效
         public int czlx;
+        public string personCode;   //人员代码（导游卡保存时记录的人员）
     }
 
     public class R_GLK
@@ -904,6 +902,7 @@ namespace CommonService.PubData
     public class P_CategoryGoodsInfo : BaseRequest
     {
         public string deptId;//分类ID(获取大类，子类，前一个函数传过来)
+        public string deptCode;//部门代码
         public string storeId;//门店ID,可不传，暂无
         public int pageNo;
         public int pageSize;
@@ -947,6 +946,7 @@ namespace CommonService.PubData
         public string price;
         public string minPrice;		//最低价
         public string imageUrl;		//图片路径
+        public List<imageUrl> imageList;	//商品图片列表（ImageUrl=Y 时）
         public string count;		//为大类查询的函数查询的销售总数量
         public string spfl;		//为大类传入商品对应的小类分类ID(为了查详细商品)
         public string goodsGuid;     //商品GUID

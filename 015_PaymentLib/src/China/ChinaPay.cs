@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using WebApp.Helper;
 using System.Web;
 using System.IO;
 using System.Net;

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 
-namespace PosProcLibrary.Proc
+namespace PosProcLibrary.Utils
 {
     /// <summary>
     /// 加密方法

@@ -5,7 +5,6 @@ using System.Text;
 using System.Drawing.Imaging;
 using System.Security.Cryptography;
 using PosProcLibrary.Utils;
-using PosProcLibrary.Dao;
 using PosProcLibrary.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Configuration;

@@ -45,7 +45,7 @@ namespace PosProcLibrary.Proc
             }
             //取码
             BarCode = new System.DotNetBarcode();
-            BarCode.Type = System.DotNetBarcode.Types.JAPANPOST;
+            BarCode.Type = System.DotNetBarcode.Types.QRCode;
             agentId = "<SYS_SERVICE_PROVIDER_PID>";
         }
 

@@ -1,12 +1,9 @@
 using PosProcLibrary.Utils;
 using System;
 using PosProcLibrary.Data;
-using PosProcLibrary.httpUtil;
-using PosProcLibrary.SecKeySDK.utils;
 using System.Web.Script.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Configuration;
-using com.allinpay.business;
 using System.Diagnostics;
 
 namespace PosProcLibrary.Proc

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Configuration;
 using PosProcLibrary.Data;
 using PosProcLibrary.Utils;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web;

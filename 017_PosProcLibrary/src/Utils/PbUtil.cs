@@ -20,5 +20,10 @@ namespace PosProcLibrary.Utils
         {
             return serializer.Serialize(obj);
         }
+
+        public static string Serialize<T>(T obj)
+        {
+            return serializer.Serialize(obj);
+        }
     }
 }

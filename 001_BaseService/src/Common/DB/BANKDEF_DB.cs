@@ -27,7 +27,7 @@ namespace BaseService.Common.DB
             param = new { };
             // Every BANKDEF row and column is returned unfiltered; req is not used. A null result
             // means failure, and msgInfo is set by GetSQLResult.
-            info = DbUtils.GetSQLResult(sBuilder, param, ref msgInfo);
+            info = DbUtils.GetSQLResult(sBuilder, param, out msgInfo);
             if (info == null)
             {
                 return false;

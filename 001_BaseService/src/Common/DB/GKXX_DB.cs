@@ -31,7 +31,7 @@ namespace BaseService.Common.DB
             {
                 sjdh = req.phone
             };
-            info = DbUtils.GetSQLResult(strSql, param, ref msgInfo);
+            info = DbUtils.GetSQLResult(strSql, param, out msgInfo);
             if (info == null)
             {
                 return false;

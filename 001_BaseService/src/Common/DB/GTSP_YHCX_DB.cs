@@ -37,7 +37,7 @@ namespace BaseService.Common.DB
                 yhlx = req.yhlx,
                 skfs_yh = req.skfs_yh
             };
-            info = DbUtils.GetSQLResult(strSql, param, ref msgInfo);
+            info = DbUtils.GetSQLResult(strSql, param, out msgInfo);
             if (info == null)
             {
                 return false;

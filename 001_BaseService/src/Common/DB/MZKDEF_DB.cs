@@ -33,7 +33,7 @@ namespace BaseService.Common.DB
                 MZKTYPE=req.type
             };
 
-            info = DbUtils.GetSQLResult(sBuilder, param, ref msgInfo);
+            info = DbUtils.GetSQLResult(sBuilder, param, out msgInfo);
             if (info==null)
             {
                 return false;

@@ -75,7 +75,7 @@ namespace BaseService.Common.DB
                 }
                 else
                 {
-                    newId = System.Guid.NewGuid().ToString();
+                    newId = global::System.Guid.NewGuid().ToString();
                 }
 
                 object param = new Object();

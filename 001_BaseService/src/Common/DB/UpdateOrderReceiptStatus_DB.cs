@@ -167,7 +167,7 @@ namespace BaseService.Common.DB
         /// <param name="orderNo"></param>
         /// <param name="msgInfo"></param>
         /// <returns></returns>
-        public static bool GetOrderReceipt(string orderNo,out Data res, out MsgInfo msgInfo)
+        public static bool GetOrderReceipt(string orderNo,out CommonService.PubData.Data res, out MsgInfo msgInfo)
         {
           
             res = null;
@@ -184,7 +184,7 @@ namespace BaseService.Common.DB
                 DataTable dtResult = DbHelper.SelectAll(strSql.ToString(), param);
                 if (dtResult != null && dtResult.Rows.Count > 0)
                 {
-                    res = new Data
+                    res = new CommonService.PubData.Data
                     {
                         fp_dm = DbUtils.GetString(dtResult.Rows[0]["FP_DM"]),
                         fp_hm = DbUtils.GetString(dtResult.Rows[0]["FP_HM"])

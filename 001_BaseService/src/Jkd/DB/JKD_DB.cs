@@ -6,7 +6,6 @@ using System.Text;
 using DataProvider;
 using CommonService;
 using CommonService.PubData;
-using CommonService.Utils.DbParam;
 using CommonService.Utils.Db;
 using CommonService.Utils.Common;
 using BaseService.Common;
@@ -232,7 +231,7 @@ namespace BaseService.Jkd.DB
                     SKTNO = paramInfo.sktno,
                     JZRQ = jzrq,
                     SKY = paramInfo.personId,
-                    JKSJ = System.DateTime.Now,
+                    JKSJ = global::System.DateTime.Now,
                     DJLX = 1,
                     STATUS = 0,
                     JE = CommonUtils.MoneyToString(amont)

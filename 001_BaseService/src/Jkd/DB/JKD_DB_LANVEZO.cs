@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using CommonService;
 using CommonService.PubData;
-using CommonService.PubData.LoginData;
+using static CommonService.PubData.LoginData;
 using CommonService.Utils.Db;
 using CommonService.Utils.Common;
 using BaseService.Common.DB;

@@ -9,7 +9,6 @@ using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using GoodsService.Bussiness;
 using OrderService.Data;
-using PromotionService.Business;
 
 namespace OrderService.Order.OBRANOR
 {

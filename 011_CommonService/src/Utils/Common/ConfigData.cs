@@ -1,6 +1,3 @@
-using Utils_New.Encrypt;
-using Utils_New;
-using CommonService.COMMON_POSUTILS;
 
 namespace CommonService.Utils.Common
 {
@@ -9,6 +6,18 @@ namespace CommonService.Utils.Common
     /// </summary>
     public class ConfigData
     {
+        /// <summary>
+        /// 配置记录编号（CONFIG.JLBH）。代码里看不出这两个编号，此处接在 ConfigJlbh 之后取值。
+        /// </summary>
+        public enum ConfigData_Index
+        {
+            USE_POSITION = 1500001128   //使用多岗位，值为"1"时按 RYXX_TYPE 查人员岗位
+        }
+
+        public class ConfigConstant
+        {
+            public const long OUT_TESTCON_TIMEOUT_LONG = 1500001129;   //脱机心跳超时（秒）
+        }
        
         public class ConfigDataItem
         {

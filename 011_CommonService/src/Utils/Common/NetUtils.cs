@@ -4,7 +4,6 @@ using System.Web;
 using System.Net;
 using System.IO;
 using System.Text;
-using BasicUtils;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Web.Script.Serialization;
@@ -15,7 +14,7 @@ using CommonService.Utils.Common;
 using CommonService.Utils.Config;
 using CommonService.Utils.Crypto;
 using System.Configuration;
-using PlatformService.Data.PlatformDataBase;
+using static PlatformService.Data.PlatformDataBase;
 
 namespace CommonService.Utils.Common
 {

@@ -8,13 +8,21 @@ namespace CommonService.Utils.Db
         Oracle,//Oracle
         PostgreSQL,//PostgreSQL
         PolarDB,//PolarDB兼容ORACLE
-        Sybase//Sybase
-
+        Sybase,//Sybase
+        ACCESS,//Access
+        //同义名
+        MYSQL = MySql,
+        SQLSERVER = SqlServer,
+        SQLite = Sqlite,
+        ORACLE = Oracle,
+        DbType_Mysql = MySql,
+        ServicePronvider = 99//服务方式
     }
 
     public enum DbConnection
     {
         BFAPP,
         BFPOS,
+        HQ,
     }
 }

@@ -236,7 +236,7 @@ namespace CommonService.Utils.Db
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public static string GetSYSDATE(string data)
+        public static string GetSYSDATE(string data = "SYSDATE")
         {
             if (string.IsNullOrEmpty(data))
             {
@@ -348,7 +348,7 @@ namespace CommonService.Utils.Db
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public static string GetToRN(string data, int pageNo, int pageSize, string txt)
+        public static string GetToRN(string data, int pageNo, int pageSize, string txt = "")
         {
             if (string.IsNullOrEmpty(data))
             {

@@ -2,19 +2,19 @@ using CommonService;
 using CommonService.Cache;
 using CommonService.PubData;
 using CommonService.Pos_Interface;
-using CommonService.PubData.PlatformERPData;
-using CommonService.PubData.PlatformLoginData;
-using CommonService.PubData.PlatformMemberData;
+using static CommonService.PubData.PlatformERPData;
+using static CommonService.PubData.PlatformLoginData;
+using static CommonService.PubData.PlatformMemberData;
 using CommonService.Utils.Common;
-using PlatformService.Data.PlatformDataBase;
-using PlatformService.Data.PlatformDiscountData;
-using PlatformService.Data.PlatformOrderData;
+using static PlatformService.Data.PlatformDataBase;
+using static PlatformService.Data.PlatformDiscountData;
+using static PlatformService.Data.PlatformOrderData;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Text;
-using PlatformService.Data.PlatformReceiptData;
-using PlatformService.Data.PlatformOtherData;
+using static PlatformService.Data.PlatformReceiptData;
+using static PlatformService.Data.PlatformOtherData;
 
 namespace PlatformService.Proc
 {
@@ -43,7 +43,7 @@ namespace PlatformService.Proc
             {
                 // The store's promotion interface configuration (INTERFACE_TYPE_CX) supplies the
                 // URL, key and secret. All three must be present, or no call is made.
-                InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase(storeId, ((int)InterfaceType.INTERFACE_TYPE_CX).ToString(), ref msg);
+                InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase(storeId, ((int)InterfaceType.INTERFACE_TYPE_CX).ToString(), out msg);
                 if (TmpParam == null)
                 {
                     msg = "未找到促销接口的相关配置！";
@@ -93,7 +93,7 @@ namespace PlatformService.Proc
             {
                 // Group-buy queries share the promotion interface configuration with
                 // PlatformProcDiscount, so both fail together if it is missing.
-                InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase(storeId, ((int)InterfaceType.INTERFACE_TYPE_CX).ToString(), ref msg);
+                InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase(storeId, ((int)InterfaceType.INTERFACE_TYPE_CX).ToString(), out msg);
                 if (TmpParam == null)
                 {
                     msg = "未找到促销接口的相关配置！";
@@ -999,9 +999,9 @@ namespace PlatformService.Proc
                 msg = "传入参数无效！";
             }
             // Appliance calls use the JDERP interface configuration with an empty store. They go
-            // through PlatformBase_UtilHT, which takes msg by ref and adds TmpParam.Val1 as its
+            // through PlatformBase_UtilHT, which resets msg and adds TmpParam.Val1 as its
             // last argument.
-            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("", ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), ref msg);
+            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("", ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), out msg);
             if (TmpParam == null)
             {
                 msg = "家电服务没有配置";
@@ -1010,9 +1010,8 @@ namespace PlatformService.Proc
             try
             {
                 string strCmdid = "BFERP/GetJDSPKC";
-                // Here msg is passed by ref, so a message left by the config lookup can reach the
-                // caller together with the call's own message.
-                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, ref msg, TmpParam.Url,TmpParam.Appkey,TmpParam.Appsecret,false,false,"", TmpParam.Val1);
+                // PlatformBase_UtilHT resets msg, so only the call's own message reaches the caller.
+                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, out msg, TmpParam.Url,TmpParam.Appkey,TmpParam.Appsecret,false,false,"", TmpParam.Val1);
                 if (rtnInfo == null)
                 {
                     return tmpObj;
@@ -1044,7 +1043,7 @@ namespace PlatformService.Proc
             {
                 msg = "传入参数无效！";
             }
-            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("", ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), ref msg);
+            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("", ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), out msg);
             if (TmpParam == null)
             {
                 msg = "家电服务没有配置";
@@ -1053,7 +1052,7 @@ namespace PlatformService.Proc
             try
             {
                 string strCmdid = "BFERP/GetJDSALEDDSQTK";
-                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, ref msg, TmpParam.Url, TmpParam.Appkey, TmpParam.Appsecret, false, false, "", TmpParam.Val1);
+                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, out msg, TmpParam.Url, TmpParam.Appkey, TmpParam.Appsecret, false, false, "", TmpParam.Val1);
                 if (rtnInfo == null)
                 {
                     return tmpObj;
@@ -1161,7 +1160,7 @@ namespace PlatformService.Proc
             {
                 msg = "传入参数无效！";
             }
-            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("",  ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), ref msg);
+            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("",  ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), out msg);
             if (TmpParam == null)
             {
                 msg = "家电服务没有配置";
@@ -1170,7 +1169,7 @@ namespace PlatformService.Proc
             try
             {
                 string strCmdid = "BFERP/SaveORDERINFO";
-                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, ref msg, TmpParam.Url , TmpParam.Appkey , TmpParam.Appsecret,false,false,"", TmpParam.Val1);
+                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, out msg, TmpParam.Url , TmpParam.Appkey , TmpParam.Appsecret,false,false,"", TmpParam.Val1);
                 if (rtnInfo == null)
                 {
                     return tmpObj;
@@ -1201,7 +1200,7 @@ namespace PlatformService.Proc
             {
                 msg = "传入参数无效！";
             }
-            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("",  ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), ref msg);
+            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase("",  ((int)InterfaceType.INTERFACE_TYPE_JDERP).ToString(), out msg);
             if (TmpParam == null)
             {
                 msg = "家电服务没有配置";
@@ -1212,7 +1211,7 @@ namespace PlatformService.Proc
                 // This command has the "ERP/" prefix, not "BFERP/", and sends the whole customer
                 // list in one call.
                 string strCmdid = "ERP/SaveGKXXList";
-                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, ref msg, TmpParam.Url, TmpParam.Appkey, TmpParam.Appsecret,false,false,"", TmpParam.Val1);
+                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, out msg, TmpParam.Url, TmpParam.Appkey, TmpParam.Appsecret,false,false,"", TmpParam.Val1);
                 if (rtnInfo == null)
                 {
                     return tmpObj;
@@ -1248,7 +1247,7 @@ namespace PlatformService.Proc
             // The promotion configuration is chosen by the order's FDBH. This reads
             // paramInfo.Cx_OrderModel before the try block, so a missing order model throws to the
             // caller instead of being logged.
-            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase(paramInfo.Cx_OrderModel.FDBH.ToString(), ((int)InterfaceType.INTERFACE_TYPE_CX).ToString(), ref msg);
+            InterfaceParamBase TmpParam = PosInterfaceProc.GetInterfaceParamBase(paramInfo.Cx_OrderModel.FDBH.ToString(), ((int)InterfaceType.INTERFACE_TYPE_CX).ToString(), out msg);
             if (TmpParam == null)
             {
                 msg = "促销服务没有配置";
@@ -1259,7 +1258,7 @@ namespace PlatformService.Proc
                 string strCmdid = "BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER";
                 // This uses the HT variant with Val1, unlike the other promotion calls above that
                 // use PlatformBase_Util.
-                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, ref msg, TmpParam.Url, TmpParam.Appkey, TmpParam.Appsecret,false,false,"", TmpParam.Val1);
+                object rtnInfo = NetUtils.PlatformBase_UtilHT("", "", strCmdid, paramInfo, out msg, TmpParam.Url, TmpParam.Appkey, TmpParam.Appsecret,false,false,"", TmpParam.Val1);
                 if (rtnInfo == null)
                 {
                     return tmpObj;

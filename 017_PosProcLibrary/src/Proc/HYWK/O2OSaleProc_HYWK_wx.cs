@@ -1,14 +1,9 @@
-using AopSdk;
-using Com.Alipay;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using PosProcLibrary.Data;
 using PosProcLibrary.Proc;
-using PosProcLibrary.Proc.XQ;
 using PosProcLibrary.Utils;
-using RefundResult;
-using ShenFu.BLL;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -1,0 +1,71 @@
+#!/usr/bin/env bash
+# Builds and starts the Back end on this machine, or runs its tests.
+#   bash run.sh start   MariaDB (started if it isn't running, db/ loaded), the build, then the site:
+#                       fastcgi-mono-server4 behind nginx on 127.0.0.1:$PORT (8080 unless set)
+#   bash run.sh test    start, then the tests (dotnet test under Mono)
+#   bash run.sh stop    stops what start started
+set -euo pipefail
+cd "$(dirname "$0")"
+ROOT=$PWD
+RUN=$ROOT/.run
+PORT=${PORT:-8080}
+FCGI_PORT=${FCGI_PORT:-9123}
+SITE=$ROOT/010_BrivoRioControllers
+export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+mkdir -p "$RUN"
+
+db() { mariadb --protocol=tcp -h127.0.0.1 -P3306 -uroot "$@"; }
+
+start_db() {
+  if ! mariadb-admin --protocol=tcp -h127.0.0.1 -P3306 -uroot ping >/dev/null 2>&1; then
+    if [ ! -d "$RUN/mysql/mysql" ]; then
+      mariadb-install-db --defaults-file="$ROOT/db/my.cnf" --datadir="$RUN/mysql" --user=root \
+        --auth-root-authentication-method=normal >"$RUN/mysql-install.log" 2>&1
+    fi
+    (exec setsid mariadbd --defaults-file="$ROOT/db/my.cnf" --datadir="$RUN/mysql" --user=root --port=3306 \
+      --socket="$RUN/mysql.sock" --pid-file="$RUN/mysql.pid") >"$RUN/mysql.log" 2>&1 </dev/null &
+    for _ in $(seq 60); do
+      mariadb-admin --protocol=tcp -h127.0.0.1 -P3306 -uroot ping >/dev/null 2>&1 && break; sleep 1
+    done
+  fi
+  db <"$ROOT/db/000_database.sql"
+  for f in "$ROOT"/db/[0-9]*.sql; do [ "$f" = "$ROOT/db/000_database.sql" ] || db backend <"$f"; done
+}
+
+build() {
+  dotnet build "$ROOT/BackEnd.sln" -nologo -v q -clp:ErrorsOnly
+}
+
+start_site() {
+  stop_site
+  mkdir -p "$SITE/log"
+  (cd "$SITE" && exec setsid fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:$FCGI_PORT \
+      /logfile="$RUN/fastcgi.log") >"$RUN/fastcgi.out" 2>&1 </dev/null &
+  echo $! >"$RUN/fastcgi.pid"
+  sed -e "s#@PORT@#$PORT#g; s#@FCGI_PORT@#$FCGI_PORT#g; s#@SITE@#$SITE#g; s#@RUN@#$RUN#g" \
+      "$ROOT/db/nginx.conf.in" >"$RUN/nginx.conf"
+  nginx -c "$RUN/nginx.conf"
+  # The first request compiles Global.asax and runs Application_Start.
+  for _ in $(seq 90); do
+    code=$(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$PORT/cyapi/" || true)
+    case "$code" in 000|502|503|504) sleep 1 ;; *) echo "site: http://127.0.0.1:$PORT/ ($code)"; return 0 ;; esac
+  done
+  echo "site did not start; see $RUN/fastcgi.out" >&2; return 1
+}
+
+stop_site() {
+  [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
+  [ -f "$RUN/fastcgi.pid" ] && { kill -- -"$(cat "$RUN/fastcgi.pid")" || kill "$(cat "$RUN/fastcgi.pid")"; } 2>/dev/null || true
+  rm -f "$RUN/fastcgi.pid"
+}
+
+stop_db() {
+  [ -f "$RUN/mysql.pid" ] && kill "$(cat "$RUN/mysql.pid")" 2>/dev/null || true
+}
+
+case "${1:-start}" in
+  start) start_db; build; start_site ;;
+  test)  start_db; build; start_site; dotnet test "$ROOT/tests/BackEnd.Tests.csproj" -nologo ;;
+  stop)  stop_site; stop_db ;;
+  *) echo "usage: bash run.sh start|test|stop" >&2; exit 2 ;;
+esac

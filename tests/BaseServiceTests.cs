@@ -1,0 +1,76 @@
+using System;
+using BaseService.Common;
+using CommonService.PubData;
+using DataProvider;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class BaseServiceTests
+    {
+        /// <summary>A cashier (RYXX + XTCZY) whose stored password is what the password change writes.</summary>
+        private static void AddCashier(IDataProvider db, int personId, string rydm, string password, object operStation)
+        {
+            db.ExecuteNonQuery("INSERT INTO RYXX (PERSON_ID, RYDM, PERSON_NAME, STATUS) VALUES (:PERSON_ID, :RYDM, '收银员', 1)",
+                new { PERSON_ID = personId, RYDM = rydm });
+            db.ExecuteNonQuery("INSERT INTO XTCZY (PERSON_ID, LOGIN_PASSWORD, OPER_STATION) VALUES (:PERSON_ID, :LOGIN_PASSWORD, :OPER_STATION)",
+                new { PERSON_ID = personId, LOGIN_PASSWORD = new BaseUtilsNew.Security().Encrypt(password.PadRight(12, ' ')), OPER_STATION = operStation });
+        }
+
+        private static void RemoveCashier(IDataProvider db, int personId)
+        {
+            db.ExecuteNonQuery("DELETE FROM XTCZY_STATION WHERE PERSON_ID = :PERSON_ID", new { PERSON_ID = personId });
+            db.ExecuteNonQuery("DELETE FROM XTCZY WHERE PERSON_ID = :PERSON_ID", new { PERSON_ID = personId });
+            db.ExecuteNonQuery("DELETE FROM RYXX WHERE PERSON_ID = :PERSON_ID", new { PERSON_ID = personId });
+        }
+
+        [Fact]
+        public void ChangedPasswordIsTheOneTheLoginCheckAccepts()
+        {
+            IDataProvider db = DataProviderTests.Provider();
+            int personId = new Random().Next(100000, int.MaxValue);
+            string rydm = "T" + personId;
+            AddCashier(db, personId, rydm, "1234", null);
+            try
+            {
+                MsgInfo msg;
+                var change = new P_ChangePassWord { personId = personId.ToString(), personCode = rydm, old_password = "9999", password = "5678", storeCode = "1" };
+                Assert.False(PasswordProc.ChangePassWord_old(change, out msg));
+                Assert.Equal("用户名或密码不正确", msg.msg);
+
+                change.old_password = "1234";
+                Assert.True(PasswordProc.ChangePassWord_old(change, out msg));
+
+                Assert.True(PasswordProc.CheckPassword("K01", "1", rydm, personId, "5678", out msg));
+                Assert.False(PasswordProc.CheckPassword("K01", "1", rydm, personId, "1234", out msg));
+                Assert.Equal("用户名或密码不正确", msg.msg);
+            }
+            finally
+            {
+                RemoveCashier(db, personId);
+            }
+        }
+
+        [Fact]
+        public void CashierWithAnOperatingStationMayOnlyUseTheTillsListedForHim()
+        {
+            IDataProvider db = DataProviderTests.Provider();
+            int personId = new Random().Next(100000, int.MaxValue);
+            string rydm = "T" + personId;
+            AddCashier(db, personId, rydm, "1234", 1);
+            try
+            {
+                MsgInfo msg;
+                Assert.False(PasswordProc.CheckPassword("K02", "1", rydm, personId, "1234", out msg));
+                Assert.Equal("对不起，您不能操作本款台", msg.msg);
+
+                db.ExecuteNonQuery("INSERT INTO XTCZY_STATION (PERSON_ID, STATION_ID) VALUES (:PERSON_ID, 'K02')", new { PERSON_ID = personId });
+                Assert.True(PasswordProc.CheckPassword("K02", "1", rydm, personId, "1234", out msg));
+            }
+            finally
+            {
+                RemoveCashier(db, personId);
+            }
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Data;
+using System.IO;
+using CommonService.Utils.Common;
+using CommonService.Utils.Db;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class CommonServiceTests
+    {
+        [Fact]
+        public void MoneyTextRoundTripsThroughIntegerCents()
+        {
+            Assert.Equal(1234, CommonUtils.StringToMoney("12.34"));
+            Assert.Equal("12.34", CommonUtils.MoneyToString(1234));
+            Assert.Equal("-0.50", CommonUtils.MoneyToString(CommonUtils.StringToMoney("-0.5")));
+        }
+
+        [Fact]
+        public void StringToMoneyRoundsHalfCentsAwayFromZeroAndReadsNonNumbersAsZero()
+        {
+            Assert.Equal(1235, CommonUtils.StringToMoney("12.345"));
+            Assert.Equal(-1235, CommonUtils.StringToMoney("-12.345"));
+            Assert.Equal(0, CommonUtils.StringToMoney("12元"));
+        }
+
+        /// <summary>Runs CheckVersionBig in an application domain whose configuration sets DBVERSION.</summary>
+        public class VersionCheck : MarshalByRefObject
+        {
+            public bool Check(string version) { return CommonUtils.CheckVersionBig(version); }
+        }
+
+        [Fact]
+        public void CheckVersionBigComparesTheDatabaseVersionSegmentBySegment()
+        {
+            string config = Path.Combine(Path.GetTempPath(), "dbversion_" + Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(config, "<configuration><appSettings><add key=\"DBVERSION\" value=\"1.10\" /></appSettings></configuration>");
+            AppDomain domain = AppDomain.CreateDomain("dbversion", null,
+                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                var check = (VersionCheck)domain.CreateInstanceAndUnwrap(typeof(VersionCheck).Assembly.FullName, typeof(VersionCheck).FullName);
+                Assert.True(check.Check("1.10"));
+                Assert.True(check.Check("1.9"));
+                Assert.False(check.Check("1.35"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(config);
+            }
+        }
+
+        [Fact]
+        public void DbUtilsTurnsNvlAndSysdateIntoMariaDbFunctions()
+        {
+            string sql = "select " + DbUtils.GetNvl("NVL(NULL, 5)") + " X, " + DbUtils.GetSYSDATE("SYSDATE") + " T from DUAL";
+
+            DataTable dt = DbHelper.SelectAll(sql, new { });
+
+            Assert.Equal(5, DbUtils.GetInt(dt.Rows[0]["X"]));
+            Assert.InRange(DbUtils.GetDateTime(dt.Rows[0]["T"]), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+        }
+
+        [Fact]
+        public void DbUtilsPagesWithLimitOnMariaDb()
+        {
+            string sql = DbUtils.GetToRN("select N from (select 1 N union all select 2 union all select 3 union all select 4 union all select 5) T", 2, 2, "order by N");
+
+            DataTable dt = DbHelper.SelectAll(sql, new { });
+
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal(3, DbUtils.GetInt(dt.Rows[0]["N"]));
+            Assert.Equal(4, DbUtils.GetInt(dt.Rows[1]["N"]));
+        }
+    }
+}

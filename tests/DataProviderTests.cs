@@ -1,0 +1,43 @@
+using System;
+using System.Configuration;
+using System.Linq;
+using DataProvider;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class DataProviderTests
+    {
+        public class Row
+        {
+            public int ID { get; set; }
+            public string NAME { get; set; }
+        }
+
+        /// <summary>The provider as CommonService builds it: the type named by providerName, from SERVER/USER/PWD.</summary>
+        internal static IDataProvider Provider()
+        {
+            var settings = ConfigurationManager.AppSettings;
+            string[] dsn = settings["SERVER"].Split(',');
+            string conn = "Data Source=" + dsn[0] + ";Port=" + dsn[1] + ";Database=" + dsn[2] + ";User Id=" + settings["USER"]
+                + ";Password=" + settings["PWD"] + ";charset='utf8mb4';SSL Mode=None;";
+            Type t = Type.GetType(settings["providerName"] + ",DataProvider");
+            return (IDataProvider)Activator.CreateInstance(t, conn);
+        }
+
+        [Fact]
+        public void MySqlProviderRunsAParameterisedQueryAndReturnsTheInsertedRow()
+        {
+            IDataProvider db = Provider();
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS T_PROVIDER_TEST (ID INT PRIMARY KEY, NAME VARCHAR(40))", null);
+            int id = new Random().Next(1, int.MaxValue);
+            db.ExecuteNonQuery("INSERT INTO T_PROVIDER_TEST (ID, NAME) VALUES (:ID, :NAME)", new Row { ID = id, NAME = "收银台" });
+
+            object[] rows = db.ExecuteList(typeof(Row), "SELECT ID, NAME FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+
+            Row row = Assert.IsType<Row>(rows.Single());
+            Assert.Equal("收银台", row.NAME);
+            db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using PaymentLib;
+using PaymentLib.Wx;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class PaymentLibTests
+    {
+        /// <summary>WeChat Pay sign: fields sorted by name, empty ones and sign left out, "&amp;key=" appended, MD5 upper-case.
+        /// Expected value: the example of the WeChat Pay signing documentation (and md5 of the joined text).</summary>
+        [Fact]
+        public void WeChatSignIsMd5OverSortedNonEmptyParameters()
+        {
+            var para = new Dictionary<string, string>
+            {
+                { "nonce_str", "ibuaiVcKdpRxkhJA" }, { "mch_id", "10000100" }, { "body", "test" },
+                { "device_info", "1000" }, { "appid", "wxd930ea5d5a258f4f" }, { "attach", "" }, { "sign", "X" }
+            };
+            Assert.Equal("9A0A8659F005D6984697E2CA0A9CF3B7", CommonUtil.GetSign(para, "192006250b4c09247ec02edce69f6a2d"));
+        }
+
+        private static string Notify(string totalFee, string sign)
+        {
+            return "<xml><appid><![CDATA[wx1]]></appid><mch_id>m1</mch_id><out_trade_no>20261213001</out_trade_no>"
+                + "<result_code>SUCCESS</result_code><return_code>SUCCESS</return_code><time_end>20261213120000</time_end>"
+                + "<total_fee>" + totalFee + "</total_fee><transaction_id>T1</transaction_id><sign>" + sign + "</sign></xml>";
+        }
+
+        private static PayLib Lib()
+        {
+            return new PayLib(new PayBaseInfo { BankType = BankType.WXMINI, MerId = "m1", Sign = "k1" });
+        }
+
+        /// <summary>A signed payment notice is read as paid, with amount and transaction id (md5 of the sorted fields + "&amp;key=k1").</summary>
+        [Fact]
+        public void SignedWeChatNoticeIsReadAsPaid()
+        {
+            CallBackInfo cbi = Lib().GetPost(Notify("1250", "4A6ECD03CDC02AFF2A0F9F41C86FC526"), BankType.WxPay);
+            Assert.Equal(SuccessType.Success, cbi.Type);
+            Assert.Equal(1250, cbi.OrderAmount);
+            Assert.Equal("T1", cbi.Qid);
+            Assert.Equal("20261213001", cbi.OrderNumber);
+        }
+
+        /// <summary>A notice whose amount was changed after signing is refused.</summary>
+        [Fact]
+        public void TamperedWeChatNoticeIsRefused()
+        {
+            CallBackInfo cbi = Lib().GetPost(Notify("1", "4A6ECD03CDC02AFF2A0F9F41C86FC526"), BankType.WxPay);
+            Assert.Equal(SuccessType.Error, cbi.Type);
+        }
+    }
+}

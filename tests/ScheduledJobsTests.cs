@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using DataProvider;
+using order_autoprofitshare;
+using WZFProfitShareService.Data.CommReqAndRes;
+using WZFProfitShareService.Proc;
+using WxSubaccoutWsService;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The scheduler's profit-sharing jobs (007, 018), run on rows the test writes.</summary>
+    public class ScheduledJobsTests
+    {
+        private delegate bool Job(ref string rmsg);
+
+        // The profit-sharing platform's stand-in, where the site's setting WxSubaccoutWsServiceUrl points.
+        private static readonly object Gateway = WxSubaccoutWsServiceStandIn.Start(ConfigurationManager.AppSettings["WxSubaccoutWsServiceUrl"]);
+
+        private readonly IDataProvider db = DataProviderTests.Provider();
+        private readonly int jlbh = new Random().Next(100000, 999999);
+
+        /// <summary>Runs a job while the platform answers resultCode.</summary>
+        private static void Run(Job job, string resultCode)
+        {
+            string msg = "";
+            WxSubaccoutWsServiceStandIn.ResultCode = resultCode;
+            try
+            {
+                Assert.True(job(ref msg), msg);
+            }
+            finally
+            {
+                WxSubaccoutWsServiceStandIn.ResultCode = "PROCESSING";
+            }
+        }
+
+        /// <summary>The platform's settings, one receiver taking 30% after a 0.6% fee, and till 9018's sale jlbh of
+        /// today: 100.00 paid by mobile pay for goods whose contract takes part in profit sharing.</summary>
+        private string WriteSale()
+        {
+            var row = new { SKTNO = "9018", JLBH = jlbh, OUTTRADENO = "T" + jlbh, HTH = "H" + jlbh };
+            db.ExecuteNonQuery("DELETE FROM POS_INTERFACE WHERE ID = 8", null);
+            db.ExecuteNonQuery("INSERT INTO POS_INTERFACE (ID, NAME, APPSECRET, VAL1, VAL2, VAL3, VAL4, VAL5, VAL6) VALUES (8, '分账', 'K', 'MC1', '商户', 'WX', '001', '门店', '01')", null);
+            db.ExecuteNonQuery("DELETE FROM WXFZDEF", null);
+            db.ExecuteNonQuery("INSERT INTO WXFZDEF (WXH, NAME, RELATION, FZBL, SXFBL, STATUS) VALUES ('wx-receiver', '接收方', 'MERCHANT_ID', 30, 0.006, 1)", null);
+            db.ExecuteNonQuery("INSERT INTO O2OWX (SKTNO, JLBH, OUTTRADENO, TRADENO, JYSJ, DDJE, SFJE, YHJE, YHJE_SHOP, TYPE) VALUES (:SKTNO, :JLBH, :OUTTRADENO, 'TX1', NOW(), 100, 100, 0, 0, 0)", row);
+            db.ExecuteNonQuery("INSERT INTO XSJLC (SKTNO, JLBH, SP_ID) VALUES (:SKTNO, :JLBH, :JLBH)", row);
+            db.ExecuteNonQuery("INSERT INTO SPXX (SP_ID, SPCODE, HTH) VALUES (:JLBH, :HTH, :HTH)", row);
+            db.ExecuteNonQuery("INSERT INTO B2C_FKFSITEM (ID, HTH, NAME, VALUE) VALUES (42, :HTH, 'profit_sharing', 'Y')", row);
+            return row.OUTTRADENO;
+        }
+
+        private DataRow ShareRow(string outTradeNo)
+        {
+            DataTable dt = db.ExecuteTable("SELECT * FROM ORDER_PROFITSHARE WHERE OUTTRADENO = :OUTTRADENO", new { OUTTRADENO = outTradeNo });
+            Assert.Equal(1, dt.Rows.Count);
+            return dt.Rows[0];
+        }
+
+        [Fact]
+        public void AutoOrderProfitShareRecordsTheSplitOfTodaysSale()
+        {
+            string outTradeNo = WriteSale();
+
+            Run(POS_ORDER_AUTOPROFITSHARE.S_Auto_Order_PROFITSHARE, "SUCCESS");
+
+            // 100.00 paid: 30% of it less the 0.6% fee to the receiver, the rest kept by the shop; the
+            // result is not written back by this job, so the split stays unconfirmed.
+            DataRow row = ShareRow(outTradeNo);
+            Assert.Equal("009018" + jlbh.ToString().PadLeft(6, '0'), row["OUTORDERNO"].ToString());
+            Assert.Equal(29.82m, Convert.ToDecimal(row["FZJE"]));
+            Assert.Equal(70.18m, Convert.ToDecimal(row["FZJE_SHOP"]));
+            Assert.Equal(0.60m, Convert.ToDecimal(row["SXF"]));
+            Assert.Contains("wx-receiver", row["RECEIVERS"].ToString());
+            Assert.Equal(0, Convert.ToInt32(row["STATUS"]));
+        }
+
+        [Fact]
+        public void ProfitShareMarksTheSaleSharedWhenThePlatformSucceeds()
+        {
+            string outTradeNo = WriteSale();
+
+            Run(AutoProfitShare.S_Auto_ProfitShare, "SUCCESS");
+
+            DataRow row = ShareRow(outTradeNo);
+            Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
+            Assert.Equal(1, Convert.ToInt32(row["FSCS"]));
+            Assert.Equal("SUCCESS", row["RESULTCODE"].ToString());
+        }
+
+        [Fact]
+        public void ProfitShareQueryCountsEachTryUntilThePlatformConfirms()
+        {
+            string outTradeNo = WriteSale();
+            Run(AutoProfitShare.S_Auto_ProfitShare, "PROCESSING");
+            Assert.Equal(0, Convert.ToInt32(ShareRow(outTradeNo)["STATUS"]));
+
+            Run(AutoProfitShare.S_Auto_ProfitShareQuery, "SUCCESS");
+
+            DataRow row = ShareRow(outTradeNo);
+            Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
+            Assert.Equal(2, Convert.ToInt32(row["FSCS"]));
+        }
+
+        [Fact]
+        public void ProfitSharingReturnTakesBackTheSplitOfTheReturnedSale()
+        {
+            string outTradeNo = WriteSale();
+            Run(AutoProfitShare.S_Auto_ProfitShare, "SUCCESS");
+            // The return of that sale, paid back by mobile pay.
+            var back = new { SKTNO = "9018", JLBH = jlbh + 1, OUTTRADENO = "R" + jlbh, JLBH_OLD = jlbh, SALE = outTradeNo };
+            db.ExecuteNonQuery("INSERT INTO O2OWX (SKTNO, JLBH, OUTTRADENO, TRADENO, JYSJ, SFJE, TYPE) VALUES (:SKTNO, :JLBH, :OUTTRADENO, 'TX2', NOW(), 100, 1)", back);
+            db.ExecuteNonQuery("INSERT INTO XSJL (SKTNO, JLBH, SKTNO_OLD, JLBH_OLD) VALUES (:SKTNO, :JLBH, :SKTNO, :JLBH_OLD)", back);
+            db.ExecuteNonQuery("INSERT INTO O2OWX_FZ (OUTTRADENO, SKTNO, JLBH) VALUES (:SALE, :SKTNO, :JLBH_OLD)", back);
+
+            Run(AutoProfitShare.S_Auto_ProfitSharingReturn, "SUCCESS");
+
+            DataRow row = ShareRow(back.OUTTRADENO);
+            Assert.Equal(ShareRow(outTradeNo)["OUTORDERNO"].ToString(), row["OUTORDERNO"].ToString());
+            Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
+        }
+
+        [Fact]
+        public void SignSortsTheKeysAndLeavesOutEmptyValuesAndSign()
+        {
+            var param = new Dictionary<string, string> { { "b", "2" }, { "a", "1" }, { "c", "" }, { "sign", "x" } };
+
+            // MD5 of "a=1&b=2&key=K"
+            Assert.Equal("b41ab19144a0a94a02d36efef0782aa5", CommProc.MakeSign(param, "K"));
+        }
+
+        [Fact]
+        public void ProfitShareRefusesARequestWithoutMerchantSplitNumber()
+        {
+            var req = new P_ProfitShareInfo { listno = "1", out_trade_no = "T1", transaction_id = "TX1", trade_date = "20260101", receivers = "[]" };
+
+            Assert.False(CommProc.ProfitShare(req, out R_ProfitShareInfo res, out CommonService.PubData.MsgInfo msg));
+            Assert.Contains("商户分账单号无效", msg.msg);
+        }
+    }
+}
