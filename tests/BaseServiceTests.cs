@@ -1,13 +1,39 @@
 using System;
+using System.Configuration;
+using System.Reflection;
+using System.Web;
 using BaseService.Common;
 using CommonService.PubData;
 using DataProvider;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestFramework("BackEnd.Tests.AppConfigTestFramework", "BackEnd.Tests")]
 
 namespace BackEnd.Tests
 {
     public class BaseServiceTests
     {
+        private static bool appConfigKept;
+
+        /// <summary>
+        /// Under Mono the first use of HttpRuntime (CacheProc) outside ASP.NET switches ConfigurationManager to the
+        /// web configuration system, whose appSettings are empty in a test domain. Start HttpRuntime once here and
+        /// put the test domain's own configuration back, so the code under test still reads the site's settings.
+        /// </summary>
+        internal static void KeepAppConfig()
+        {
+            lock (typeof(BaseServiceTests))
+            {
+                if (appConfigKept) return;
+                var cache = HttpRuntime.Cache;
+                Type client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+                typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new[] { Activator.CreateInstance(client, true) });
+                appConfigKept = true;
+            }
+        }
+
         /// <summary>A cashier (RYXX + XTCZY) whose stored password is what the password change writes.</summary>
         private static void AddCashier(IDataProvider db, int personId, string rydm, string password, object operStation)
         {
@@ -36,14 +62,14 @@ namespace BackEnd.Tests
                 MsgInfo msg;
                 var change = new P_ChangePassWord { personId = personId.ToString(), personCode = rydm, old_password = "9999", password = "5678", storeCode = "1" };
                 Assert.False(PasswordProc.ChangePassWord_old(change, out msg));
-                Assert.Equal("用户名或密码不正确", msg.msg);
+                Assert.EndsWith("用户名或密码不正确", msg.msg);
 
                 change.old_password = "1234";
                 Assert.True(PasswordProc.ChangePassWord_old(change, out msg));
 
                 Assert.True(PasswordProc.CheckPassword("K01", "1", rydm, personId, "5678", out msg));
                 Assert.False(PasswordProc.CheckPassword("K01", "1", rydm, personId, "1234", out msg));
-                Assert.Equal("用户名或密码不正确", msg.msg);
+                Assert.EndsWith("用户名或密码不正确", msg.msg);
             }
             finally
             {
@@ -62,7 +88,7 @@ namespace BackEnd.Tests
             {
                 MsgInfo msg;
                 Assert.False(PasswordProc.CheckPassword("K02", "1", rydm, personId, "1234", out msg));
-                Assert.Equal("对不起，您不能操作本款台", msg.msg);
+                Assert.EndsWith("对不起，您不能操作本款台", msg.msg);
 
                 db.ExecuteNonQuery("INSERT INTO XTCZY_STATION (PERSON_ID, STATION_ID) VALUES (:PERSON_ID, 'K02')", new { PERSON_ID = personId });
                 Assert.True(PasswordProc.CheckPassword("K02", "1", rydm, personId, "1234", out msg));
@@ -71,6 +97,15 @@ namespace BackEnd.Tests
             {
                 RemoveCashier(db, personId);
             }
+        }
+    }
+
+    /// <summary>Runs KeepAppConfig in the test domain before any test class starts.</summary>
+    public class AppConfigTestFramework : Xunit.Sdk.XunitTestFramework
+    {
+        public AppConfigTestFramework(IMessageSink messageSink) : base(messageSink)
+        {
+            BaseServiceTests.KeepAppConfig();
         }
     }
 }

@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Diagnostics;
+using System.IO;
 using DataProvider;
-using order_autoprofitshare;
 using WZFProfitShareService.Data.CommReqAndRes;
 using WZFProfitShareService.Proc;
 using WxSubaccoutWsService;
@@ -11,25 +12,30 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>The scheduler's profit-sharing jobs (007, 018), run on rows the test writes.</summary>
+    /// <summary>The scheduler's profit-sharing jobs (007, 018), run by the example scheduler on rows the test writes.</summary>
     public class ScheduledJobsTests
     {
-        private delegate bool Job(ref string rmsg);
-
         // The profit-sharing platform's stand-in, where the site's setting WxSubaccoutWsServiceUrl points.
         private static readonly object Gateway = WxSubaccoutWsServiceStandIn.Start(ConfigurationManager.AppSettings["WxSubaccoutWsServiceUrl"]);
 
         private readonly IDataProvider db = DataProviderTests.Provider();
         private readonly int jlbh = new Random().Next(100000, 999999);
 
-        /// <summary>Runs a job while the platform answers resultCode.</summary>
-        private static void Run(Job job, string resultCode)
+        /// <summary>Runs a job by name in the example scheduler (with the site's settings) while the platform answers
+        /// resultCode.</summary>
+        private static void Run(string job, string resultCode)
         {
-            string msg = "";
+            string scheduler = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../scheduler/bin/Debug/Scheduler.exe"));
             WxSubaccoutWsServiceStandIn.ResultCode = resultCode;
             try
             {
-                Assert.True(job(ref msg), msg);
+                var start = new ProcessStartInfo("mono", "\"" + scheduler + "\" " + job) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(scheduler) };
+                using (Process process = Process.Start(start))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    Assert.True(process.ExitCode == 0, output);
+                }
             }
             finally
             {
@@ -65,7 +71,7 @@ namespace BackEnd.Tests
         {
             string outTradeNo = WriteSale();
 
-            Run(POS_ORDER_AUTOPROFITSHARE.S_Auto_Order_PROFITSHARE, "SUCCESS");
+            Run("S_Auto_Order_PROFITSHARE", "SUCCESS");
 
             // 100.00 paid: 30% of it less the 0.6% fee to the receiver, the rest kept by the shop; the
             // result is not written back by this job, so the split stays unconfirmed.
@@ -83,7 +89,7 @@ namespace BackEnd.Tests
         {
             string outTradeNo = WriteSale();
 
-            Run(AutoProfitShare.S_Auto_ProfitShare, "SUCCESS");
+            Run("S_Auto_ProfitShare", "SUCCESS");
 
             DataRow row = ShareRow(outTradeNo);
             Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
@@ -95,10 +101,10 @@ namespace BackEnd.Tests
         public void ProfitShareQueryCountsEachTryUntilThePlatformConfirms()
         {
             string outTradeNo = WriteSale();
-            Run(AutoProfitShare.S_Auto_ProfitShare, "PROCESSING");
+            Run("S_Auto_ProfitShare", "PROCESSING");
             Assert.Equal(0, Convert.ToInt32(ShareRow(outTradeNo)["STATUS"]));
 
-            Run(AutoProfitShare.S_Auto_ProfitShareQuery, "SUCCESS");
+            Run("S_Auto_ProfitShareQuery", "SUCCESS");
 
             DataRow row = ShareRow(outTradeNo);
             Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
@@ -109,14 +115,14 @@ namespace BackEnd.Tests
         public void ProfitSharingReturnTakesBackTheSplitOfTheReturnedSale()
         {
             string outTradeNo = WriteSale();
-            Run(AutoProfitShare.S_Auto_ProfitShare, "SUCCESS");
+            Run("S_Auto_ProfitShare", "SUCCESS");
             // The return of that sale, paid back by mobile pay.
             var back = new { SKTNO = "9018", JLBH = jlbh + 1, OUTTRADENO = "R" + jlbh, JLBH_OLD = jlbh, SALE = outTradeNo };
             db.ExecuteNonQuery("INSERT INTO O2OWX (SKTNO, JLBH, OUTTRADENO, TRADENO, JYSJ, SFJE, TYPE) VALUES (:SKTNO, :JLBH, :OUTTRADENO, 'TX2', NOW(), 100, 1)", back);
             db.ExecuteNonQuery("INSERT INTO XSJL (SKTNO, JLBH, SKTNO_OLD, JLBH_OLD) VALUES (:SKTNO, :JLBH, :SKTNO, :JLBH_OLD)", back);
             db.ExecuteNonQuery("INSERT INTO O2OWX_FZ (OUTTRADENO, SKTNO, JLBH) VALUES (:SALE, :SKTNO, :JLBH_OLD)", back);
 
-            Run(AutoProfitShare.S_Auto_ProfitSharingReturn, "SUCCESS");
+            Run("S_Auto_ProfitSharingReturn", "SUCCESS");
 
             DataRow row = ShareRow(back.OUTTRADENO);
             Assert.Equal(ShareRow(outTradeNo)["OUTORDERNO"].ToString(), row["OUTORDERNO"].ToString());

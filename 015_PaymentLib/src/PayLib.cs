@@ -42,6 +42,17 @@ namespace PaymentLib
         }
 
         /// <summary>
+        /// 解析银行的支付结果通知（通知内容为UTF-8流）
+        /// </summary>
+        public CallBackInfo GetPost(System.IO.Stream data, BankType bankType)
+        {
+            using (var reader = new System.IO.StreamReader(data, System.Text.Encoding.UTF8))
+            {
+                return GetPost(reader.ReadToEnd(), bankType);
+            }
+        }
+
+        /// <summary>
         /// 回复银行的支付结果通知
         /// </summary>
         public void NotifyBankProcessResult(bool successFlag, string rMsg)

@@ -4,6 +4,8 @@ using System.Data;
 using CommonService;
 using System.Data.Common;
 using CommonService.Utils.Db;
+using BaseUtilsNew;
+using CommonService.Utils.Crypto;
 using CommonService.Utils.Common;
 using CommonService.PubData;
 

@@ -8,6 +8,7 @@ using System.Timers;
 using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Db;
+using CommonService.Utils.Config;
 using CommonService.Utils.Common;
 using DbType = CommonService.Utils.Db.DbType;
 

@@ -109,7 +109,7 @@ namespace OrderService.Order
                 //5.商品信息
                 OrderJYLX ticktType = OrderJYLX.FastTransaction;
                 if (paramInfo.ddlx == "1") { ticktType = OrderJYLX.BackTransaction; }
-                var good = GoodsService.Bussiness.GoodsProc.GetGoodsInfo(int.Parse(ticketInfo.StoreCode), ticktType, paramInfo.inputBarcode, ticketInfo.OrderNo, ticketInfo.VellavanNo, out msgInfo,0, goodsId: paramInfo.goodsId);
+                var good = GoodsService.Bussiness.GoodsProc.GetGoodsInfo(int.Parse(ticketInfo.StoreCode), ticktType, paramInfo.inputBarcode, ticketInfo.OrderNo, ticketInfo.VellavanNo, out msgInfo,0, spid: paramInfo.goodsId);
                 if (good == null)
                 {
                     msgInfo = ErrorMsg.E2001("商品信息查找失败！");

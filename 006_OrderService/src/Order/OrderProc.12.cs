@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using CommonService.CrmData;
 using CommonService.PubData;
+using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using CrmService.Data;
 using DataProvider;
@@ -97,6 +98,163 @@ namespace OrderService.Order
                 return false;
             }
             return true;
+        }
+        /// <summary>
+        /// 将征税金额按付款金额比例分摊到各付款方式（PayAmount_tax_share），最后一笔取余数
+        /// </summary>
+        public static void ProportionTaxMoneyToPay(TicketInfo ticketInfo)
+        {
+            if (ticketInfo.PayList == null || ticketInfo.PayList.Count == 0)
+            {
+                return;
+            }
+            int taxMoney = ticketInfo.TotalTaxMoney;
+            int payMoney = 0;
+            foreach (TicketPayItem pay in ticketInfo.PayList)
+            {
+                payMoney += pay.PayAmount;
+            }
+            int assigned = 0;
+            for (int i = 0; i < ticketInfo.PayList.Count; i++)
+            {
+                TicketPayItem pay = ticketInfo.PayList[i];
+                if (taxMoney == 0 || payMoney == 0)
+                {
+                    pay.PayAmount_tax_share = 0;
+                }
+                else if (i == ticketInfo.PayList.Count - 1)
+                {
+                    pay.PayAmount_tax_share = taxMoney - assigned;
+                }
+                else
+                {
+                    pay.PayAmount_tax_share = CommonUtils.RoundMoney((double)taxMoney * pay.PayAmount / payMoney);
+                    assigned += pay.PayAmount_tax_share;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 将优惠金额（纸质优惠券3、类型24的付款）分配至商品（Preferential_NOMD）。
+        /// 已有商品优惠分摊信息时按分摊信息的优惠金额记入
+        /// </summary>
+        public static void ProportionPreferentialMoneyToGoods(List<GoodsPamentData> goodsPamentDataList, TicketInfo ticketInfo, List<RSaleBillArticleCoupon> articleCouponList)
+        {
+            if (ticketInfo.GoodsList == null || ticketInfo.GoodsList.Count == 0)
+            {
+                return;
+            }
+            if (goodsPamentDataList != null && goodsPamentDataList.Count > 0)
+            {
+                foreach (Goods goods in ticketInfo.GoodsList)
+                {
+                    int yhje = 0;
+                    foreach (GoodsPamentData data in goodsPamentDataList)
+                    {
+                        if (data.GoodsGuid == goods.GoodsGuid)
+                        {
+                            yhje += data.Yhje;
+                        }
+                    }
+                    if (yhje != 0)
+                    {
+                        goods.Preferential_NOMD = yhje - goods.DecreasePreferential;
+                    }
+                }
+                return;
+            }
+            if (ticketInfo.PayList == null || ticketInfo.PayList.Count == 0)
+            {
+                return;
+            }
+            int preferentialTotalMoney = 0;
+            int skfsMoney = 0;
+            foreach (TicketPayItem pay in ticketInfo.PayList)
+            {
+                skfsMoney += pay.PayAmount;
+                if (pay.PayType == 3 || pay.PayType == 24)
+                {
+                    preferentialTotalMoney += pay.PayAmount;
+                }
+            }
+            if (preferentialTotalMoney == 0 || skfsMoney == 0)
+            {
+                return;
+            }
+            double moneyQuality = (double)preferentialTotalMoney / skfsMoney;
+            int assigned = 0;
+            for (int i = 0; i < ticketInfo.GoodsList.Count; i++)
+            {
+                Goods goods = ticketInfo.GoodsList[i];
+                int share = i == ticketInfo.GoodsList.Count - 1 ? preferentialTotalMoney - assigned
+                    : CommonUtils.RoundMoney((goods.SaleMoney - goods.PreferentialMoney) * moneyQuality);
+                goods.Preferential_NOMD += share;
+                assigned += share;
+            }
+        }
+
+        /// <summary>
+        /// 将付款明细按商品金额比例分配至商品，最后一个商品取余数；
+        /// CRM返回了券在商品上的分摊（RSaleBillArticleCoupon）的券付款按CRM的分摊记入
+        /// </summary>
+        public static List<GoodsPamentData> ProportionPaymentToGoods(TicketInfo ticketInfo, List<RSaleBillArticleCoupon> articleCouponList, List<GoodsPamentData> goodsPamentDataList = null)
+        {
+            List<GoodsPamentData> moneybox = new List<GoodsPamentData>();
+            if (ticketInfo.PayList == null || ticketInfo.PayList.Count == 0 || ticketInfo.GoodsList == null || ticketInfo.GoodsList.Count == 0)
+            {
+                return moneybox;
+            }
+            int goodsMoney = 0;
+            foreach (Goods goods in ticketInfo.GoodsList)
+            {
+                goodsMoney += goods.SaleMoney;
+            }
+            foreach (TicketPayItem pay in ticketInfo.PayList)
+            {
+                List<RSaleBillArticleCoupon> couponShares = articleCouponList == null ? null
+                    : articleCouponList.FindAll(c => c.CouponType == pay.Yhqid);
+                int assigned = 0;
+                for (int i = 0; i < ticketInfo.GoodsList.Count; i++)
+                {
+                    Goods goods = ticketInfo.GoodsList[i];
+                    GoodsPamentData data = new GoodsPamentData();
+                    data.Id = pay.PayCode;
+                    data.GoodsId = goods.Id;
+                    data.GoodsGuid = goods.GoodsGuid;
+                    data.Inx = goods.SubGoodsInx;
+                    data.TckInx = goods.SubTicktInx;
+                    data.DeptId = goods.DeptId;
+                    if (couponShares != null && couponShares.Count > 0)
+                    {
+                        RSaleBillArticleCoupon share = couponShares.Find(c => c.ArticleInx == goods.CrmInx);
+                        if (share != null)
+                        {
+                            data.Skje = CommonUtils.RoundMoney(share.SharedMoney * 100);
+                            data.Yqbl = share.SaleMoney_yqbl;
+                            data.ShareRare = share.ShareRate;
+                        }
+                    }
+                    else if (i == ticketInfo.GoodsList.Count - 1)
+                    {
+                        data.Skje = pay.PayAmount - assigned;
+                    }
+                    else if (goodsMoney != 0)
+                    {
+                        data.Skje = CommonUtils.RoundMoney((double)goods.SaleMoney * pay.PayAmount / goodsMoney);
+                    }
+                    assigned += data.Skje;
+                    if (goodsPamentDataList != null)
+                    {
+                        GoodsPamentData old = goodsPamentDataList.Find(d => d.Id == data.Id && d.GoodsGuid == data.GoodsGuid);
+                        if (old != null)
+                        {
+                            data.Yhje = old.Yhje;
+                        }
+                    }
+                    moneybox.Add(data);
+                }
+            }
+            return moneybox;
         }
     }
 }

@@ -17,7 +17,6 @@ using System.Data.Common;
 using System.Web.Script.Serialization;
 using BaseService.Common;
 using BaseService.Data;
-using BaseInfo = OrderService.Data.OrderDeliveryMember.BaseInfo;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using CommonService.PubData;

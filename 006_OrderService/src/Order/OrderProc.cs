@@ -652,7 +652,7 @@ namespace OrderService.Order
 
                         if (!selected && !string.IsNullOrEmpty(paramInfo.ysdbh))
                         {
-                            CommonService.CrmData.QueryExistPreSale querypresaleNode = new CommonService.CrmData.QueryExistPreSale();
+                            CrmService.Data.QueryExistPreSale querypresaleNode = new CrmService.Data.QueryExistPreSale();
                             querypresaleNode.storeCode = paramInfo.storeCode;
                             querypresaleNode.deptcode = goods.DeptCode;
                             if (member != null)
@@ -663,7 +663,7 @@ namespace OrderService.Order
                             querypresaleNode.sktno = paramInfo.sktno;
                             querypresaleNode.prom_id = paramInfo.ysdbh;
                             querypresaleNode.spcode = goods.Code;
-                            CommonService.CrmData.R_QueryExistPreSale rQueryExistPreSaleNode = new CommonService.CrmData.R_QueryExistPreSale();
+                            CrmService.Data.R_QueryExistPreSale rQueryExistPreSaleNode = new CrmService.Data.R_QueryExistPreSale();
                             bool flag = CrmService.Query.CrmQuery.QueryExistPreSale(querypresaleNode, ref rQueryExistPreSaleNode, ref msgInfo);
                             if (flag)
                             {

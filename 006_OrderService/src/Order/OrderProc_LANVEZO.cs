@@ -102,7 +102,7 @@ namespace OrderService.Order
                         JYSJ = ticketInfo.saleTime,
                         LX = ticketInfo.couponList[i].paytype,
                         JYTYPE = 0,
-                        SKJE = ticketInfo.couponList[i].money.MoneyToString(),
+                        SKJE = CommonUtils.MoneyToString(ticketInfo.couponList[i].money),
                         YHJE = 0,
                         YHJE_SHOP = 0,
                         YHID = "",

@@ -2638,10 +2638,10 @@ namespace OrderService.Order
 
 
         //查询飞行任务书
-        public static CommonService.PubData.DalriRioData.P_TravelInfo QueryFlightMission(OrderService.Data.OrderCommReqAndRes.P_OrderIdentityInfo paramInfo, FreeTaxLimitConfig freeTaxLimitConfig, out MsgInfo msgInfo)
+        public static CommonService.PubData.CYInterfaceData.P_TravelInfo QueryFlightMission(OrderService.Data.OrderCommReqAndRes.P_OrderIdentityInfo paramInfo, FreeTaxLimitConfig freeTaxLimitConfig, out MsgInfo msgInfo)
         {
             msgInfo = null;
-            CommonService.PubData.DalriRioData.P_TravelInfo travelInfo = null;
+            CommonService.PubData.CYInterfaceData.P_TravelInfo travelInfo = null;
             StringBuilder sbSql = new StringBuilder();
             object param = new object();
             try
@@ -2708,7 +2708,7 @@ namespace OrderService.Order
                         msgInfo = ErrorMsg.E2001("行程时间不足" + lDKAExt.LIMITTIME + "小时");
                         return travelInfo;
                     }
-                    travelInfo = new CommonService.PubData.DalriRioData.P_TravelInfo();
+                    travelInfo = new CommonService.PubData.CYInterfaceData.P_TravelInfo();
                     travelInfo.travelNo = DbUtils.GetString(dtResult.Rows[0]["flightno"]);
                     travelInfo.travelDate = DbUtils.GetDateTime(dtResult.Rows[0]["leavedate"]).ToString("yyyy-MM-dd HH:mm:ss");
                     travelInfo.depPort = "";

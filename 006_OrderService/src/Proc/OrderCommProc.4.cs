@@ -711,7 +711,7 @@ namespace OrderService.Proc
                 List<OrderService.Data.OrderCommReqAndRes.R_PromationGoods> giftGoodsList;
                 // recvOrder "1" together with the original orders tells the amount calculation
                 // that this is a received order. No swap or gift selection is passed.
-                if (!OrderProc.PreparePaymoney(ticketInfo, null, null, out msgInfo, out ysDateList, out exchangeGoodsInfoList, out giftGoodsList, recvOrder: "1", originalOrderLists: originalOrderLists,xshth:""))
+                if (!OrderProc.PreparePaymoney(ticketInfo, null, null, out msgInfo, out ysDateList, out exchangeGoodsInfoList, out giftGoodsList, originalOrderLists: originalOrderLists,xshth:""))
                 {
                     return false;
                 }

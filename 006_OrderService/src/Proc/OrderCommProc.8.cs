@@ -76,7 +76,7 @@ namespace OrderService.Proc
 
 
                 //重新读取订单数据
-                tiket = Order.OrderDB.GetOrderInfoAll(int.Parse(tiket.StoreCode), tiket.OrderNo, tiket.Ddly.ToString(), out msgInfo, checkCrm:true);
+                tiket = Order.OrderDB.GetOrderInfoAll(int.Parse(tiket.StoreCode), tiket.OrderNo, tiket.Ddly.ToString(), out msgInfo);
 
                 if (tiket==null)
                 {

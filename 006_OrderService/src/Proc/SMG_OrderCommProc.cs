@@ -1568,7 +1568,7 @@ namespace OrderService.Proc
                 {
                     DbHelper.BeginTransaction(provider);
                     bool updateResult = OrderDB.ChangeOrderStatus(provider, Convert.ToInt32(storeCode), orderNo, OrderStatus.CANCEL, out msgInfo);
-                    if (!updateResult && msgInfo.code != -1)
+                    if (!updateResult && msgInfo.code != "-1")
                     {
                         //如果返回结果错误并且不是-1代码，都认为数据库操作失败
                         DbHelper.RollBackTransaction(provider);

@@ -1,6 +1,5 @@
 using CommonService;
 using CommonService.CrmData;
-using CommonService.CrmData.PosData;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using CrmService.Data;
@@ -945,19 +944,19 @@ namespace BrivoRio.Controllers.CRM
                     // Checks the transaction flag for this terminal against the values 0, 1, 5 and
                     // 8 in that order. Each check runs only if the one before passed, so the first
                     // failing value stops the chain and its message is left in msg1.
-                    ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 0,ref msg1);
+                    ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 0,out msg1);
                     if (ret)
                     {
-                        ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 1, ref msg1);
+                        ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 1, out msg1);
                     }
                     if (ret)
                     {
-                        ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 5, ref msg1);
+                        ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 5, out msg1);
                     }
 
                     if (ret)
                     {
-                        ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 8, ref msg1);
+                        ret = CrmDeal.CheckCRMJYBZIsExist1(request.sktno, 8, out msg1);
                     }
                 }
 
@@ -1207,7 +1206,7 @@ namespace BrivoRio.Controllers.CRM
                         // Records the completed exchange with status Status_Used and flag 1. If
                         // writing the record fails, ret becomes false and the caller is told the
                         // exchange failed, even though the CRM already performed it.
-                        ret = CrmDeal.WriteExchangeGiftJL(request, response, ((int)Constant.Status.Status_Used).ToString(), 1, ref msg);
+                        ret = CrmDeal.WriteExchangeGiftJL(request, response, ((int)Constant.Status.Status_Used).ToString(), 1, out msg);
                     }
                 }
 
@@ -1352,7 +1351,7 @@ namespace BrivoRio.Controllers.CRM
 
                             // Status Status_Wait_Used with flag 0 marks the exchange as pending
                             // until commit or cancel.
-                            CrmDeal.WriteExchangeGiftJL(p_ExchangeGift, r_ExchangeGift, ((int)Constant.Status.Status_Wait_Used).ToString(), 0, ref msg);
+                            CrmDeal.WriteExchangeGiftJL(p_ExchangeGift, r_ExchangeGift, ((int)Constant.Status.Status_Wait_Used).ToString(), 0, out msg);
                         }
                         catch { }
                     }
@@ -1428,7 +1427,7 @@ namespace BrivoRio.Controllers.CRM
                         // Settles the pending record written at prepare time, matched by terminal,
                         // store, transaction id and the pending status. The result of this call is
                         // ignored, so the reply reflects only the CRM commit or cancel.
-                        CrmDeal.UpdateEXCHANGEGIFT_CRM(request.sktno, request.storeCode, request.transId.ToString(), ((int)Constant.Status.Status_Wait_Used).ToString(), status, ref msg);
+                        CrmDeal.UpdateEXCHANGEGIFT_CRM(request.sktno, request.storeCode, request.transId.ToString(), ((int)Constant.Status.Status_Wait_Used).ToString(), status, out msg);
                     }
                 }
 
@@ -1491,7 +1490,7 @@ namespace BrivoRio.Controllers.CRM
                         // The top-up record uses both the request and the CRM response. A failed
                         // write makes ret false, so the terminal sees a failure for a top-up the
                         // CRM already accepted.
-                        ret = CrmDeal.WriteCZKSaveMoneyJL(request, response, ref msg);
+                        ret = CrmDeal.WriteCZKSaveMoneyJL(request, response, out msg);
                     }
                 }
 
@@ -1608,7 +1607,7 @@ namespace BrivoRio.Controllers.CRM
                     {
                         // As with top-ups, a failed record write is reported as a failure of the
                         // whole deduction.
-                        ret = CrmDeal.WriteCZKDumpJL(request, response, ref msg);
+                        ret = CrmDeal.WriteCZKDumpJL(request, response, out msg);
                     }
                 }
 

@@ -11,7 +11,6 @@ using System.Web;
 using System.Web.Http;
 using System.Data;
 using DataProvider;
-using CommonService.DataAccess;
 using PlatformService.Proc;
 
 namespace BrivoRio.Controllers.POS
@@ -336,15 +335,16 @@ namespace BrivoRio.Controllers.POS
                                     int iChangeLoingPassword = 0;
                                     int rets = 0;
                                     bool LoginSuss = false;
+                                    int verify_member = 0;
 
                                     // The CRM login is attempted only if checkHasLogin succeeds.
                                     // It fills actConfig, which the Login call then needs.
-                                    bool b = CrmService.CrmTrans.CrmTransfer.checkHasLogin(paramInfo.sktno, ref actConfig, ref ErrMsg);
+                                    bool b = CrmService.CrmTrans.CrmTransfer.checkHasLogin(paramInfo.sktno, out actConfig, out ErrMsg);
 
                                     if (b)
                                     {
                                         b = CrmService.CrmTrans.CrmTransfer.Login(paramInfo.sktno, actConfig, out ErrMsg, out vellaVanCode, out iChangeLoingPassword,
-                                        out rets, out LoginSuss, out int verify_member);
+                                        out rets, out LoginSuss, out verify_member);
                                     }
                                    
                                     // The card verification lengths on the terminal info are

@@ -41,7 +41,7 @@ namespace BrivoRio.Controllers.POS
             {
                 // On success data holds the invoice response. It is round-tripped through JSON to
                 // map it onto invoiceRes.
-                bool ret = ThirdPartyInterface.DZFP.DZFPProc.General(req, ref data, ref errorInfo);
+                bool ret = ThirdPartyInterface.DZFP.DZFPProc.General(req, out data, out errorInfo);
                 if (ret == true)
                 {
                     result = CommonService.Utils.Common.JsonHelper.FromJson<HXNNWLibrary.Data.invoiceRes>(CommonService.Utils.Common.JsonHelper.ToJson(data));

@@ -57,7 +57,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ZTF.ZTFProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
 
                         if (!result)
                         {
@@ -147,7 +147,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.HKRT.HKRTProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -237,7 +237,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.SJGO.SJGOProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -317,7 +317,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.JDFW.JDFWProc.GetSaleInfo1(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -397,7 +397,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.JDFW.JDFWProc.SaveProcedure(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -477,7 +477,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.SHDDHNCRM.SHDDHNCRMProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -564,7 +564,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.CDKGCZK.CDKGCZKProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -648,7 +648,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.DZFP.DZFPProc.FPKJ(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -731,7 +731,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.DZFP.DZFPProc.FPCX(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -814,7 +814,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.DZFP_BWY.DZFPProc_BWY.FPKJ_BWY(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -897,7 +897,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.DZFP_BWY.DZFPProc_BWY.FPCX_BWY(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -994,7 +994,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.PayAsMem_UMS.PayAsMemUMSProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1096,7 +1096,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.WXFACE.WXFaceProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1179,7 +1179,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.SJPAY.SJProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1260,7 +1260,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.DZFP_LORROZA_CH.DZFPCHProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1343,7 +1343,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ThirdPay.UPAYProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1423,7 +1423,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ThirdPay.ZRJCZKProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1502,7 +1502,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ThirdPay.YLPAYProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1582,7 +1582,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ThirdPay.PosTongProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1661,7 +1661,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.SHCS.SHCSProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1742,7 +1742,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ThirdPay.IEGOProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1822,7 +1822,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ThirdPay.ThirdPayProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -1902,7 +1902,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.JHWEB.JHWEBProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -2057,7 +2057,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.KEMA.KEMAProc.General(
-                           param, ref retMsg, ref msg);
+                           param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -2143,7 +2143,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.HDCRM.HDCRMProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
 
                         // Mapping inside the try means a partner exception keeps 2002 here, while
                         // a false return gives -1.
@@ -2225,7 +2225,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.HDCRM.HDCRMProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
 
                         if (!result)
                         {
@@ -2303,7 +2303,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.ThirdPay.YHCLXSProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {
@@ -2388,7 +2388,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         //调用
                         result = ThirdPartyInterface.TRTZT.TRTZTProc.General(
-                            param, ref retMsg, ref msg);
+                            param, out retMsg, out msg);
                     }
                     catch (Exception ex)
                     {

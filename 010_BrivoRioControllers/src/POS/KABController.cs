@@ -44,7 +44,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     // The result type is R_OrderIdentityInfo, not the request type. Data is only
                     // set when audRet is true.
-                    audRet = OrderService.Proc.OrderCommProc.QueryKAB_EDInfo(MemberId, paramInfo, ref result, ref errorInfo);
+                    audRet = OrderService.Proc.OrderCommProc.QueryKAB_EDInfo(MemberId, paramInfo, out result, out errorInfo);
                     if (audRet)
                     {
                         resultObj.Data = result;
@@ -120,7 +120,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     // KAB_InterFace takes no MemberId and no errorInfo. All failure detail comes
                     // back in result.
-                    audRet = OrderService.Common.InterFaceProc.KAB_InterFace(paramInfo, ref result);
+                    audRet = OrderService.Common.InterFaceProc.KAB_InterFace(paramInfo, out result);
                     if (audRet)
                     {
                         resultObj.Data = result;
@@ -199,7 +199,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     // The same call as the quota update, so the routing depends on the body and
                     // not on this action.
-                    audRet = OrderService.Common.InterFaceProc.KAB_InterFace(paramInfo, ref result);
+                    audRet = OrderService.Common.InterFaceProc.KAB_InterFace(paramInfo, out result);
                     if (audRet)
                     {
                         resultObj.Data = result;

@@ -56,7 +56,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     // The trip details come back through result; audRet alone decides success, and
                     // errorInfo may still be null when it is false.
-                    audRet = OrderService.Proc.OrderCommProc.QueryTripInfo(MemberId, paramInfo, ref result, ref errorInfo);
+                    audRet = OrderService.Proc.OrderCommProc.QueryTripInfo(MemberId, paramInfo, out result, out errorInfo);
                     if (audRet)
                     {
                         resultObj.Data = result;
@@ -144,7 +144,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     // A true result means the order may be placed. A false result with errorInfo
                     // set carries the reason the check gave.
-                    audRet = OrderService.Proc.OrderCommProc.CheckTripInfo(MemberId, paramInfo, ref errorInfo);
+                    audRet = OrderService.Proc.OrderCommProc.CheckTripInfo(MemberId, paramInfo, out errorInfo);
                 }
 
                 if (!audRet)
@@ -218,7 +218,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     // result may already be filled in when the send fails, which is why every
                     // branch below returns it.
-                    audRet = OrderService.Common.InterFaceProc.SendPostVerify(MemberId, paramInfo, ref result, ref errorInfo);
+                    audRet = OrderService.Common.InterFaceProc.SendPostVerify(MemberId, paramInfo, out result, out errorInfo);
                 }
 
                 if (!audRet)

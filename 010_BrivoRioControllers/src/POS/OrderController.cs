@@ -12,7 +12,7 @@ using System.Diagnostics;
 using OrderService.Proc;
 using BrivoRio.Controllers;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using OrderService.Print;
 
 namespace BrivoRio.Controllers.POS

@@ -10,7 +10,7 @@ using OrderService;
 using OrderService.Order;
 using BaseService.Common;
 using CommonService.Utils.Common;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 
 namespace BrivoRio.Controllers.POS
 {
@@ -52,7 +52,7 @@ namespace BrivoRio.Controllers.POS
                     // A payment is only taken when SavePayment succeeds. Every later failure path
                     // inside the inner try must call CancelPayment, because by then money has
                     // already moved.
-                    b = BasePayment.SavePayment(paramModel, ref data, ref errorModel);
+                    b = BasePayment.SavePayment(paramModel, out data, out errorModel);
                     try
                     {
                         if (b)
@@ -80,7 +80,7 @@ namespace BrivoRio.Controllers.POS
                                 }
                                 else
                                 {
-                                    BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                    BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                     b = false;
                                 }
                             }
@@ -172,7 +172,7 @@ namespace BrivoRio.Controllers.POS
                                 // false. The error reported to the caller is the order error in
                                 // errorModel, not any cancel error, which goes to cancelError and
                                 // is never returned.
-                                b = OrderProc.OrderAddPay("", paramPayItem, ref retData, ref errorModel);
+                                b = OrderProc.OrderAddPay("", paramPayItem, out retData, out errorModel);
 
                                 if (b)
                                 {
@@ -181,12 +181,12 @@ namespace BrivoRio.Controllers.POS
                                 }
                                 else
                                 {
-                                    BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                    BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                 }
                             }
                             else
                             {
-                                BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                 b = false;
                             }
                         }
@@ -197,7 +197,7 @@ namespace BrivoRio.Controllers.POS
                         // becomes false, so the code below overwrites 2002 with errorModel's
                         // values; errorModel may be null at that point.
                         LogHelper.Error(action, this.RequestId, "支付-异常" + ex.Message);
-                        BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                        BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                         b = false;
                         resultModel.Code = "2002";
                         resultModel.Msg = "支付发生异常";
@@ -261,7 +261,7 @@ namespace BrivoRio.Controllers.POS
                     // Same flow as Consume, except the payment is saved through SavePayment_new.
                     // Every step after this line mirrors Consume, including the cancel-on-failure
                     // rules.
-                    b = BasePayment.SavePayment_new(paramModel, ref data, ref errorModel);
+                    b = BasePayment.SavePayment_new(paramModel, out data, out errorModel);
                     try
                     {
                         if (b)
@@ -285,7 +285,7 @@ namespace BrivoRio.Controllers.POS
                                 }
                                 else
                                 {
-                                    BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                    BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                     b = false;
                                 }
                             }
@@ -358,7 +358,7 @@ namespace BrivoRio.Controllers.POS
 
                                 R_OrderAddPay retData = null;
                                 data = new R_Payment_Consume();
-                                b = OrderProc.OrderAddPay("", paramPayItem, ref retData, ref errorModel);
+                                b = OrderProc.OrderAddPay("", paramPayItem, out retData, out errorModel);
 
                                 if (b)
                                 {
@@ -367,12 +367,12 @@ namespace BrivoRio.Controllers.POS
                                 }
                                 else
                                 {
-                                    BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                    BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                 }
                             }
                             else
                             {
-                                BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                 b = false;
                             }
                         }
@@ -380,7 +380,7 @@ namespace BrivoRio.Controllers.POS
                     catch (Exception ex)
                     {
                         LogHelper.Error(action, this.RequestId, "支付-异常" + ex.Message);
-                        BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                        BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                         b = false;
                         resultModel.Code = "2002";
                         resultModel.Msg = "支付发生异常";
@@ -437,7 +437,7 @@ namespace BrivoRio.Controllers.POS
                 if (errorModel == null)
                 {
 
-                    b = BasePayment.CancelPayment(paramModel, ref data, ref errorModel);
+                    b = BasePayment.CancelPayment(paramModel, out data, out errorModel);
 
                     if (b)
                     {
@@ -463,7 +463,7 @@ namespace BrivoRio.Controllers.POS
                             }
                             else
                             {
-                                BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                 b = false;
                             }
 
@@ -499,7 +499,7 @@ namespace BrivoRio.Controllers.POS
                                 paramPayItem.storeCode = paramModel.storeCode;
                                 R_OrderAddPay retData = null;
                                 data = new R_Payment_Consume();
-                                b = OrderProc.OrderAddPay("", paramPayItem, ref retData, ref errorModel);
+                                b = OrderProc.OrderAddPay("", paramPayItem, out retData, out errorModel);
                                 if (b)
                                 {
                                     data.amountPayable = retData.amountPayable;
@@ -507,7 +507,7 @@ namespace BrivoRio.Controllers.POS
                                 }
                                 else
                                 {
-                                    BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                    BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                     b = false;
                                 }
                             }
@@ -530,7 +530,7 @@ namespace BrivoRio.Controllers.POS
 
                             R_OrderAddPay retData = null;
                             data = new R_Payment_Consume();
-                            b = OrderProc.OrderAddPay("", paramPayItem, ref retData, ref errorModel);
+                            b = OrderProc.OrderAddPay("", paramPayItem, out retData, out errorModel);
                             if (b)
                             {
                                 data.amountPayable = retData.amountPayable;
@@ -538,16 +538,16 @@ namespace BrivoRio.Controllers.POS
                             }
                             else
                             {
-                                BasePayment.CancelPayment(paramModel, ref data, ref cancelError);//撤销支付
+                                BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                             }
                             #endregion
                         }
                     }
                     if (b)
                     {
-                        // Cancel wraps data in u<> before MakeResponseData, while Consume passes
+                        // Cancel wraps data in BaseResponseData<> before MakeResponseData, while Consume passes
                         // data directly.
-                        resultModel.Data = new u<R_Payment_Consume>(data);
+                        resultModel.Data = new BaseResponseData<R_Payment_Consume>(data);
                         resultModel.Data = MakeResponseData(resultModel.Data);
                     }
                 }
@@ -597,7 +597,7 @@ namespace BrivoRio.Controllers.POS
 
                 if (errorModel == null)
                 {
-                    b = BasePayment.QueryPayment(paramModel, ref data, ref errorModel);
+                    b = BasePayment.QueryPayment(paramModel, out data, out errorModel);
 
                     if (b)
                     {

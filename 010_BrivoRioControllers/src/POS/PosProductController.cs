@@ -1,11 +1,7 @@
-using BaseService.Bussiness;
 using BaseService.Inventory;
 using CommonService;
 using CommonService.PubData;
 using GoodsService.Bussiness;
-using OrderService.Basic;
-using OrderService.Bussiness;
-using OrderService.Proc.SMG_Order;
 using Stimulsoft.Report;
 using Stimulsoft.Report.Export;
 using System;
@@ -42,7 +38,7 @@ namespace BrivoRio.Controllers.POS
                 P_Report objJson = GetParamObject<P_Report>(methodName, false, out msgInfo);
                 if (msgInfo == null)
                 {
-                    result = SMG_OrderCommProc.PrintReport(objJson,ref msgInfo);
+                    result = SMG_OrderCommProc.PrintReport(objJson,out msgInfo);
                 }
                 if (!result)
                 {

@@ -42,7 +42,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // When this throws, audRet stays false and the failure branch below sets
                         // Code to -1, replacing the 2002 set in the catch.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetTicket2(paramInfo, ref  result1, ref  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetTicket2(paramInfo, out  result1, out  errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -122,7 +122,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // If this throws, the 2002 code is later replaced by -1 in the failure
                         // branch.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SetContact(paramInfo, ref  result1, ref  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SetContact(paramInfo, out  result1, out  errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -195,7 +195,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // This call takes the parameters as a JSON string, not as an object like
                         // the other actions, so paramInfo is serialized again first.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SaveWXCard(CommonService.Utils.Common.JsonHelper.ToJson(paramInfo), ref  result1, ref errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SaveWXCard(CommonService.Utils.Common.JsonHelper.ToJson(paramInfo), out  result1, out errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -269,7 +269,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // If this throws, audRet stays false, so the response ends with -1 and
                         // either errorInfo.msg or the 2002 message.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthurl(paramInfo, ref  result1, ref  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthurl(paramInfo, out  result1, out  errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -342,7 +342,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // This has the same failure handling as the other wallet actions: an
                         // exception here still ends with Code -1.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthData(paramInfo, ref  result1, ref  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthData(paramInfo, out  result1, out  errorInfo);
                     }
                     catch (Exception ex)
                     {

@@ -40,7 +40,7 @@ namespace BrivoRio.Controllers.POS
                     // Code with -1 and Msg with the failure text. The caller sees -1, not 2002.
                     try
                     {
-                        bl = ThirdPartyInterface.SyviRa.SyviRaProc.QueryBoxCode(p, ref resp, ref msg);
+                        bl = ThirdPartyInterface.SyviRa.SyviRaProc.QueryBoxCode(p, out resp, out msg);
                     }
                     catch (Exception e)
                     {
@@ -105,7 +105,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     try
                     {
-                        bl = ThirdPartyInterface.SyviRa.SyviRaProc.SaveBoxCode(p, ref resp, ref msg);
+                        bl = ThirdPartyInterface.SyviRa.SyviRaProc.SaveBoxCode(p, out resp, out msg);
                     }
                     catch (Exception e)
                     {

@@ -7,24 +7,12 @@ using CommonService.Utils.Common;
 using CommonService.PubData;
 using Stimulsoft.Report;
 using Stimulsoft.Report.Export;
-using Stimulsoft.Report.Components;
-using BrivoRio.Models;
 using PlatformService.Proc;
-using PlatformService.Data.Common;
-using Stimulsoft.Report.Print;
 using Newtonsoft.Json.Linq;
 using System.Web.UI;
-using CommonService.Caches;
-using CommonService.Conf;
-using PlatformService.PubData;
-using OrderService.Data.SMG_TransQueryInfo;
-using CommonService.Utils.Json;
-using CommonService.DB;
-using OrderService.Data.SMG_DataReqAndRes;
-using OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.SMG_DataReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
 using OrderService.Proc;
-using OrderService.Data.Order_State;
-using OrderService.Data.SMG_Business;
 
 namespace BrivoRio.Controllers.POS
 {
@@ -127,7 +115,7 @@ namespace BrivoRio.Controllers.POS
                     }
                     // The WeChat and Alipay routes share one preparation call. The request object
                     // decides which channel's parameters come back.
-                    bl = SMG_OrderCommProc.GetPreparePayInfo_WX_ZFB(MemberId, p, ref resp, ref msg);
+                    bl = SMG_OrderCommProc.GetPreparePayInfo_WX_ZFB(MemberId, p, out resp, out msg);
                     if (bl)
                     {
                         result.Code = "0";
@@ -200,7 +188,7 @@ namespace BrivoRio.Controllers.POS
                         p.ddly = SystemInfo.ddly;
                     }
 
-                    bl = SMG_OrderCommProc.GetPreparePayInfo_WX_ZFB(MemberId, p, ref resp, ref msg);
+                    bl = SMG_OrderCommProc.GetPreparePayInfo_WX_ZFB(MemberId, p, out resp, out msg);
                     if (bl)
                     {
                         result.Code = "0";
@@ -283,7 +271,7 @@ namespace BrivoRio.Controllers.POS
 
                     // The final false argument is passed through unchanged. msg may be set here
                     // even when a state is returned, and msg then decides the response code.
-                    queryState = SMG_OrderCommProc.CheckOrderBankPay(MemberId, storeId, orderId, ddly, ref msg, false);
+                    queryState = SMG_OrderCommProc.CheckOrderBankPay(MemberId, storeId, orderId, ddly, out msg, false);
 
                     result.Data = new { state = queryState };
                     result.Data = MakeResponseData(result.Data);
@@ -354,7 +342,7 @@ namespace BrivoRio.Controllers.POS
                     }
                     // The list is returned as Data even when msg is set afterwards. Callers should
                     // check Code before trusting Data.
-                    result.Data = SMG_OrderCommProc.GetOrderFkfsList(MemberId, storeId, orderId, terminalType, ddly, ref msg);
+                    result.Data = SMG_OrderCommProc.GetOrderFkfsList(MemberId, storeId, orderId, terminalType, ddly, out msg);
 
                     result.Data = MakeResponseData(result.Data);
                 }

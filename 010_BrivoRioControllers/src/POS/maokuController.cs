@@ -52,7 +52,7 @@ namespace BrivoRio.Controllers.POS
                         // The steps run in a fixed order: local pre-save, then redemption on the
                         // platform, then local update. If PreSave returns false, the coupon is
                         // never sent, success stays false, and PreSave's innerMsg is reported.
-                        if (MaoKuProc.PreSave(param, ref innerMsg))
+                        if (MaoKuProc.PreSave(param, out innerMsg))
                         {
                             // On success, amount receives the value the platform reports for the
                             // coupon, and retMessage carries its text. Both are used below and in
@@ -64,7 +64,7 @@ namespace BrivoRio.Controllers.POS
                             if (success)
                             {
                                 //进行持久化处理：
-                                success = MaoKuProc.Update(param, amount.ToString(), transID, ref innerMsg);
+                                success = MaoKuProc.Update(param, amount.ToString(), transID, out innerMsg);
                             }
                         }
 
@@ -162,7 +162,7 @@ namespace BrivoRio.Controllers.POS
                         // The pre-save step for cancellation must pass before the platform is
                         // asked to reverse the coupon. A false result stops the flow, and its
                         // innerMsg is reported.
-                        if (MaoKuProc.PreSave_Cancel(param, ref innerMsg))
+                        if (MaoKuProc.PreSave_Cancel(param, out innerMsg))
                         {
                             // The reversal request is sent to the platform before anything local
                             // is persisted.
@@ -170,7 +170,7 @@ namespace BrivoRio.Controllers.POS
                             if (success)
                             {
                                 //持久化处理：
-                                success = MaoKuProc.Update_Cancel(param, ref innerMsg);
+                                success = MaoKuProc.Update_Cancel(param, out innerMsg);
                             }
                         }
 
@@ -497,7 +497,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // Same pre-save gate as ProcessVoucher. The platform is contacted only
                         // when the local pre-save succeeds.
-                        if (MaoKuProc.PreSave(param, ref innerMsg))
+                        if (MaoKuProc.PreSave(param, out innerMsg))
                         {
                             // Unlike ProcessVoucher and ProcessVoucher_V3, this call fills
                             // transID. That id is then handed to Update.
@@ -515,7 +515,7 @@ namespace BrivoRio.Controllers.POS
                                 rdata.VCode = param.VCode;
 
                                 //进行持久化处理：
-                                success = MaoKuProc.Update(param, amount.ToString(), transID, ref innerMsg);
+                                success = MaoKuProc.Update(param, amount.ToString(), transID, out innerMsg);
                             }
                         }
 
@@ -594,7 +594,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     try
                     {
-                        if (MaoKuProc.PreSave(param, ref innerMsg))
+                        if (MaoKuProc.PreSave(param, out innerMsg))
                         {
                             // Takes the same individual fields as ProcessVoucher but goes through
                             // ProcessVoucher_V3. amount is filled by the call.
@@ -609,7 +609,7 @@ namespace BrivoRio.Controllers.POS
                                 rdata.VCode = param.VCode;
 
                                 //进行持久化处理：
-                                success = MaoKuProc.Update(param, amount.ToString(), transID, ref innerMsg);
+                                success = MaoKuProc.Update(param, amount.ToString(), transID, out innerMsg);
                             }
                         }
 
@@ -699,7 +699,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // Pre-save must pass before the reversal is sent to the platform. A false
                         // result leaves cancelUseCoupon null and success false.
-                        if (MaoKuProc.PreSave_Cancel2(param, ref innerMsg))
+                        if (MaoKuProc.PreSave_Cancel2(param, out innerMsg))
                         {
                             cancelUseCoupon = new CancelUseCoupon();
                             // The platform fills cancelUseCoupon. Its usedMoney is then replaced
@@ -709,7 +709,7 @@ namespace BrivoRio.Controllers.POS
                             if (success)
                             {
                                 //持久化处理：
-                                success = MaoKuProc.Update_Cancel2(param, ref usedMoney, ref innerMsg);
+                                success = MaoKuProc.Update_Cancel2(param, out usedMoney, out innerMsg);
                                 // Copied even if Update_Cancel2 returned false, but in that case
                                 // success is false and the object is not returned. An int such as
                                 // 300 becomes "300".
@@ -1030,7 +1030,7 @@ namespace BrivoRio.Controllers.POS
                         // MaoKuProcNew reports failures through innerMsg. retMessage is never set
                         // in these endpoints, so on failure Msg is innerMsg.msg alone, and on
                         // success Msg is empty.
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.QueryMember_MaoKu(param, ref ret_data, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.QueryMember_MaoKu(param, out ret_data, out innerMsg);
                     }
                     catch (Exception exp)
                     {
@@ -1110,7 +1110,7 @@ namespace BrivoRio.Controllers.POS
                     try
                     {
                         // Coupon check only. Nothing is persisted locally in this endpoint.
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.QueryCoupon_MaoKu(param, ref data, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.QueryCoupon_MaoKu(param, out data, out innerMsg);
                     }
                     catch (Exception exp)
                     {
@@ -1183,7 +1183,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // Redemption in the New flow is one call. Any pre-save or update happens
                         // inside UseCoupon_MaoKu_V2, not in this controller.
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.UseCoupon_MaoKu_V2(param, ref rdata, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.UseCoupon_MaoKu_V2(param, out rdata, out innerMsg);
                     }
                     catch (Exception exp)
                     {
@@ -1257,7 +1257,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // A check-only call placed before redemption. It returns the platform's
                         // verdict data without using the coupon.
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.UseCouponCheck_MaoKu(param, ref rdata, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.UseCouponCheck_MaoKu(param, out rdata, out innerMsg);
                     }
                     catch (Exception exp)
                     {
@@ -1333,7 +1333,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // Cancellation in the New flow is one call. Any local bookkeeping it needs
                         // happens inside CancelCoupon_V2.
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.CancelCoupon_V2(param, ref cancelUseCoupon, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.CancelCoupon_V2(param, out cancelUseCoupon, out innerMsg);
                     }
                     catch (Exception exp)
                     {
@@ -1410,7 +1410,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // Adds points through the platform. On failure, innerMsg from AddCent
                         // supplies the message and tips.
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.AddCent(param, ref cancelUseCoupon, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.AddCent(param, out cancelUseCoupon, out innerMsg);
 
                     }
                     catch (Exception exp)
@@ -1487,7 +1487,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     try
                     {
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.Inform_V2(param, ref data, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.Inform_V2(param, out data, out innerMsg);
                     }
                     catch (Exception exp)
                     {
@@ -1565,7 +1565,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // rdata receives the platform's return result. It is placed in the
                         // response only when success is true.
-                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.Return(param, ref rdata, ref innerMsg);
+                        success = ThirdPartyInterface.ThirdPay.MaoKuProcNew.Return(param, out rdata, out innerMsg);
                     }
                     catch (Exception exp)
                     {

@@ -7,7 +7,7 @@ using CommonService.PubData;
 using CommonService.Utils.Common;
 using Newtonsoft.Json.Linq;
 using OrderService.Common;
-using OrderService.Data.SMG_Data;
+using static OrderService.Data.SMG_Data;
 using OrderService.Service.SMG_Api;
 using BrivoRio.Controllers.POS;
 
@@ -84,11 +84,11 @@ namespace BrivoRio.Controllers.SMG
                     {
                         resultNumber = GetWeiXinInfo.GetWeiXinLoginToken_2(ddly, code, otherCode, userInfo,
                             rawData, signature, encryptedData, iv,
-                            ref openId, ref sessionKey, ref hyinfo, ref msg);
+                            out openId, out sessionKey, out hyinfo, out msg);
                     }
                     else if (SystemInfo.ddly == ((int)RequestDevFrom.支付宝).ToString())
                     {
-                        resultNumber = GetZFBInfo.GetZFBLoginToken(ddly, code, otherCode, ref openId, ref hyinfo, ref msg);
+                        resultNumber = GetZFBInfo.GetZFBLoginToken(ddly, code, otherCode, out openId, out hyinfo, out msg);
                     }
                 }
 
@@ -195,11 +195,11 @@ namespace BrivoRio.Controllers.SMG
                     // providers fill memberlist and msg through ref.
                     if (SystemInfo.ddly == ((int)RequestDevFrom.小程序).ToString())
                     {
-                        resultNumber = GetWeiXinInfo.QueryWeiXinLoginMember(MemberId, storeId, ddly, code, encryptedData, iv, bindFlag, mobile, hyxx, ref memberlist, ref msg);
+                        resultNumber = GetWeiXinInfo.QueryWeiXinLoginMember(MemberId, storeId, ddly, code, encryptedData, iv, bindFlag, mobile, hyxx, out memberlist, out msg);
                     }
                     else if (SystemInfo.ddly == ((int)RequestDevFrom.支付宝).ToString())
                     {
-                        resultNumber = GetZFBInfo.QueryZFBLoginMember(MemberId, storeId, ddly, code, encryptedData, iv, bindFlag, mobile, hyxx, ref memberlist, ref msg);
+                        resultNumber = GetZFBInfo.QueryZFBLoginMember(MemberId, storeId, ddly, code, encryptedData, iv, bindFlag, mobile, hyxx, out memberlist, out msg);
                     }
                 }
 
@@ -296,7 +296,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // Coupons are always fetched through GetWeiXinInfo, whatever the channel.
                     // MemberId comes from the base controller, not from the body.
-                    result.Data = GetWeiXinInfo.QueryMemberCoupon(MemberId, storeId, ddly, ref msg);
+                    result.Data = GetWeiXinInfo.QueryMemberCoupon(MemberId, storeId, ddly, out msg);
                     result.Data = MakeResponseData(result.Data);
                 }
 

@@ -57,7 +57,7 @@ namespace BrivoRio.Controllers.SMG
                 // set msg through ref.
                 if (msg == null)
                 {
-                    result.Data = CommonProcSmg.GetNearMd(localtype, longitude, latitude, ref msg);
+                    result.Data = CommonProcSmg.GetNearMd(localtype, longitude, latitude, out msg);
                     result.Data = MakeResponseData(result.Data);
                 }
 
@@ -126,7 +126,7 @@ namespace BrivoRio.Controllers.SMG
                 // Same flow as nearstore, but the result comes from GetNearMdList as a list.
                 if (msg == null)
                 {
-                    result.Data = CommonProcSmg.GetNearMdList(localtype, longitude, latitude, ref msg);
+                    result.Data = CommonProcSmg.GetNearMdList(localtype, longitude, latitude, out msg);
                     result.Data = MakeResponseData(result.Data);
                 }
 
@@ -191,7 +191,7 @@ namespace BrivoRio.Controllers.SMG
                 if (msg == null)
                 {
                     // Only storeId and ddly take part in the lookup.
-                    result.Data = CommonProcSmg.GetInfoList(storeId, ddly, ref msg);
+                    result.Data = CommonProcSmg.GetInfoList(storeId, ddly, out msg);
                     result.Data = MakeResponseData(result.Data);
                 }
 
@@ -258,7 +258,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // The department lookup takes storeId and deptCode; ddly is read from the body
                     // but is not passed here.
-                    result.Data = CommonProcSmg.GetShopOrBMInfo(storeId, deptCode, ref msg);
+                    result.Data = CommonProcSmg.GetShopOrBMInfo(storeId, deptCode, out msg);
                     result.Data = MakeResponseData(result.Data);
                 }
 

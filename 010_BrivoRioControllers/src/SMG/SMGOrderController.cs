@@ -3,8 +3,8 @@ using CommonService.PubData;
 using CommonService.Utils.Common;
 using Newtonsoft.Json.Linq;
 using OrderService.Data;
-using OrderService.Data.OrderCommReqAndRes;
-using OrderService.Data.SMG_DataReqAndRes;
+using static OrderService.Data.OrderCommReqAndRes;
+using static OrderService.Data.SMG_DataReqAndRes;
 using OrderService.Order;
 using OrderService.Proc;
 using System;
@@ -47,7 +47,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // On success ddh receives the new order number. It is returned as orderNum so
                     // the client can pass it to gettemporderinfo and createconfirm.
-                    succ = SMG_OrderCommProc.MakeOrderPrepareInfo(this.MemberId, reqData, ref ddh, ref msgInfo);
+                    succ = SMG_OrderCommProc.MakeOrderPrepareInfo(this.MemberId, reqData, out ddh, out msgInfo);
                     if (!succ || msgInfo != null)
                     {
                         //错误情况
@@ -125,7 +125,7 @@ namespace BrivoRio.Controllers.SMG
                 }
                 if (msgInfo == null)
                 {
-                    ret.Data = SMG_OrderCommProc.GetTempOrderDetailInfo(this.MemberId,storeId,sjch,ddh,  ref msgInfo);
+                    ret.Data = SMG_OrderCommProc.GetTempOrderDetailInfo(this.MemberId,storeId,sjch,ddh,  out msgInfo);
                     // The data is wrapped before msgInfo is checked, so an error response can
                     // carry whatever partial data the lookup returned.
                     ret.Data = MakeResponseData(ret.Data);
@@ -188,7 +188,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // On success outParam is filled by the call and returned as the response data.
                     // On failure it stays null and only code and message are sent.
-                    succ = SMG_OrderCommProc.MakeOrderConfirm(this.MemberId, reqData,ref outParam, ref msgInfo);
+                    succ = SMG_OrderCommProc.MakeOrderConfirm(this.MemberId, reqData,out outParam, out msgInfo);
                     if (!succ || msgInfo != null)
                     {
                         //错误情况
@@ -261,7 +261,7 @@ namespace BrivoRio.Controllers.SMG
                 }
                 if (msgInfo == null)
                 {
-                    succ = SMG_OrderCommProc.CancelOrder(this.MemberId,sjch,storeid, orderid, ref msgInfo);
+                    succ = SMG_OrderCommProc.CancelOrder(this.MemberId,sjch,storeid, orderid, out msgInfo);
                     if (!succ || msgInfo != null)
                     {
                         //错误情况
@@ -341,7 +341,7 @@ namespace BrivoRio.Controllers.SMG
                 if (msgInfo == null)
                 {
                     int total = 0;
-                    outList= SMG_OrderCommProc.GetOrderTypeList(this.MemberId,storeId,paegNo, pageSize,sjch, ordertype,ref total, ref msgInfo);
+                    outList= SMG_OrderCommProc.GetOrderTypeList(this.MemberId,storeId,paegNo, pageSize,sjch, ordertype,out total, out msgInfo);
                     if (msgInfo != null)
                     {
                         //错误情况
@@ -424,7 +424,7 @@ namespace BrivoRio.Controllers.SMG
                 if (msgInfo == null)
                 {
                     // -1 is passed unchanged as the last argument of GetOrderDetailInfo.
-                    ret.Data = SMG_OrderCommProc.GetOrderDetailInfo(this.MemberId, storeId, sjch, ddh, ref msgInfo, -1);
+                    ret.Data = SMG_OrderCommProc.GetOrderDetailInfo(this.MemberId, storeId, sjch, ddh, out msgInfo, -1);
                     ret.Data = MakeResponseData(ret.Data);
                     if (msgInfo != null)
                     {
@@ -484,7 +484,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // The update call returns the response data directly. An error is signalled
                     // only through msgInfo, not through a bool.
-                    ret.Data = SMG_OrderCommProc.UpdateOrder_Delivery(this.MemberId, reqData,ref msgInfo);
+                    ret.Data = SMG_OrderCommProc.UpdateOrder_Delivery(this.MemberId, reqData,out msgInfo);
                     ret.Data = MakeResponseData(ret.Data);
                     if (msgInfo != null)
                     {
@@ -549,7 +549,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // Direct ordering skips the cart step, but the request has the same shape as
                     // an add-to-cart request (P_AddShopCartInfo).
-                    succ = SMG_OrderCommProc.CreateOrderFast(this.MemberId, reqData, ref outParam, ref msgInfo);
+                    succ = SMG_OrderCommProc.CreateOrderFast(this.MemberId, reqData, out outParam, out msgInfo);
                     if (!succ || msgInfo != null)
                     {
                         // When the fast create fails, the goods from this request are deleted from
@@ -558,7 +558,7 @@ namespace BrivoRio.Controllers.SMG
                         // swallowed so the original create error is still returned.
                         try
                         {
-                            OrderProc_DB_SMG.Delete_ORDER_CART_Goods(this.MemberId, reqData.ddly, int.Parse(reqData.storeCode), reqData.goodsGuid, ref deleteMsgInfo);
+                            OrderProc_DB_SMG.Delete_ORDER_CART_Goods(this.MemberId, reqData.ddly, int.Parse(reqData.storeCode), reqData.goodsGuid, out deleteMsgInfo);
                         }
                         catch
                         {

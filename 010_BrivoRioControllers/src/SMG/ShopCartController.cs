@@ -2,7 +2,7 @@ using CommonService;
 using CommonService.PubData;
 using CommonService.Utils.Common;
 using Newtonsoft.Json.Linq;
-using OrderService.Data.SMG_DataReqAndRes;
+using static OrderService.Data.SMG_DataReqAndRes;
 using OrderService.Proc;
 using System;
 using System.Diagnostics;
@@ -48,7 +48,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // Unlike the other endpoints, this one also passes SystemInfo.shdm. Error
                     // mapping runs after this block, so it also covers a parse failure.
-                    ret.Data= OrderService.Order.OrderProc_SMG.GetShopCartGoodsNum(SystemInfo.shdm, this.MemberId, ddly,dhfs,storeId, ref msgInfo);
+                    ret.Data= OrderService.Order.OrderProc_SMG.GetShopCartGoodsNum(SystemInfo.shdm, this.MemberId, ddly,dhfs,storeId, out msgInfo);
                     ret.Data = MakeResponseData(ret.Data);
                 }
                 if (msgInfo != null)
@@ -104,7 +104,7 @@ namespace BrivoRio.Controllers.SMG
                 {
                     // storeCode is filled by the add call and reused below to fetch the cart for
                     // the same store.
-                    succ = SMG_OrderCommProc.AddOrderCartGoods(this.MemberId, reqData,ref storeCode,ref msgInfo);
+                    succ = SMG_OrderCommProc.AddOrderCartGoods(this.MemberId, reqData,out storeCode,out msgInfo);
                     // Only succ is checked here. A successful add that still reports a message
                     // falls through to the list query.
                     if (!succ) {
@@ -122,7 +122,7 @@ namespace BrivoRio.Controllers.SMG
                             storeId=reqData.storeId
                         };
                         //商品购物车列表
-                        ret.Data= SMG_OrderCommProc.GetShopCartGoodsList(this.MemberId, tmpPara, storeCode, ref msgInfo, 0);
+                        ret.Data= SMG_OrderCommProc.GetShopCartGoodsList(this.MemberId, tmpPara, storeCode, out msgInfo, 0);
                         ret.Data = MakeResponseData(ret.Data);
                         // If the list query fails after a successful add, the response carries the
                         // list error even though the goods were added.
@@ -184,7 +184,7 @@ namespace BrivoRio.Controllers.SMG
                 P_AddShopCartInfo reqData = GetParamObject<P_AddShopCartInfo>(curtrace, true, out msgInfo, true, true, true);
                 if (msgInfo == null)
                 {
-                    succ = SMG_OrderCommProc.AddOrderCartGoods(this.MemberId, reqData, ref storeCode, ref msgInfo);
+                    succ = SMG_OrderCommProc.AddOrderCartGoods(this.MemberId, reqData, out storeCode, out msgInfo);
                     if (!succ)
                     {
                         ret.Code = msgInfo.code;
@@ -199,7 +199,7 @@ namespace BrivoRio.Controllers.SMG
                             storeId = reqData.storeId
                         };
                         //商品购物车列表
-                        ret.Data = SMG_OrderCommProc.GetMultShopCartGoodsList(this.MemberId, tmpPara, storeCode, ref msgInfo, 0);
+                        ret.Data = SMG_OrderCommProc.GetMultShopCartGoodsList(this.MemberId, tmpPara, storeCode, out msgInfo, 0);
                         ret.Data = MakeResponseData(ret.Data);
                         if (msgInfo != null)
                         {
@@ -257,7 +257,7 @@ namespace BrivoRio.Controllers.SMG
                 if (msgInfo == null)
                 {
                     //商品购物车列表
-                    ret.Data = SMG_OrderCommProc.GetMultShopCartGoodsList(this.MemberId, reqData, storeCode, ref msgInfo, 0);
+                    ret.Data = SMG_OrderCommProc.GetMultShopCartGoodsList(this.MemberId, reqData, storeCode, out msgInfo, 0);
                     ret.Data = MakeResponseData(ret.Data);
                     if (msgInfo != null)
                     {
@@ -323,7 +323,7 @@ namespace BrivoRio.Controllers.SMG
                     // update.
                     ddly = reqData.ddly;
                     storeId = reqData.storeId;
-                    succ =SMG_OrderCommProc.UpdateSelbjToShopCart_V2(this.MemberId, reqData,ref msgInfo);
+                    succ =SMG_OrderCommProc.UpdateSelbjToShopCart_V2(this.MemberId, reqData,out msgInfo);
                 }
                 // succ starts false, so a parameter error also takes this branch and returns the
                 // parse error held in msgInfo.
@@ -343,7 +343,7 @@ namespace BrivoRio.Controllers.SMG
                     ret.Data = new R_MultShopCartGoodsListInfo();
                     // The full cart is returned after a selection change, so the client can redraw
                     // its totals from a single response.
-                    ret.Data = SMG_OrderCommProc.GetMultShopCartGoodsList(this.MemberId, tmpPara, storeCode, ref msgInfo, 0);
+                    ret.Data = SMG_OrderCommProc.GetMultShopCartGoodsList(this.MemberId, tmpPara, storeCode, out msgInfo, 0);
                     ret.Data = MakeResponseData(ret.Data);
                     if (msgInfo != null)
                     {

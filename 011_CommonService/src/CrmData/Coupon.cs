@@ -60,5 +60,6 @@ namespace CommonService.CrmData
         public string promotionName;    //促销活动
         public string ruleName;         //返券规则
         public string saleMoney;        //还差金额
+        public string special_type;     //特殊券类型
     }
 }

@@ -157,5 +157,10 @@ namespace CommonService.PubData
             get { return discountContent; }
             set { discountContent = value; }
         }
+
+        /// <summary>
+        /// 核验结果
+        /// </summary>
+        public int VerifyResult { get; set; }
     }
 }

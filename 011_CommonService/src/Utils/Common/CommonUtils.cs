@@ -359,11 +359,11 @@ namespace CommonService.Utils.Common
 
         #region 序号、接口记录
         /// <summary>
-        /// 订单序号：按门店在 BHZT 中递增（storeId 为空时不分门店），失败时为 ""
+        /// 订单序号：按门店在 BHZT 中递增（storeId 为空时记在 -1 即全部门店下），失败时为 ""
         /// </summary>
         public static string GetNextval(string storeId)
         {
-            return string.IsNullOrEmpty(storeId) ? DbUtils.UpdateBHZT("POS_ORDER") : DbUtils.UpdateBHZT1(storeId, "POS_ORDER");
+            return DbUtils.UpdateBHZT1(string.IsNullOrEmpty(storeId) ? "-1" : storeId, "POS_ORDER");
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace CommonService.Utils.Common
         /// <summary>
         /// 取 JObject 中某个字段的文本值，没有时返回空串
         /// </summary>
-        public static string GetJObjectValue(JObject obj, string key)
+        public static string GetJObjectValue(this JObject obj, string key)
         {
             JToken token = obj == null ? null : obj[key];
             return token == null || token.Type == JTokenType.Null ? "" : token.ToString();
