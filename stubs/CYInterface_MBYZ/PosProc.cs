@@ -4,7 +4,7 @@ using CommonService.PubData;
 
 namespace CYInterface_MBYZ.Proc
 {
-    public class PosProc
+    public partial class PosProc
     {
         private const string Unreachable = "墨博云舟平台接口不可用";
 
