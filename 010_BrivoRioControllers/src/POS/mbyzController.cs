@@ -1,5 +1,6 @@
 using CommonService;
 using CommonService.PubData;
+using PubData = CommonService.PubData;
 using System;
 using System.Diagnostics;
 using System.Web;
@@ -571,7 +572,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     try
                     {
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_MemberSimpleInfo(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_MemberSimpleInfo(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -635,7 +636,7 @@ namespace BrivoRio.Controllers.POS
                         
                         // The coupon number lookup passes the untyped body straight through. The
                         // reply data is whatever Proc_CouponSn returns in info.
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponSn(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponSn(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -698,7 +699,7 @@ namespace BrivoRio.Controllers.POS
                         // Coupon lists come in two lookups: this one by card number, and the
                         // couponlistbyphone action by phone. Both return through the same result
                         // pattern.
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponList_ByCardNo(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponList_ByCardNo(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -757,7 +758,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     try
                     {
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponList_ByPhone(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponList_ByPhone(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -819,7 +820,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // The batch write-back of coupon use is one call. Any saving or updating
                         // around it happens inside Proc_CouponBatchWriteBack, not in this action.
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponBatchWriteBack(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_CouponBatchWriteBack(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -881,7 +882,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // This queries the detail of coupon redemptions for a POS trade. It is
                         // read-only from this controller's side.
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GetPosTradeDetail(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GetPosTradeDetail(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -947,7 +948,7 @@ namespace BrivoRio.Controllers.POS
                     try
                     {
 
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GWKsale(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GWKsale(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -1013,7 +1014,7 @@ namespace BrivoRio.Controllers.POS
                     try
                     {
 
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GWKRefund(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GWKRefund(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {
@@ -1079,7 +1080,7 @@ namespace BrivoRio.Controllers.POS
                     try
                     {
 
-                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GWKQuery(o, out info, ref Err);
+                        ret = ThirdPartyInterface.ThirdPay.MoBoYunZhouProc.Proc_GWKQuery(o, out info, out Err);
                     }
                     catch (Exception ex)
                     {

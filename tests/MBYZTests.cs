@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Net.Http;
+using CommonService.PubData;
+using CommonService.Utils.Crypto;
+using DataProvider;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// cyapi/pos/mbyz posted to the started site as a till does (see PosSessionTests).
+    /// </summary>
+    public class MBYZTests
+    {
+        private readonly IDataProvider db;
+        private readonly int id = new Random().Next(100000, 999999999);
+
+        public MBYZTests()
+        {
+            BaseServiceTests.KeepAppConfig();
+            db = DataProviderTests.Provider();
+        }
+
+        /// <summary>
+        /// 礼品卡消费先预保存付款明细，墨博云舟拒绝时不回写（STATUS 仍为 0），拒绝的原因原样到收银机。
+        /// </summary>
+        [Fact]
+        public void RefusedGiftCardSaleKeepsThePreSavedRowUnconfirmed()
+        {
+            db.ExecuteNonQuery("INSERT INTO POS_SYSTEM (ID, NAME, SYSKEY, SECRETKEY) VALUES (:ID, 'POS', :SYSKEY, :SECRETKEY)", new { ID = id, SYSKEY = "K" + id, SECRETKEY = "S" + id });
+            try
+            {
+                var info = new BaseParamInfo
+                {
+                    sys_key = "K" + id, timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), format = "json", version = "1.0", secretkey = "S" + id,
+                    Params_json = JObject.FromObject(new { posId = "T" + id, jlbh = "1", orderNo = "O" + id, cardNo = "C1", tradeAmount = "10.00", guid = "G" + id })
+                        .ToString(Newtonsoft.Json.Formatting.None)
+                };
+                var form = new Dictionary<string, string>
+                {
+                    { "sys_key", info.sys_key }, { "timestamp", info.timestamp }, { "format", info.format },
+                    { "version", info.version }, { "Params_json", (string)info.Params_json }, { "sign", EncryptUtils.GetSignStr(info) }
+                };
+                JObject res;
+                using (var client = new HttpClient())
+                {
+                    res = JObject.Parse(client.PostAsync("http://127.0.0.1:8080/cyapi/pos/mbyz/lpksale", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+                }
+
+                Assert.Equal("2001", (string)res["Code"]);
+                Assert.Contains("墨博云舟平台接口不可用", (string)res["Msg"]);
+                DataTable dt = db.ExecuteTable("SELECT STATUS, LX FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = "O" + id });
+                Assert.Single(dt.Rows);
+                Assert.Equal(0, Convert.ToInt32(dt.Rows[0]["STATUS"]));
+                Assert.Equal((int)PayItemType.MBYZ, Convert.ToInt32(dt.Rows[0]["LX"]));
+            }
+            finally
+            {
+                db.ExecuteNonQuery("DELETE FROM POS_SYSTEM WHERE ID = :ID", new { ID = id });
+                db.ExecuteNonQuery("DELETE FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = "O" + id });
+            }
+        }
+    }
+}
