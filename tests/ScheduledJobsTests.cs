@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>The scheduler's profit-sharing jobs (007, 018), run by the example scheduler on rows the test writes.</summary>
+    /// <summary>The scheduler's profit-sharing jobs (007, 018) and order backflow (014), run by the example scheduler on rows the test writes.</summary>
     public class ScheduledJobsTests
     {
         // The profit-sharing platform's stand-in, where the site's setting WxSubaccoutWsServiceUrl points.
@@ -127,6 +127,34 @@ namespace BackEnd.Tests
             DataRow row = ShareRow(back.OUTTRADENO);
             Assert.Equal(ShareRow(outTradeNo)["OUTORDERNO"].ToString(), row["OUTORDERNO"].ToString());
             Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
+        }
+
+        [Fact]
+        public void AutoOrderDdhlKeepsTheOrderPendingWithTheReasonWhileNoPlatformIsSetUp()
+        {
+            // Store jlbh's till with its cashier, and its paid order of 100.00 (one goods, one pay method) waiting in
+            // POS_DDHL; the job takes the pending order tried least often, so older pending rows are cleared first.
+            var row = new { FDBH = jlbh, SKTNO = "T" + jlbh, ORDERNO = "D" + jlbh, ID = jlbh };
+            db.ExecuteNonQuery("INSERT INTO FDDEF (FDBH, FDMC) VALUES (:FDBH, '门店')", row);
+            db.ExecuteNonQuery("INSERT INTO SKTGROUP (ID, NAME, FDBH) VALUES (:ID, '款台组', :FDBH)", row);
+            db.ExecuteNonQuery("INSERT INTO VELLAVAN (SKTNO, FDBH, GROUPID) VALUES (:SKTNO, :FDBH, :ID)", row);
+            db.ExecuteNonQuery("INSERT INTO BM (DEPTID, BMDM, DEPT_NAME, FDBH) VALUES (:ID, 'B01', '收银部', :FDBH)", row);
+            db.ExecuteNonQuery("INSERT INTO RYXX (PERSON_ID, RYDM, PERSON_NAME, DEPTID, STATUS) VALUES (:ID, 'C01', '收银员', :ID, 1)", row);
+            db.ExecuteNonQuery("INSERT INTO SKFS (CODE, NAME, TYPE) VALUES (:ID, '现金', 1)", row);
+            db.ExecuteNonQuery("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, KSSJ, JSSJ, SKY, XSJE, STATUS) VALUES (:ORDERNO, :SKTNO, :ID, :FDBH, NOW(), NOW(), :ID, 100, 1)", row);
+            db.ExecuteNonQuery("INSERT INTO ORDER_ITEM (ORDERNO, TCKT_INX, INX, DEPTID, SP_ID, LSDJ, XSSL, XSJE, ZKJE) VALUES (:ORDERNO, 0, 1, :ID, :ID, 100, 1, 100, 0)", row);
+            db.ExecuteNonQuery("INSERT INTO ORDER_PAY (ORDERNO, SKFS, SKJE) VALUES (:ORDERNO, :ID, 100)", row);
+            db.ExecuteNonQuery("DELETE FROM POS_DDHL WHERE BJ = 0", null);
+            db.ExecuteNonQuery("INSERT INTO POS_DDHL (ORDERNO) VALUES (:ORDERNO)", row);
+
+            Run("S_Auto_Order_DDHL", "PROCESSING");
+
+            // No platform (POS_INTERFACE 99) is set up, so the tax order is not created: the order stays pending with
+            // the reason, and the try is counted.
+            DataRow ddhl = db.ExecuteTable("SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", row).Rows[0];
+            Assert.Equal(0, Convert.ToInt32(ddhl["BJ"]));
+            Assert.Equal(1, Convert.ToInt32(ddhl["FSCS"]));
+            Assert.Equal("未找到请求相关配置！", ddhl["MSG"].ToString());
         }
 
         [Fact]

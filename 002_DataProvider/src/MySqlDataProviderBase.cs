@@ -346,7 +346,7 @@ namespace DataProvider
                     }
 
                 }
-                prop = type.GetProperty(strMatchField);
+                prop = type.GetProperty(strMatchField) ?? type.GetProperty("Value" + (paraAryL.Count + 1)); // ClassLibrary.PackClass.ParamObject: values in placeholder order
                 if (prop == null)
                 {
                     throw new ArgumentException(strMatchField + "未绑定值");

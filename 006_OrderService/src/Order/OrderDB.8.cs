@@ -146,7 +146,7 @@ namespace OrderService.Order
                         Jyjf = DbUtils.GetDouble(myDT.Rows[0]["JYJF"]),
                         OldOrderNo = DbUtils.GetString(myDT.Rows[0]["OLDORDERNO"]),
                         Oldjzrq = DbUtils.GetString(myDT.Rows[0]["JZRQ"]),
-                        Dzrq = DbUtils.GetString(myDT.Rows[0]["DZRQ"]),
+                        Dzrq = CommonUtils.CheckVersionBig("1.07") ? DbUtils.GetString(myDT.Rows[0]["DZRQ"]) : "",
                         Skyid = DbUtils.GetInt(myDT.Rows[0]["SKY"]),
                         SMG_hyid = DbUtils.GetInt(myDT.Rows[0]["SMG_HYID"]),
                         CrmServiceBillId = DbUtils.GetInt(myDT.Rows[0]["XFJLID"]),
