@@ -709,8 +709,8 @@ namespace OrderService.Proc
                 List<PreSaleDateItem> ysDateList;
                 List<OrderService.Data.OrderCommReqAndRes.R_PromationGoods> exchangeGoodsInfoList;
                 List<OrderService.Data.OrderCommReqAndRes.R_PromationGoods> giftGoodsList;
-                // recvOrder "1" together with the original orders tells the amount calculation
-                // that this is a received order. No swap or gift selection is passed.
+                // The original orders tell the amount calculation that this is a received order.
+                // No swap or gift selection is passed.
                 if (!OrderProc.PreparePaymoney(ticketInfo, null, null, out msgInfo, out ysDateList, out exchangeGoodsInfoList, out giftGoodsList, originalOrderLists: originalOrderLists,xshth:""))
                 {
                     return false;
