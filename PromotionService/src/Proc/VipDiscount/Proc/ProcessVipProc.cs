@@ -19,6 +19,14 @@ namespace PromotionService.Proc.VipDiscount.Proc
         /// </summary>
         public static void ProcessVip(int storeId, string sktno, VipCard vip, List<Goods> goodsList)
         {
+            ProcessVip(storeId, sktno, vip, goodsList, goods => goods.Price);
+        }
+
+        /// <summary>
+        /// 按规则计算会员折扣，basePrice 给出每个商品计算折扣的单价（为空的商品不计算）
+        /// </summary>
+        internal static void ProcessVip(int storeId, string sktno, VipCard vip, List<Goods> goodsList, Func<Goods, int?> basePrice)
+        {
             if (goodsList == null)
             {
                 return;
@@ -50,11 +58,12 @@ namespace PromotionService.Proc.VipDiscount.Proc
             foreach (Goods goods in goodsList)
             {
                 DataRow rule = MatchRule(dt, goods);
-                if (rule == null)
+                int? price = basePrice(goods);
+                if (rule == null || price == null)
                 {
                     continue;
                 }
-                ApplyRule(goods, rule, goods.Price);
+                ApplyRule(goods, rule, price.Value);
             }
         }
 
