@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Builds and starts the Back end on this machine, or runs its tests.
-#   bash run.sh start   MariaDB (started if it isn't running, db/ loaded), the build, then the site:
-#                       fastcgi-mono-server4 behind nginx on 127.0.0.1:$PORT (8080 unless set)
+#   bash run.sh start   MariaDB (started if it isn't running, db/ loaded), the build, the stand-ins of remote
+#                       servers (stubs/), then the site: fastcgi-mono-server4 behind nginx on 127.0.0.1:$PORT (8080
+#                       unless set)
 #   bash run.sh test    start, then the tests (dotnet test under Mono)
 #   bash run.sh stop    stops what start started
 set -euo pipefail
@@ -30,10 +31,28 @@ start_db() {
   fi
   db <"$ROOT/db/000_database.sql"
   for f in "$ROOT"/db/[0-9]*.sql; do [ "$f" = "$ROOT/db/000_database.sql" ] || db backend <"$f"; done
+  # A stand-in's own state (stubs/<Name>/*.sql), in the same database.
+  for f in "$ROOT"/stubs/*/*.sql; do [ -e "$f" ] && db backend <"$f"; done
 }
 
 build() {
   dotnet build "$ROOT/BackEnd.sln" -nologo -v q -clp:ErrorsOnly
+}
+
+# A stand-in of a remote server: stubs/<Name>/<Name>.exe with its arguments, in the background.
+stub() {
+  (exec setsid mono "$ROOT/stubs/$1/bin/Debug/$1.exe" "${@:2}") >"$RUN/$1.log" 2>&1 </dev/null &
+  echo $! >>"$RUN/stubs.pid"
+}
+
+# The stand-ins that the settings and the README's config rows point at (README, Stand-ins).
+start_stubs() {
+  stop_stubs
+}
+
+stop_stubs() {
+  [ -f "$RUN/stubs.pid" ] && while read -r pid; do kill -- -"$pid" 2>/dev/null || kill "$pid" 2>/dev/null; done <"$RUN/stubs.pid"
+  rm -f "$RUN/stubs.pid"
 }
 
 start_site() {
@@ -64,8 +83,8 @@ stop_db() {
 }
 
 case "${1:-start}" in
-  start) start_db; build; start_site ;;
-  test)  start_db; build; start_site; dotnet test "$ROOT/tests/BackEnd.Tests.csproj" -nologo ;;
-  stop)  stop_site; stop_db ;;
+  start) start_db; build; start_stubs; start_site ;;
+  test)  start_db; build; start_stubs; start_site; dotnet test "$ROOT/tests/BackEnd.Tests.csproj" -nologo ;;
+  stop)  stop_site; stop_stubs; stop_db ;;
   *) echo "usage: bash run.sh start|test|stop" >&2; exit 2 ;;
 esac

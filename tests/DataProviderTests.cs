@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Data;
 using System.Linq;
 using DataProvider;
 using Xunit;
@@ -38,6 +39,20 @@ namespace BackEnd.Tests
             Row row = Assert.IsType<Row>(rows.Single());
             Assert.Equal("收银台", row.NAME);
             db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+        }
+
+        [Fact]
+        public void PlaceholdersBindPropertiesWhateverTheirCaseAndLongValues()
+        {
+            IDataProvider db = Provider();
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS T_PROVIDER_TEST (ID INT PRIMARY KEY, NAME VARCHAR(40))", null);
+            long id = new Random().Next(1, int.MaxValue);
+            db.ExecuteNonQuery("INSERT INTO T_PROVIDER_TEST (ID, NAME) VALUES (:ID, :NAME)", new { id, name = "款台" });
+
+            DataTable dt = db.ExecuteTable("SELECT NAME FROM T_PROVIDER_TEST WHERE ID = :ID", new { Id = id });
+
+            Assert.Equal("款台", dt.Rows[0]["NAME"]);
+            db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID = :ID", new { id });
         }
     }
 }

@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Net.Http;
 using CommonService.PubData;
-using CommonService.Utils.Crypto;
 using DataProvider;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -11,7 +8,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// cyapi/pos/mbyz posted to the started site as a till does (see PosSessionTests).
+    /// cyapi/pos/mbyz posted to the started site as a till does (see Shop.Post).
     /// </summary>
     public class MBYZTests
     {
@@ -33,22 +30,8 @@ namespace BackEnd.Tests
             db.ExecuteNonQuery("INSERT INTO POS_SYSTEM (ID, NAME, SYSKEY, SECRETKEY) VALUES (:ID, 'POS', :SYSKEY, :SECRETKEY)", new { ID = id, SYSKEY = "K" + id, SECRETKEY = "S" + id });
             try
             {
-                var info = new BaseParamInfo
-                {
-                    sys_key = "K" + id, timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), format = "json", version = "1.0", secretkey = "S" + id,
-                    Params_json = JObject.FromObject(new { posId = "T" + id, jlbh = "1", orderNo = "O" + id, cardNo = "C1", tradeAmount = "10.00", guid = "G" + id })
-                        .ToString(Newtonsoft.Json.Formatting.None)
-                };
-                var form = new Dictionary<string, string>
-                {
-                    { "sys_key", info.sys_key }, { "timestamp", info.timestamp }, { "format", info.format },
-                    { "version", info.version }, { "Params_json", (string)info.Params_json }, { "sign", EncryptUtils.GetSignStr(info) }
-                };
-                JObject res;
-                using (var client = new HttpClient())
-                {
-                    res = JObject.Parse(client.PostAsync("http://127.0.0.1:8080/cyapi/pos/mbyz/lpksale", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
-                }
+                JObject res = Shop.Post("cyapi/pos/mbyz/lpksale", new { posId = "T" + id, jlbh = "1", orderNo = "O" + id, cardNo = "C1", tradeAmount = "10.00", guid = "G" + id },
+                    "K" + id, "S" + id);
 
                 Assert.Equal("2001", (string)res["Code"]);
                 Assert.Contains("墨博云舟平台接口不可用", (string)res["Msg"]);

@@ -74,9 +74,9 @@ namespace DataProvider
             {
                 result = MySqlDbType.VarChar;
             }
-            else if (typeof(int) == objType)
+            else if (typeof(int) == objType || typeof(long) == objType)
             {
-                // int maps to Decimal; long, bool, Guid, nullable int and other types outside this
+                // int and long map to Decimal; bool, Guid, nullable int and other types outside this
                 // list throw a CodingException.
                 result = MySqlDbType.Decimal;
             }

@@ -215,7 +215,7 @@ namespace DataProvider
             foreach (Match m in exCollection)
             {
                 strMatchField = m.Groups[2].Value;
-                prop = type.GetProperty(strMatchField);
+                prop = type.GetProperty(strMatchField, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
                 if (prop == null) { throw new CodingException("找不到SQL定义中名为" + strMatchField + "的输入参数", CodingExceptionType.MissingParameter); }
                 switch (m.Groups[1].Value)
                 {
@@ -346,7 +346,7 @@ namespace DataProvider
                     }
 
                 }
-                prop = type.GetProperty(strMatchField) ?? type.GetProperty("Value" + (paraAryL.Count + 1)); // ClassLibrary.PackClass.ParamObject: values in placeholder order
+                prop = type.GetProperty(strMatchField, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance) ?? type.GetProperty("Value" + (paraAryL.Count + 1)); // ClassLibrary.PackClass.ParamObject: values in placeholder order
                 if (prop == null)
                 {
                     throw new ArgumentException(strMatchField + "未绑定值");

@@ -245,7 +245,7 @@ namespace OrderService.Proc
                     strSql.Append(" select B.SKTNO, B.JLBH,B.STATUS,0 FLAG From POS_DDHL A, POS_ORDER B Where A.SKTNO = B.SKTNO AND A.JLBH = B.JLBH AND A.LSH=:LSH");
                     strSql.Append(" UNION ");
                     strSql.Append(" select B.SKTNO,B.JLBH,B.STATUS,1 FLAG From POS_DDHL A, SKTPOS_ORDER B Where A.SKTNO = B.SKTNO AND A.JLBH = B.JLBH AND A.LSH=:LSH");
-                    strSql.Append(" )");
+                    strSql.Append(" ) T");
                     paraMap = new { LSH = paramInfo.orderNum.ToString() };
                     DataTable dt = DbHelper.SelectAll(strSql.ToString(), paraMap);
                     if (dt != null && dt.Rows.Count > 0)
@@ -274,7 +274,7 @@ namespace OrderService.Proc
                     strSql.Append(" select ORDERNO,SKTNO,JLBH,0 FLAG From POS_ORDER Where SKTNO=:SKTNO AND JLBH=:JLBH");
                     strSql.Append(" UNION ");
                     strSql.Append(" select ORDERNO,SKTNO,JLBH,1 FLAG From SKTPOS_ORDER Where SKTNO=:SKTNO AND JLBH=:JLBH");
-                    strSql.Append(" )");
+                    strSql.Append(" ) T");
                     paraMap = new { SKTNO = paramInfo.cashierNo, JLBH = paramInfo.orderNum.ToString() };
                     DataTable dt = DbHelper.SelectAll(strSql.ToString(), paraMap);
                     if (dt != null && dt.Rows.Count > 0)
