@@ -49,6 +49,7 @@ stub() {
 start_stubs() {
   stop_stubs
   stub WeChatApi http://127.0.0.1:8095/
+  stub MaoKuPlatform http://127.0.0.1:8094/
 }
 
 stop_stubs() {

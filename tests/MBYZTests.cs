@@ -34,7 +34,7 @@ namespace BackEnd.Tests
                     "K" + id, "S" + id);
 
                 Assert.Equal("2001", (string)res["Code"]);
-                Assert.Contains("墨博云舟平台接口不可用", (string)res["Msg"]);
+                Assert.Contains("礼品卡不存在", (string)res["Msg"]);
                 DataTable dt = db.ExecuteTable("SELECT STATUS, LX FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = "O" + id });
                 Assert.Single(dt.Rows);
                 Assert.Equal(0, Convert.ToInt32(dt.Rows[0]["STATUS"]));

@@ -1,12 +1,15 @@
 // Stand-in for the maker's client library CYInterface_SAVETOWECHATCARDS: a plain client of the
 // WeChat invoice card API. It posts to the address in appSettings WXCARD_API_URL (unset: every
-// call fails) with the account in WXCARD_APPID / WXCARD_SECRET.
+// call fails) with the account in WXCARD_APPID / WXCARD_SECRET, and reads the invoice of a till
+// receipt from the database.
 using System;
 using System.Configuration;
+using System.Data;
 using System.IO;
 using System.Net;
 using System.Text;
 using CYInterface_SAVETOWECHATCARDS.PubData;
+using CommonService.Utils.Db;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -140,17 +143,35 @@ namespace CYInterface_SAVETOWECHATCARDS.Proc
     public class CommonProc
     {
         /// <summary>
-        /// Looks up the electronic invoice of a till receipt on the invoice platform, which is not
-        /// reachable from here: the answer is always "01" (no invoice found).
+        /// Looks up the electronic invoice of a till receipt: the invoice result kept for the order of
+        /// that till and number (IMP_ORDER_INVOICE_RESULT by POS_ORDER). "00" found, "01" none. Amounts
+        /// go out in fen and the billing time as a unix timestamp, as the invoice card takes them; url
+        /// is where the invoice PDF is fetched from (PDF_KEY).
         /// </summary>
         public static string GetInvoiceInfo(InvoiceInfoReq req, ref InvoiceInfoRes info)
         {
-            return "01";
+            DataTable dt = DbHelper.SelectAll("select I.FP_DM,I.FP_HM,I.KPRQ,I.JYM,I.JSHJ,I.HJJE,I.HJSE,I.GMF_MC,I.PDF_KEY from IMP_ORDER_INVOICE_RESULT I,POS_ORDER O"
+                + " where O.SKTNO=:SKTNO and O.JLBH=:JLBH and I.ORDER_NUM=O.ORDERNO", new { SKTNO = req.sktno, JLBH = req.jlbh });
+            if (dt == null || dt.Rows.Count == 0) return "01";
+            DataRow r = dt.Rows[0];
+            info.fpdm = DbUtils.GetString(r["FP_DM"]);
+            info.fphm = DbUtils.GetString(r["FP_HM"]);
+            info.kprq = new DateTimeOffset(Convert.ToDateTime(r["KPRQ"])).ToUnixTimeSeconds().ToString();
+            info.jym = DbUtils.GetString(r["JYM"]);
+            info.fee = Fen(r["JSHJ"]);
+            info.fee_without_tax = Fen(r["HJJE"]);
+            info.tax = Fen(r["HJSE"]);
+            info.title = DbUtils.GetString(r["GMF_MC"]);
+            info.url = DbUtils.GetString(r["PDF_KEY"]);
+            return "00";
         }
+
+        private static string Fen(object yuan) => ((long)Math.Round(DbUtils.GetDouble(yuan) * 100)).ToString();
 
         /// <summary>Downloads the invoice PDF at url to path.</summary>
         public static bool DownloadPdf(string orderId, string url, ref string path)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             using (WebClient wc = new WebClient())
                 wc.DownloadFile(url, path);
             return File.Exists(path);

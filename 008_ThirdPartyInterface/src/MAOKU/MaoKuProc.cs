@@ -972,7 +972,6 @@ namespace ThirdPartyInterface.MAOKU
                     msg = "唯一订单ID数据缺失";
                     return false;
                 }
-                req.TradeTime = Convert.ToDateTime("2020-09-29 11:40:59");
                 LogHelper.Info("maoku", "Inform", "req：=" + JsonConvert.SerializeObject(req), "");
                 string data = "";
                 // The request is serialized once for signing and again for sending. Both must

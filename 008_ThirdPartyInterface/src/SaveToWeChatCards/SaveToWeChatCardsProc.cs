@@ -231,7 +231,7 @@ namespace ThirdPartyInterface.SaveToWeChatCards
                 }
                 // The file name comes from order_id as sent in the request. The check below
                 // rejects a path that resolves outside the PdfPath folder.
-                string pdfPath = downloadHost + "\\" + req.order_id + ".pdf";
+                string pdfPath = downloadHost + "/" + req.order_id + ".pdf";
                 if (!IsInsideFolder(downloadHost, pdfPath))
                 {
                     _resObj.errcode = "01";

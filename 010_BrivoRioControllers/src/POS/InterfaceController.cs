@@ -45,10 +45,6 @@ namespace BrivoRio.Controllers.POS
                 //公共方法
                 var param = GetParamObject<object>(url, false, out msg);
 
-                // Parameter errors are not reported on this route. The result mapping sits inside
-                // this if, so when GetParamObject puts a problem in msg, nothing sets Code or Msg.
-                // The response then carries ResultInfo's defaults. Routes that map after this
-                // block return msg.msg with -1 in that case instead.
                 if (msg == null)
                 {
 
@@ -58,41 +54,37 @@ namespace BrivoRio.Controllers.POS
                         //调用
                         result = ThirdPartyInterface.ZTF.ZTFProc.General(
                             param, out retMsg, out msg);
-
-                        if (!result)
-                        {
-                            retMsgOut.Code = "-1";
-                            if (msg != null)
-                            {
-                                retMsgOut.Msg = msg.msg;
-                            }
-                            else
-                            {
-                                retMsgOut.Msg = "失败";
-                            }
-                        }
-                        else
-                        {
-                            retMsgOut.Code = "0";
-                            retMsgOut.Data = retMsg;
-
-                            //数据自己封装
-                            retMsgOut.Data = MakeResponseData(retMsgOut.Data);
-
-                            retMsgOut.Msg = "成功";
-                        }
                     }
                     catch (Exception ex)
                     {
-                        // The mapping here sits inside the try, so a partner exception keeps this
-                        // 2002, unlike the routes that map after the try and turn it into -1. An
-                        // exception from MakeResponseData also lands here after Code was set to 0;
-                        // this catch resets Code to 2002 but leaves the raw retMsg in Data.
                         LogHelper.Error(url, RequestId, "异常" + ex.Message, "");
                         retMsgOut.Code = "2002";
                         retMsgOut.Msg = "发生异常";
                     }
                     //返回数据
+                }
+
+                if (!result)
+                {
+                    retMsgOut.Code = "-1";
+                    if (msg != null)
+                    {
+                        retMsgOut.Msg = msg.msg;
+                    }
+                    else
+                    {
+                        retMsgOut.Msg = "失败";
+                    }
+                }
+                else
+                {
+                    retMsgOut.Code = "0";
+                    retMsgOut.Data = retMsg;
+
+                    //数据自己封装
+                    retMsgOut.Data = MakeResponseData(retMsgOut.Data);
+
+                    retMsgOut.Msg = "成功";
                 }
             }
             catch (Exception ex)
@@ -1812,7 +1804,7 @@ namespace BrivoRio.Controllers.POS
             try
             {
                 //公共方法
-                var param = GetParamObject<object>(url, false, out msg);
+                var param = GetParamObject<CYInterfaceData.CYInterface_Request>(url, false, out msg);
 
                 if (msg == null)
                 {
@@ -2133,8 +2125,6 @@ namespace BrivoRio.Controllers.POS
                 //公共方法
                 var param = GetParamObject<object>(url, false, out msg);
 
-                // This uses the same layout as ztf. A parameter error in msg skips all mapping, so
-                // nothing in the response reports it.
                 if (msg == null)
                 {
 
@@ -2144,31 +2134,6 @@ namespace BrivoRio.Controllers.POS
                         //调用
                         result = ThirdPartyInterface.HDCRM.HDCRMProc.General(
                             param, out retMsg, out msg);
-
-                        // Mapping inside the try means a partner exception keeps 2002 here, while
-                        // a false return gives -1.
-                        if (!result)
-                        {
-                            retMsgOut.Code = "-1";
-                            if (msg != null)
-                            {
-                                retMsgOut.Msg = msg.msg;
-                            }
-                            else
-                            {
-                                retMsgOut.Msg = "失败";
-                            }
-                        }
-                        else
-                        {
-                            retMsgOut.Code = "0";
-                            retMsgOut.Data = retMsg;
-
-                            //数据自己封装
-                            retMsgOut.Data = MakeResponseData(retMsgOut.Data);
-
-                            retMsgOut.Msg = "成功";
-                        }
                     }
                     catch (Exception ex)
                     {
@@ -2177,6 +2142,29 @@ namespace BrivoRio.Controllers.POS
                         retMsgOut.Msg = "发生异常";
                     }
                     //返回数据
+                }
+
+                if (!result)
+                {
+                    retMsgOut.Code = "-1";
+                    if (msg != null)
+                    {
+                        retMsgOut.Msg = msg.msg;
+                    }
+                    else
+                    {
+                        retMsgOut.Msg = "失败";
+                    }
+                }
+                else
+                {
+                    retMsgOut.Code = "0";
+                    retMsgOut.Data = retMsg;
+
+                    //数据自己封装
+                    retMsgOut.Data = MakeResponseData(retMsgOut.Data);
+
+                    retMsgOut.Msg = "成功";
                 }
             }
             catch (Exception ex)
@@ -2215,8 +2203,6 @@ namespace BrivoRio.Controllers.POS
                 //公共方法
                 var param = GetParamObject<object>(url, false, out msg);
 
-                // As in hdcheckcard, the mapping lives inside this if, so a parameter error from
-                // GetParamObject leaves Code and Msg unset.
                 if (msg == null)
                 {
 
@@ -2226,29 +2212,6 @@ namespace BrivoRio.Controllers.POS
                         //调用
                         result = ThirdPartyInterface.HDCRM.HDCRMProc.General(
                             param, out retMsg, out msg);
-
-                        if (!result)
-                        {
-                            retMsgOut.Code = "-1";
-                            if (msg != null)
-                            {
-                                retMsgOut.Msg = msg.msg;
-                            }
-                            else
-                            {
-                                retMsgOut.Msg = "失败";
-                            }
-                        }
-                        else
-                        {
-                            retMsgOut.Code = "0";
-                            retMsgOut.Data = retMsg;
-
-                            //数据自己封装
-                            retMsgOut.Data = MakeResponseData(retMsgOut.Data);
-
-                            retMsgOut.Msg = "成功";
-                        }
                     }
                     catch (Exception ex)
                     {
@@ -2257,6 +2220,29 @@ namespace BrivoRio.Controllers.POS
                         retMsgOut.Msg = "发生异常";
                     }
                     //返回数据
+                }
+
+                if (!result)
+                {
+                    retMsgOut.Code = "-1";
+                    if (msg != null)
+                    {
+                        retMsgOut.Msg = msg.msg;
+                    }
+                    else
+                    {
+                        retMsgOut.Msg = "失败";
+                    }
+                }
+                else
+                {
+                    retMsgOut.Code = "0";
+                    retMsgOut.Data = retMsg;
+
+                    //数据自己封装
+                    retMsgOut.Data = MakeResponseData(retMsgOut.Data);
+
+                    retMsgOut.Msg = "成功";
                 }
             }
             catch (Exception ex)
