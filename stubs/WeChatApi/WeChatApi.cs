@@ -87,9 +87,8 @@ namespace WeChatApi
                 Orders[query["order_id"]] = "auth success";
                 return Ok(new JObject());
             }
-            if (!path.StartsWith("sns/") && path != "cgi-bin/token" && !Tokens.TryGetValue(query["access_token"] ?? "", out appid))
+            if (!Tokens.TryGetValue(query["access_token"] ?? "", out appid) && !path.StartsWith("sns/") && path != "cgi-bin/token")
                 return Error(40001, "invalid credential, access_token is invalid or not latest");
-            Tokens.TryGetValue(query["access_token"] ?? "", out appid);
             string spappid = Convert.ToBase64String(Encoding.UTF8.GetBytes(appid ?? ""));
             JObject req = path.StartsWith("card/") && !(contentType ?? "").StartsWith("multipart/") ? JObject.Parse(body) : null;
             switch (path)
