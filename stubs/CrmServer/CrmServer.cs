@@ -689,15 +689,15 @@ namespace CrmServer
         #endregion
 
         #region 礼品、礼品券
-        // 0152：会员积分够换、还有库存的礼品
+        // 0152：本店会员积分够换、还有库存的礼品
         private void MemberGifts()
         {
             DataRow m = Member();
             Put(resp, "valid_points", m["CENT"]);
             XmlElement list = El(resp, "gift_list");
             int inx = 0;
-            foreach (DataRow g in db.Rows("SELECT * FROM CRMSTUB_GIFT WHERE DEC_POINTS<=@0 AND STOCK>0 AND (@1='' OR NAME LIKE CONCAT('%',@1,'%')) " +
-                "AND (@2='' OR BARCODE=@2) ORDER BY GIFT_ID", m["CENT"], V("gift_name") ?? "", V("gift_barcode") ?? ""))
+            foreach (DataRow g in db.Rows("SELECT * FROM CRMSTUB_GIFT WHERE STORE_CODE=@3 AND DEC_POINTS<=@0 AND STOCK>0 " +
+                "AND (@1='' OR NAME LIKE CONCAT('%',@1,'%')) AND (@2='' OR BARCODE=@2) ORDER BY GIFT_ID", m["CENT"], V("gift_name") ?? "", V("gift_barcode") ?? "", store))
             {
                 XmlElement item = El(list, "item");
                 item.SetAttribute("inx", (++inx).ToString());
@@ -717,7 +717,7 @@ namespace CrmServer
             {
                 string giftId = item.SelectSingleNode("gift_id")?.InnerText;
                 int number = (int)Num(item.SelectSingleNode("gift_number")?.InnerText);
-                DataRow g = db.Row("SELECT * FROM CRMSTUB_GIFT WHERE GIFT_ID=@0", Num(giftId)) ?? throw new Refusal("礼品[" + giftId + "]不存在");
+                DataRow g = db.Row("SELECT * FROM CRMSTUB_GIFT WHERE GIFT_ID=@0 AND STORE_CODE=@1", Num(giftId), store) ?? throw new Refusal("礼品[" + giftId + "]不存在");
                 if (number <= 0 || Convert.ToInt32(g["STOCK"]) < number) throw new Refusal("礼品[" + g["NAME"] + "]库存不足");
                 db.Exec("UPDATE CRMSTUB_GIFT SET STOCK=STOCK-@0 WHERE GIFT_ID=@1", number, g["GIFT_ID"]);
                 total += number * Dec(g["DEC_POINTS"]);
