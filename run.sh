@@ -50,6 +50,7 @@ start_stubs() {
   stop_stubs
   stub WeChatApi http://127.0.0.1:8095/
   stub MaoKuPlatform http://127.0.0.1:8094/
+  stub CrmServer 127.0.0.1:8092
 }
 
 stop_stubs() {
