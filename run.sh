@@ -51,6 +51,7 @@ start_stubs() {
   stub WeChatApi http://127.0.0.1:8095/
   stub MaoKuPlatform http://127.0.0.1:8094/
   stub CrmServer 127.0.0.1:8092
+  stub WeChatPay http://127.0.0.1:8098/ YOUR_MCH_ID_0=YOUR_API_KEY_0
 }
 
 stop_stubs() {

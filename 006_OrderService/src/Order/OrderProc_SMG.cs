@@ -423,7 +423,7 @@ namespace OrderService.Order
             {
 
                 strSql.Length = 0;
-                strSql.AppendLine("update XSJLC_CART set SELBJ= :SELBJ");
+                strSql.AppendLine("update ORDER_CART set SELBJ= :SELBJ");
                 //2019-06-14 当前设计原则购物车中的商品不会跨店铺，但正式单是可以的所以此处需要增加限制
                 strSql.AppendLine(" where HYID = :HYID" + 
                     " AND FDBH = :FDBH AND DDLY = :DDLY");

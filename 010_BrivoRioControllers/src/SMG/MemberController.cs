@@ -111,7 +111,7 @@ namespace BrivoRio.Controllers.SMG
                     {
                         resultNumber = resultNumber,
                         openId = openId,
-                        cardNo = hyinfo.cardNo
+                        cardNo = hyinfo?.cardNo
                     };
                     result.Data = MakeResponseData(result.Data);
                 }

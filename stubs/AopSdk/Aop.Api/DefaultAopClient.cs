@@ -1,6 +1,8 @@
 // Stand-in for the Alipay open platform SDK (Aop.Api): the client. It builds the public and business parameters,
 // signs them (RSA/RSA2) with the application private key, posts them to the gateway URL it is given, parses the
 // "<api_name>_response" node of the JSON answer and, when an Alipay public key is set, checks the answer's sign.
+// The sign-in (alipay.system.oauth.token) is signed the same way but answered here, for its service can't be reached:
+// the user id and access token follow from the authorization code, as one code stands for one shopper.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,7 +76,7 @@ namespace Aop.Api
             sysParams[SIGN] = AlipaySignature.RSASign(all, privateKeyPem, charset, keyFromFile, signType);
 
             string url = serverUrl + (serverUrl.Contains("?") ? "&" : "?") + BuildQuery(sysParams);
-            string body = DoPost(url, BuildQuery(appParams));
+            string body = request is Request.AlipaySystemOauthTokenRequest ? SignIn(appParams) : DoPost(url, BuildQuery(appParams));
 
             return ParseResponse(request, body);
         }
@@ -178,6 +180,29 @@ namespace Aop.Api
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>换取授权访问令牌: 授权码对应的用户标识(2088开头16位)与令牌由授权码得出</summary>
+        private static string SignIn(IDictionary<string, string> appParams)
+        {
+            string code;
+            if (!appParams.TryGetValue("code", out code) || string.IsNullOrEmpty(code))
+            {
+                return "{\"error_response\":{\"code\":\"40002\",\"msg\":\"Invalid Arguments\",\"sub_code\":\"isv.code-invalid\",\"sub_msg\":\"授权码code无效\"}}";
+            }
+            string hash;
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            {
+                hash = BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(code))).Replace("-", "");
+            }
+            string userId = "2088" + (Convert.ToUInt64(hash.Substring(0, 15), 16) % 1000000000000UL).ToString("D12");
+            return JsonConvert.SerializeObject(new Dictionary<string, object>
+            {
+                ["alipay_system_oauth_token_response"] = new Dictionary<string, object>
+                {
+                    ["user_id"] = userId, ["alipay_user_id"] = userId, ["access_token"] = "authusr" + hash, ["expires_in"] = 1296000
+                }
+            });
         }
 
         private T ParseResponse<T>(IAopRequest<T> request, string body) where T : AopResponse
