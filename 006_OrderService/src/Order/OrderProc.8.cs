@@ -57,9 +57,8 @@ namespace OrderService.Order
                 }
             }
 
-            // && binds tighter than ||, so this allows status 0, 1 or 4. The status 6 check adds
-            // nothing to that set.
-            if (ticketInfo.Status != 1 && ticketInfo.Status != 0 && ticketInfo.Status != 4 || ticketInfo.Status == 6)
+            // Statuses 0, 1, 4 and 6 take no payment.
+            if (!(ticketInfo.Status != 1 && ticketInfo.Status != 0 && ticketInfo.Status != 4) || ticketInfo.Status == 6)
             {
                 msgInfo = ErrorMsg.E2001("此订单状态，不允许此操作！");
                 return false;

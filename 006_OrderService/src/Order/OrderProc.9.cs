@@ -756,7 +756,7 @@ namespace OrderService.Order
 
 
 
-                bool result = OrderDB.UpDateOrderAndOrderItem(provider, ticketInfo, out msgInfo);
+                bool result = OrderDB.UpDateOrderAndOrderItem(provider, ticketInfo, out msgInfo, true);
                 if (result)
                 {
                     if (vellavan.permit_freetax == 1)

@@ -250,8 +250,8 @@ namespace OrderService.Proc
             {
                 var ticketInfo = OrderDB.GetOrderInfo(Int32.Parse(paramInfo.storeCode), paramInfo.orderNo, out msgInfo);
                 if (null == ticketInfo) return false;
-                // Only orders with status 1, 3, 4 or 6 may have a member attached.
-                if (!(ticketInfo.Status == 1 || ticketInfo.Status == 4 || ticketInfo.Status == 3 || ticketInfo.Status == 6))
+                // Orders with status 1, 3, 4 or 6 may not have a member attached.
+                if (ticketInfo.Status == 1 || ticketInfo.Status == 4 || ticketInfo.Status == 3 || ticketInfo.Status == 6)
                 {
                     msgInfo = ErrorMsg.E2001("此订单状态，不允许此操作！");
                     return false;

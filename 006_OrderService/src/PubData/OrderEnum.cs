@@ -75,7 +75,8 @@ namespace CommonService.PubData
 
     public enum OrderStatusEnum
     {
-        SUBMITTED = 1
+        // 2: prepare leaves the order 预结算 (OrderStatus.PREPARE), the status addpay takes
+        SUBMITTED = 2
     }
 
     public enum TicketInfoStatusEnum
@@ -120,14 +121,16 @@ namespace CommonService.PubData
 
     public static class ExchangeGoodsEnum
     {
-        public const int 所有促销商品 = 0;
+        // 100: OrderDB.Delete_ORDER_ITEM deletes every promoted line (CXSPBJ>0) for it
+        public const int 所有促销商品 = 100;
         public const int 换购品 = 1;
         public const int 赠品 = 2;
     }
 
     public enum QuantityEnum
     {
-        普通商品 = 0
+        // 1: OrderDB.GetOrderGoodsList reads it as isSelectSPXX (1 查询商品信息)
+        普通商品 = 1
     }
 
     public enum GoodsType
