@@ -641,7 +641,7 @@ namespace OrderService.Order
                     {
                         strSql.Length = 0;
                         strSql.Append(" update ORDER_ITEM set BZ=:BZ");
-                        strSql.Append(" WHERE GOODGUID = :GOODGUID");
+                        strSql.Append(" WHERE GUID = :GOODGUID");
                         strSql.Append(" AND ORDERNO=:ORDERNO");
 
                         obj = new

@@ -34,7 +34,7 @@ namespace OrderService.OrderQuery
             try
             {
                 sb.Length = 0;
-                sb.Append(" SELECT A.HYID,A.USERNAME,A.USERPHONE,A.RECVUSERNAME,A.RECVPHONE,A.RECVADDRESS,A.DISTRICTCODE,A.DISTRICTNAME,C.DELIVERYTYPE,B.NAME");
+                sb.Append(" SELECT A.USERID HYID,A.USERNAME,A.USERPHONE,A.RECVUSERNAME,A.RECVPHONE,A.RECVADDRESS,A.DISTRICTCODE,A.DISTRICTNAME,C.DELIVERYTYPE,B.NAME");
                 // Inner join: an order with no delivery row, or whose DELIVERYTYPE has no PSFSDEF
                 // entry, gives no result.
                 sb.Append(" from ORDER_DELIVERY A,PSFSDEF B,POS_ORDER C");
@@ -149,7 +149,7 @@ namespace OrderService.OrderQuery
                 if (deliveryType > -1)
                 {
                     sb.Length = 0;
-                    sb.Append(" SELECT A.HYID,A.USERNAME,A.USERPHONE,A.RECVUSERNAME,A.RECVPHONE,A.RECVADDRESS,A.DISTRICTCODE,A.DISTRICTNAME,B.NAME");
+                    sb.Append(" SELECT A.USERID HYID,A.USERNAME,A.USERPHONE,A.RECVUSERNAME,A.RECVPHONE,A.RECVADDRESS,A.DISTRICTCODE,A.DISTRICTNAME,B.NAME");
                     sb.Append(" from ORDER_DELIVERY A,PSFSDEF B");
                     sb.Append(" WHERE A.ORDERNO=:ORDERNO");
                     // PSFSDEF is filtered by the type read above, not joined through POS_ORDER, so
@@ -238,7 +238,7 @@ namespace OrderService.OrderQuery
                 if (ticketInfo.DeliveryType > -1)
                 {
                     sb.Length = 0;
-                    sb.Append(" SELECT A.HYID,A.USERNAME,A.USERPHONE,A.RECVUSERNAME,A.RECVPHONE,A.RECVADDRESS,A.DISTRICTCODE,A.DISTRICTNAME,B.NAME");
+                    sb.Append(" SELECT A.USERID HYID,A.USERNAME,A.USERPHONE,A.RECVUSERNAME,A.RECVPHONE,A.RECVADDRESS,A.DISTRICTCODE,A.DISTRICTNAME,B.NAME");
                     // flag 1 reads delivery data of submitted tickets; the PSFSDEF name table is
                     // shared.
                     if (flag == 1)
