@@ -158,7 +158,7 @@ namespace CrmServer
     }
 
     /// <summary>One request: dispatched by its app code, and by the elements it carries where a code serves two.</summary>
-    public class Call
+    public partial class Call
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private readonly Db db;
@@ -188,6 +188,7 @@ namespace CrmServer
             switch (app)
             {
                 case "0101": FindMember(); break;
+                case "0103": SaveBill(); break;
                 case "0104": Perform(Bill(), V("step")); break;
                 case "0105": CashCard(); break;
                 case "0107": MemberCoupons(); break;
@@ -197,6 +198,7 @@ namespace CrmServer
                 case "0115": WaitCoupons(); break;
                 case "0117": MoneyToBuyCent(); break;
                 case "0118": MoneyToCent(); break;
+                case "0120": BillDecMoney(); break;
                 case "0121": AddMember(resp, Member()); break;
                 case "0122": if (V("memberid") != null) CentRebate(); else CodedCoupon(); break;
                 case "0133": CancelMoneyToCent(); break;
