@@ -205,6 +205,7 @@ namespace CrmServer
                 case "0140": DiscountCoupon(); break;
                 case "0142": CentToCoupon(); break;
                 case "0146": MemberCodedCoupons(); break;
+                case "0149": OpenCard(); break;
                 case "0150": SavedMoneyOfDay(); break;
                 case "0151": if (V("memberid_from") != null) MoveStoredValue(); else FinishMember(); break;
                 case "0152": MemberGifts(); break;
@@ -214,6 +215,7 @@ namespace CrmServer
                 case "0156": SendMessage(); break;
                 case "0157": SaveMoney(); break;
                 case "0158": GiftCards(); break;
+                case "0401": MemberCouponCount(); break;
                 default: throw new Refusal("不支持的交易[" + app + "]");
             }
         }

@@ -77,7 +77,9 @@ namespace WeChatPay
                     order["time_end"] = DateTime.Now.ToString("yyyyMMddHHmmss");
                 }
                 // The payment notice: the paid order's fields, signed.
-                return Signed(new Dictionary<string, string>(order) { ["return_code"] = "SUCCESS", ["result_code"] = "SUCCESS" }, Keys[order["mch_id"]]);
+                Dictionary<string, string> notice = order.Where(kv => kv.Key != "trade_state" && kv.Key != "prepay_id").ToDictionary(kv => kv.Key, kv => kv.Value);
+                notice["return_code"] = notice["result_code"] = "SUCCESS";
+                return Signed(notice, Keys[order["mch_id"]]);
             }
             if (!Keys.TryGetValue(Get(req, "mch_id"), out key)) return Fail("mch_id参数格式错误");
             if (Get(req, "sign") != Sign(req, key)) return Fail("签名错误");
