@@ -48,6 +48,7 @@ stub() {
 # The stand-ins that the settings and the README's config rows point at (README, Stand-ins).
 start_stubs() {
   stop_stubs
+  stub PrivoLix 127.0.0.1:8096
 }
 
 stop_stubs() {

@@ -478,7 +478,7 @@ namespace GoodsService.Bussiness
                     // today.
                     if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.MYSQL)
                     {
-                        sb.Append("SELECT LSH from POS_INVENTORY where FDBH=:FDBH AND TYPE=0 AND BJ=:BJ  AND DATE_FORMAT(SJ,'YYYY-MM-DD')=DATE_FORMAT(NOW(),'YYYY-MM-DD')  ORDER BY SJ DESC ");
+                        sb.Append("SELECT LSH from POS_INVENTORY where FDBH=:FDBH AND TYPE=0 AND BJ=:BJ  AND DATE_FORMAT(SJ,'%Y-%m-%d')=DATE_FORMAT(NOW(),'%Y-%m-%d')  ORDER BY SJ DESC ");
                     }
                     else
                     {
@@ -515,15 +515,13 @@ namespace GoodsService.Bussiness
                     sb.Length = 0;
                      if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.MYSQL)
                     {
-                        sb.Append("SELECT LSH from POS_INVENTORY where FDBH=:FDBH AND TYPE in (2,3,4) AND BJ=:BJ AND DATE_FORMAT(SJ,'YYYY-MM-DD')=DATE_FORMAT(NOW(),'YYYY-MM-DD') ORDER BY SJ DESC ");
+                        sb.Append("SELECT LSH from POS_INVENTORY where FDBH=:FDBH AND TYPE in (2,3,4) AND BJ=:BJ AND DATE_FORMAT(SJ,'%Y-%m-%d')=DATE_FORMAT(NOW(),'%Y-%m-%d') ORDER BY SJ DESC ");
                     }
                     else
                     {
                         sb.Append("SELECT LSH from POS_INVENTORY where FDBH=:FDBH AND TYPE in (2,3,4)  AND BJ=:BJ AND TRUNC(SJ)=TRUNC(SYSDATE) ORDER BY SJ DESC ");
                     }
-                    // This query uses storeId while the type 0 query uses storeCode; they differ
-                    // when only storeCode was supplied.
-                    param = new { FDBH = paramInfo.storeId , BJ = paramInfo.bj };
+                    param = new { FDBH = paramInfo.storeCode , BJ = paramInfo.bj };
                     dt = DbHelper.SelectAll(sb.ToString(), param);
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -532,7 +530,7 @@ namespace GoodsService.Bussiness
                         sb.Length = 0;
                         sb.Append("SELECT COUNT,SPID,TYPE from POS_INVENTORY_ITEM ");
                         sb.Append(" WHERE LSH=:LSH AND TYPE in (2,3,4)  AND FDBH=:FDBH ");
-                        param = new { LSH = posJL, FDBH = paramInfo.storeId };
+                        param = new { LSH = posJL, FDBH = paramInfo.storeCode };
                         dt = DbHelper.SelectAll(sb.ToString(), param);
                         if (dt != null && dt.Rows.Count > 0)
                         {

@@ -582,7 +582,7 @@ namespace GoodsService.Bussiness
                     if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.DbType_Mysql)
                     {
                         sbSql.Append("SELECT LSH from POS_INVENTORY where FDBH=:FDBH AND TYPE=0 AND BJ=:BJ "
-                        + " AND DATE_FORMAT(SJ,'YYYY-MM-DD')=DATE_FORMAT(NOW(),'YYYY-MM-DD') "
+                        + " AND DATE_FORMAT(SJ,'%Y-%m-%d')=DATE_FORMAT(NOW(),'%Y-%m-%d') "
                         + " ORDER BY SJ DESC ");
                     }
                     else
@@ -627,7 +627,7 @@ namespace GoodsService.Bussiness
                     if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.DbType_Mysql)
                     {
                         sbSql.Append("SELECT LSH from POS_INVENTORY where FDBH=:FDBH AND TYPE in (2,3,4) AND BJ=:BJ "
-                      + " AND DATE_FORMAT(SJ,'YYYY-MM-DD')=DATE_FORMAT(NOW(),'YYYY-MM-DD') "
+                      + " AND DATE_FORMAT(SJ,'%Y-%m-%d')=DATE_FORMAT(NOW(),'%Y-%m-%d') "
                       + " ORDER BY SJ DESC ");
                     }
                     else
