@@ -752,7 +752,16 @@ namespace PaymentService
                         || reqData.type == (int)enumPaymentMode.type_04
                         || reqData.type == (int)enumPaymentMode.type_05)
                 {
-
+                    if (reqData.type == (int)enumPaymentMode.type_02)
+                    {
+                        PaymentProc.CZK czk = new PaymentProc.CZK();
+                        bo_return = czk.Query(reqData, out resData, out msgInfo);
+                    }
+                    else if (reqData.type == (int)enumPaymentMode.type_04)
+                    {
+                        PaymentProc.YHQ yhq = new PaymentProc.YHQ();
+                        bo_return = yhq.Query(reqData, out resData, out msgInfo);
+                    }
                 }
                 else
                 {

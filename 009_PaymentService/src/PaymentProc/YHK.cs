@@ -10,8 +10,8 @@ using CommonService.PubData;
 namespace PaymentService.PaymentProc
 {
     /// <summary>
-    /// Bank card payments, kept in ORDER_PAYMENT_DETAIL. LX comes from the request type rather than
-    /// a fixed value, although Query reads only LX=2.
+    /// Bank card payments, kept in ORDER_PAYMENT_DETAIL. LX comes from the request type (1) rather than
+    /// a fixed value, and Cancel and Query find the rows by it.
     /// </summary>
     public class YHK : BasePaymentInterface
     {
@@ -81,7 +81,7 @@ namespace PaymentService.PaymentProc
 
                 if (payitem.code != "")
                 {
-                    sbSql.Append("select ORDERNO,INX,SKFS,SKTNO,JLBH,JYSJ,LX,JYTYPE,SKJE,YHJE,YHJE_SHOP,YHID,KH,CKH,PZH,LSH,STATUS from ORDER_PAYMENT_DETAIL where ORDERNO =:ORDERNO AND SKFS=:SKFS AND LX=2");
+                    sbSql.Append("select ORDERNO,INX,SKFS,SKTNO,JLBH,JYSJ,LX,JYTYPE,SKJE,YHJE,YHJE_SHOP,YHID,KH,CKH,PZH,LSH,STATUS from ORDER_PAYMENT_DETAIL where ORDERNO =:ORDERNO AND SKFS=:SKFS AND LX=1");
 
                     param = new
                     {
@@ -91,7 +91,7 @@ namespace PaymentService.PaymentProc
                 }
                 else
                 {
-                    sbSql.Append("select ORDERNO,INX,SKFS,SKTNO,JLBH,JYSJ,LX,JYTYPE,SKJE,YHJE,YHJE_SHOP,YHID,KH,CKH,PZH,LSH,STATUS from ORDER_PAYMENT_DETAIL where ORDERNO =:ORDERNO AND LX=2");
+                    sbSql.Append("select ORDERNO,INX,SKFS,SKTNO,JLBH,JYSJ,LX,JYTYPE,SKJE,YHJE,YHJE_SHOP,YHID,KH,CKH,PZH,LSH,STATUS from ORDER_PAYMENT_DETAIL where ORDERNO =:ORDERNO AND LX=1");
 
                     param = new
                     {

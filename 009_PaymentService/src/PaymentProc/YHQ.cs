@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Data;
 using CommonService.PubData;
 using CommonService.Utils.Db;
 using DataProvider;
@@ -86,6 +87,54 @@ namespace PaymentService.PaymentProc
                 msgInfo = ErrorMsg.E1002("YHQ.PreSave", "", ex, "");
                 return bRtn;
             } 
+
+            return true;
+        }
+
+        /// <summary>
+        /// 查询优惠券付款明细（LX 4），与储值卡查询同样：没有明细时返回 true，msgInfo 带未找到的提示。
+        /// </summary>
+        public bool Query(P_Payment_Query payitem, out R_Payment_Query res, out MsgInfo msgInfo)
+        {
+            res = new R_Payment_Query();
+            msgInfo = null;
+            StringBuilder sbSql = new StringBuilder();
+            try
+            {
+                sbSql.Append("select SKFS,HYID,CARDID,YHQID,SKJE,YE,PARAM2 from ORDER_PAYMENT_CRM where ORDERNO =:ORDERNO AND LX=4");
+                if (payitem.code != "")
+                {
+                    sbSql.Append(" AND SKFS=:SKFS");
+                }
+                object param = new { ORDERNO = payitem.orderNo, SKFS = payitem.code };
+
+                DataTable dt = DbHelper.SelectAll(sbSql.ToString(), param);
+                if (dt != null && dt.Rows.Count > 0)
+                {
+                    for (int i = 0; i < dt.Rows.Count; i++)
+                    {
+                        CardCoupon coupon = new CardCoupon();
+                        coupon.payCode = DbUtils.GetString(dt.Rows[i]["SKFS"]);
+                        coupon.cardCode = DbUtils.GetString(dt.Rows[i]["HYID"]);
+                        coupon.cardId = DbUtils.GetInt(dt.Rows[i]["CARDID"]);
+                        coupon.couponType = DbUtils.GetInt(dt.Rows[i]["YHQID"]);
+                        coupon.couponTypeName = DbUtils.GetString(dt.Rows[i]["PARAM2"]);
+                        coupon.usedMoney = DbUtils.GetString(dt.Rows[i]["SKJE"]);
+                        coupon.balance = DbUtils.GetString(dt.Rows[i]["YE"]);
+
+                        res.yhqCard.Add(coupon);
+                    }
+                }
+                else
+                {
+                    msgInfo = ErrorMsg.E2002("YHQ.Query", "没有找到收款方式(" + payitem.orderNo + " )", "");
+                }
+            }
+            catch (Exception ex)
+            {
+                msgInfo = ErrorMsg.E1002("YHQ.Query", "", ex, "");
+                return false;
+            }
 
             return true;
         }

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using CommonService.Utils.Db;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Goods and inventory (cyapi/pos/product), mobile pay (cyapi/pos/o2o), the invoice scan (/invoice/scan) and the
+    /// box-code partner (cyapi/pos/syvira), posted to the started site as a till does.
+    /// </summary>
+    public class PaymentGoodsTests
+    {
+        /// <summary>Two goods of the shop's store under one two-level category (code + "01"), a third under code + "02", with counter stock.</summary>
+        private static string SeedGoods(Shop shop)
+        {
+            string code = "" + (char)('A' + new Random().Next(26)) + (char)('A' + new Random().Next(26));
+            shop.Db.ExecuteNonQuery("INSERT INTO SPFL (SPFL, NAME, SPFLID) VALUES (:A, '水果', 1), (:B, '苹果类', 2), (:C, '乳品', 3)",
+                new { A = code, B = code + "01", C = code + "02" });
+            shop.Db.ExecuteNonQuery("INSERT INTO SPXX (SP_ID, SPCODE, FDBH, BARCODE, NAME, SPGG, LSDJ, SPFL, SZSPBJ) VALUES " +
+                "(:ID, 'P1', :ID, 'B1', '苹果', '500g', 12.5, :B, 1), (:ID + 1, 'P2', :ID, 'B2', '香蕉', '1kg', 6.8, :B, 2), (:ID + 2, 'P3', :ID, 'B3', '牛奶', '250ml', 3.2, :C, 1)",
+                new { ID = shop.Id, B = code + "01", C = code + "02" });
+            shop.Sql("INSERT INTO GTSP (DEPTID, SP_ID, GZKCSL, XSSL) VALUES (:ID, :ID, 100, 10), (:ID, :ID + 1, 50, 5), (:ID, :ID + 2, 30, 0)");
+            return code;
+        }
+
+        private static void DeleteGoods(Shop shop, string code)
+        {
+            shop.Db.ExecuteNonQuery("DELETE FROM SPFL WHERE SPFL LIKE :C", new { C = code + "%" });
+            shop.Sql("DELETE FROM SPXX WHERE FDBH = :ID");
+            shop.Sql("DELETE FROM GTSP WHERE DEPTID = :ID");
+            shop.Sql("DELETE FROM POS_INVENTORY WHERE FDBH = :ID");
+            shop.Sql("DELETE FROM POS_INVENTORY_ITEM WHERE FDBH = :ID");
+        }
+
+        [Fact]
+        public void CategoriesGoodsListsAndSearchAnswerFromTheShopsGoods()
+        {
+            using (var shop = new Shop())
+            {
+                string code = SeedGoods(shop);
+                try
+                {
+                    JObject res = shop.Post("cyapi/pos/product/categorylist", new { storeCode = shop.Store, deptId = shop.Store, categoryLevel = 1, subCategory = 1 });
+                    Assert.Equal("0", (string)res["Code"]);
+                    JToken top = Assert.Single(res["Data"]);
+                    Assert.Equal(code, (string)top["type"]);
+                    Assert.Equal("水果", (string)top["typeName"]);
+                    Assert.Equal(new[] { code + "01", code + "02" }, top["subCategoryList"].Select(t => (string)t["type"]));
+
+                    res = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code + "01", sortKeyword = "1" });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal(new[] { "香蕉", "苹果" }, res["Data"]["goodsList"].Select(t => (string)t["name"]));
+                    Assert.Equal("6.8", (string)res["Data"]["goodsList"][0]["price"]);
+
+                    res = shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, queryType = "-1", queryData = "B", sortKeyword = "1", sortType = "2" });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal(new[] { "P1", "P2", "P3" }, res["Data"]["goodsList"].Select(t => (string)t["code"]));
+                    Assert.Equal(new[] { "90", "45", "30" }, res["Data"]["goodsList"].Select(t => (string)t["stock"]));
+
+                    Assert.Equal("参数非法:分店号", (string)shop.Post("cyapi/pos/product/categorylist", new { storeCode = "" })["Msg"]);
+                    Assert.Equal("参数非法:商品分类", (string)shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store })["Msg"]);
+                    Assert.Equal("无效的分店", (string)shop.Post("cyapi/pos/product/searchgoods", new { storeCode = "" })["Tips"]);
+                }
+                finally
+                {
+                    DeleteGoods(shop, code);
+                }
+            }
+        }
+
+        [Fact]
+        public void InventorySavedShowsInTheGoodsLists()
+        {
+            using (var shop = new Shop())
+            {
+                string code = SeedGoods(shop);
+                try
+                {
+                    var goodList = new[] { new { id = shop.Store, count = "5", inx = 0 }, new { id = (shop.Id + 1).ToString(), count = "3", inx = 1 } };
+                    JObject res = shop.Post("cyapi/pos/product/saveinventory", new { storeId = shop.Store, sktno = shop.Till, lsh = "L1", type = "0", bj = 0, personId = shop.Store, goodList });
+                    Assert.Equal("0", (string)res["Code"]);
+                    DataTable items = DbHelper.SelectAll("SELECT I.SPID, I.COUNT FROM POS_INVENTORY H, POS_INVENTORY_ITEM I WHERE H.FDBH = :FDBH AND H.LSH = 'L10' AND I.FDBH = H.FDBH AND I.LSH = H.LSH ORDER BY I.INX",
+                        new { FDBH = shop.Id });
+                    Assert.Equal(2, items.Rows.Count);
+                    Assert.Equal(5, Convert.ToInt32(items.Rows[0]["COUNT"]));
+
+                    res = shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, queryType = "0", queryData = "", queryInventory = true, bj = "0" });
+                    var counted = res["Data"]["goodsList"].ToDictionary(t => (string)t["code"], t => (string)t["inventoryGoodCount"]);
+                    Assert.Equal("5", counted["P1"]);
+                    Assert.Equal("3", counted["P2"]);
+                    Assert.Null(counted["P3"]);
+
+                    res = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code, bj = "0" });
+                    Assert.Equal(new[] { "5", "3", null }, res["Data"]["goodsList"].Select(t => (string)t["inventoryGoodCount"]));
+
+                    Assert.Equal("参数缺失:storeid", (string)shop.Post("cyapi/pos/product/saveinventory", new { storeId = "", goodList })["Msg"]);
+                }
+                finally
+                {
+                    DeleteGoods(shop, code);
+                }
+            }
+        }
+
+        [Fact]
+        public void PrintReportComputesTheStoresReport()
+        {
+            using (var shop = new Shop())
+            {
+                JObject res = shop.Post("cyapi/pos/product/printreport", new { storeCode = shop.Store, sktno = shop.Till, jzrq = DateTime.Now.ToString("yyyy-MM-dd") });
+                Assert.Equal("0", (string)res["Code"]);
+                Assert.Equal("分店无效", (string)shop.Post("cyapi/pos/product/printreport", new { storeCode = "" })["Msg"]);
+            }
+        }
+
+        /// <summary>The buyer pays a recorded sale at the PRIVOLIX stand-in (127.0.0.1:8096).</summary>
+        private static string BuyerPays(string outTradeNo)
+        {
+            using (var client = new TcpClient("127.0.0.1", 8096))
+            {
+                byte[] line = Encoding.ASCII.GetBytes("PAY " + outTradeNo + "\n");
+                client.GetStream().Write(line, 0, line.Length);
+                return new System.IO.StreamReader(client.GetStream()).ReadLine();
+            }
+        }
+
+        [Fact]
+        public void O2oSaleIsUnpaidAtTheGatewayUntilTheBuyerPaysAndTheQuerySavesIt()
+        {
+            using (var shop = new Shop())
+            {
+                shop.Sql("INSERT INTO POSPRIVOLIXCFG (ID, IP, PORT, ERPCODE, IS_CLOUD, IS_TRANSFORMATION) VALUES (:ID, '127.0.0.1', '8096', 'E1', 1, 1)");
+                shop.Sql("INSERT INTO POSO2OCFG (SKTNO, PRIVOLIX_MCHID, ERPCODE) VALUES (:SKTNO, '', 'E1')");
+                string orderNo = "O" + shop.Id, outTradeNo = "OT" + shop.Id;
+                try
+                {
+                    JObject res = shop.Post("cyapi/pos/o2o/PosPay_o2o", new
+                    {
+                        AppCode = "PRIVOLIX", AppType = "SALE", PosId = shop.Till, ReceiptNo = "1", Orderno = orderNo, PayCode = shop.Store,
+                        Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1970", BuyerCode = "134567890123456789", PersonId = shop.Store
+                    });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal("1", (string)res["Data"]["returnflag"]);
+                    Assert.Equal("INPROCESS", (string)res["Data"]["tradeState"]);
+
+                    var query = new { AppCode = "PRIVOLIX", AppType = "SALEQUERY", PosId = shop.Till, ReceiptNo = "1", Orderno = orderNo, PayCode = shop.Store, Guid = "G2", OutTradeNo_Old = outTradeNo, PersonId = shop.Store };
+                    res = shop.Post("cyapi/pos/o2o/PosPay_o2o", query);
+                    Assert.Equal("-1", (string)res["Code"]);
+                    Assert.Equal("订单未支付", (string)res["Msg"]);
+
+                    Assert.Equal("OK 1970", BuyerPays(outTradeNo));
+                    res = shop.Post("cyapi/pos/o2o/PosPay_o2o", query);
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal("支付成功", (string)res["Data"]["tradeState"]);
+                    Assert.Equal(1970, (int)res["Data"]["actTotalFee"]);
+
+                    DataTable rows = DbHelper.SelectAll("SELECT LX, SKJE, STATUS, WBDDH FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo });
+                    Assert.Equal(new[] { "0 19.70 0", "0 0.00 1", "3 19.70 1" },
+                        rows.Rows.Cast<DataRow>().Select(r => r["LX"] + " " + r["SKJE"] + " " + r["STATUS"]));
+                    Assert.Equal(outTradeNo, rows.Rows[2]["WBDDH"]);
+
+                    res = shop.Post("cyapi/pos/o2o/PosPay_o2o", new { AppCode = "PRIVOLIX", AppType = "", PosId = shop.Till });
+                    Assert.Equal("交易类型[AppType]错误", (string)res["Msg"]);
+                }
+                finally
+                {
+                    shop.Sql("DELETE FROM POSPRIVOLIXCFG WHERE ID = :ID");
+                    shop.Sql("DELETE FROM POSO2OCFG WHERE SKTNO = :SKTNO");
+                    shop.Db.ExecuteNonQuery("DELETE FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
+                }
+            }
+        }
+
+        private static string Scan(string sktno, string jlbh, string content)
+        {
+            using (var client = new HttpClient())
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "sktno", sktno }, { "jlbh", jlbh }, { "content", content } });
+                return client.PostAsync(Shop.Site + "invoice/scan", form).Result.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        [Fact]
+        public void InvoiceScanIsKeptAndAnsweredFromTheScansKept()
+        {
+            string till = "T" + new Random().Next(100000, 999999999);
+            try
+            {
+                Assert.Equal("记录88扫码开票已受理", Scan(till, "88", "QR1"));
+                DataTable dt = DbHelper.SelectAll("SELECT CONTENT FROM DZFP_SCAN WHERE OPERATER = :OPERATER AND ORDERNO = '88'", new { OPERATER = till });
+                Assert.Equal("QR1", dt.Rows[0]["CONTENT"]);
+                Assert.StartsWith("记录88已于" + DateTime.Now.ToString("yyyy-MM-dd"), Scan(till, "88", "QR1"));
+                Assert.Equal("扫码开票异常:参数缺失:记录编号", Scan(till, "", "QR1"));
+            }
+            finally
+            {
+                DbHelper.InsertOrUpdateSqlWithTran("DELETE FROM DZFP_SCAN WHERE OPERATER = :OPERATER", new { OPERATER = till });
+            }
+        }
+
+        [Fact]
+        public void SyviraAnswersThePartnersRefusalAsMinusOne()
+        {
+            using (var shop = new Shop())
+            {
+                JObject res = shop.Post("cyapi/pos/syvira/query", new { storeCode = shop.Store, sktno = shop.Till, boxCode = "X1" });
+                Assert.Equal("-1", (string)res["Code"]);
+                Assert.Equal("SyviRa 条码接口不可用", (string)res["Msg"]);
+            }
+        }
+    }
+}
