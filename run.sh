@@ -49,6 +49,7 @@ stub() {
 start_stubs() {
   stop_stubs
   stub PrivoLix 127.0.0.1:8096
+  stub CrmServer 127.0.0.1:8092
 }
 
 stop_stubs() {
