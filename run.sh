@@ -53,7 +53,7 @@ start_stubs() {
 }
 
 stop_stubs() {
-  [ -f "$RUN/stubs.pid" ] && while read -r pid; do kill -- -"$pid" 2>/dev/null || kill "$pid" 2>/dev/null; done <"$RUN/stubs.pid"
+  [ -f "$RUN/stubs.pid" ] && while read -r pid; do kill -- -"$pid" 2>/dev/null || kill "$pid" 2>/dev/null || true; done <"$RUN/stubs.pid"
   rm -f "$RUN/stubs.pid"
 }
 

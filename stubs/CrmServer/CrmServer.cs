@@ -190,6 +190,7 @@ namespace CrmServer
                 case "0101": FindMember(); break;
                 case "0104": Perform(Bill(), V("step")); break;
                 case "0105": CashCard(); break;
+                case "0106": PrepareCashCards(); break;
                 case "0107": MemberCoupons(); break;
                 case "0108": PrepareVouchers(); break;
                 case "0109": Perform(Transaction(V("server_transaction_id")), V("step")); break;
@@ -391,6 +392,15 @@ namespace CrmServer
                             sign > 0 ? 1 : 0, item["MEMBER_ID"], item["VOUCHER_ID"], t["REF_ID"]);
                 }
             }
+            else if (kind == "PAYCZK")
+            {
+                foreach (DataRow item in db.Rows("SELECT * FROM CRMSTUB_TRANS_ITEM WHERE TRANS_ID=@0", t["ID"]))
+                {
+                    decimal amount = sign * Dec(item["AMOUNT"]);
+                    if (db.Exec("UPDATE CRMSTUB_MEMBER SET BALANCE=BALANCE-@0 WHERE MEMBER_ID=@1 AND BALANCE>=@0", amount, item["MEMBER_ID"]) != 1)
+                        throw new Refusal("储值卡[" + item["MEMBER_ID"] + "]余额不足");
+                }
+            }
             else if (kind == "GIFTCOUPON")
             {
                 db.Exec("UPDATE CRMSTUB_CODEDCOUPON SET STATUS=@0 WHERE CODE IN (SELECT CODE FROM CRMSTUB_TRANS_ITEM WHERE TRANS_ID=@1)",
@@ -577,6 +587,25 @@ namespace CrmServer
             }
             if (inx == 0) throw new Refusal("券列表为空");
             db.Exec("UPDATE CRMSTUB_TRANS SET AMOUNT=@0 WHERE ID=@1", total, id);
+            Put(resp, "server_transaction_id", id);
+        }
+
+        // 0106：储值卡消费预处理（card_list/card 的 member_id 与 amount），确认（0109）时扣储值余额
+        private void PrepareCashCards()
+        {
+            long id = NewTrans("PAYCZK", 0, null, billId: V("server_bill_id") ?? V("bill_id"));
+            decimal total = 0;
+            int inx = 0;
+            foreach (XmlElement card in req.SelectNodes("card_list/card"))
+            {
+                decimal amount = Num(card.SelectSingleNode("amount")?.InnerText);
+                DataRow m = db.Row("SELECT BALANCE FROM CRMSTUB_MEMBER WHERE MEMBER_ID=@0", card.GetAttribute("member_id"));
+                if (m == null || Dec(m["BALANCE"]) < amount) throw new Refusal("储值卡[" + card.GetAttribute("member_id") + "]余额不足");
+                db.Exec("INSERT INTO CRMSTUB_TRANS_ITEM (TRANS_ID, INX, MEMBER_ID, AMOUNT) VALUES (@0,@1,@2,@3)", id, ++inx, card.GetAttribute("member_id"), amount);
+                total += amount;
+            }
+            if (inx == 0) throw new Refusal("储值卡列表为空");
+            db.Exec("UPDATE CRMSTUB_TRANS SET AMOUNT=@0, CZK=@0 WHERE ID=@1", total, id);
             Put(resp, "server_transaction_id", id);
         }
 
