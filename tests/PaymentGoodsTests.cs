@@ -205,6 +205,164 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>
+        /// A prepared order of 19.70 (two goods) on the shop's till (no CRM bill), pay codes for stored value (:ID + 1), coupons (:ID + 2,
+        /// coupon type :ID) and bank cards (:ID + 3), the till's SKTCRMCFG row at the CRM stand-in (127.0.0.1:8092) and, there,
+        /// a login user and two members :ID and :ID + 1 with 90.00 and 50.00 stored and a coupon of 20.00 and 10.00 each.
+        /// </summary>
+        private static string SeedOrder(Shop shop)
+        {
+            string orderNo = "PO" + shop.Id;
+            var ids = new { ID = shop.Id, SKTNO = shop.Till, ORDERNO = orderNo, USER_ID = "u" + shop.Id, URL = "127.0.0.1:8092" };
+            foreach (string sql in new[] {
+                "INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, JYLX, DDLY, DDGN, KSSJ, SKY, XSJE, STATUS, XFJLID, JZRQ) VALUES (:ORDERNO, :SKTNO, :ID, :ID, 0, 0, 0, NOW(), :ID, 19.70, 2, 0, DATE_FORMAT(NOW(), '%Y-%m-%d'))",
+                "INSERT INTO ORDER_ITEM (ORDERNO, TCKT_INX, INX, DEPTID, SP_ID, BARCODE, LSDJ, XSSL, XSJE, ZKJE, GUID) VALUES (:ORDERNO, 0, 0, :ID, :ID, 'B1', 12.50, 1, 12.50, 0, 'g1'), (:ORDERNO, 0, 1, :ID, :ID + 1, 'B2', 3.60, 2, 7.20, 0, 'g2')",
+                "INSERT INTO SPXX (SP_ID, SPCODE, FDBH, BARCODE, NAME, LSDJ) VALUES (:ID, 'P1', :ID, 'B1', '苹果', 12.5), (:ID + 1, 'P2', :ID, 'B2', '牛奶', 3.6)",
+                "INSERT INTO SKFS (CODE, NAME, TYPE, YHQID) VALUES (:ID + 1, '储值卡', 4, NULL), (:ID + 2, '优惠券', 5, :ID), (:ID + 3, '银行卡', 3, NULL)",
+                "INSERT INTO VELLAVAN_SKFS (SKTNO, SKFSID) VALUES (:SKTNO, :ID + 1), (:SKTNO, :ID + 2), (:SKTNO, :ID + 3)",
+                "INSERT INTO SKTCRMCFG (ID, SKTNO, MDDM, CRMUSER, CRMPASSWD, SHDM, MDID, URL) VALUES (:ID, :SKTNO, 'M1', :USER_ID, 'pw', 'S1', :ID, :URL)",
+                "INSERT INTO CRMSTUB_USER (USER_ID, PASSWD) VALUES (:USER_ID, 'pw')",
+                "INSERT INTO CRMSTUB_MEMBER (MEMBER_ID, CODE, BALANCE) VALUES (:ID, 'C1', 90), (:ID + 1, 'C2', 50)",
+                "INSERT INTO CRMSTUB_COUPON (MEMBER_ID, VOUCHER_ID, BALANCE) VALUES (:ID, :ID, 20), (:ID + 1, :ID, 10)" })
+            {
+                shop.Db.ExecuteNonQuery(sql, ids);
+            }
+            return orderNo;
+        }
+
+        private static void DeleteOrder(Shop shop, string orderNo)
+        {
+            var ids = new { ID = shop.Id, SKTNO = shop.Till, ORDERNO = orderNo, USER_ID = "u" + shop.Id };
+            foreach (string sql in new[] {
+                "DELETE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", "DELETE FROM SPXX WHERE FDBH = :ID", "DELETE FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO", "DELETE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO",
+                "DELETE FROM ORDER_PAYMENT_CRM WHERE ORDERNO = :ORDERNO", "DELETE FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO",
+                "DELETE FROM SKFS WHERE CODE IN (:ID + 1, :ID + 2, :ID + 3)", "DELETE FROM VELLAVAN_SKFS WHERE SKTNO = :SKTNO", "DELETE FROM SKTCRMCFG WHERE ID = :ID",
+                "DELETE FROM CRMJYBZ WHERE SKTNO = :SKTNO", "DELETE FROM CRMSTUB_USER WHERE USER_ID = :USER_ID", "DELETE FROM CRMSTUB_SESSION WHERE USER_ID = :USER_ID",
+                "DELETE FROM CRMSTUB_TRANS WHERE ID IN (SELECT TRANS_ID FROM CRMSTUB_TRANS_ITEM WHERE MEMBER_ID IN (:ID, :ID + 1))",
+                "DELETE FROM CRMSTUB_TRANS_ITEM WHERE MEMBER_ID IN (:ID, :ID + 1)",
+                "DELETE FROM CRMSTUB_MEMBER WHERE MEMBER_ID IN (:ID, :ID + 1)", "DELETE FROM CRMSTUB_COUPON WHERE MEMBER_ID IN (:ID, :ID + 1)" })
+            {
+                shop.Db.ExecuteNonQuery(sql, ids);
+            }
+        }
+
+        private static string[] Crm(Shop shop, string table)
+        {
+            DataTable dt = DbHelper.SelectAll("SELECT BALANCE FROM " + table + " WHERE MEMBER_ID IN (:A, :B) ORDER BY MEMBER_ID", new { A = shop.Id, B = shop.Id + 1 });
+            return dt.Rows.Cast<DataRow>().Select(r => r["BALANCE"].ToString()).ToArray();
+        }
+
+        private static string[] Lines(string orderNo)
+        {
+            DataTable dt = DbHelper.SelectAll("SELECT CARDID, SKJE, STATUS, TRANSID FROM ORDER_PAYMENT_CRM WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo });
+            return dt.Rows.Cast<DataRow>().Select(r => r["SKJE"] + " " + r["STATUS"] + (Convert.ToInt32(r["TRANSID"] is DBNull ? 0 : r["TRANSID"]) > 0 ? " T" : "")).ToArray();
+        }
+
+        private static string Paid(string orderNo)
+        {
+            DataTable dt = DbHelper.SelectAll("SELECT SUM(SKJE) S FROM ORDER_PAY WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
+            return dt.Rows[0]["S"].ToString();
+        }
+
+        [Fact]
+        public void StoredValuePaymentIsConsumedQueriedAndCancelledAtTheCrm()
+        {
+            using (var shop = new Shop())
+            {
+                string orderNo = SeedOrder(shop);
+                try
+                {
+                    string czk = (shop.Id + 1).ToString();
+                    var cards = new[] { new { payCode = czk, cardNo = "C1", cardId = shop.Id, amount = "10.00", balance = "90.00" }, new { payCode = czk, cardNo = "C2", cardId = shop.Id + 1, amount = "9.70", balance = "50.00" } };
+                    JObject res = shop.Post("cyapi/pos/payment/Consume", new { orderno = orderNo, storeCode = shop.Store, guid = "G1", type = 2, saleType = 0, czkCard = cards });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal("0.00", (string)res["Data"]["amountPayable"]);
+                    Assert.Equal(new[] { "10.00 1 T", "9.70 1 T" }, Lines(orderNo));
+                    Assert.Equal(new[] { "80.00", "40.30" }, Crm(shop, "CRMSTUB_MEMBER"));
+                    Assert.Equal("19.70", Paid(orderNo));
+
+                    res = shop.Post("cyapi/pos/payment/Query", new { orderNo, code = czk, type = 2 });
+                    Assert.Equal(new[] { "10.00 1", "9.70 1" }, res["Data"]["czkCard"].Select(t => (string)t["amount"] + " " + (string)t["status"]));
+
+                    res = shop.Post("cyapi/pos/payment/Cancel", new { orderno = orderNo, storeCode = shop.Store, sktno = shop.Till, jlbh = shop.Store, guid = "G1", type = 2, code = czk, czkCard = cards });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal("19.70", (string)res["Data"]["data"]["amountPayable"]);
+                    Assert.Equal(new[] { "10.00 2 T", "9.70 2 T" }, Lines(orderNo));
+                    Assert.Equal(new[] { "90.00", "50.00" }, Crm(shop, "CRMSTUB_MEMBER"));
+
+                    res = shop.Post("cyapi/pos/payment/Consume", new { orderno = orderNo, storeCode = "", guid = "G2", type = 2, czkCard = cards });
+                    Assert.Equal("storeCode数据缺失", (string)res["Tips"]);
+                }
+                finally
+                {
+                    DeleteOrder(shop, orderNo);
+                }
+            }
+        }
+
+        [Fact]
+        public void CouponPaymentIsConsumedQueriedAndCancelledAtTheCrm()
+        {
+            using (var shop = new Shop())
+            {
+                string orderNo = SeedOrder(shop);
+                try
+                {
+                    string yhq = (shop.Id + 2).ToString();
+                    var coupons = new[] { new { cardId = shop.Id, cardCode = "C1", couponType = shop.Id, usedMoney = "5.00", balance = "20.00", payCode = yhq }, new { cardId = shop.Id + 1, cardCode = "C2", couponType = shop.Id, usedMoney = "3.00", balance = "10.00", payCode = yhq } };
+                    JObject res = shop.Post("cyapi/pos/payment/Consume_CRM", new { orderno = orderNo, storeCode = shop.Store, guid = "G1", type = 4, saleType = 0, yhqCard = coupons });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal("11.70", (string)res["Data"]["amountPayable"]);
+                    Assert.Equal(new[] { "5.00 1 T", "3.00 1 T" }, Lines(orderNo));
+                    Assert.Equal(new[] { "15.00", "7.00" }, Crm(shop, "CRMSTUB_COUPON"));
+
+                    res = shop.Post("cyapi/pos/payment/Query", new { orderNo, code = yhq, type = 4 });
+                    Assert.Equal(new[] { "C1 5.00", "C2 3.00" }, res["Data"]["yhqCard"].Select(t => (string)t["cardCode"] + " " + (string)t["usedMoney"]));
+
+                    res = shop.Post("cyapi/pos/payment/Cancel", new { orderno = orderNo, storeCode = shop.Store, sktno = shop.Till, jlbh = shop.Store, guid = "G1", type = 4, code = yhq, yhqCard = coupons });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal(new[] { "5.00 2 T", "3.00 2 T" }, Lines(orderNo));
+                    Assert.Equal(new[] { "20.00", "10.00" }, Crm(shop, "CRMSTUB_COUPON"));
+                    Assert.Equal("", Paid(orderNo));
+
+                    res = shop.Post("cyapi/pos/payment/Consume_CRM", new { orderno = orderNo, storeCode = shop.Store, guid = "", type = 4, yhqCard = coupons });
+                    Assert.Equal("guid数据缺失", (string)res["Tips"]);
+                }
+                finally
+                {
+                    DeleteOrder(shop, orderNo);
+                }
+            }
+        }
+
+        /// <summary>Bank-card lines (type 1) are saved on the order and the payment query finds the lines that were saved.</summary>
+        [Fact]
+        public void BankCardLinesSavedAreTheLinesTheQueryFinds()
+        {
+            using (var shop = new Shop())
+            {
+                string orderNo = SeedOrder(shop);
+                try
+                {
+                    string yhk = (shop.Id + 3).ToString();
+                    JObject res = shop.Post("cyapi/pos/payment/Consume", new
+                    {
+                        orderno = orderNo, storeCode = shop.Store, guid = "G1", type = 1, saleType = 0,
+                        yhkCard = new[] { new { Skfs = yhk, Cardno = "6222001", Amount = "10.00", Ckh = "CK1", Pzh = "PZ1", Lsh = "LS1" }, new { Skfs = yhk, Cardno = "6222002", Amount = "9.70", Ckh = "CK2", Pzh = "PZ2", Lsh = "LS2" } }
+                    });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal("19.70", Paid(orderNo));
+
+                    res = shop.Post("cyapi/pos/payment/Query", new { orderNo, code = yhk, type = 1 });
+                    Assert.Equal(new[] { "6222001 10.00 LS1", "6222002 9.70 LS2" }, res["Data"]["yhkCard"].Select(t => (string)t["Cardno"] + " " + (string)t["Amount"] + " " + (string)t["Lsh"]));
+                }
+                finally
+                {
+                    DeleteOrder(shop, orderNo);
+                }
+            }
+        }
+
         [Fact]
         public void SyviraAnswersThePartnersRefusalAsMinusOne()
         {
