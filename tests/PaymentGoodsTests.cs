@@ -27,12 +27,14 @@ namespace BackEnd.Tests
                 "(:ID, 'P1', :ID, 'B1', '苹果', '500g', 12.5, :B, 1), (:ID + 1, 'P2', :ID, 'B2', '香蕉', '1kg', 6.8, :B, 2), (:ID + 2, 'P3', :ID, 'B3', '牛奶', '250ml', 3.2, :C, 1)",
                 new { ID = shop.Id, B = code + "01", C = code + "02" });
             shop.Sql("INSERT INTO GTSP (DEPTID, SP_ID, GZKCSL, XSSL) VALUES (:ID, :ID, 100, 10), (:ID, :ID + 1, 50, 5), (:ID, :ID + 2, 30, 0)");
+            shop.Db.ExecuteNonQuery("INSERT INTO SPFL_SB (SPFL, SBID, SBNAME) VALUES (:B, 1, '红富士'), (:C, 2, '光明')", new { B = code + "01", C = code + "02" });
             return code;
         }
 
         private static void DeleteGoods(Shop shop, string code)
         {
             shop.Db.ExecuteNonQuery("DELETE FROM SPFL WHERE SPFL LIKE :C", new { C = code + "%" });
+            shop.Db.ExecuteNonQuery("DELETE FROM SPFL_SB WHERE SPFL LIKE :C", new { C = code + "%" });
             shop.Sql("DELETE FROM SPXX WHERE FDBH = :ID");
             shop.Sql("DELETE FROM GTSP WHERE DEPTID = :ID");
             shop.Sql("DELETE FROM POS_INVENTORY WHERE FDBH = :ID");
@@ -54,10 +56,11 @@ namespace BackEnd.Tests
                     Assert.Equal("水果", (string)top["typeName"]);
                     Assert.Equal(new[] { code + "01", code + "02" }, top["subCategoryList"].Select(t => (string)t["type"]));
 
-                    res = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code + "01", sortKeyword = "1" });
+                    res = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code + "01", sortKeyword = "1", tradeMarkId = "1" });
                     Assert.Equal("0", (string)res["Code"]);
                     Assert.Equal(new[] { "香蕉", "苹果" }, res["Data"]["goodsList"].Select(t => (string)t["name"]));
                     Assert.Equal("6.8", (string)res["Data"]["goodsList"][0]["price"]);
+                    Assert.Equal("红富士", (string)Assert.Single(res["Data"]["tradeMarkList"])["tradeMarkName"]);
 
                     res = shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, queryType = "-1", queryData = "B", sortKeyword = "1", sortType = "2" });
                     Assert.Equal("0", (string)res["Code"]);
@@ -70,6 +73,32 @@ namespace BackEnd.Tests
                 }
                 finally
                 {
+                    DeleteGoods(shop, code);
+                }
+            }
+        }
+
+        [Fact]
+        public void FoodCategoriesOfTheRestaurantListTheirGoods()
+        {
+            using (var shop = new Shop())
+            {
+                string code = SeedGoods(shop);
+                shop.Sql("INSERT INTO WY_SHOPDEF (SHOPID, SHOPMC, FDBH) VALUES (:ID, '餐厅', :ID)");
+                shop.Sql("INSERT INTO WY_CYFL (SXID, SXNR, SHOPID) VALUES (:ID, '热菜', :ID), (:ID + 1, '凉菜', :ID)");
+                shop.Sql("UPDATE SPXX SET CYFLID = :ID WHERE FDBH = :ID AND SP_ID < :ID + 2");
+                try
+                {
+                    JObject res = shop.Post("cyapi/pos/product/categorylist", new { storeCode = shop.Store, deptId = shop.Store, isFood = 1 });
+                    Assert.Equal(new[] { "热菜", "凉菜" }, res["Data"].Select(t => (string)t["typeName"]));
+
+                    res = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, isFood = 1, typeId = shop.Store });
+                    Assert.Equal(new[] { "P1", "P2" }, res["Data"]["goodsList"].Select(t => (string)t["code"]));
+                }
+                finally
+                {
+                    shop.Sql("DELETE FROM WY_SHOPDEF WHERE SHOPID = :ID");
+                    shop.Sql("DELETE FROM WY_CYFL WHERE SHOPID = :ID");
                     DeleteGoods(shop, code);
                 }
             }
