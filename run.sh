@@ -50,11 +50,12 @@ start_stubs() {
   stop_stubs
   stub WeChatApi http://127.0.0.1:8095/
   stub MaoKuPlatform http://127.0.0.1:8094/
+  stub PrivoLix 127.0.0.1:8096
   stub CrmServer 127.0.0.1:8092
 }
 
 stop_stubs() {
-  [ -f "$RUN/stubs.pid" ] && while read -r pid; do kill -- -"$pid" 2>/dev/null || kill "$pid" 2>/dev/null; done <"$RUN/stubs.pid"
+  [ -f "$RUN/stubs.pid" ] && while read -r pid; do kill -- -"$pid" 2>/dev/null || kill "$pid" 2>/dev/null || true; done <"$RUN/stubs.pid"
   rm -f "$RUN/stubs.pid"
 }
 
