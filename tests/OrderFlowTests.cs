@@ -1,0 +1,313 @@
+using System;
+using System.Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// The order lifecycle of a till (cyapi/pos/order) posted to the started site as a till does, over a shop with a
+    /// salesperson, two goods (10.00 scanned by its SPBARCODE, 25.50 by its code), a second pay method and the till's
+    /// SKTCRMCFG row pointing at the CRM server's stand-in (stubs/CrmServer).
+    /// </summary>
+    public class OrderFlowTests
+    {
+        private const string Route = "cyapi/pos/order/";
+        private const string Crm = "127.0.0.1:8092";
+        private const int Second = 1000000000;
+
+        private sealed class Till : IDisposable
+        {
+            public readonly Shop Shop = new Shop();
+            public int Saler => Shop.Id + Second;
+            public int Goods2 => Shop.Id + Second;
+
+            public Till()
+            {
+                try
+                {
+                    Seed();
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
+            }
+
+            private void Seed()
+            {
+                foreach (string sql in new[] {
+                    "INSERT INTO RYXX (PERSON_ID, RYDM, PERSON_NAME, DEPTID, SHOPID, WORK_TYPE, STATUS) VALUES (:ID + 1000000000, CONCAT('Y', :ID), '营业员', :ID, :ID, 2, 1)",
+                    "INSERT INTO SPSB (SBID, NAME) VALUES (:ID, '商标')",
+                    "INSERT INTO SPXX (SP_ID, SPCODE, FDBH, BARCODE, NAME, UNIT, LSDJ, STATUS, SPFL, SB, SHOPID) VALUES (:ID, CONCAT('P', :ID), :ID, CONCAT('P', :ID), '商品一', '个', 10.00, 0, '0101', :ID, :ID), " +
+                    "(:ID + 1000000000, CONCAT('Q', :ID), :ID, CONCAT('Q', :ID), '商品二', '个', 25.50, 0, '0201', :ID, :ID)",
+                    "INSERT INTO SPBARCODE (BARCODE, SP_ID, LX, FREE_SPBJ) VALUES (CONCAT('B', :ID), :ID, 0, 0)",
+                    "INSERT INTO GTSP (DEPTID, SP_ID, SHOPID, GZKCSL, XSSL) VALUES (:ID, :ID, :ID, 100, 0), (:ID, :ID + 1000000000, :ID, 100, 0)",
+                    "INSERT INTO SKFS (CODE, NAME, TYPE, ZLCLFS, XSSX) VALUES (:ID + 1000000000, '现金二', 1, 0, 2)",
+                    "INSERT INTO VELLAVAN_SKFS (SKTNO, SKFSID) VALUES (:SKTNO, :ID + 1000000000)",
+                    "INSERT INTO CRMSTUB_USER (USER_ID, PASSWD) VALUES (CONCAT('u', :ID), 's')",
+                    "INSERT INTO CRMSTUB_MEMBER (MEMBER_ID, CODE, NAME, TYPE_CODE, TYPE_NAME, CENT) VALUES (:ID, CONCAT('V', :ID), '会员', 1, '金卡', 100)" })
+                {
+                    Shop.Sql(sql);
+                }
+                Shop.Db.ExecuteNonQuery("INSERT INTO SKTCRMCFG (ID, SKTNO, MDDM, CRMUSER, CRMPASSWD, URL) VALUES (:ID, :SKTNO, :MDDM, :CRMUSER, 's', :URL)",
+                    new { ID = Shop.Id, SKTNO = Shop.Till, MDDM = "M" + Shop.Id, CRMUSER = "u" + Shop.Id, URL = Crm });
+            }
+
+            /// <summary>Posts to an order route with the till's storeCode, sktno, ddly 0 and ddlx 0 added.</summary>
+            public JObject Post(string route, object param)
+            {
+                JObject p = JObject.FromObject(new { storeCode = Shop.Store, sktno = Shop.Till, ddly = "0", ddlx = "0" });
+                p.Merge(JObject.FromObject(param));
+                return Shop.Post(Route + route, p);
+            }
+
+            public DataTable Rows(string sql, object arg = null)
+            {
+                return Shop.Db.ExecuteTable(sql, arg ?? new { SKTNO = Shop.Till, ID = Shop.Id });
+            }
+
+            public void Dispose()
+            {
+                Shop.Sql("DELETE FROM CRMSTUB_TRANS WHERE ID IN (SELECT XFJLID FROM POS_ORDER WHERE SKTNO = :SKTNO)");
+                foreach (string table in new[] { "ORDER_ITEM", "ORDER_ITEM_DISC", "ORDER_ITEM_DISCCOUPON", "ORDER_PAY", "ORDER_ITEM_PAY", "ORDER_PERSON", "ORDER_MEM", "QTTHSL" })
+                {
+                    Shop.Sql("DELETE FROM " + table + " WHERE ORDERNO IN (SELECT ORDERNO FROM POS_ORDER WHERE SKTNO = :SKTNO)");
+                }
+                foreach (string sql in new[] {
+                    "DELETE FROM POS_ORDER WHERE SKTNO = :SKTNO", "DELETE FROM RYXX WHERE PERSON_ID = :ID + 1000000000", "DELETE FROM SPSB WHERE SBID = :ID",
+                    "DELETE FROM SPXX WHERE FDBH = :ID", "DELETE FROM SPBARCODE WHERE SP_ID = :ID", "DELETE FROM GTSP WHERE DEPTID = :ID",
+                    "DELETE FROM SKFS WHERE CODE = :ID + 1000000000", "DELETE FROM SKTCRMCFG WHERE ID = :ID", "DELETE FROM CRMSTUB_USER WHERE USER_ID = CONCAT('u', :ID)",
+                    "DELETE FROM CRMSTUB_SESSION WHERE USER_ID = CONCAT('u', :ID)", "DELETE FROM CRMSTUB_MEMBER WHERE MEMBER_ID = :ID",
+                    "DELETE FROM MZKSXFSPTS WHERE FDBH = :ID", "DELETE FROM SKTGROUPITEM WHERE ID = :ID" })
+                {
+                    Shop.Sql(sql);
+                }
+                Shop.Dispose();
+            }
+
+            /// <summary>Creates an order and adds both goods, 2 × 10.00 by barcode and 1 × 25.50 by code.</summary>
+            public string OrderWithGoods()
+            {
+                string orderNo = (string)Post("create", new { orderFunction = 0, operatorCode = Shop.Cashier })["Data"]["orderNo"];
+                Assert.Equal("0", (string)Post("addgoods", new { orderNo, barcode = "B" + Shop.Id, personCode = "Y" + Shop.Id, count = "2" })["Code"]);
+                Assert.Equal("0", (string)Post("addgoods", new { orderNo, barcode = "Q" + Shop.Id, personCode = "Y" + Shop.Id, count = "1" })["Code"]);
+                return orderNo;
+            }
+        }
+
+        private static void Refused(JObject answer, string msg)
+        {
+            Assert.NotEqual("0", (string)answer["Code"]);
+            Assert.EndsWith(msg, (string)answer["Msg"]);
+        }
+
+        [Fact]
+        public void SaleFromCreateToCommitAndQuery()
+        {
+            using (var till = new Till())
+            {
+                Refused(till.Post("create", new { orderFunction = 0, operatorCode = "" }), "收款员无效！");
+                Refused(till.Post("addgoods", new { orderNo = "1", barcode = "", personCode = "Y" + till.Shop.Id, count = "1" }), "条码无效");
+                string orderNo = till.OrderWithGoods();
+                DataTable items = till.Rows("SELECT SP_ID, LSDJ, XSSL, XSJE, YYY, CXSPBJ, SKTNO FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo });
+                Assert.Equal(2, items.Rows.Count);
+                Assert.Equal(till.Shop.Id, Convert.ToInt32(items.Rows[0]["SP_ID"]));
+                Assert.Equal(20.00m, items.Rows[0]["XSJE"]);
+                Assert.Equal(till.Saler, Convert.ToInt32(items.Rows[1]["YYY"]));
+
+                Refused(till.Post("addmember", new { orderNo, cardNo = "", condType = "1", isNew = true }), "卡号信息无效");
+                JObject member = till.Post("addmember", new { orderNo, cardNo = "V" + till.Shop.Id, condType = "1", isNew = true });
+                Assert.Equal(till.Shop.Id, (int)member["Data"]["memberCardId"]);
+                Assert.Equal(till.Shop.Id, Convert.ToInt32(till.Rows("SELECT HYID FROM ORDER_MEM WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["HYID"]));
+
+                Refused(till.Post("preparecalculatepromotion", new { orderNo = "" }), "订单信息无效");
+                Assert.Equal("45.50", (string)till.Post("preparecalculatepromotion", new { orderNo })["Data"]["totalAmount"]);
+
+                Refused(till.Post("prepare", new { orderNo = "" }), "订单信息无效");
+                JObject prepare = till.Post("prepare", new { orderNo });
+                Assert.Equal("45.50", (string)prepare["Data"]["totalAmount"]);
+                DataRow order = till.Rows("SELECT STATUS, JLBH, XSJE, XFJLID FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                Assert.Equal(2, Convert.ToInt32(order["STATUS"]));
+                Assert.Equal(45.50m, order["XSJE"]);
+                // the CRM holds the bill the till uploaded, under the id the order keeps
+                Assert.Equal((int)prepare["Data"]["serverBillId"], Convert.ToInt32(order["XFJLID"]));
+                Assert.Equal(45.50m, till.Rows("SELECT AMOUNT FROM CRMSTUB_TRANS WHERE ID = :ID AND KIND = 'BILL'", new { ID = order["XFJLID"] }).Rows[0]["AMOUNT"]);
+                Assert.Equal(2, till.Rows("SELECT * FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows.Count);
+
+                // the fee goods of the store's stored-value card payments are named by goods class
+                till.Shop.Sql("INSERT INTO MZKSXFSPTS (SPCODE, FDBH, SPFL) VALUES ('FEE', :ID, '02')");
+                Refused(till.Post("checkpoundage", new { orderNo = "" }), "订单号无效");
+                Assert.Equal("FEE", (string)till.Post("checkpoundage", new { orderNo })["Data"]["goodsCode"]);
+
+                Refused(till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "" } } }), "付款方式金额无效！");
+                JObject pay = till.Post("addpay", new { orderNo, payList = new[] {
+                    new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "40.00" },
+                    new { payCode = till.Goods2.ToString(), payType = "1", payAmount = "5.50" } } });
+                Assert.Equal("0.00", (string)pay["Data"]["amountPayable"]);
+                DataTable pays = till.Rows("SELECT SKFS, SKJE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO ORDER BY SKJE DESC", new { ORDERNO = orderNo });
+                Assert.Equal(new object[] { 40.00m, 5.50m }, new[] { pays.Rows[0]["SKJE"], pays.Rows[1]["SKJE"] });
+                Assert.Equal(3, Convert.ToInt32(till.Rows("SELECT STATUS FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["STATUS"]));
+
+                // the presale rules of the goods the salesperson sells (none without the promotion platform)
+                Refused(till.Post("queryPresaleRule", new { orderNo, personCode = "" }), "人员信息无效");
+                Assert.Equal(JTokenType.Object, till.Post("queryPresaleRule", new { orderNo, personCode = "Y" + till.Shop.Id, personType = "2" })["Data"].Type);
+
+                Refused(till.Post("commit", new { orderNo = "" }), "订单信息无效");
+                Assert.Equal("0", (string)till.Post("commit", new { orderNo })["Code"]);
+                order = till.Rows("SELECT STATUS, JLBH, JSSJ FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                Assert.Equal(1, Convert.ToInt32(order["STATUS"]));
+                Assert.NotEqual(DBNull.Value, order["JSSJ"]);
+                // commit rewrites the lines: the salesperson stays in YYY and the promotion flag in CXSPBJ
+                items = till.Rows("SELECT YYY, CXSPBJ, BGH, JLBH FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo });
+                Assert.Equal(till.Saler, Convert.ToInt32(items.Rows[0]["YYY"]));
+                Assert.Equal(0, Convert.ToInt32(items.Rows[0]["CXSPBJ"]));
+                Assert.Equal(order["JLBH"], items.Rows[1]["JLBH"]);
+                Assert.Equal((Convert.ToInt32(order["JLBH"]) + 1).ToString(), (string)till.Post("getmaxjlbh", new { })["Data"]["jlbh"]);
+                Refused(till.Post("getmaxjlbh", new { sktno = "" }), "收款台号[sktno]无效！");
+
+                Refused(till.Post("query", new { storeCode = "", orderNo }), "分店编号无效");
+                JObject query = till.Post("query", new { orderNo = "", status = "1", pageNo = 0, pageSize = 10,
+                    beginTime = DateTime.Today.ToString("yyyy-MM-dd HH:mm:ss"), endTime = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss") });
+                Assert.Equal("1", (string)query["Data"]["orderCount"]);
+                Assert.Equal("45.50", (string)query["Data"]["orderList"][0]["totalAmount"]);
+                Assert.Contains("现金二:5.50", (string)query["Data"]["orderList"][0]["payListInfoStr"]);
+
+                // print goes as far as the report renderer's stand-in
+                Refused(till.Shop.Post(Route + "print", new { tplName = "", orderno = orderNo }), "模板名参数缺失");
+            }
+        }
+
+        [Fact]
+        public void CommittedSaleIsReturnedLineByLine()
+        {
+            using (var till = new Till())
+            {
+                // a till on another CRM channel: the return's commit counts on a return trace that the CRM prepare of
+                // an ordinary order never writes (see README, order lifecycle)
+                int added = till.Shop.Db.ExecuteNonQuery("INSERT IGNORE INTO POS_DATA (LX, ID, MC, STATUS) VALUES (9, 13, '部门对应的CRM渠道', 1)", new { });
+                till.Shop.Sql("INSERT INTO SKTGROUPITEM (ID, SXLX, SXVAL, CONTENT) VALUES (:ID, 9, 13, '1')");
+                try
+                {
+                    till.Shop.Sql("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, JYLX, DDLY, DDGN, KSSJ, JSSJ, SKY, XSJE, STATUS) VALUES " +
+                        "(CONCAT('S', :ID), :SKTNO, 1, :ID, 0, 0, 0, NOW(), NOW(), :ID, 45.50, 1)");
+                    till.Shop.Sql("INSERT INTO ORDER_ITEM (ORDERNO, SKTNO, JLBH, TCKT_INX, INX, DEPTID, DEPTCODE, SP_ID, BARCODE, CODE, INPUTCODE, LSDJ, XSSL, XSJE, ZKJE, CRMINX, GUID, YYY, CXSPBJ) VALUES " +
+                        "(CONCAT('S', :ID), :SKTNO, 1, 0, 0, :ID, 'B01', :ID, CONCAT('P', :ID), CONCAT('P', :ID), CONCAT('B', :ID), 10.00, 2, 20.00, 0, 0, CONCAT('G1', :ID), :ID + 1000000000, 0), " +
+                        "(CONCAT('S', :ID), :SKTNO, 1, 0, 1, :ID, 'B01', :ID + 1000000000, CONCAT('Q', :ID), CONCAT('Q', :ID), CONCAT('Q', :ID), 25.50, 1, 25.50, 0, 1, CONCAT('G2', :ID), :ID + 1000000000, 0)");
+                    till.Shop.Sql("INSERT INTO ORDER_PAY (ORDERNO, SKTNO, JLBH, SKFS, SKJE, YYJE) VALUES (CONCAT('S', :ID), :SKTNO, 1, :ID, 45.50, 0)");
+                    string sale = "S" + till.Shop.Id;
+
+                    Refused(till.Post("querygoods", new { sktno = "", barcode = "B" + till.Shop.Id }), "收款台无效");
+                    JObject goods = till.Post("querygoods", new { barcode = "B" + till.Shop.Id });
+                    Assert.Equal("P" + till.Shop.Id, (string)goods["Data"]["code"]);
+
+                    var line = new { id = till.Shop.Id.ToString(), goodsGuid = "G1" + till.Shop.Id, code = "P" + till.Shop.Id, barcode = "P" + till.Shop.Id,
+                        price = "10.00", saleCount = "-1", saleMoney = "-10.00", discount = "0", deptId = till.Shop.Id.ToString(), deptCode = "B01" };
+                    Refused(till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = "", goodsList = new[] { line } }), "原订单号无效");
+                    JObject back = till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = sale, returnReason = "退货", goodsList = new[] { line } });
+                    Assert.Equal("-10.00", (string)back["Data"]["totalAmount"]);
+                    string orderNo = (string)back["Data"]["orderNo"];
+                    DataRow order = till.Rows("SELECT STATUS, JYLX, OLDORDERNO, SKTNO_OLD, JLBH_OLD, THYY, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                    Assert.Equal(new object[] { 2, 1, sale, till.Shop.Till, 1, "退货", -10.00m },
+                        new object[] { Convert.ToInt32(order["STATUS"]), Convert.ToInt32(order["JYLX"]), order["OLDORDERNO"], order["SKTNO_OLD"], Convert.ToInt32(order["JLBH_OLD"]), order["THYY"], order["XSJE"] });
+
+                    Assert.Equal("0", (string)till.Post("addpay", new { ddlx = "1", orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "-10.00" } } })["Code"]);
+                    Assert.Equal("0", (string)till.Post("commit", new { ddlx = "1", orderNo })["Code"]);
+                    order = till.Rows("SELECT STATUS, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                    Assert.Equal(1, Convert.ToInt32(order["STATUS"]));
+                    Assert.Equal(-10.00m, till.Rows("SELECT SKJE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["SKJE"]);
+                    DataRow returned = till.Rows("SELECT SP_ID, THSL FROM QTTHSL WHERE ORDERNO = :ORDERNO", new { ORDERNO = sale }).Rows[0];
+                    Assert.Equal(till.Shop.Id, Convert.ToInt32(returned["SP_ID"]));
+                    Assert.Equal(1m, returned["THSL"]);
+                }
+                finally
+                {
+                    if (added == 1) till.Shop.Db.ExecuteNonQuery("DELETE FROM POS_DATA WHERE LX = 9 AND ID = 13", new { });
+                }
+            }
+        }
+
+        [Fact]
+        public void FrontDiscountAndDiscountCouponLowerTheLines()
+        {
+            using (var till = new Till())
+            {
+                till.Shop.Sql("INSERT INTO CRMSTUB_CODEDCOUPON (CODE, VOUCHER_ID, CODE_COUPON_ID, NAME, BEGIN_DATE, DATE_VALID, RATE, STATUS) VALUES (CONCAT('K', :ID), 9, 72, '折扣券', '2020-01-01', '2099-12-31', 0.8, 0)");
+                try
+                {
+                    string orderNo = till.OrderWithGoods();
+                    DataTable items = till.Rows("SELECT GUID FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo });
+                    string first = (string)items.Rows[0]["GUID"], second = (string)items.Rows[1]["GUID"];
+
+                    Refused(till.Post("frontdiscount", new { orderNo, goodsGuid = first, discountType = "", discount = "9" }), "前台折扣类型无效");
+                    // 9 折 on 2 × 10.00 takes 2.00 off that line
+                    JObject front = till.Post("frontdiscount", new { orderNo, goodsGuid = first, discountType = "0", discount = "9" });
+                    Assert.Equal("2.00", (string)front["Data"]["totalDiscount"]);
+                    Assert.Equal("43.50", (string)front["Data"]["totalAmount"]);
+                    DataRow disc = till.Rows("SELECT INX, ZKJE, ZKLX, ZKL FROM ORDER_ITEM_DISC WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                    Assert.Equal(new object[] { 0, 2.00m, 1, 0.9m }, new object[] { Convert.ToInt32(disc["INX"]), disc["ZKJE"], Convert.ToInt32(disc["ZKLX"]), disc["ZKL"] });
+
+                    // the CRM's 8 折 coupon on the second line: 25.50 × 0.2
+                    Refused(till.Post("usediscountcoupon", new { orderNo, couponCode = "", flag = 1 }), "折扣券号无效");
+                    Assert.Equal("0", (string)till.Post("usediscountcoupon", new { orderNo, couponCode = "K" + till.Shop.Id, flag = 1 })["Code"]);
+                    DataTable coupon = till.Rows("SELECT GUID, ZKJE, YHQNO FROM ORDER_ITEM_DISCCOUPON WHERE ORDERNO = :ORDERNO AND GUID = :GUID", new { ORDERNO = orderNo, GUID = second });
+                    Assert.Equal(5.10m, coupon.Rows[0]["ZKJE"]);
+
+                    Assert.Equal(5.10m, till.Rows("SELECT ZKJE FROM ORDER_ITEM WHERE GUID = :GUID", new { GUID = second }).Rows[0]["ZKJE"]);
+                }
+                finally
+                {
+                    till.Shop.Sql("DELETE FROM CRMSTUB_CODEDCOUPON WHERE CODE = CONCAT('K', :ID)");
+                }
+            }
+        }
+
+        [Fact]
+        public void StatusesGateTheSteps()
+        {
+            using (var till = new Till())
+            {
+                string orderNo = till.OrderWithGoods();
+                // a gift line (promotion flag 3) goes at prepare, the ordinary lines stay
+                till.Shop.Sql("INSERT INTO ORDER_ITEM (ORDERNO, TCKT_INX, INX, SP_ID, XSSL, XSJE, CXSPBJ, GUID) SELECT ORDERNO, 0, 2, SP_ID, 1, 0, 3, 'GIFT' FROM ORDER_ITEM WHERE ORDERNO = '" + orderNo + "' AND INX = 0");
+                Refused(till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "45.50" } } }), "此订单状态，不允许此操作！");
+                Assert.Equal("0", (string)till.Post("prepare", new { orderNo })["Code"]);
+                Assert.Equal(2, till.Rows("SELECT * FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows.Count);
+                Assert.Equal("0", (string)till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "45.50" } } })["Code"]);
+                Assert.Equal("0", (string)till.Post("commit", new { orderNo })["Code"]);
+                Refused(till.Post("addmember", new { orderNo, cardNo = "V" + till.Shop.Id, condType = "1", isNew = true }), "此订单状态，不允许此操作！");
+                Refused(till.Post("cancel", new { orderNo }), "此订单已完成，不允许撤销！");
+
+                string other = (string)till.Post("create", new { orderFunction = 0, operatorCode = till.Shop.Cashier })["Data"]["orderNo"];
+                Refused(till.Post("cancel", new { orderNo = "" }), "订单信息无效");
+                Assert.Equal("0", (string)till.Post("cancel", new { orderNo = other })["Code"]);
+                DataRow cancelled = till.Rows("SELECT STATUS, QXSJ FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = other }).Rows[0];
+                Assert.Equal(4, Convert.ToInt32(cancelled["STATUS"]));
+                Assert.NotEqual(DBNull.Value, cancelled["QXSJ"]);
+            }
+        }
+
+        [Fact]
+        public void SortNumberIsOnePerTravellerAndFlight()
+        {
+            using (var till = new Till())
+            {
+                string flight = "F" + till.Shop.Id;
+                try
+                {
+                    Refused(till.Post("getsortno", new { orderNo = "", idType = 1, idNo = "", flightNo = flight, leaveType = 1, leaveDate = "2030-01-01 10:00:00" }), "证件信息无效");
+                    Func<string, string> sortNo = idNo => (string)till.Post("getsortno", new { orderNo = "", idType = 1, idNo, flightNo = flight, leaveType = 1, leaveDate = "2030-01-01 10:00:00" })["Data"]["sortNo"];
+                    Assert.Equal("1", sortNo("A1"));
+                    Assert.Equal("2", sortNo("A2"));
+                    Assert.Equal("1", sortNo("A1"));
+                    Assert.Equal(2, till.Rows("SELECT * FROM ORDER_FHDH WHERE HBH = :HBH", new { HBH = flight }).Rows.Count);
+                }
+                finally
+                {
+                    till.Shop.Db.ExecuteNonQuery("DELETE FROM ORDER_FHDH WHERE HBH = :HBH", new { HBH = flight });
+                }
+            }
+        }
+    }
+}
