@@ -24,7 +24,9 @@ namespace BackEnd.Tests
         private const int PayCode = 60813, AliPayCode = 60812;
         private const string PayUrl = "http://127.0.0.1:8098/";
         private readonly Shop shop = new Shop();
+        /// <summary>The shoppers logged in, as DDLY:HYID.</summary>
         private readonly List<string> members = new List<string>();
+        private string Member(int i) => members[i].Split(':')[1];
         private string Store => (100 + shop.Id % 900).ToString();
         private string Till => "SMG" + Store;
         private string Goods1 => "G1" + shop.Id;
@@ -79,8 +81,8 @@ namespace BackEnd.Tests
             }
             foreach (string member in members)
             {
-                shop.Db.ExecuteNonQuery("DELETE FROM B2C_HYXXWX WHERE HYID = :HYID", new { HYID = member });
-                shop.Db.ExecuteNonQuery("DELETE FROM B2C_HYXXTOKEN WHERE USERID = :HYID", new { HYID = member });
+                shop.Db.ExecuteNonQuery("DELETE FROM B2C_HYXXWX WHERE DDLY = :DDLY AND HYID = :HYID", new { DDLY = member.Split(':')[0], HYID = member.Split(':')[1] });
+                shop.Db.ExecuteNonQuery("DELETE FROM B2C_HYXXTOKEN WHERE DDLY = :DDLY AND USERID = :HYID", new { DDLY = member.Split(':')[0], HYID = member.Split(':')[1] });
             }
             shop.Dispose();
         }
@@ -141,7 +143,7 @@ namespace BackEnd.Tests
             Ok(answer);
             Assert.Equal(3, (int)answer["Data"]["resultNumber"]);
             string token = (string)answer["Data"]["openId"];
-            members.Add(One("SELECT USERID FROM B2C_HYXXTOKEN WHERE TOKEN = :TOKEN", new { TOKEN = token }));
+            members.Add(ddly + ":" + One("SELECT USERID FROM B2C_HYXXTOKEN WHERE TOKEN = :TOKEN", new { TOKEN = token }));
             return token;
         }
 
@@ -160,13 +162,13 @@ namespace BackEnd.Tests
         public void LoginIssuesATokenForANewShopperThatTheShopRoutesAccept()
         {
             string token = Login("C" + shop.Id);
-            string member = members[0];
+            string member = Member(0);
             Assert.Equal("13", One("SELECT DDLY FROM B2C_HYXXWX WHERE HYID = :HYID", new { HYID = member }));
             Assert.Equal(token, One("SELECT TOKEN FROM B2C_HYXXTOKEN WHERE DDLY = 13 AND USERID = :HYID", new { HYID = member }));
 
             // The same code is the same shopper: one member, whose token is made anew.
             string again = Login("C" + shop.Id);
-            Assert.Equal(member, members[1]);
+            Assert.Equal(member, Member(1));
             Assert.Equal("1", One("SELECT COUNT(*) FROM B2C_HYXXTOKEN WHERE DDLY = 13 AND USERID = :HYID", new { HYID = member }));
 
             JObject count = Cart(again, "getgoodsnum", new { dhfs = "32" });
@@ -193,7 +195,7 @@ namespace BackEnd.Tests
 
                 File.WriteAllText(keyFile, Convert.ToBase64String(Org.BouncyCastle.Pkcs.PrivateKeyInfoFactory.CreatePrivateKeyInfo(keys.GenerateKeyPair().Private).GetEncoded()));
                 string token = Login("Z" + shop.Id, "12", "A" + shop.Id);
-                Assert.Matches("^2088[0-9]{12}$", One("SELECT OPENID FROM B2C_HYXXWX WHERE DDLY = 12 AND HYID = :HYID", new { HYID = members[0] }));
+                Assert.Matches("^2088[0-9]{12}$", One("SELECT OPENID FROM B2C_HYXXWX WHERE DDLY = 12 AND HYID = :HYID", new { HYID = Member(0) }));
 
                 // Alipay's trade is created at the gateway the code names itself, out of reach here.
                 JObject order = Post("order/createorder", new { ddly = "12", storeId = Store, barcode = Goods1 }, token, "A" + shop.Id);
@@ -223,7 +225,7 @@ namespace BackEnd.Tests
             Ok(bound);
             Assert.Equal("V" + shop.Id, (string)bound["Data"]["Memberlist"][0]["cardNo"]);
             Assert.Equal(shop.Id.ToString() + "|V" + shop.Id + "|P" + shop.Id,
-                One("SELECT CONCAT(VIPID, '|', HYKNO, '|', PHONE) FROM B2C_HYXXWX WHERE HYID = :HYID", new { HYID = members[0] }));
+                One("SELECT CONCAT(VIPID, '|', HYKNO, '|', PHONE) FROM B2C_HYXXWX WHERE HYID = :HYID", new { HYID = Member(0) }));
             Assert.Equal("V" + shop.Id, (string)Post("member/querymember", new { ddly = "13", storeId = Store }, token)["Data"]["Memberlist"][0]["cardNo"]);
 
             JObject coupons = Post("member/querymembercoupon", new { ddly = "13", storeId = Store }, token);
@@ -242,7 +244,7 @@ namespace BackEnd.Tests
             Ok(bound);
             string card = One("SELECT CODE FROM CRMSTUB_MEMBER WHERE PHONE = CONCAT('P', :ID, 'N')");
             Assert.Equal(card, (string)bound["Data"]["Memberlist"][0]["cardNo"]);
-            Assert.Equal(card, One("SELECT HYKNO FROM B2C_HYXXWX WHERE HYID = :HYID", new { HYID = members[0] }));
+            Assert.Equal(card, One("SELECT HYKNO FROM B2C_HYXXWX WHERE HYID = :HYID", new { HYID = Member(0) }));
         }
 
         /// <summary>
@@ -337,7 +339,7 @@ namespace BackEnd.Tests
                 "(CONCAT('DG', :ID), '张三', '13900000001', '李四', '13900000002', '南京路2号', '310101', '黄浦区')");
             Sql("INSERT INTO PSFSDEF (FDBH, SHLX, NAME) VALUES (:STORE, 0, '快递配送')");
             Ok(Order(token, "updatedelivery", new { orderNum = orderNo, deliveryInfo = new { deliveryGUID = "DG" + shop.Id, deliveryType = 0, remark = "工作日送" } }));
-            Assert.Equal(members[0] + "|李四|南京路2号|工作日送", One("SELECT CONCAT(USERID, '|', RECVUSERNAME, '|', RECVADDRESS, '|', REMARK) FROM ORDER_DELIVERY WHERE ORDERNO = '" + orderNo + "'"));
+            Assert.Equal(Member(0) + "|李四|南京路2号|工作日送", One("SELECT CONCAT(USERID, '|', RECVUSERNAME, '|', RECVADDRESS, '|', REMARK) FROM ORDER_DELIVERY WHERE ORDERNO = '" + orderNo + "'"));
 
             JObject list = Order(token, "orderlist", new { pageNo = "1", pageSize = "10", ordertype = "1" });
             Ok(list);
