@@ -48,6 +48,7 @@ stub() {
 # The stand-ins that the settings and the README's config rows point at (README, Stand-ins).
 start_stubs() {
   stop_stubs
+  stub TaxOrderPlatform http://127.0.0.1:8093/ POSKEY POSSECRET
 }
 
 stop_stubs() {

@@ -1,0 +1,153 @@
+// Stand-in for the tax-order platform (中台, dest=BFPLAT) that the order backflow posts to: POS_DDHL of
+// cyapi/pos/common and 014's S_Auto_Order_DDHL, both through PlatformService.Proc.PlatformProc.TaxOrderCreate /
+// TaxOrderRefundCreate and CommonService NetUtils.PlatformBase_Util. The real platform can't be had here.
+// It takes POST URL?source=APPKEY&dest=BFPLAT&op=OP&verifycode=MD5(secret+body+secret) with the body
+// {token, data}, checks source and verifycode against the app key and secret it is given, keeps each order it
+// receives in its table TAXORDER_PLATFORM (TaxOrderPlatform.sql) and answers
+// {RetCode "0", RetMsg, SubRetCode, SubRetMsg, Data{tradeNo}} with a tradeNo of its own ("TO" + its row id).
+// An order posted again gets the tradeNo it got the first time; a refund needs the sale it refunds.
+// Run: mono TaxOrderPlatform.exe [http://127.0.0.1:8093/] [APPKEY] [APPSECRET] [connection string]
+//   (a store's POS_INTERFACE row id 99 points here with the same app key and secret; README)
+using System;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using MySql.Data.MySqlClient;
+using Newtonsoft.Json.Linq;
+
+namespace TaxOrderPlatform
+{
+    public static class TaxOrderPlatformStandIn
+    {
+        private const string OpCreate = "BFPLAT.B2CINT.TAXORDER.CREATE";
+        private const string OpRefund = "BFPLAT.B2CINT.TAXORDEREFUNDPARTIAL.CREATE";
+
+        private static string AppKey = "POSKEY";
+        private static string AppSecret = "POSSECRET";
+        private static string ConnectionString = "Server=127.0.0.1;Port=3306;Database=backend;Uid=root;SslMode=None;CharSet=utf8mb4";
+
+        public static void Main(string[] args)
+        {
+            string prefix = args.Length > 0 ? args[0] : "http://127.0.0.1:8093/";
+            if (args.Length > 2) { AppKey = args[1]; AppSecret = args[2]; }
+            if (args.Length > 3) ConnectionString = args[3];
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Console.WriteLine("TaxOrderPlatform stand-in listening on " + prefix);
+            while (true)
+            {
+                HttpListenerContext context = listener.GetContext();
+                ThreadPool.QueueUserWorkItem(_ => Answer(context));
+            }
+        }
+
+        private static void Answer(HttpListenerContext context)
+        {
+            JObject answer;
+            try
+            {
+                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                answer = Handle(context.Request.QueryString["source"], context.Request.QueryString["op"],
+                    context.Request.QueryString["verifycode"], body);
+            }
+            catch (Exception ex)
+            {
+                answer = Result("-1", "平台处理异常：" + ex.Message, null);
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString(Newtonsoft.Json.Formatting.None));
+            context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        private static JObject Handle(string source, string op, string verifycode, string body)
+        {
+            if (source != AppKey)
+                return Result("-1", "应用[" + source + "]不存在", null);
+            if (!string.Equals(verifycode, Md5(AppSecret + body + AppSecret), StringComparison.OrdinalIgnoreCase))
+                return Result("-1", "verifycode校验失败", null);
+            JObject data = JObject.Parse(body)["data"] as JObject;
+            if (data == null)
+                return Result("-1", "data不能为空", null);
+            string orderNum = (string)data["orderNum"];
+            if (string.IsNullOrEmpty(orderNum))
+                return Result("-1", "orderNum不能为空", null);
+            string refundOrderNum = null;
+            if (op == OpRefund)
+            {
+                refundOrderNum = (string)data["refundOrderNum"];
+                if (string.IsNullOrEmpty(refundOrderNum))
+                    return Result("-1", "refundOrderNum不能为空", null);
+                if (TradeNo(OpCreate, orderNum, null) == null)
+                    return Result("-1", "原订单[" + orderNum + "]不存在", null);
+            }
+            else if (op != OpCreate)
+                return Result("-1", "不支持的操作[" + op + "]", null);
+
+            string tradeNo = TradeNo(op, orderNum, refundOrderNum);
+            if (tradeNo == null)
+                tradeNo = Keep(op, orderNum, refundOrderNum, (string)data["storeCode"], body);
+            return Result("0", "成功", new JObject { ["tradeNo"] = tradeNo });
+        }
+
+        /// <summary>The tradeNo that an order already got, or null.</summary>
+        private static string TradeNo(string op, string orderNum, string refundOrderNum)
+        {
+            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
+            {
+                conn.Open();
+                MySqlCommand cmd = new MySqlCommand("SELECT TRADENO FROM TAXORDER_PLATFORM WHERE APPKEY = @APPKEY AND OP = @OP"
+                    + " AND ORDERNUM = @ORDERNUM AND (@REFUNDORDERNUM IS NULL OR REFUNDORDERNUM = @REFUNDORDERNUM) ORDER BY ID LIMIT 1", conn);
+                cmd.Parameters.AddWithValue("@APPKEY", AppKey);
+                cmd.Parameters.AddWithValue("@OP", op);
+                cmd.Parameters.AddWithValue("@ORDERNUM", orderNum);
+                cmd.Parameters.AddWithValue("@REFUNDORDERNUM", refundOrderNum);
+                return cmd.ExecuteScalar() as string;
+            }
+        }
+
+        /// <summary>Keeps the order and gives it the platform's own tradeNo.</summary>
+        private static string Keep(string op, string orderNum, string refundOrderNum, string storeCode, string body)
+        {
+            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
+            {
+                conn.Open();
+                MySqlCommand cmd = new MySqlCommand("INSERT INTO TAXORDER_PLATFORM (APPKEY, OP, ORDERNUM, REFUNDORDERNUM, STORECODE, BODY, CREATED)"
+                    + " VALUES (@APPKEY, @OP, @ORDERNUM, @REFUNDORDERNUM, @STORECODE, @BODY, NOW())", conn);
+                cmd.Parameters.AddWithValue("@APPKEY", AppKey);
+                cmd.Parameters.AddWithValue("@OP", op);
+                cmd.Parameters.AddWithValue("@ORDERNUM", orderNum);
+                cmd.Parameters.AddWithValue("@REFUNDORDERNUM", refundOrderNum);
+                cmd.Parameters.AddWithValue("@STORECODE", storeCode);
+                cmd.Parameters.AddWithValue("@BODY", body);
+                cmd.ExecuteNonQuery();
+                long id = cmd.LastInsertedId;
+                string tradeNo = "TO" + id.ToString("D10");
+                cmd = new MySqlCommand("UPDATE TAXORDER_PLATFORM SET TRADENO = @TRADENO WHERE ID = @ID", conn);
+                cmd.Parameters.AddWithValue("@TRADENO", tradeNo);
+                cmd.Parameters.AddWithValue("@ID", id);
+                cmd.ExecuteNonQuery();
+                return tradeNo;
+            }
+        }
+
+        private static JObject Result(string retCode, string retMsg, JObject data)
+        {
+            return new JObject { ["RetCode"] = retCode, ["RetMsg"] = retMsg, ["SubRetCode"] = "", ["SubRetMsg"] = "", ["Data"] = data };
+        }
+
+        private static string Md5(string source)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                StringBuilder sb = new StringBuilder();
+                foreach (byte b in md5.ComputeHash(Encoding.UTF8.GetBytes(source)))
+                    sb.Append(b.ToString("x2"));
+                return sb.ToString();
+            }
+        }
+    }
+}
