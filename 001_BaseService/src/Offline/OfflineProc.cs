@@ -635,8 +635,8 @@ namespace BaseService.Offline
                                 }
                                 else if (dc.DataType == typeof(DateTime))
                                 {
-                                    str3 = str3 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + ",";
-                                    str1 = str1 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + ",";
+                                    str3 = str3 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
+                                    str1 = str1 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
                                 }
                                 else
                                 {
@@ -665,7 +665,7 @@ namespace BaseService.Offline
                                         }
                                         else if (dc.DataType == typeof(DateTime))
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + " AND";
+                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + " AND";
                                         }
                                         else
                                         {
@@ -816,8 +816,8 @@ namespace BaseService.Offline
                                 }
                                 else if (dc.DataType == typeof(DateTime))
                                 {
-                                    str3 = str3 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + ",";
-                                    str1 = str1 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + ",";
+                                    str3 = str3 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
+                                    str1 = str1 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
                                 }
                                 else
                                 {
@@ -846,7 +846,7 @@ namespace BaseService.Offline
                                         }
                                         else if (dc.DataType == typeof(DateTime))
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + " AND";
+                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + " AND";
                                         }
                                         else
                                         {

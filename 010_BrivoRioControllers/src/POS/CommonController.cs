@@ -1148,10 +1148,8 @@ namespace BrivoRio.Controllers.POS
 
                 if (msgInfo == null)
                 {
-                    // The category list is placed inside a wrapper that is always created, so
-                    // success depends on the wrapper, not on whether the list is empty.
                     data.data = GoodsService.Bussiness.FoodProc.GetCYFLList(paramInfo.shopid, out msgInfo);
-                    if (data != null)
+                    if (data.data != null)
                     {
                         bOK = true;
                     }

@@ -84,10 +84,9 @@ namespace CommonService.Utils.Common
                 {
                     stream.Write(byteData, 0, byteData.Length);
                 }
-                // The response stream and reader are not wrapped in using, so they are released
-                // only when collected.
                 StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream());
                 string text = reader.ReadToEnd().Trim();
+                reader.Close();
                 response = text;
 
                 LogHelper.InfoInterface("接口接收 ", "[" + url + "]数据:" + response);
@@ -133,6 +132,7 @@ namespace CommonService.Utils.Common
 
                     StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream());
                     string text = reader.ReadToEnd().Trim();
+                    reader.Close();
                     response = text;
 
                     LogHelper.InfoInterface("接口异常再次接收 ", "数据:" + response);
