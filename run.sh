@@ -53,6 +53,7 @@ start_stubs() {
   stub PrivoLix 127.0.0.1:8096
   stub CrmServer 127.0.0.1:8092
   stub WeChatPay http://127.0.0.1:8098/ YOUR_MCH_ID_0=YOUR_API_KEY_0
+  stub TaxOrderPlatform http://127.0.0.1:8093/ POSKEY POSSECRET
 }
 
 stop_stubs() {
