@@ -334,7 +334,7 @@ namespace BaseService.Common
                 }
                 else
                 {
-                    sbSql.Append(" from ORDER_PAYMENT_CRM A ,SKTORDER_PAY_DJD B");
+                    sbSql.Append(" from ORDER_PAYMENT_CRM A ,ORDER_PAY_DJD B");
                 }
                 sbSql.Append(" where A.ORDERNO =B.DJDH AND A.STATUS=1 AND A.SKFS=B.SKFS AND B.ORDERNO=:ORDERNO");
 

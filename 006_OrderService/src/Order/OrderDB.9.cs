@@ -309,8 +309,16 @@ namespace OrderService.Order {
                 strSql.Append(" select A.ORDERNO,A.SKTNO,A.JLBH,A.FDBH,A.JYLX,A.DDLY,A.DDGN,A.KSSJ,A.TJSJ,A.QXSJ,A.SKY,A.XSJE,A.STATUS,A.JYJF,A.OLDORDERNO,A.XFJLID,A.SMG_HYID,A.PHONE,A.ZLJE,A.JZRQ");
                 strSql.Append(" from POS_ORDER A");
                 // Only DDGN 8 orders started today qualify. trunc compares calendar days, and
-                // "today" follows the database server's clock, not the caller's.
-                strSql.Append(" WHERE A.DDGN = 8 AND trunc(A.KSSJ) = trunc(sysdate)");
+                // "today" follows the database server's clock, not the caller's. MySQL uses DATE
+                // and CURDATE, every other database trunc and sysdate.
+                if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.MySql)
+                {
+                    strSql.Append(" WHERE A.DDGN = 8 AND DATE(A.KSSJ) = CURDATE()");
+                }
+                else
+                {
+                    strSql.Append(" WHERE A.DDGN = 8 AND trunc(A.KSSJ) = trunc(sysdate)");
+                }
                 // Orders that already have any POS_DDHL row, whatever their BJ or FSCS, are
                 // excluded.
                 strSql.Append(" AND NOT EXISTS(SELECT 1 FROM POS_DDHL L WHERE L.ORDERNO = A.ORDERNO)");

@@ -429,10 +429,8 @@ namespace OrderService.Proc
                     }
                 }
 
-                // This pass only handles orders that the first loop locked with -1. Orders with
-                // OrderFunction 1 are skipped, so they stay in the -1 state this job set. A
-                // failure on any order returns at once, which leaves the remaining locked orders
-                // unposted and still marked -1.
+                // This pass posts the orders of the first loop, skipping OrderFunction 1. An order
+                // that fails is unlocked with BJ 0 and the reason, and the next order is posted.
                 foreach (TicketInfo ticketInfo in ticketInfoLists)
                 {
                     if (ticketInfo.Status != 1)
@@ -451,7 +449,9 @@ namespace OrderService.Proc
                             bool bValid = DoPostOrdertoXSJL(ticketInfo, out msgInfo);
                             if (!bValid)
                             {
-                                return false;
+                                //回流失败：解锁并记录原因，继续下一单
+                                TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 0, msgInfo != null ? msgInfo.tips : "订单传XSJL异常", out msgInfo);
+                                continue;
                             }
                             TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 1, "成功！", out msgInfo);
                         }
@@ -503,7 +503,7 @@ namespace OrderService.Proc
                 }
 
                 // Only deposit orders (OrderFunction 1) that the first loop locked are posted
-                // here. The first failure stops the batch and leaves later orders marked -1.
+                // here. An order that fails is unlocked with BJ 0 and the reason.
                 foreach (TicketInfo ticketInfo in ticketInfoLists)
                 {
                     if (ticketInfo.Status != 1)
@@ -519,10 +519,12 @@ namespace OrderService.Proc
                         }
                         else
                         {
-                            bool bValid = DoPostOrdertoXSJL(ticketInfo, out msgInfo);
+                            bool bValid = DoPostOrdertoSKTDJD(ticketInfo, out msgInfo);
                             if (!bValid)
                             {
-                                return false;
+                                //回流失败：解锁并记录原因，继续下一单
+                                TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 0, msgInfo != null ? msgInfo.tips : "订单传XSJL异常", out msgInfo);
+                                continue;
                             }
                             TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 1, "成功！", out msgInfo);
                         }
@@ -559,7 +561,9 @@ namespace OrderService.Proc
                     TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", -1, "订单回流中" + DateTime.Now, out msgInfo);
                     if (!DoPostOrdertoXSJL(ticketInfo, out msgInfo))
                     {
-                        return false;
+                        //回流失败：解锁并记录原因，继续下一单
+                        TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 0, msgInfo != null ? msgInfo.tips : "订单传XSJL异常", out msgInfo);
+                        continue;
                     }
                     TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 1, "成功！", out msgInfo);
                 }
