@@ -129,32 +129,258 @@ namespace BackEnd.Tests
             Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
         }
 
-        [Fact]
-        public void AutoOrderDdhlKeepsTheOrderPendingWithTheReasonWhileNoPlatformIsSetUp()
+        // The platform's replacement (stubs/TaxOrderPlatform, started by run.sh) that POS_INTERFACE rows 99, 101 and 102
+        // point at, with its app key and secret.
+        private const string Platform = "http://127.0.0.1:8093/";
+
+        /// <summary>shop's paid order: one goods line of 100.00 sold by the shop's cashier (as salesclerk), paid in cash,
+        /// with its order function DDGN and status.</summary>
+        private static string WriteOrder(Shop shop, string orderNo, int ddgn = 0, int status = 1, int jlbh = 1)
         {
-            // Store jlbh's till with its cashier, and its paid order of 100.00 (one goods, one pay method) waiting in
-            // POS_DDHL; the job takes the pending order tried least often, so older pending rows are cleared first.
-            var row = new { FDBH = jlbh, SKTNO = "T" + jlbh, ORDERNO = "D" + jlbh, ID = jlbh };
-            db.ExecuteNonQuery("INSERT INTO FDDEF (FDBH, FDMC) VALUES (:FDBH, '门店')", row);
-            db.ExecuteNonQuery("INSERT INTO SKTGROUP (ID, NAME, FDBH) VALUES (:ID, '款台组', :FDBH)", row);
-            db.ExecuteNonQuery("INSERT INTO VELLAVAN (SKTNO, FDBH, GROUPID) VALUES (:SKTNO, :FDBH, :ID)", row);
-            db.ExecuteNonQuery("INSERT INTO BM (DEPTID, BMDM, DEPT_NAME, FDBH) VALUES (:ID, 'B01', '收银部', :FDBH)", row);
-            db.ExecuteNonQuery("INSERT INTO RYXX (PERSON_ID, RYDM, PERSON_NAME, DEPTID, STATUS) VALUES (:ID, 'C01', '收银员', :ID, 1)", row);
-            db.ExecuteNonQuery("INSERT INTO SKFS (CODE, NAME, TYPE) VALUES (:ID, '现金', 1)", row);
-            db.ExecuteNonQuery("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, KSSJ, JSSJ, SKY, XSJE, STATUS) VALUES (:ORDERNO, :SKTNO, :ID, :FDBH, NOW(), NOW(), :ID, 100, 1)", row);
-            db.ExecuteNonQuery("INSERT INTO ORDER_ITEM (ORDERNO, TCKT_INX, INX, DEPTID, SP_ID, LSDJ, XSSL, XSJE, ZKJE) VALUES (:ORDERNO, 0, 1, :ID, :ID, 100, 1, 100, 0)", row);
-            db.ExecuteNonQuery("INSERT INTO ORDER_PAY (ORDERNO, SKFS, SKJE) VALUES (:ORDERNO, :ID, 100)", row);
-            db.ExecuteNonQuery("DELETE FROM POS_DDHL WHERE BJ = 0", null);
-            db.ExecuteNonQuery("INSERT INTO POS_DDHL (ORDERNO) VALUES (:ORDERNO)", row);
+            shop.Db.ExecuteNonQuery("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, DDGN, KSSJ, JSSJ, TJSJ, SKY, XSJE, STATUS, JZRQ) VALUES (:ORDERNO, :SKTNO, :JLBH, :FDBH, :DDGN, NOW(), NOW(), NOW(), :FDBH, 100, :STATUS, CURDATE())",
+                new { ORDERNO = orderNo, SKTNO = shop.Till, JLBH = jlbh, FDBH = shop.Id, DDGN = ddgn, STATUS = status });
+            foreach (string sql in new[] {
+                "INSERT INTO ORDER_ITEM (ORDERNO, TCKT_INX, INX, DEPTID, SP_ID, BARCODE, CODE, LSDJ, XSSL, XSJE, ZKJE) VALUES (:ORDERNO, 0, 1, :ID, :ID, :CODE, :CODE, 100, 1, 100, 0)",
+                "INSERT INTO ORDER_PAY (ORDERNO, SKFS, SKJE, YYJE) VALUES (:ORDERNO, :ID, 100, 0)",
+                "INSERT INTO ORDER_ITEM_PAY (ORDERNO, TCKT_INX, INX, SKFS, SKJE, SP_ID, DEPTID) VALUES (:ORDERNO, 0, 1, :ID, 100, :ID, :ID)",
+                "INSERT INTO ORDER_PERSON (ORDERNO, TCKT_INX, YYY, DEPTID) VALUES (:ORDERNO, 0, :ID, :ID)" })
+            {
+                shop.Db.ExecuteNonQuery(sql, new { ORDERNO = orderNo, ID = shop.Id, CODE = "G" + shop.Id });
+            }
+            return orderNo;
+        }
 
-            Run("S_Auto_Order_DDHL", "PROCESSING");
+        /// <summary>A shop with goods and a salesclerk, whose POS_INTERFACE rows point the order backflow at the
+        /// platform's replacement (99 tax orders, 101 promotion service, 102 appliance ERP) and at the started site
+        /// (1: the XSJL of saveorder, version 801, no CRM); older pending orders of every backflow table are cleared,
+        /// as the single-order jobs take the pending order tried least often.</summary>
+        private static Shop BackflowShop()
+        {
+            var shop = new Shop();
+            shop.Sql("UPDATE RYXX SET WORK_TYPE = 2 WHERE PERSON_ID = :ID");
+            shop.Sql("INSERT INTO SPXX (SP_ID, SPCODE, BARCODE, NAME, FDBH, STATUS, SHOPID) VALUES (:ID, :SKTNO, :SKTNO, '商品', :ID, 0, :ID)");
+            shop.Sql("INSERT INTO GTSP (DEPTID, SP_ID, SHOPID) VALUES (:ID, :ID, :ID)");
 
-            // No platform (POS_INTERFACE 99) is set up, so the tax order is not created: the order stays pending with
-            // the reason, and the try is counted.
-            DataRow ddhl = db.ExecuteTable("SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", row).Rows[0];
-            Assert.Equal(0, Convert.ToInt32(ddhl["BJ"]));
-            Assert.Equal(1, Convert.ToInt32(ddhl["FSCS"]));
-            Assert.Equal("未找到请求相关配置！", ddhl["MSG"].ToString());
+            shop.Db.ExecuteNonQuery("DELETE FROM POS_INTERFACE WHERE ID = 102", null);
+            shop.Db.ExecuteNonQuery("INSERT INTO POS_INTERFACE (ID, FDBH, NAME, APPKEY, APPSECRET, URL, VAL1, VAL2) VALUES (99, :FDBH, '中台', 'POSKEY', 'POSSECRET', :URL, NULL, NULL),"
+                + " (101, :FDBH, '促销服务', 'POSKEY', 'POSSECRET', :URL, 'CXSRV', NULL), (102, -1, '家电ERP', 'POSKEY', 'POSSECRET', :URL, 'BFERP', NULL),"
+                + " (1, :FDBH, '订单回传', :SYSKEY, :SECRET, :SITE, '801', '0')",
+                new { FDBH = shop.Id, URL = Platform, SYSKEY = shop.SysKey, SECRET = shop.Secret, SITE = Shop.Site.TrimEnd('/') });
+            foreach (string table in new[] { "POS_DDHL", "POS_DDHL_JD", "POS_DDHL_CX" })
+                shop.Db.ExecuteNonQuery("DELETE FROM " + table + " WHERE BJ = 0", null);
+            return shop;
+        }
+
+        /// <summary>Removes the shop's orders, backflow rows, what the jobs wrote for them, and its POS_INTERFACE rows.</summary>
+        private static void RemoveBackflow(Shop shop)
+        {
+            foreach (string table in new[] { "POS_ORDER", "ORDER_ITEM", "ORDER_PAY", "ORDER_ITEM_PAY", "ORDER_PERSON", "POS_DDHL", "POS_DDHL_JD", "POS_DDHL_CX", "POS_DDHL_IEGO", "ORDER_OFFERCOUPON" })
+                shop.Db.ExecuteNonQuery("DELETE FROM " + table + " WHERE ORDERNO LIKE :ORDERNO", new { ORDERNO = "%" + shop.Id });
+            foreach (string sql in new[] { "DELETE FROM POS_INTERFACE WHERE FDBH = :ID OR ID = 102", "DELETE FROM SPXX WHERE SP_ID = :ID", "DELETE FROM GTSP WHERE SP_ID = :ID",
+                "DELETE FROM POS_DDHL_DALSATEC WHERE SKTNO = :SKTNO", "DELETE FROM IEGO_COUPONRULE WHERE FDBH = :ID", "DELETE FROM XSJL WHERE SKTNO = :SKTNO", "DELETE FROM XSJLC WHERE SKTNO = :SKTNO" })
+                shop.Sql(sql);
+            shop.Dispose();
+        }
+
+        private static DataRow Row(Shop shop, string sql, string orderNo)
+        {
+            DataTable dt = shop.Db.ExecuteTable(sql, new { ORDERNO = orderNo });
+            Assert.Equal(1, dt.Rows.Count);
+            return dt.Rows[0];
+        }
+
+        [Fact]
+        public void AutoOrderDdhlPushesTheOrderAsATaxOrderAndKeepsThePlatformsTradeNo()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                string orderNo = WriteOrder(shop, "D" + shop.Id);
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL (ORDERNO) VALUES (:ORDERNO)", new { ORDERNO = orderNo });
+
+                Run("S_Auto_Order_DDHL", "PROCESSING");
+
+                DataRow ddhl = Row(shop, "SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal("成功！", ddhl["MSG"].ToString());
+                Assert.Equal(1, Convert.ToInt32(ddhl["BJ"]));
+                DataRow kept = Row(shop, "SELECT * FROM TAXORDER_PLATFORM WHERE ORDERNUM = :ORDERNO", orderNo);
+                Assert.Equal(kept["TRADENO"].ToString(), ddhl["LSH"].ToString());
+                Assert.Equal(shop.Store, kept["STORECODE"].ToString());
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderDdhlJdAndCxPushTheOrderOfTheirOwnTable()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                string orderNo = WriteOrder(shop, "J" + shop.Id);
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL_JD (ORDERNO) VALUES (:ORDERNO)", new { ORDERNO = orderNo });
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL_CX (ORDERNO) VALUES (:ORDERNO)", new { ORDERNO = orderNo });
+
+                Run("S_Auto_Order_DDHL_JD", "PROCESSING");
+                Run("S_Auto_Order_DDHL_CX", "PROCESSING");
+
+                // The appliance ERP answers its sales order numbers (kept as JSON), the promotion service its order number.
+                DataRow jd = Row(shop, "SELECT * FROM POS_DDHL_JD WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal(1, Convert.ToInt32(jd["BJ"]));
+                Assert.Equal("[\"" + Row(shop, "SELECT TRADENO FROM TAXORDER_PLATFORM WHERE ORDERNUM = :ORDERNO AND OP = 'BFERP/SaveORDERINFO'", orderNo)[0] + "\"]", jd["LSH"].ToString());
+                DataRow cx = Row(shop, "SELECT * FROM POS_DDHL_CX WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal(1, Convert.ToInt32(cx["BJ"]));
+                Assert.Equal(Row(shop, "SELECT TRADENO FROM TAXORDER_PLATFORM WHERE ORDERNUM = :ORDERNO AND OP = 'BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER'", orderNo)[0].ToString(), cx["LSH"].ToString());
+                Assert.Equal(0, shop.Db.ExecuteTable("SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows.Count);
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderDdhlToXsjlSavesTheOrderAsASaleThroughSaveorder()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                string orderNo = WriteOrder(shop, "X" + shop.Id);
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL (ORDERNO) VALUES (:ORDERNO)", new { ORDERNO = orderNo });
+
+                Run("S_Auto_Order_DDHL_TO_XSJL", "PROCESSING");
+
+                DataRow ddhl = Row(shop, "SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal("成功！", ddhl["MSG"].ToString());
+                Assert.Equal(1, Convert.ToInt32(ddhl["BJ"]));
+                Assert.Equal(1, shop.Db.ExecuteTable("SELECT * FROM XSJL WHERE SKTNO = :SKTNO", new { SKTNO = shop.Till }).Rows.Count);
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderListDdhlToXsjlSavesEachOrderAndUnlocksAFailedOneWithTheReason()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                string sale = WriteOrder(shop, "L" + shop.Id);
+                // An order whose goods are not sold at that counter is refused by saveorder: it is unlocked with the reason.
+                string bad = WriteOrder(shop, "B" + shop.Id, jlbh: 2);
+                shop.Db.ExecuteNonQuery("UPDATE ORDER_ITEM SET DEPTID = -1 WHERE ORDERNO = :ORDERNO", new { ORDERNO = bad });
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL (ORDERNO) VALUES (:ORDERNO), (:BAD)", new { ORDERNO = sale, BAD = bad });
+
+                Run("S_Auto_OrderList_DDHL_TO_XSJL", "PROCESSING");
+
+                Assert.Equal(1, Convert.ToInt32(Row(shop, "SELECT BJ FROM POS_DDHL WHERE ORDERNO = :ORDERNO", sale)[0]));
+                Assert.Equal(1, shop.Db.ExecuteTable("SELECT * FROM XSJL WHERE SKTNO = :SKTNO", new { SKTNO = shop.Till }).Rows.Count);
+                DataRow failed = Row(shop, "SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", bad);
+                Assert.Equal(0, Convert.ToInt32(failed["BJ"]));
+                Assert.Equal("推订单失败！", failed["MSG"].ToString());
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderListDdhlToSktdjdSavesTheDepositOrder()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                string orderNo = WriteOrder(shop, "S" + shop.Id, 1);
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL (ORDERNO) VALUES (:ORDERNO)", new { ORDERNO = orderNo });
+
+                Run("S_Auto_OrderList_DDHL_TO_SKTDJD", "PROCESSING");
+
+                DataRow ddhl = Row(shop, "SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal("成功！", ddhl["MSG"].ToString());
+                Assert.Equal(1, shop.Db.ExecuteTable("SELECT * FROM XSJL WHERE SKTNO = :SKTNO", new { SKTNO = shop.Till }).Rows.Count);
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderListDdhlToXsjlReceiveSavesTheReceivedOrder()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                string orderNo = WriteOrder(shop, "R" + shop.Id, 8);
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL (ORDERNO) VALUES (:ORDERNO)", new { ORDERNO = orderNo });
+
+                Run("S_Auto_OrderList_DDHL_TO_XSJL_RECEIVE", "PROCESSING");
+
+                DataRow ddhl = Row(shop, "SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal("成功！", ddhl["MSG"].ToString());
+                Assert.Equal(1, shop.Db.ExecuteTable("SELECT * FROM XSJL WHERE SKTNO = :SKTNO", new { SKTNO = shop.Till }).Rows.Count);
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderDdhlToXsjlcMobileSavesTodaysOpenBillAndRecordsIt()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                // An open bill (DDGN 8) of today in state 2, not yet in POS_DDHL; the job takes the first such order, so
+                // other ones of today are cleared first.
+                shop.Db.ExecuteNonQuery("DELETE FROM POS_ORDER WHERE DDGN = 8 AND NOT EXISTS (SELECT 1 FROM POS_DDHL L WHERE L.ORDERNO = POS_ORDER.ORDERNO)", null);
+                string orderNo = WriteOrder(shop, "M" + shop.Id, 8, 2);
+
+                Run("S_Auto_Order_DDHL_TO_XSJLC_MOBILE", "PROCESSING");
+
+                DataRow ddhl = Row(shop, "SELECT * FROM POS_DDHL WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal(shop.Till, ddhl["SKTNO"].ToString());
+                Assert.Equal(2, Convert.ToInt32(ddhl["STATUS"]));
+                Assert.Equal(1, shop.Db.ExecuteTable("SELECT * FROM XSJL WHERE SKTNO = :SKTNO", new { SKTNO = shop.Till }).Rows.Count);
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderDdhlIegoResendsAFailedOrderAndKeepsTheCouponsItGains()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                // IEGO's rules of the store: 10.00 off from 50.00, 100.00 off from 500.00; the order's first send failed.
+                shop.Sql("INSERT INTO IEGO_COUPONRULE (FDBH, MINAMT, COUPON_NAME, COUPON_CLASS, COUPON_TYPE, FACE_VALUE, VALID_DAYS, NOTE) VALUES (:ID, 50, '满50券', 3, 'A', 10, 30, '满50返10'), (:ID, 500, '满500券', 3, 'A', 100, 30, '')");
+                string orderNo = "I" + shop.Id;
+                string request = "{\"StoreId\":\"" + shop.Store + "\",\"Sktno\":\"" + shop.Till + "\",\"OrderNo\":\"" + orderNo + "\",\"InterfaceId\":\"1\",\"TradeType\":\"lorroza.omp.event.coupongain.cpfcalc\","
+                    + "\"Data\":{\"singleInfo\":{\"FDBH\":\"" + shop.Store + "\",\"FLOW_NO\":\"" + orderNo + "\",\"ORD_TYPE_CD\":\"1\",\"ORD_AMT\":100.0},\"zturl\":\"0\",\"buz_type\":\"Y\"}}";
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL_IEGO (ORDERNO, FDBH, SKTNO, JLBH, STATUS, BJ, FSCS, REQSTR) VALUES (:ORDERNO, :FDBH, :SKTNO, 1, 1, 0, 1, :REQSTR)",
+                    new { ORDERNO = orderNo, FDBH = shop.Id, SKTNO = shop.Till, REQSTR = request });
+
+                Run("S_Auto_Order_DDHL_IEGO", "PROCESSING");
+
+                DataRow iego = Row(shop, "SELECT * FROM POS_DDHL_IEGO WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal(1, Convert.ToInt32(iego["BJ"]));
+                Assert.Equal(2, Convert.ToInt32(iego["FSCS"]));
+                DataRow coupon = Row(shop, "SELECT * FROM ORDER_OFFERCOUPON WHERE ORDERNO = :ORDERNO", orderNo);
+                Assert.Equal("满50券", coupon["NAME"].ToString());
+                Assert.Equal(10m, Convert.ToDecimal(coupon["JE"]));
+                Assert.Equal(DateTime.Today.AddDays(30), Convert.ToDateTime(coupon["VALIDDATE"]));
+            }
+            finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void AutoOrderDdhlDalsatecResendsThePointsUploadAndRecordsTheRefusal()
+        {
+            Shop shop = BackflowShop();
+            try
+            {
+                // A points upload of the till whose first send failed; the TRTZT platform can't be reached from here.
+                string request = "{\"StoreId\":\"" + shop.Store + "\",\"Sktno\":\"" + shop.Till + "\",\"Jlbh\":\"1\",\"Data\":{\"jf\":10}}";
+                shop.Db.ExecuteNonQuery("INSERT INTO POS_DDHL_DALSATEC (FDBH, SKTNO, JLBH, STATUS, FSCS, REQSTR) VALUES (:FDBH, :SKTNO, 1, 0, 1, :REQSTR)",
+                    new { FDBH = shop.Id, SKTNO = shop.Till, REQSTR = request });
+
+                Run("S_Auto_Order_DDHL_DALSATEC", "PROCESSING");
+
+                DataRow row = shop.Db.ExecuteTable("SELECT * FROM POS_DDHL_DALSATEC WHERE SKTNO = :SKTNO", new { SKTNO = shop.Till }).Rows[0];
+                Assert.Equal(0, Convert.ToInt32(row["STATUS"]));
+                Assert.Equal(2, Convert.ToInt32(row["FSCS"]));
+                Assert.Equal("TRTZT 平台接口不可用", row["MSG"].ToString());
+                Assert.Contains("\"jf\":10", row["REQSTR"].ToString());
+            }
+            finally { RemoveBackflow(shop); }
         }
 
         [Fact]

@@ -6,6 +6,10 @@
 // receives in its table TAXORDER_PLATFORM (TaxOrderPlatform.sql) and answers
 // {RetCode "0", RetMsg, SubRetCode, SubRetMsg, Data{tradeNo}} with a tradeNo of its own ("TO" + its row id).
 // An order posted again gets the tradeNo it got the first time; a refund needs the sale it refunds.
+// The same platform protocol (PlatformBase_UtilHT, dest = the row's VAL1) carries 014's appliance orders to the
+// appliance ERP (op BFERP/SaveORDERINFO, POS_INTERFACE row 102; answer Data{XSDDBH[]}) and its promotion orders to
+// the promotion service (op BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER, row 101; answer Data{orderno}): rows that point
+// here are kept and numbered the same way.
 // Run: mono TaxOrderPlatform.exe [http://127.0.0.1:8093/] [APPKEY] [APPSECRET] [connection string]
 //   (a store's POS_INTERFACE row id 99 points here with the same app key and secret; README)
 using System;
@@ -23,6 +27,8 @@ namespace TaxOrderPlatform
     {
         private const string OpCreate = "BFPLAT.B2CINT.TAXORDER.CREATE";
         private const string OpRefund = "BFPLAT.B2CINT.TAXORDEREFUNDPARTIAL.CREATE";
+        private const string OpSaveJD = "BFERP/SaveORDERINFO";
+        private const string OpSaveCX = "BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER";
 
         private static string AppKey = "POSKEY";
         private static string AppSecret = "POSSECRET";
@@ -72,9 +78,12 @@ namespace TaxOrderPlatform
             JObject data = JObject.Parse(body)["data"] as JObject;
             if (data == null)
                 return Result("-1", "data不能为空", null);
-            string orderNum = (string)data["orderNum"];
+            // Appliance and promotion orders name the order ORDERNO and the store FDBH (promotion: in Cx_OrderModel).
+            JObject order = op == OpSaveCX ? data["Cx_OrderModel"] as JObject : data;
+            bool erpOrder = op == OpSaveJD || op == OpSaveCX;
+            string orderNum = order == null ? null : (string)order[erpOrder ? "ORDERNO" : "orderNum"];
             if (string.IsNullOrEmpty(orderNum))
-                return Result("-1", "orderNum不能为空", null);
+                return Result("-1", (erpOrder ? "ORDERNO" : "orderNum") + "不能为空", null);
             string refundOrderNum = null;
             if (op == OpRefund)
             {
@@ -84,12 +93,16 @@ namespace TaxOrderPlatform
                 if (TradeNo(OpCreate, orderNum, null) == null)
                     return Result("-1", "原订单[" + orderNum + "]不存在", null);
             }
-            else if (op != OpCreate)
+            else if (op != OpCreate && !erpOrder)
                 return Result("-1", "不支持的操作[" + op + "]", null);
 
             string tradeNo = TradeNo(op, orderNum, refundOrderNum);
             if (tradeNo == null)
-                tradeNo = Keep(op, orderNum, refundOrderNum, (string)data["storeCode"], body);
+                tradeNo = Keep(op, orderNum, refundOrderNum, (string)order[erpOrder ? "FDBH" : "storeCode"], body);
+            if (op == OpSaveJD)
+                return Result("0", "成功", new JObject { ["XSDDBH"] = new JArray(tradeNo) });
+            if (op == OpSaveCX)
+                return Result("0", "成功", new JObject { ["orderno"] = tradeNo });
             return Result("0", "成功", new JObject { ["tradeNo"] = tradeNo });
         }
 
