@@ -13,13 +13,23 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>The scheduler's profit-sharing jobs (007, 018) and order backflow (014), run by the example scheduler on rows the test writes.</summary>
-    public class ScheduledJobsTests
+    public class ScheduledJobsTests : IDisposable
     {
         // The profit-sharing platform's stand-in, where the site's setting WxSubaccoutWsServiceUrl points.
         private static readonly object Gateway = WxSubaccoutWsServiceStandIn.Start(ConfigurationManager.AppSettings["WxSubaccoutWsServiceUrl"]);
 
         private readonly IDataProvider db = DataProviderTests.Provider();
         private readonly int jlbh = new Random().Next(100000, 999999);
+
+        /// <summary>Removes the sale and its return that WriteSale and the return test wrote, and their splits.</summary>
+        public void Dispose()
+        {
+            var row = new { SKTNO = "9018", JLBH = jlbh, NEXT = jlbh + 1, HTH = "H" + jlbh };
+            foreach (string sql in new[] { "DELETE FROM O2OWX WHERE SKTNO = :SKTNO AND JLBH IN (:JLBH, :NEXT)", "DELETE FROM XSJLC WHERE SKTNO = :SKTNO AND JLBH = :JLBH",
+                "DELETE FROM XSJL WHERE SKTNO = :SKTNO AND JLBH = :NEXT", "DELETE FROM O2OWX_FZ WHERE SKTNO = :SKTNO AND JLBH = :JLBH", "DELETE FROM SPXX WHERE SP_ID = :JLBH",
+                "DELETE FROM B2C_FKFSITEM WHERE HTH = :HTH", "DELETE FROM ORDER_PROFITSHARE WHERE SKTNO = :SKTNO AND JLBH IN (:JLBH, :NEXT)" })
+                db.ExecuteNonQuery(sql, row);
+        }
 
         /// <summary>Runs a job by name in the example scheduler (with the site's settings) while the platform answers
         /// resultCode.</summary>
