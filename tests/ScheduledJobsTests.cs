@@ -331,7 +331,7 @@ namespace BackEnd.Tests
             {
                 // An open bill (DDGN 8) of today in state 2, not yet in POS_DDHL; the job takes the first such order, so
                 // other ones of today are cleared first.
-                shop.Db.ExecuteNonQuery("DELETE FROM POS_ORDER WHERE DDGN = 8 AND NOT EXISTS (SELECT 1 FROM POS_DDHL L WHERE L.ORDERNO = POS_ORDER.ORDERNO)", null);
+                shop.Db.ExecuteNonQuery("DELETE FROM POS_ORDER WHERE DDGN = 8 AND DATE(KSSJ) = CURDATE() AND NOT EXISTS (SELECT 1 FROM POS_DDHL L WHERE L.ORDERNO = POS_ORDER.ORDERNO)", null);
                 string orderNo = WriteOrder(shop, "M" + shop.Id, 8, 2);
 
                 Run("S_Auto_Order_DDHL_TO_XSJLC_MOBILE", "PROCESSING");
