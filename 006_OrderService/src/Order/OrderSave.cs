@@ -4889,7 +4889,7 @@ namespace OrderService.Order
                 sb.Append("insert into XSJL(SKTNO,JLBH,JYSJ,JZRQ,SKY,VIPTYPE,VIPID,XSJE,ZLJE,XFJLID,LBDM,ZLBJ,SCBJ,WBBH,JYBS)");
                 // The transaction time is the database's sysdate, and the booking date is parsed
                 // from yyyy-MM-dd.
-                sb.Append("values (:SKTNO,:JLBH,sysdate,to_date(:JZRQ,'yyyy-MM-dd'),:SKY,-1,-1,:XSJE,0,-1,:LBDM,:ZLBJ,1,:WBBH,:JYBS)");
+                sb.Append("values (:SKTNO,:JLBH," + DbUtils.GetSYSDATE("sysdate") + "," + DbUtils.GetToDate("to_date(:JZRQ,'yyyy-MM-dd')") + ",:SKY,-1,-1,:XSJE,0,-1,:LBDM,:ZLBJ,1,:WBBH,:JYBS)");
 
                 paramter = new
                 {

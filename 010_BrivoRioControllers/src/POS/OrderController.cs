@@ -1643,6 +1643,10 @@ namespace BrivoRio.Controllers.POS
             try
             {
                 BaseOrderInfo pm = GetParamObject<BaseOrderInfo>(urlPath, false, out sMsgInfo, true, true, true);
+                if (sMsgInfo == null)
+                {
+                    result = OrderCommProc.Order_KED(pm, out sMsgInfo);
+                }
                 if (!result)
                 {
                     res.Code = sMsgInfo.code;
@@ -1995,6 +1999,9 @@ namespace BrivoRio.Controllers.POS
                 P_SaveContract pm = GetParamObject<P_SaveContract>(urlPath, false, out sMsgInfo, true, true, true);
                 if (!result)
                 {
+                    if (sMsgInfo == null)
+                        sMsgInfo = ErrorMsg.E2001("保存合同失败！");
+
                     res.Code = sMsgInfo.code;
                     res.Msg = sMsgInfo.msg;
                     res.Tips = sMsgInfo.tips;
@@ -2043,6 +2050,9 @@ namespace BrivoRio.Controllers.POS
                 P_GetContractList pm = GetParamObject<P_GetContractList>(urlPath, false, out sMsgInfo, true, true, true);
                 if (!result)
                 {
+                    if (sMsgInfo == null)
+                        sMsgInfo = ErrorMsg.E2001("合同查询失败！");
+
                     res.Code = sMsgInfo.code;
                     res.Msg = sMsgInfo.msg;
                     res.Tips = sMsgInfo.tips;
@@ -2090,6 +2100,9 @@ namespace BrivoRio.Controllers.POS
                 P_GetContract pm = GetParamObject<P_GetContract>(urlPath, false, out sMsgInfo, true, true, true);
                 if (!result)
                 {
+                    if (sMsgInfo == null)
+                        sMsgInfo = ErrorMsg.E2001("合同查询失败！");
+
                     res.Code = sMsgInfo.code;
                     res.Msg = sMsgInfo.msg;
                     res.Tips = sMsgInfo.tips;
