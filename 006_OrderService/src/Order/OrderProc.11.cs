@@ -419,9 +419,11 @@ namespace OrderService.Order
                 }
                 ticketInfo = OrderDB.GetOrderInfoAll(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, ticketInfo.Ddly.ToString(), out msgInfo);
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.Error("快速收银异常！" + ticketInfo?.OrderNo, ex);
+                msgInfo = ErrorMsg.E1002("快速收银", "", ex, "");
+                return false;
             }
             finally
             {

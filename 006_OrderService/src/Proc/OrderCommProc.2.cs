@@ -643,6 +643,7 @@ namespace OrderService.Proc
             {
                 CommonService.LogHelper.Error("保存开单", ex);
                 msgInfo = CommonService.PubData.ErrorMsg.E2001("保存开单异常！");
+                return false;
             }
             return true;
         }
