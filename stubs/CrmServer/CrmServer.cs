@@ -365,6 +365,12 @@ namespace CrmServer
                 if (before == 0 && (string)t["KIND"] == "GIFTCOUPON")
                     db.Exec("UPDATE CRMSTUB_CODEDCOUPON SET STATUS=0 WHERE CODE IN (SELECT CODE FROM CRMSTUB_TRANS_ITEM WHERE TRANS_ID=@0)", t["ID"]);
             }
+            else if (step == "prepare")
+            {
+                // 0104 预结算（PrepareCheckOutRSaleBill）：答单据的积分，不改变状态
+                Put(resp, "cent_gain", t["CENT"]);
+                return;
+            }
             else
             {
                 throw new Refusal("操作步骤[" + step + "]无效");
