@@ -862,6 +862,7 @@ namespace OrderService.Proc
             P_OrderIdentityInfo ied = new P_OrderIdentityInfo
             {
                 storeCode = paramInfo.storeCode
+                , sktno = paramInfo.sktno
                 , idNo = paramInfo.idNo
                 , idType = paramInfo.idType                
                 , local = paramInfo.local
