@@ -48,6 +48,7 @@ stub() {
 # The stand-ins that the settings and the README's config rows point at (README, Stand-ins).
 start_stubs() {
   stop_stubs
+  stub TaxOrderPlatform http://127.0.0.1:8093/ POSKEY POSSECRET
   stub WeChatApi http://127.0.0.1:8095/
   stub MaoKuPlatform http://127.0.0.1:8094/
   stub PrivoLix 127.0.0.1:8096
