@@ -20,6 +20,8 @@ namespace BackEnd.Tests
         private string Store => shop.Store;
         private string Till => shop.Till;
         private string Cert => "Z" + Id;
+        /// <summary>The tax-order platform's stand-in that the appliance ERP and promotion rows point at (run.sh: 127.0.0.1:8093).</summary>
+        private static readonly string PlatformUrl = Environment.GetEnvironmentVariable("PLATFORM_URL") ?? "http://127.0.0.1:8093/";
         /// <summary>The CRM server's stand-in (run.sh starts it on 127.0.0.1:8092; CRM_ADDR names another one).</summary>
         private static readonly string CrmAddr = Environment.GetEnvironmentVariable("CRM_ADDR") ?? "127.0.0.1:8092";
         private static string Day(int days) => DateTime.Now.AddDays(days).ToString("yyyy-MM-dd");
@@ -58,7 +60,9 @@ namespace BackEnd.Tests
                 "DELETE FROM CRMSTUB_TRANS_ITEM WHERE TRANS_ID IN (SELECT ID FROM CRMSTUB_TRANS WHERE STORE_CODE = CONCAT('M', :ID))",
                 "DELETE FROM CRMSTUB_TRANS WHERE STORE_CODE = CONCAT('M', :ID)", "DELETE FROM SKTCRMCFG WHERE ID = :ID", "DELETE FROM CRMSTUB_USER WHERE USER_ID = CONCAT('U', :ID)",
                 "DELETE FROM CRMSTUB_SESSION WHERE POS_ID = :SKTNO", "DELETE FROM CRMSTUB_MEMBER WHERE MEMBER_ID = :ID", "DELETE FROM CRMSTUB_COUPON WHERE MEMBER_ID = :ID",
-                "DELETE FROM CRMJYBZ WHERE SKTNO = :SKTNO", "DELETE FROM POS_CRMREDO WHERE SKTNO = :SKTNO" })
+                "DELETE FROM CRMJYBZ WHERE SKTNO = :SKTNO", "DELETE FROM POS_CRMREDO WHERE SKTNO = :SKTNO",
+                "DELETE FROM POS_INTERFACE WHERE ID = 102 AND FDBH = -1 AND NAME = CONCAT('家电ERP', :ID)", "DELETE FROM JDERP_KC WHERE BMDM = CONCAT('D', :ID)",
+                "DELETE FROM CX_TGD WHERE JLBH = CONCAT('', :ID)" })
             {
                 Sql(sql);
             }
@@ -465,6 +469,39 @@ namespace BackEnd.Tests
             Refused(Post("updataorderstatus", new { storeId = Store, cashierNo = Till, orderNum = 59, isTradeNo = 0 }), "未查到此交易信息59");
             Ok(Post("modifyorderjzrq", new { version = "801", storeCode = Store, orderList = new[] { new { orderNo = "M-" + Id, jzrq = Day(0) } } }));
             Refused(Post("modifyorderjzrq", new { version = "801", storeCode = Store }), "订单信息[orderList]不能为空");
+        }
+
+        [Fact]
+        public void ApplianceStockAndAGroupBuyVouchersGoodsComeFromThePlatform()
+        {
+            Sql("DELETE FROM POS_INTERFACE WHERE ID = 102 AND FDBH = -1");
+            shop.Db.ExecuteNonQuery("INSERT INTO POS_INTERFACE (ID, FDBH, NAME, APPKEY, APPSECRET, URL, VAL1) VALUES (102, -1, CONCAT('家电ERP', :ID), 'POSKEY', 'POSSECRET', :URL, 'BFERP')",
+                new { ID = Id, URL = PlatformUrl });
+            Sql("INSERT INTO JDERP_KC (BMDM, SPCODE, SPJX, CKDD, XSBMKC, PSZXKC) VALUES (CONCAT('D', :ID), CONCAT('A', :ID), 1, CONCAT('K', :ID), 5, 20), " +
+                "(CONCAT('D', :ID), CONCAT('A', :ID + 1), 2, CONCAT('K', :ID), 1, 3)");
+            // A paid order (status 3) to deliver from the warehouse holds 2 of the first goods.
+            Order("J-" + Id, 61, 3);
+            Sql("UPDATE ORDER_ITEM SET SPJX = 1 WHERE ORDERNO = CONCAT('J-', :ID)");
+            Sql("INSERT INTO POS_ORDER_DELIVERY (ORDERNO, FDBH, CKBM) VALUES (CONCAT('J-', :ID), :ID, CONCAT('K', :ID))");
+            JObject stock = Post("getJDGoodStock", new { storeCode = Store, ckdd = "K" + Id, List = new[] {
+                new { BMDM = "D" + Id, SPCODE = "A" + Id, SPJX = 1 }, new { BMDM = "D" + Id, SPCODE = "A" + (Id + 1), SPJX = 2 } } });
+            Ok(stock);
+            Assert.Equal(new[] { "5|20|2|2", "1|3|0|0" }, stock["Data"]["list"].Select(g =>
+                (string)g["xsbmkc"] + "|" + (string)g["pszxkc"] + "|" + (string)g["payedCount"] + "|" + (string)g["openCount"]));
+            // The platform answers the appliance refund lookup with its refusal.
+            Refused(Post("getJDSALEDDSQTK", new { ORDERNO = "J-" + Id }), "不支持的操作[BFERP/GetJDSALEDDSQTK]");
+
+            Crm();
+            shop.Db.ExecuteNonQuery("INSERT INTO POS_INTERFACE (ID, FDBH, NAME, APPKEY, APPSECRET, URL, VAL1) VALUES (2, :ID, '团购单', 'POSKEY', 'POSSECRET', :URL, 'ERP'), " +
+                "(101, :ID, '促销服务', 'POSKEY', 'POSSECRET', :URL, 'CXSRV')", new { ID = Id, URL = PlatformUrl });
+            Sql("INSERT INTO CX_TGD (JLBH, FDBH, SP_ID, LSDJ, TGDJ, XSSL) VALUES (CONCAT('', :ID), :ID, :ID, 10, 8, 2), (CONCAT('', :ID), :ID, :ID + 1, 5, 5, 1)");
+            Sql("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, JYLX, DDLY, DDGN, KSSJ, SKY, XSJE, STATUS) VALUES (CONCAT('G-', :ID), :SKTNO, 62, :ID, 0, 1, 0, NOW(), :ID, 0, 0)");
+            var use = new { storeCode = Store, ddly = "1", sktno = Till, orderNo = "G-" + Id, groupBuyOrderNo = Id.ToString(), personCode = "Y" + Id, personId = Id + 1 };
+            Refused(Post("useGroupBuyOrder", new { use.storeCode, use.sktno, use.orderNo, groupBuyOrderNo = "9" + Id }), "团购单查询失败");
+            Ok(Post("useGroupBuyOrder", use));
+            Assert.Equal("2", One("SELECT STATUS FROM POS_ORDER WHERE ORDERNO = CONCAT('G-', :ID)"));
+            Assert.Equal(Id + ":2.000," + (Id + 1) + ":1.000", One("SELECT GROUP_CONCAT(CONCAT(SP_ID, ':', XSSL) ORDER BY INX) FROM ORDER_ITEM WHERE ORDERNO = CONCAT('G-', :ID)"));
+            Refused(Post("useGroupBuyOrder", new { use.storeCode, use.sktno, use.orderNo, groupBuyOrderNo = "" }), "团购单号无效");
         }
     }
 }

@@ -9,7 +9,9 @@
 // The same platform protocol (PlatformBase_UtilHT, dest = the row's VAL1) carries 014's appliance orders to the
 // appliance ERP (op BFERP/SaveORDERINFO, POS_INTERFACE row 102; answer Data{XSDDBH[]}) and its promotion orders to
 // the promotion service (op BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER, row 101; answer Data{orderno}): rows that point
-// here are kept and numbered the same way.
+// here are kept and numbered the same way. The appliance ERP's stock (op BFERP/GetJDSPKC) is answered from its table
+// JDERP_KC and a group-buy voucher's goods (op BFPLAT.CXSRV.CXRESULT.GET_TGD) from CX_TGD (OrderQuery.sql); other
+// lookups (BFERP/GetJDSALEDDSQTK) are refused with the reason.
 // Run: mono TaxOrderPlatform.exe [http://127.0.0.1:8093/] [APPKEY] [APPSECRET] [connection string]
 //   (a store's POS_INTERFACE row id 99 points here with the same app key and secret; README)
 using System;
@@ -29,6 +31,8 @@ namespace TaxOrderPlatform
         private const string OpRefund = "BFPLAT.B2CINT.TAXORDEREFUNDPARTIAL.CREATE";
         private const string OpSaveJD = "BFERP/SaveORDERINFO";
         private const string OpSaveCX = "BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER";
+        private const string OpStock = "BFERP/GetJDSPKC";
+        private const string OpGroupBuy = "BFPLAT.CXSRV.CXRESULT.GET_TGD";
 
         private static string AppKey = "POSKEY";
         private static string AppSecret = "POSSECRET";
@@ -78,6 +82,12 @@ namespace TaxOrderPlatform
             JObject data = JObject.Parse(body)["data"] as JObject;
             if (data == null)
                 return Result("-1", "data不能为空", null);
+            if (op == OpStock)
+                return Stock(data);
+            if (op == OpGroupBuy)
+                return GroupBuy(data);
+            if (op.StartsWith("BFERP/Get"))
+                return Result("-1", "不支持的操作[" + op + "]", null);
             // Appliance and promotion orders name the order ORDERNO and the store FDBH (promotion: in Cx_OrderModel).
             JObject order = op == OpSaveCX ? data["Cx_OrderModel"] as JObject : data;
             bool erpOrder = op == OpSaveJD || op == OpSaveCX;
@@ -104,6 +114,57 @@ namespace TaxOrderPlatform
             if (op == OpSaveCX)
                 return Result("0", "成功", new JObject { ["orderno"] = tradeNo });
             return Result("0", "成功", new JObject { ["tradeNo"] = tradeNo });
+        }
+
+        /// <summary>家电库存：每个请求的商品（部门、商品、机型、仓库）在销售部门与配送中心的库存，一组返回。</summary>
+        private static JObject Stock(JObject data)
+        {
+            JArray goods = new JArray();
+            foreach (JToken item in data["List"] ?? new JArray())
+            {
+                using (MySqlConnection conn = new MySqlConnection(ConnectionString))
+                {
+                    conn.Open();
+                    MySqlCommand cmd = new MySqlCommand("SELECT XSBMKC, PSZXKC FROM JDERP_KC WHERE BMDM = @BMDM AND SPCODE = @SPCODE AND SPJX = @SPJX"
+                        + " AND (@CKDD IS NULL OR CKDD = @CKDD)", conn);
+                    cmd.Parameters.AddWithValue("@BMDM", (string)item["BMDM"]);
+                    cmd.Parameters.AddWithValue("@SPCODE", (string)item["SPCODE"]);
+                    cmd.Parameters.AddWithValue("@SPJX", (int?)item["SPJX"] ?? 0);
+                    cmd.Parameters.AddWithValue("@CKDD", (string)item["CKDD"]);
+                    using (MySqlDataReader r = cmd.ExecuteReader())
+                    {
+                        if (r.Read())
+                            goods.Add(new JObject { ["BMDM"] = item["BMDM"], ["SPCODE"] = item["SPCODE"], ["SPJX"] = item["SPJX"],
+                                ["XSBMKC"] = r.GetInt32(0), ["PSZXKC"] = r.GetInt32(1) });
+                    }
+                }
+            }
+            return new JObject { ["RetCode"] = "0", ["RetMsg"] = "成功", ["SubRetCode"] = "", ["SubRetMsg"] = "",
+                ["Data"] = new JArray(new JObject { ["pageNo"] = 1, ["pageSize"] = goods.Count, ["totalCount"] = goods.Count, ["List"] = goods }) };
+        }
+
+        /// <summary>团购单：单号（JLBH）的商品与团购价，没有时拒绝。</summary>
+        private static JObject GroupBuy(JObject data)
+        {
+            JArray goods = new JArray();
+            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
+            {
+                conn.Open();
+                MySqlCommand cmd = new MySqlCommand("SELECT FDBH, SP_ID, LSDJ, TGDJ, XSSL FROM CX_TGD WHERE JLBH = @JLBH ORDER BY SP_ID", conn);
+                cmd.Parameters.AddWithValue("@JLBH", (string)data["JLBH"]);
+                using (MySqlDataReader r = cmd.ExecuteReader())
+                {
+                    while (r.Read())
+                    {
+                        decimal sl = r.GetDecimal(4), tgdj = r.GetDecimal(3), lsdj = r.GetDecimal(2);
+                        goods.Add(new JObject { ["FDBH"] = r.GetInt32(0), ["JLBH"] = data["JLBH"], ["SP_ID"] = r.GetInt32(1), ["LSDJ"] = lsdj,
+                            ["TGDJ"] = tgdj, ["XSSL"] = sl, ["XSJE"] = tgdj * sl, ["ZKJE"] = (lsdj - tgdj) * sl });
+                    }
+                }
+            }
+            if (goods.Count == 0)
+                return Result("-1", "团购单[" + data["JLBH"] + "]不存在", null);
+            return Result("0", "成功", new JObject { ["goodList"] = goods });
         }
 
         /// <summary>The tradeNo that an order already got, or null.</summary>
