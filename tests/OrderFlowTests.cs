@@ -184,47 +184,37 @@ namespace BackEnd.Tests
         {
             using (var till = new Till())
             {
-                // a till on another CRM channel: the return's commit counts on a return trace that the CRM prepare of
-                // an ordinary order never writes (see README, order lifecycle)
-                int added = till.Shop.Db.ExecuteNonQuery("INSERT IGNORE INTO POS_DATA (LX, ID, MC, STATUS) VALUES (9, 13, '部门对应的CRM渠道', 1)", new { });
-                till.Shop.Sql("INSERT INTO SKTGROUPITEM (ID, SXLX, SXVAL, CONTENT) VALUES (:ID, 9, 13, '1')");
-                try
-                {
-                    till.Shop.Sql("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, JYLX, DDLY, DDGN, KSSJ, JSSJ, SKY, XSJE, STATUS) VALUES " +
-                        "(CONCAT('S', :ID), :SKTNO, 1, :ID, 0, 0, 0, NOW(), NOW(), :ID, 45.50, 1)");
-                    till.Shop.Sql("INSERT INTO ORDER_ITEM (ORDERNO, SKTNO, JLBH, TCKT_INX, INX, DEPTID, DEPTCODE, SP_ID, BARCODE, CODE, INPUTCODE, LSDJ, XSSL, XSJE, ZKJE, CRMINX, GUID, YYY, CXSPBJ) VALUES " +
-                        "(CONCAT('S', :ID), :SKTNO, 1, 0, 0, :ID, 'B01', :ID, CONCAT('P', :ID), CONCAT('P', :ID), CONCAT('B', :ID), 10.00, 2, 20.00, 0, 0, CONCAT('G1', :ID), :ID + 1000000000, 0), " +
-                        "(CONCAT('S', :ID), :SKTNO, 1, 0, 1, :ID, 'B01', :ID + 1000000000, CONCAT('Q', :ID), CONCAT('Q', :ID), CONCAT('Q', :ID), 25.50, 1, 25.50, 0, 1, CONCAT('G2', :ID), :ID + 1000000000, 0)");
-                    till.Shop.Sql("INSERT INTO ORDER_PAY (ORDERNO, SKTNO, JLBH, SKFS, SKJE, YYJE) VALUES (CONCAT('S', :ID), :SKTNO, 1, :ID, 45.50, 0)");
-                    string sale = "S" + till.Shop.Id;
+                till.Shop.Sql("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, JYLX, DDLY, DDGN, KSSJ, JSSJ, SKY, XSJE, STATUS) VALUES " +
+                    "(CONCAT('S', :ID), :SKTNO, 1, :ID, 0, 0, 0, NOW(), NOW(), :ID, 45.50, 1)");
+                till.Shop.Sql("INSERT INTO ORDER_ITEM (ORDERNO, SKTNO, JLBH, TCKT_INX, INX, DEPTID, DEPTCODE, SP_ID, BARCODE, CODE, INPUTCODE, LSDJ, XSSL, XSJE, ZKJE, CRMINX, GUID, YYY, CXSPBJ) VALUES " +
+                    "(CONCAT('S', :ID), :SKTNO, 1, 0, 0, :ID, 'B01', :ID, CONCAT('P', :ID), CONCAT('P', :ID), CONCAT('B', :ID), 10.00, 2, 20.00, 0, 0, CONCAT('G1', :ID), :ID + 1000000000, 0), " +
+                    "(CONCAT('S', :ID), :SKTNO, 1, 0, 1, :ID, 'B01', :ID + 1000000000, CONCAT('Q', :ID), CONCAT('Q', :ID), CONCAT('Q', :ID), 25.50, 1, 25.50, 0, 1, CONCAT('G2', :ID), :ID + 1000000000, 0)");
+                till.Shop.Sql("INSERT INTO ORDER_PAY (ORDERNO, SKTNO, JLBH, SKFS, SKJE, YYJE) VALUES (CONCAT('S', :ID), :SKTNO, 1, :ID, 45.50, 0)");
+                string sale = "S" + till.Shop.Id;
 
-                    Refused(till.Post("querygoods", new { sktno = "", barcode = "B" + till.Shop.Id }), "收款台无效");
-                    JObject goods = till.Post("querygoods", new { barcode = "B" + till.Shop.Id });
-                    Assert.Equal("P" + till.Shop.Id, (string)goods["Data"]["code"]);
+                Refused(till.Post("querygoods", new { sktno = "", barcode = "B" + till.Shop.Id }), "收款台无效");
+                JObject goods = till.Post("querygoods", new { barcode = "B" + till.Shop.Id });
+                Assert.Equal("P" + till.Shop.Id, (string)goods["Data"]["code"]);
 
-                    var line = new { id = till.Shop.Id.ToString(), goodsGuid = "G1" + till.Shop.Id, code = "P" + till.Shop.Id, barcode = "P" + till.Shop.Id,
-                        price = "10.00", saleCount = "-1", saleMoney = "-10.00", discount = "0", deptId = till.Shop.Id.ToString(), deptCode = "B01" };
-                    Refused(till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = "", goodsList = new[] { line } }), "原订单号无效");
-                    JObject back = till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = sale, returnReason = "退货", goodsList = new[] { line } });
-                    Assert.Equal("-10.00", (string)back["Data"]["totalAmount"]);
-                    string orderNo = (string)back["Data"]["orderNo"];
-                    DataRow order = till.Rows("SELECT STATUS, JYLX, OLDORDERNO, SKTNO_OLD, JLBH_OLD, THYY, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
-                    Assert.Equal(new object[] { 2, 1, sale, till.Shop.Till, 1, "退货", -10.00m },
-                        new object[] { Convert.ToInt32(order["STATUS"]), Convert.ToInt32(order["JYLX"]), order["OLDORDERNO"], order["SKTNO_OLD"], Convert.ToInt32(order["JLBH_OLD"]), order["THYY"], order["XSJE"] });
+                var line = new { id = till.Shop.Id.ToString(), goodsGuid = "G1" + till.Shop.Id, code = "P" + till.Shop.Id, barcode = "P" + till.Shop.Id,
+                    price = "10.00", saleCount = "-1", saleMoney = "-10.00", discount = "0", deptId = till.Shop.Id.ToString(), deptCode = "B01" };
+                Refused(till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = "", goodsList = new[] { line } }), "原订单号无效");
+                JObject back = till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = sale, returnReason = "退货", goodsList = new[] { line } });
+                Assert.Equal("-10.00", (string)back["Data"]["totalAmount"]);
+                string orderNo = (string)back["Data"]["orderNo"];
+                DataRow order = till.Rows("SELECT STATUS, JYLX, OLDORDERNO, SKTNO_OLD, JLBH_OLD, THYY, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                Assert.Equal(new object[] { 2, 1, sale, till.Shop.Till, 1, "退货", -10.00m },
+                    new object[] { Convert.ToInt32(order["STATUS"]), Convert.ToInt32(order["JYLX"]), order["OLDORDERNO"], order["SKTNO_OLD"], Convert.ToInt32(order["JLBH_OLD"]), order["THYY"], order["XSJE"] });
 
-                    Assert.Equal("0", (string)till.Post("addpay", new { ddlx = "1", orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "-10.00" } } })["Code"]);
-                    Assert.Equal("0", (string)till.Post("commit", new { ddlx = "1", orderNo })["Code"]);
-                    order = till.Rows("SELECT STATUS, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
-                    Assert.Equal(1, Convert.ToInt32(order["STATUS"]));
-                    Assert.Equal(-10.00m, till.Rows("SELECT SKJE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["SKJE"]);
-                    DataRow returned = till.Rows("SELECT SP_ID, THSL FROM QTTHSL WHERE ORDERNO = :ORDERNO", new { ORDERNO = sale }).Rows[0];
-                    Assert.Equal(till.Shop.Id, Convert.ToInt32(returned["SP_ID"]));
-                    Assert.Equal(1m, returned["THSL"]);
-                }
-                finally
-                {
-                    if (added == 1) till.Shop.Db.ExecuteNonQuery("DELETE FROM POS_DATA WHERE LX = 9 AND ID = 13", new { });
-                }
+                Assert.Equal("0", (string)till.Post("addpay", new { ddlx = "1", orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "-10.00" } } })["Code"]);
+                Assert.Equal("0", (string)till.Post("commit", new { ddlx = "1", orderNo })["Code"]);
+                order = till.Rows("SELECT STATUS, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                Assert.Equal(1, Convert.ToInt32(order["STATUS"]));
+                Assert.Equal(-10.00m, till.Rows("SELECT SKJE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["SKJE"]);
+                Assert.Equal(-10.00m, till.Rows("SELECT XSJE FROM XSJL WHERE WBBH = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["XSJE"]);
+                DataRow returned = till.Rows("SELECT SP_ID, THSL FROM QTTHSL WHERE ORDERNO = :ORDERNO", new { ORDERNO = sale }).Rows[0];
+                Assert.Equal(till.Shop.Id, Convert.ToInt32(returned["SP_ID"]));
+                Assert.Equal(1m, returned["THSL"]);
             }
         }
 

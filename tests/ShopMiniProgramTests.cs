@@ -308,7 +308,7 @@ namespace BackEnd.Tests
             Assert.Equal(2, guids.Length);
 
             Ok(Cart(token, "updateselectstatus", new { selectStatus = 0, goodsGuidList = guids.Take(1) }));
-            Assert.Equal("0|1", One("SELECT GROUP_CONCAT(SELBJ ORDER BY SP_ID SEPARATOR '|') FROM ORDER_CART WHERE FDBH = :STORE"));
+            Assert.Equal("0|1", One("SELECT GROUP_CONCAT(SELBJ ORDER BY GOODGUID <> :GUID SEPARATOR '|') FROM ORDER_CART WHERE FDBH = :STORE", new { STORE = Store, GUID = guids[0] }));
             Ok(Cart(token, "updateselectstatus", new { selectStatus = 1, goodsGuidList = guids }));
             Assert.Equal("1|1", One("SELECT GROUP_CONCAT(SELBJ ORDER BY SP_ID SEPARATOR '|') FROM ORDER_CART WHERE FDBH = :STORE"));
             Assert.Equal(3, (int)Cart(token, "getgoodsnum", new { dhfs = "32" })["Data"]);

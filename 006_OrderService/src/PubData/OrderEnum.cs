@@ -32,7 +32,7 @@ namespace CommonService.PubData
         public const int 收款台取单 = 11;
         public const int RefundOrder = 12;
         public const int SaleDispatchSlaveOrder = 13;
-        public const int Original = 14;
+        public const int Original = 0;
         public const int NROrder = 15;
         public const int FastPick = 16;
         public const int YC = 17;
