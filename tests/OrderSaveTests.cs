@@ -21,9 +21,9 @@ namespace BackEnd.Tests
         private string Till => shop.Till;
         private string Cert => "Z" + Id;
         /// <summary>The tax-order platform's stand-in that the appliance ERP and promotion rows point at (run.sh: 127.0.0.1:8093).</summary>
-        private static readonly string PlatformUrl = Environment.GetEnvironmentVariable("PLATFORM_URL") ?? "http://127.0.0.1:8093/";
-        /// <summary>The CRM server's stand-in (run.sh starts it on 127.0.0.1:8092; CRM_ADDR names another one).</summary>
-        private static readonly string CrmAddr = Environment.GetEnvironmentVariable("CRM_ADDR") ?? "127.0.0.1:8092";
+        private const string PlatformUrl = "http://127.0.0.1:8093/";
+        /// <summary>The CRM server's stand-in (run.sh starts it on 127.0.0.1:8092).</summary>
+        private const string CrmAddr = "127.0.0.1:8092";
         private static string Day(int days) => DateTime.Now.AddDays(days).ToString("yyyy-MM-dd");
 
         public OrderSaveTests()

@@ -57,24 +57,31 @@ namespace BackEnd.Tests
         }
 
         /// <summary>
-        /// Posts the form fields sys_key, timestamp, format, version, Params_json and the sign that BaseController checks.
+        /// Posts the form fields sys_key, timestamp, format, version, Params_json (URL-encoded once more: BaseController
+        /// decodes it again), the mini-program's token where given, and the sign that BaseController checks.
         /// </summary>
-        public static JObject Post(string route, object param, string sysKey, string secret)
+        public static JObject Post(string route, object param, string sysKey, string secret, string token = null)
         {
+            string json = JObject.FromObject(param).ToString(Newtonsoft.Json.Formatting.None);
             var info = new BaseParamInfo
             {
                 sys_key = sysKey,
                 timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                 format = "json",
                 version = "1.0",
-                Params_json = JObject.FromObject(param).ToString(Newtonsoft.Json.Formatting.None),
+                Params_json = json,
+                token = token,
                 secretkey = secret
             };
             var form = new Dictionary<string, string>
             {
                 { "sys_key", info.sys_key }, { "timestamp", info.timestamp }, { "format", info.format },
-                { "version", info.version }, { "Params_json", (string)info.Params_json }, { "sign", EncryptUtils.GetSignStr(info) }
+                { "version", info.version }, { "Params_json", Uri.EscapeDataString(json) }, { "sign", EncryptUtils.GetSignStr(info) }
             };
+            if (token != null)
+            {
+                form["token"] = token;
+            }
             using (var client = new HttpClient())
             {
                 var res = client.PostAsync(Site + route, new FormUrlEncodedContent(form)).Result;

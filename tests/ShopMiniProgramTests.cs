@@ -1,13 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
-using CommonService.PubData;
-using CommonService.Utils.Crypto;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -101,31 +98,10 @@ namespace BackEnd.Tests
 
         private static void Refused(JObject answer, string msg) => Assert.True((string)answer["Code"] != "0" && (string)answer["Msg"] == msg, answer.ToString());
 
-        /// <summary>
-        /// Posts as the mini-program does: signed over Params_json and the token, with Params_json URL-encoded once more
-        /// (the site decodes it twice).
-        /// </summary>
+        /// <summary>Posts as the mini-program does: signed as a till, with the shopper's token.</summary>
         private JObject Post(string route, object param, string token = null, string sysKey = null)
         {
-            string json = JObject.FromObject(param).ToString(Newtonsoft.Json.Formatting.None);
-            var info = new BaseParamInfo
-            {
-                sys_key = sysKey ?? shop.SysKey, timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), format = "json", version = "1.0",
-                Params_json = json, token = token, secretkey = shop.Secret
-            };
-            var form = new Dictionary<string, string>
-            {
-                { "sys_key", info.sys_key }, { "timestamp", info.timestamp }, { "format", info.format }, { "version", info.version },
-                { "Params_json", Uri.EscapeDataString(json) }, { "sign", EncryptUtils.GetSignStr(info) }
-            };
-            if (token != null)
-            {
-                form["token"] = token;
-            }
-            using (var client = new HttpClient())
-            {
-                return JObject.Parse(client.PostAsync(Shop.Site + "cyapi/b2c/" + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
-            }
+            return Shop.Post("cyapi/b2c/" + route, param, sysKey ?? shop.SysKey, shop.Secret, token);
         }
 
         private static string PostText(string url, string body)
