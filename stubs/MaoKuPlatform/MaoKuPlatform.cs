@@ -11,9 +11,9 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
+using StandInHttpServer;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Web;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
@@ -26,16 +26,8 @@ namespace MaoKuPlatform
 
         public static void Main(string[] args)
         {
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(args.Length > 0 ? args[0] : "http://127.0.0.1:8094/");
             if (args.Length > 1) Conn = args[1];
-            listener.Start();
-            Console.WriteLine("MaoKuPlatform stand-in listening");
-            while (true)
-            {
-                HttpListenerContext context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
-            }
+            StandInHttp.Serve(args.Length > 0 ? args[0] : "http://127.0.0.1:8094/", "MaoKuPlatform", Answer);
         }
 
         private static void Answer(HttpListenerContext context)

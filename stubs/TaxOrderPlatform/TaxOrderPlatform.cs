@@ -17,9 +17,9 @@
 using System;
 using System.IO;
 using System.Net;
+using StandInHttpServer;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
 
@@ -43,15 +43,7 @@ namespace TaxOrderPlatform
             string prefix = args.Length > 0 ? args[0] : "http://127.0.0.1:8093/";
             if (args.Length > 2) { AppKey = args[1]; AppSecret = args[2]; }
             if (args.Length > 3) ConnectionString = args[3];
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            Console.WriteLine("TaxOrderPlatform stand-in listening on " + prefix);
-            while (true)
-            {
-                HttpListenerContext context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
-            }
+            StandInHttp.Serve(prefix, "TaxOrderPlatform", Answer);
         }
 
         private static void Answer(HttpListenerContext context)

@@ -9,9 +9,9 @@ using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using StandInHttpServer;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace WeChatApi
@@ -29,16 +29,8 @@ namespace WeChatApi
 
         public static void Main(string[] args)
         {
-            HttpListener listener = new HttpListener();
             Prefix = args.Length > 0 ? args[0] : "http://127.0.0.1:8095/";
-            listener.Prefixes.Add(Prefix);
-            listener.Start();
-            Console.WriteLine("WeChatApi stand-in listening");
-            while (true)
-            {
-                HttpListenerContext context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
-            }
+            StandInHttp.Serve(Prefix, "WeChatApi", Answer);
         }
 
         private static void Answer(HttpListenerContext context)

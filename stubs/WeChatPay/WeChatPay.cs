@@ -11,9 +11,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using StandInHttpServer;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Xml;
 
 namespace WeChatPay
@@ -33,15 +33,7 @@ namespace WeChatPay
             {
                 Keys[merchant.Split('=')[0]] = merchant.Substring(merchant.IndexOf('=') + 1);
             }
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(args.Length > 0 ? args[0] : "http://127.0.0.1:8098/");
-            listener.Start();
-            Console.WriteLine("WeChatPay stand-in listening");
-            while (true)
-            {
-                HttpListenerContext context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
-            }
+            StandInHttp.Serve(args.Length > 0 ? args[0] : "http://127.0.0.1:8098/", "WeChatPay", Answer);
         }
 
         private static void Answer(HttpListenerContext context)
