@@ -2,13 +2,23 @@
 // Core.submitToServer: one fixed-length GBK message per TCP connection, answered and closed. The real gateway
 // can't be had here. It keeps the sales it gets and answers from them:
 //   01 消费      the sale is recorded; unpaid (SUCCESS/INPROCESS, 等待用户付款) unless the buyer has paid it
+//                (refused once cancelled)
 //   02 查询      交易不存在 for an unknown order, 订单未支付 while unpaid, SUCCESS with the paid amount once paid
+//                (TRADE_CLOSED once cancelled)
+//   03 退款      a paid sale is refunded up to what is left of it and the refund is recorded under its refund no;
+//                an unknown, unpaid or cancelled sale, or an amount beyond the rest, is refused (FAIL) with the reason
+//   04 退款查询  answers a recorded refund, refuses an unknown refund no
+//   05 撤销      closes an unpaid sale (the buyer can no longer pay it); a paid or unknown one is refused
 //   other codes  refused (FAIL) with the reason
 // The buyer's side is a test's own call on the same port: the line "PAY <商户订单号>\n" pays that recorded sale
 // (answer "OK <金额分>" or "ERR <原因>").
 // Request layout (SelfposType 0/1): length 6, 交易代码 2, 支付类型 2, 门店 15, 操作员 15, pos 15, 交易号 15,
-// 商户订单号 64 (查询: 原商户订单号), 付款码 30, 金额 12, ... Answer: length 6, rspCode 16, status 16, rspMessage 300,
-// 支付时间 14, 商户订单号 64, 第三方订单号 64, 实付 12, 优惠 12, 其它优惠 12, 商户名称 32, 商户编号 40, 支付渠道 24, 买家账户 40.
+// 商户订单号 64 (查询, 撤销: 原商户订单号; 退款, 退款查询: 商户退款单号), 消费: 付款码 30, 金额 12, ...;
+// 退款, 退款查询: 原商户订单号 64, 原支付时间 14, 退款: 原金额 12, 退款金额 12, ...
+// Answer: length 6, rspCode 16, status 16, rspMessage 300, then for 01/02: 支付时间 14, 商户订单号 64, 第三方订单号 64,
+// 实付 12, 优惠 12, 其它优惠 12, 商户名称 32, 商户编号 40, 支付渠道 24, 买家账户 40; for 03: 商户退款单号 64,
+// 原商户订单号 64, 退款金额 12, 商户名称 32, 商户编号 40, 支付类型 64, 支付明细数 6, 返券数 6 (04: the two order
+// numbers the other way round, no counts).
 // Run: mono PrivoLix.exe [127.0.0.1:8096]
 using System;
 using System.Collections.Generic;
@@ -25,12 +35,20 @@ namespace PrivoLix
         private class Sale
         {
             public string OutTradeNo, TradeNo, ErpCode, BuyerCode, OrderTime;
-            public int TotalFee;
-            public bool Paid;
+            public int TotalFee, Refunded;
+            public bool Paid, Closed;
+        }
+
+        private class Refund
+        {
+            public string RefundNo;
+            public Sale Sale;
+            public int Fee;
         }
 
         private static readonly Encoding Gbk = Encoding.GetEncoding("GBK");
         private static readonly Dictionary<string, Sale> Sales = new Dictionary<string, Sale>();
+        private static readonly Dictionary<string, Refund> Refunds = new Dictionary<string, Refund>();
         private static int tradeSeq;
 
         public static void Main(string[] args)
@@ -126,13 +144,50 @@ namespace PrivoLix
                         };
                         Sales[outTradeNo] = sale;
                     }
+                    if (sale.Closed)
+                        return Reply("FAIL", "FAIL", "交易已关闭", null);
                     return sale.Paid ? Reply("SUCCESS", "SUCCESS", "支付成功", sale) : Reply("SUCCESS", "INPROCESS", "等待用户付款", sale);
                 }
                 if (appType == "02")
                 {
                     if (sale == null)
                         return Reply("SUCCESS", "FAIL", "交易不存在", null);
+                    if (sale.Closed)
+                        return Reply("SUCCESS", "FAIL", "TRADE_CLOSED", null);
                     return sale.Paid ? Reply("SUCCESS", "SUCCESS", "Success", sale) : Reply("SUCCESS", "INPROCESS", "订单未支付", sale);
+                }
+                Refund refund;
+                if (appType == "03")
+                {
+                    // A refund no already recorded answers that refund again.
+                    if (!Refunds.TryGetValue(outTradeNo, out refund))
+                    {
+                        Sales.TryGetValue(Field(body, 128, 64), out sale);
+                        int fee;
+                        int.TryParse(Field(body, 218, 12), out fee);
+                        int rest = sale == null ? 0 : sale.TotalFee - sale.Refunded;
+                        string refused = string.IsNullOrEmpty(outTradeNo) ? "商户退款单号为空" : sale == null ? "交易不存在"
+                            : !sale.Paid ? "订单未支付" : fee <= 0 || fee > rest ? "退款金额" + fee + "超过可退金额" + rest : null;
+                        if (refused != null)
+                            return Reply("FAIL", "FAIL", refused, null);
+                        refund = new Refund { RefundNo = outTradeNo, Sale = sale, Fee = fee };
+                        sale.Refunded += fee;
+                        Refunds[outTradeNo] = refund;
+                    }
+                    return RefundReply(refund, true);
+                }
+                if (appType == "04")
+                {
+                    if (!Refunds.TryGetValue(outTradeNo, out refund))
+                        return Reply("FAIL", "FAIL", "退款不存在", null);
+                    return RefundReply(refund, false);
+                }
+                if (appType == "05")
+                {
+                    if (sale == null || sale.Paid)
+                        return Reply("FAIL", "FAIL", sale == null ? "交易不存在" : "订单已支付，不能撤销", null);
+                    sale.Closed = true;
+                    return Reply("SUCCESS", "SUCCESS", "撤销成功", null);
                 }
             }
             return Reply("FAIL", "FAIL", "不支持的交易类型" + appType, null);
@@ -145,12 +200,27 @@ namespace PrivoLix
                 Sale sale;
                 if (!Sales.TryGetValue(outTradeNo, out sale))
                     return "ERR 交易不存在";
+                if (sale.Closed)
+                    return "ERR 交易已关闭";
                 sale.Paid = true;
                 return "OK " + sale.TotalFee;
             }
         }
 
-        private static string Reply(string rspCode, string status, string message, Sale sale)
+        /// <summary>
+        /// A refund's answer: 03 puts the refund no first and the original order no after it, then empty pay and
+        /// voucher lists; 04 puts the original order no first.
+        /// </summary>
+        private static string RefundReply(Refund refund, bool refundNoFirst)
+        {
+            Sale sale = refund.Sale;
+            string body = Pad(refundNoFirst ? refund.RefundNo : sale.OutTradeNo, 64) + Pad(refundNoFirst ? sale.OutTradeNo : refund.RefundNo, 64)
+                + Pad(refund.Fee.ToString(), 12) + Pad(sale.ErpCode, 32) + Pad(sale.ErpCode, 40) + Pad(Channel(sale.BuyerCode), 64)
+                + (refundNoFirst ? "000000000000" : "");
+            return Reply("SUCCESS", "SUCCESS", "退款成功", null, body);
+        }
+
+        private static string Reply(string rspCode, string status, string message, Sale sale, string body = "")
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(Pad(rspCode, 16)).Append(Pad(status, 16)).Append(Pad(message, 300));
@@ -162,6 +232,7 @@ namespace PrivoLix
                   .Append(Pad(sale.ErpCode, 32)).Append(Pad(sale.ErpCode, 40))
                   .Append(Pad(Channel(sale.BuyerCode), 24)).Append(Pad(sale.BuyerCode, 40));
             }
+            sb.Append(body);
             return Gbk.GetByteCount(sb.ToString()).ToString().PadLeft(6, '0') + sb;
         }
 
