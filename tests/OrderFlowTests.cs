@@ -245,6 +245,12 @@ namespace BackEnd.Tests
                     Assert.Equal(5.10m, coupon.Rows[0]["ZKJE"]);
 
                     Assert.Equal(5.10m, till.Rows("SELECT ZKJE FROM ORDER_ITEM WHERE GUID = :GUID", new { GUID = second }).Rows[0]["ZKJE"]);
+
+                    // prepare reads the coupon back (ORDER_ITEM_DISC ZKLX 24) and keeps it: 45.50 - 2.00 - 4.00 - 5.10
+                    Assert.Equal("34.40", (string)till.Post("prepare", new { orderNo })["Data"]["totalAmount"]);
+                    Assert.Equal(5.10m, till.Rows("SELECT ZKJE FROM ORDER_ITEM_DISC WHERE ORDERNO = :ORDERNO AND ZKLX = 24 AND INX = 1", new { ORDERNO = orderNo }).Rows[0]["ZKJE"]);
+                    Assert.Equal("0", (string)till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "34.40" } } })["Code"]);
+                    Assert.Equal("34.40", (string)till.Post("commit", new { orderNo })["Data"]["totalAmount"]);
                 }
                 finally
                 {

@@ -534,6 +534,33 @@ namespace OrderService.Order
                                 return false;
                             }
                         }
+                        if (_goodsInfo.DiscountCouponDiscount != 0)
+                        {
+                            _goodsInfo.DiscountType = 24;
+                            _prdiscount = _goodsInfo.DiscountCouponDiscount;
+                            _zkl = Math.Round(1 - (decimal)_prdiscount / (decimal)_goodsInfo.SaleMoney, 3);
+
+                            sql.Length = 0;
+                            sql.Append("insert into ORDER_ITEM_DISC(ORDERNO,TCKT_INX,INX,ZKJE,ZKLX,ZKL,REFNO)");
+                            sql.Append("values (:ORDERNO,:TCKT_INX,:INX,:ZKJE,:ZKLX,:ZKL,:REFNO)");
+                            paramObj = new
+                            {
+                                ORDERNO = orderNo,
+                                TCKT_INX = _goodsInfo.SubTicktInx,
+                                INX = _goodsInfo.SubGoodsInx,
+                                ZKJE = CommonUtils.MoneyToString(_prdiscount),
+                                ZKLX = _goodsInfo.DiscountType,
+                                ZKL = _zkl,
+                                REFNO = -1
+                            };
+
+                            _flag = DbHelper.InsertOrUpdateSql(_dataProvider, sql.ToString(), paramObj);
+                            if (_flag == 0)
+                            {
+                                msgInfo = ErrorMsg.E2001("保存商品折扣明细", "保存失败！", "");
+                                return false;
+                            }
+                        }
                     }
                 }
             }

@@ -383,8 +383,8 @@ namespace OrderService.Order
                 if (bIsUsedCouponDisc)
                 {
                     // Coupon lists and amounts are cleared before reloading, so calling this
-                    // method again does not duplicate coupon bills. DiscountCouponDiscount stays 0
-                    // afterwards because it is not reassigned below.
+                    // method again does not duplicate coupon bills. DiscountCouponDiscount is set
+                    // again below from the coupon rows (the last row of a goods wins).
                     foreach (Goods goods in goodsList)
                     {
                         goods.DiscountCouponBillList.Clear();
@@ -425,6 +425,7 @@ namespace OrderService.Order
                                     couponBill.discountMoney = DbUtils.GetMoney(dt.Rows[i]["ZKJE"]);
                                     
                                     goods.DiscountCouponBillList.Add(couponBill);
+                                    goods.DiscountCouponDiscount = couponBill.discountMoney;
                                 }
                             }
 
