@@ -14,7 +14,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
     public class CountDiscountProc
     {
         /// <summary>
-        /// 结果：countdiscountbill，DiscountCount（该行享受计数折扣的数量），优惠记入 BackDiscount，IRefNo_JS 为折扣单号
+        /// 结果：countdiscountbill，DiscountCount（该行享受计数折扣的数量），优惠记入 BackDiscount（单号记入 backdiscountbill，折扣明细按它写），IRefNo_JS 为折扣单号
         /// </summary>
         public static void ProcessCountDiscount(List<Goods> goodsList, int storeId)
         {
@@ -90,6 +90,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
                 goods.DiscountCount = count;
                 goods.BackDiscount = PromotionRuleDB.Round(goods.Price * count * (1 - bill.DiscountRate));
                 goods.IRefNo_JS = bill.BillId;
+                goods.backdiscountbill = new BackDiscountBill { BillId = bill.BillId, Inx = bill.Inx, Refno = bill.Refno };
             }
         }
     }
