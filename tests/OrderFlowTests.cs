@@ -211,7 +211,10 @@ namespace BackEnd.Tests
                 order = till.Rows("SELECT STATUS, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
                 Assert.Equal(1, Convert.ToInt32(order["STATUS"]));
                 Assert.Equal(-10.00m, till.Rows("SELECT SKJE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["SKJE"]);
-                Assert.Equal(-10.00m, till.Rows("SELECT XSJE FROM XSJL WHERE WBBH = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["XSJE"]);
+                // the sale record of the return names the sale it returns
+                DataRow record = till.Rows("SELECT XSJE, JYLX, SKTNO_OLD, JLBH_OLD FROM XSJL WHERE WBBH = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                Assert.Equal(new object[] { -10.00m, 1, till.Shop.Till, 1 },
+                    new object[] { record["XSJE"], Convert.ToInt32(record["JYLX"]), record["SKTNO_OLD"], Convert.ToInt32(record["JLBH_OLD"]) });
                 DataRow returned = till.Rows("SELECT SP_ID, THSL FROM QTTHSL WHERE ORDERNO = :ORDERNO", new { ORDERNO = sale }).Rows[0];
                 Assert.Equal(till.Shop.Id, Convert.ToInt32(returned["SP_ID"]));
                 Assert.Equal(1m, returned["THSL"]);
