@@ -211,7 +211,10 @@ namespace BackEnd.Tests
                 order = till.Rows("SELECT STATUS, XSJE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
                 Assert.Equal(1, Convert.ToInt32(order["STATUS"]));
                 Assert.Equal(-10.00m, till.Rows("SELECT SKJE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["SKJE"]);
-                Assert.Equal(-10.00m, till.Rows("SELECT XSJE FROM XSJL WHERE WBBH = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["XSJE"]);
+                // the sale record of the return names the sale it returns
+                DataRow record = till.Rows("SELECT XSJE, JYLX, SKTNO_OLD, JLBH_OLD FROM XSJL WHERE WBBH = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                Assert.Equal(new object[] { -10.00m, 1, till.Shop.Till, 1 },
+                    new object[] { record["XSJE"], Convert.ToInt32(record["JYLX"]), record["SKTNO_OLD"], Convert.ToInt32(record["JLBH_OLD"]) });
                 DataRow returned = till.Rows("SELECT SP_ID, THSL FROM QTTHSL WHERE ORDERNO = :ORDERNO", new { ORDERNO = sale }).Rows[0];
                 Assert.Equal(till.Shop.Id, Convert.ToInt32(returned["SP_ID"]));
                 Assert.Equal(1m, returned["THSL"]);
@@ -245,6 +248,12 @@ namespace BackEnd.Tests
                     Assert.Equal(5.10m, coupon.Rows[0]["ZKJE"]);
 
                     Assert.Equal(5.10m, till.Rows("SELECT ZKJE FROM ORDER_ITEM WHERE GUID = :GUID", new { GUID = second }).Rows[0]["ZKJE"]);
+
+                    // prepare reads the coupon back (ORDER_ITEM_DISC ZKLX 24) and keeps it: 45.50 - 2.00 - 4.00 - 5.10
+                    Assert.Equal("34.40", (string)till.Post("prepare", new { orderNo })["Data"]["totalAmount"]);
+                    Assert.Equal(5.10m, till.Rows("SELECT ZKJE FROM ORDER_ITEM_DISC WHERE ORDERNO = :ORDERNO AND ZKLX = 24 AND INX = 1", new { ORDERNO = orderNo }).Rows[0]["ZKJE"]);
+                    Assert.Equal("0", (string)till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "34.40" } } })["Code"]);
+                    Assert.Equal("34.40", (string)till.Post("commit", new { orderNo })["Data"]["totalAmount"]);
                 }
                 finally
                 {
