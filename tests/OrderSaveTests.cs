@@ -1,9 +1,14 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using CommonService.PubData;
 using Newtonsoft.Json.Linq;
+using OrderService.Proc;
 using Xunit;
+using static OrderService.Data.OrderCommReqAndRes;
 
 namespace BackEnd.Tests
 {
@@ -62,7 +67,7 @@ namespace BackEnd.Tests
                 "DELETE FROM CRMSTUB_SESSION WHERE POS_ID = :SKTNO", "DELETE FROM CRMSTUB_MEMBER WHERE MEMBER_ID = :ID", "DELETE FROM CRMSTUB_COUPON WHERE MEMBER_ID = :ID",
                 "DELETE FROM CRMJYBZ WHERE SKTNO = :SKTNO", "DELETE FROM POS_CRMREDO WHERE SKTNO = :SKTNO",
                 "DELETE FROM POS_INTERFACE WHERE ID = 102 AND FDBH = -1 AND NAME = CONCAT('家电ERP', :ID)", "DELETE FROM JDERP_KC WHERE BMDM = CONCAT('D', :ID)",
-                "DELETE FROM CX_TGD WHERE JLBH = CONCAT('', :ID)" })
+                "DELETE FROM CX_TGD WHERE JLBH = CONCAT('', :ID)", "DELETE FROM CX_YSD WHERE FDBH = :ID", "DELETE FROM CX_SPCX WHERE FDBH = :ID" })
             {
                 Sql(sql);
             }
@@ -502,6 +507,56 @@ namespace BackEnd.Tests
             Assert.Equal("2", One("SELECT STATUS FROM POS_ORDER WHERE ORDERNO = CONCAT('G-', :ID)"));
             Assert.Equal(Id + ":2.000," + (Id + 1) + ":1.000", One("SELECT GROUP_CONCAT(CONCAT(SP_ID, ':', XSSL) ORDER BY INX) FROM ORDER_ITEM WHERE ORDERNO = CONCAT('G-', :ID)"));
             Refused(Post("useGroupBuyOrder", new { use.storeCode, use.sktno, use.orderNo, groupBuyOrderNo = "" }), "团购单号无效");
+        }
+
+        /// <summary>The store's promotion service (POS_INTERFACE 101) on the platform's stand-in.</summary>
+        private void PromotionService() => shop.Db.ExecuteNonQuery("INSERT INTO POS_INTERFACE (ID, FDBH, NAME, APPKEY, APPSECRET, URL, VAL1) " +
+            "VALUES (101, :ID, '促销服务', 'POSKEY', 'POSSECRET', :URL, 'CXSRV')", new { ID = Id, URL = PlatformUrl });
+
+        [Fact]
+        public void PresaleRulesOfTheStoreAndTheSalersGoodsComeFromThePromotionService()
+        {
+            PromotionService();
+            Sql("UPDATE SPXX SET SHOPID = 0 WHERE FDBH = :ID");   // the goods the saler (no shop: 0) sells at the counter (GTSP SHOPID 0)
+            // Rule 1 of the saler's first goods (two delivery dates), rule 2 of the whole store, rule 3 of the other goods only.
+            Sql("INSERT INTO CX_YSD (YSDBH, FDBH, SP_ID, BJ_KDJ, DESCRIPTION, JZRQ) VALUES (1, :ID, :ID, 1, '定金预售', '2030-01-10'), " +
+                "(1, :ID, :ID, 1, '定金预售', '2030-01-20'), (2, :ID, NULL, 2, '全店预售', '2030-02-01'), (3, :ID, :ID + 1, 1, '商品二预售', '2030-03-01')");
+            JObject rules = Post("queryPresaleRule", new { storeCode = Store, sktno = Till, personCode = "Y" + Id, personType = "2" });
+            Ok(rules);
+            Assert.Equal(new[] { "1:2030-01-10", "1:2030-01-20", "2:2030-02-01" }, rules["Data"]["ysDateList"].Select(d => (string)d["jlbh"] + ":" + (string)d["jzrq"]));
+            Assert.Equal(new[] { "1:1:定金预售", "2:2:全店预售" }, rules["Data"]["cxysdList"].Select(r => (string)r["YSDBH"] + ":" + (string)r["BJ_KDJ"] + ":" + (string)r["description"]));
+        }
+
+        [Fact]
+        public void PrepareWithZtcxTakesTheGoodsPromotionsOfThePromotionService()
+        {
+            Crm();
+            PromotionService();
+            Sql("INSERT INTO CX_SPCX (CXDBH, CXDINX, CXFAID, FDBH, SP_ID, ZKL, CXCONTENT) VALUES (7, 1, 70, :ID, :ID, 0.8, '8折')");
+            Sql("UPDATE GTSP SET GZKCSL = 10 WHERE DEPTID = :ID");
+            Order("Z-" + Id, 71, 0);
+            // ZTCX is a setting of Web.config (the started site's is empty): this prepare runs here with it set to Y in the
+            // configuration that ConfigurationManager.AppSettings is read from.
+            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            KeyValueConfigurationElement ztcx = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(system)).AppSettings.Settings["ZTCX"];
+            string shipped = ztcx.Value;
+            R_OrderPrepare prepared;
+            MsgInfo msg;
+            ztcx.Value = "Y";
+            try
+            {
+                Assert.True(OrderCommProc.OrderPrepare("", new P_OrderPrepare { storeCode = Store, ddly = "1", ddlx = "0", sktno = Till, orderNo = "Z-" + Id },
+                    out prepared, out msg), msg?.msg);
+            }
+            finally
+            {
+                ztcx.Value = shipped;
+            }
+            Assert.Equal("4.00", prepared.totalDiscount);
+            Assert.Equal("4.00|7|1|70", One("SELECT CONCAT(ZKJE, '|', CXDBH, '|', CXDINX, '|', REFNO) FROM ORDER_ITEM_DISC WHERE ORDERNO = CONCAT('Z-', :ID)"));
+            Assert.Equal("2|4.00,0.00", One("SELECT CONCAT(MAX(O.STATUS), '|', GROUP_CONCAT(I.ZKJE ORDER BY I.INX)) FROM POS_ORDER O, ORDER_ITEM I " +
+                "WHERE I.ORDERNO = O.ORDERNO AND O.ORDERNO = CONCAT('Z-', :ID)"));
         }
     }
 }

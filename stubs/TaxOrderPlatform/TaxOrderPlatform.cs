@@ -10,8 +10,10 @@
 // appliance ERP (op BFERP/SaveORDERINFO, POS_INTERFACE row 102; answer Data{XSDDBH[]}) and its promotion orders to
 // the promotion service (op BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER, row 101; answer Data{orderno}): rows that point
 // here are kept and numbered the same way. The appliance ERP's stock (op BFERP/GetJDSPKC) is answered from its table
-// JDERP_KC and a group-buy voucher's goods (op BFPLAT.CXSRV.CXRESULT.GET_TGD) from CX_TGD (OrderQuery.sql); other
-// lookups (BFERP/GetJDSALEDDSQTK) are refused with the reason.
+// JDERP_KC and a group-buy voucher's goods (op BFPLAT.CXSRV.CXRESULT.GET_TGD) from CX_TGD (OrderQuery.sql); the
+// promotion service's calculation (op BFPLAT.CXSRV.CXRESULT.QUERY, PromotionService's PlatformDiscountProc) from the
+// goods promotions CX_SPCX and the presale rules CX_YSD of the goods' store (OrderQuery.sql); other lookups
+// (BFERP/GetJDSALEDDSQTK) are refused with the reason.
 // Run: mono TaxOrderPlatform.exe [http://127.0.0.1:8093/] [APPKEY] [APPSECRET] [connection string]
 //   (a store's POS_INTERFACE row id 99 points here with the same app key and secret; README)
 using System;
@@ -33,6 +35,7 @@ namespace TaxOrderPlatform
         private const string OpSaveCX = "BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER";
         private const string OpStock = "BFERP/GetJDSPKC";
         private const string OpGroupBuy = "BFPLAT.CXSRV.CXRESULT.GET_TGD";
+        private const string OpPromotion = "BFPLAT.CXSRV.CXRESULT.QUERY";
 
         private static string AppKey = "POSKEY";
         private static string AppSecret = "POSSECRET";
@@ -78,6 +81,8 @@ namespace TaxOrderPlatform
                 return Stock(data);
             if (op == OpGroupBuy)
                 return GroupBuy(data);
+            if (op == OpPromotion)
+                return Promotion(data);
             if (op.StartsWith("BFERP/Get"))
                 return Result("-1", "不支持的操作[" + op + "]", null);
             // Appliance and promotion orders name the order ORDERNO and the store FDBH (promotion: in Cx_OrderModel).
@@ -157,6 +162,58 @@ namespace TaxOrderPlatform
             if (goods.Count == 0)
                 return Result("-1", "团购单[" + data["JLBH"] + "]不存在", null);
             return Result("0", "成功", new JObject { ["goodList"] = goods });
+        }
+
+        /// <summary>
+        /// 促销计算：送来的每个商品（goodList：inx、goodId、门店 shopId、金额 amount，分）在其门店的促销（CX_SPCX，
+        /// 优惠 = 金额 × (1 − ZKL)，分），以及这些商品在门店的预售规则（CX_YSD，SP_ID 为空时为全店；给了 pYSDBH 时只取该单）。
+        /// </summary>
+        private static JObject Promotion(JObject data)
+        {
+            JArray goodsDiscounts = new JArray(), dates = new JArray(), rules = new JArray();
+            string store = null, ids = "";
+            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
+            {
+                conn.Open();
+                foreach (JToken goods in data["goodList"] ?? new JArray())
+                {
+                    store = (string)goods["shopId"];
+                    ids += "," + (string)goods["goodId"];
+                    JArray details = new JArray();
+                    MySqlCommand cmd = new MySqlCommand("SELECT CXDBH, CXDINX, CXFAID, ZKL, CXCONTENT FROM CX_SPCX WHERE FDBH = @FDBH AND SP_ID = @SP_ID ORDER BY CXDBH, CXDINX", conn);
+                    cmd.Parameters.AddWithValue("@FDBH", store);
+                    cmd.Parameters.AddWithValue("@SP_ID", (string)goods["goodId"]);
+                    using (MySqlDataReader r = cmd.ExecuteReader())
+                    {
+                        while (r.Read())
+                            details.Add(new JObject { ["cxdbh"] = r.GetInt64(0).ToString(), ["cxhdbh"] = r.GetInt64(0).ToString(), ["cxdInx"] = r.GetInt32(1).ToString(),
+                                ["cxfaid"] = r.GetInt64(2).ToString(), ["cxcontent"] = r["CXCONTENT"] as string,
+                                ["discountFee"] = Math.Round((long)goods["amount"] * (1 - r.GetDecimal(3)), MidpointRounding.AwayFromZero).ToString("0") });
+                    }
+                    if (details.Count > 0)
+                        goodsDiscounts.Add(new JObject { ["inx"] = goods["inx"], ["discountDetailInfoList"] = details });
+                }
+                MySqlCommand ysd = new MySqlCommand("SELECT DISTINCT YSDBH, BJ_KDJ, DESCRIPTION, DATE_FORMAT(JZRQ, '%Y-%m-%d') FROM CX_YSD WHERE FDBH = @FDBH"
+                    + " AND (SP_ID IS NULL OR FIND_IN_SET(SP_ID, @IDS)) AND (@YSDBH = '' OR YSDBH = @YSDBH) ORDER BY 1, 4", conn);
+                ysd.Parameters.AddWithValue("@FDBH", store);
+                ysd.Parameters.AddWithValue("@IDS", ids.TrimStart(','));
+                ysd.Parameters.AddWithValue("@YSDBH", (string)data["pYSDBH"] ?? "");
+                using (MySqlDataReader r = ysd.ExecuteReader())
+                {
+                    JObject rule = null;
+                    while (r.Read())
+                    {
+                        JObject date = new JObject { ["JLBH"] = r.GetInt64(0), ["JZRQ"] = r.GetString(3) };
+                        if (rule == null || (long)rule["YSDBH"] != r.GetInt64(0))
+                            rules.Add(rule = new JObject { ["YSDBH"] = r.GetInt64(0), ["BJ_KDJ"] = r.GetInt32(1), ["description"] = r["DESCRIPTION"] as string,
+                                ["CXYSD_JZRQInfoList"] = new JArray() });
+                        dates.Add(date);
+                        ((JArray)rule["CXYSD_JZRQInfoList"]).Add(date);
+                    }
+                }
+            }
+            return Result("0", "成功", new JObject { ["goodDiscountDetailInfoList"] = goodsDiscounts,
+                ["CXYSD_JZRQInfo"] = new JObject { ["CXYSD_JZRQInfoList"] = dates }, ["CXYSDExtInfoList"] = rules });
         }
 
         /// <summary>The tradeNo that an order already got, or null.</summary>
