@@ -541,7 +541,7 @@ namespace OrderService.Proc
                 // The departure date and the flight date are both filled from the single travel
                 // date.
                 orderIdentityInfo.leaveDate = travelInfo.travelDate;
-                orderIdentityInfo.flightCabin = travelInfo.depPort;
+                orderIdentityInfo.flightCabin = travelInfo.travelCabin;
                 orderIdentityInfo.depPort = travelInfo.depPort;
                 orderIdentityInfo.arrPort = travelInfo.arrPort;
                 orderIdentityInfo.passengerName = travelInfo.pasName;
