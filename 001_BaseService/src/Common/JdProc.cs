@@ -33,7 +33,7 @@ namespace BaseService.Common
                 SqlBuilder.Length = 0;
                 SqlBuilder.Append(" SELECT B.DEPTID,FD.FDBH,FD.FDMC");
                 SqlBuilder.Append(" from FDDEF F ,FDDEF FD,BM B");
-                SqlBuilder.Append(" WHERE B.DEPTID = F.DEPTID  ");
+                SqlBuilder.Append(" WHERE B.DEPTID = FD.DEPTID  ");
                 // FDDEF is joined twice: F is the store, FD is its distribution centre (F.PSZX
                 // points at FD.DEPTID), restricted to FDLXDM 0.
                 SqlBuilder.Append(" AND FD.FDLXDM = 0 AND F.FDBH=:FDBH AND F.PSZX  = FD.DEPTID");
@@ -42,8 +42,7 @@ namespace BaseService.Common
                 if (data != null && data.Rows.Count > 0)
                 {
                     result = new KCDD();
-                    // Only the first row is used; DEPTID comes from the store's department B,
-                    // while FDMC is the centre's name.
+                    // Only the first row is used; DEPTID and FDMC are the centre's.
                     result.deptid = DbUtils.GetInt(data.Rows[0]["DEPTID"]);
                     result.fdmc = DbUtils.GetString(data.Rows[0]["FDMC"]);
                 }
