@@ -1385,7 +1385,8 @@ namespace ThirdPartyInterface.MAOKU
                     return false;
                 }
                 Response<R_MAOKU_CanUseCoupon> respone = JsonHelper.FromJson<Response<R_MAOKU_CanUseCoupon>>(rspData);
-                Response<R_MAOKU_CanUseCoupon_trans> response_data = null;
+                Response<R_MAOKU_CanUseCoupon_trans> response_data = new Response<R_MAOKU_CanUseCoupon_trans>();
+                response_data.Data = new R_MAOKU_CanUseCoupon_trans();
                 if (respone.Data == null)
                 {
                     msg = respone.Message; return false;
@@ -1394,8 +1395,6 @@ namespace ThirdPartyInterface.MAOKU
                 // back. Count is recomputed from the copied list.
                 if (respone.Data.Count > 0)
                 {
-                    response_data = new Response<R_MAOKU_CanUseCoupon_trans>();
-                    response_data.Data = new R_MAOKU_CanUseCoupon_trans();
                     for (int i = 0; i < respone.Data.CouponInfoList.Count; i++)
                     {
                         CanUseCouponInfo_resp canUseCouponInfo = new CanUseCouponInfo_resp();
