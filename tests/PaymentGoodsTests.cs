@@ -78,6 +78,33 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>Goods found by article number (with its two item names), by pinyin code (with the brand) and, for YOYO, sorted by sales.</summary>
+        [Fact]
+        public void GoodsFoundByArticleNumberPinyinAndSalesQuantity()
+        {
+            using (var shop = new Shop())
+            {
+                string code = SeedGoods(shop);
+                shop.Sql("INSERT INTO SPSB (SBID, NAME) VALUES (:ID, '都乐')");
+                shop.Sql("UPDATE SPXX SET HH = 'H2', ITEM1NAME = '产地', ITEM2NAME = '等级', PYM = 'XJ', SB = :ID WHERE SP_ID = :ID + 1");
+                shop.Sql("UPDATE SPXX SET XSSL = 9 WHERE SP_ID = :ID + 2");
+                try
+                {
+                    JToken goods = Assert.Single(shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, queryType = "2", queryData = "H2" })["Data"]["goodsList"]);
+                    Assert.Equal("产地 等级", (string)goods["item1name"] + " " + (string)goods["item2name"]);
+                    goods = Assert.Single(shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, queryList = new[] { new { queryType = "9", queryData = "XJ" } } })["Data"]["goodsList"]);
+                    Assert.Equal("香蕉 都乐", (string)goods["name"] + " " + (string)goods["sbName"]);
+                    JObject res = shop.Post("cyapi/pos/product/searchgoodsforyoyo", new { storeCode = shop.Store, sortKeyword = "2", sortType = "2" });
+                    Assert.Equal(new[] { "P3", "P1" }, res["Data"]["Items"].Select(t => (string)t["plu"]));
+                }
+                finally
+                {
+                    shop.Sql("DELETE FROM SPSB WHERE SBID = :ID");
+                    DeleteGoods(shop, code);
+                }
+            }
+        }
+
         [Fact]
         public void FoodCategoriesOfTheRestaurantListTheirGoods()
         {

@@ -734,7 +734,7 @@ namespace GoodsService.Bussiness
                 }
                 else if (paramInfo.sortKeyword == "2") //销售数量
                 {
-                    // XSSL is not a column of this query.
+                    // XSSL is the goods' sales quantity in SPXX.
                     sbSql.Append(" order by XSSL");
                 }
                 else
