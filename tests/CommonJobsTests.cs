@@ -46,6 +46,10 @@ namespace BackEnd.Tests
                     Exec(shop, "INSERT INTO GTSP_YHCX (SKFS_YH, SKFS_FD, KSRQ, JSRQ, FDBH, YHLX) VALUES (:ID, 7, NOW() - INTERVAL 1 DAY, NOW() + INTERVAL 1 DAY, :ID, 1)", p);
                     Exec(shop, "INSERT INTO BANKDEF (CODE, NAME) VALUES (:CODE, '工商银行')", p);
                     Exec(shop, "INSERT INTO SKFS_CZK (SKFS, MZKTYPE) VALUES (:ID, :ID)", p);
+                    // The store (department :ID) is delivered from distribution centre -:ID with its own department.
+                    Exec(shop, "UPDATE FDDEF SET DEPTID = :ID, PSZX = -:ID WHERE FDBH = :ID", p);
+                    Exec(shop, "INSERT INTO FDDEF (FDBH, FDMC, DEPTID, FDLXDM) VALUES (-:ID, '配送中心', -:ID, 0)", p);
+                    Exec(shop, "INSERT INTO BM (DEPTID, BMDM, DEPT_NAME, FDBH) VALUES (-:ID, 'B02', '配送部', -:ID)", p);
 
                     JObject glk = shop.Post(Route + "getglk", new { sktno = shop.Till, storeCode = shop.Store, cardNo = p.KH, type = "0", personCode = shop.Cashier, orderNo = "O" + shop.Id, czlx = 1 });
                     Assert.Equal("0", (string)glk["Code"]);
@@ -62,6 +66,9 @@ namespace BackEnd.Tests
                     // Program files (INX 0) only when newer than the till's 1.0; other files always.
                     JObject version = shop.Post(Route + "getversion", new { sktno = shop.Till, storeCode = shop.Store, version = "1.0" });
                     Assert.Equal(new[] { "pos.zip", "a.dll" }, version["Data"]["files"].Select(f => (string)f["filename"]));
+
+                    JToken kcdd = shop.Post(Route + "getjdinfo", new { storeCode = shop.Store })["Data"]["kcdd"];
+                    Assert.Equal("配送中心 " + -shop.Id, (string)kcdd["fdmc"] + " " + (string)kcdd["deptid"]);
 
                     JObject thyy = shop.Post(Route + "getthyy", new { sktno = shop.Till, storeCode = shop.Store });
                     Assert.Contains(thyy["Data"]["thyyList"], t => (string)t["id"] == p.ID.ToString() && (string)t["name"] == "质量问题");
@@ -83,7 +90,7 @@ namespace BackEnd.Tests
                     foreach (string sql in new[] { "DELETE FROM SKTGLK WHERE KH IN (:KH, :OLD)", "DELETE FROM SKTGLK_ZKL WHERE KH = :KH", "DELETE FROM GLK_SYJL WHERE KH = :KH",
                         "DELETE FROM POS_VERSION WHERE SKTNO = :SKTNO", "DELETE FROM THYYDEF WHERE THYYID = :ID", "DELETE FROM OTHERINFO WHERE ID = :CODE",
                         "DELETE FROM SHQY WHERE JLBH = :ID", "DELETE FROM GKXX WHERE SJDH = :PHONE", "DELETE FROM GTSP_YHCX WHERE FDBH = :ID",
-                        "DELETE FROM BANKDEF WHERE CODE = :CODE", "DELETE FROM SKFS_CZK WHERE SKFS = :ID" })
+                        "DELETE FROM BANKDEF WHERE CODE = :CODE", "DELETE FROM SKFS_CZK WHERE SKFS = :ID", "DELETE FROM FDDEF WHERE FDBH = -:ID", "DELETE FROM BM WHERE DEPTID = -:ID" })
                     {
                         Exec(shop, sql, p);
                     }
@@ -206,6 +213,8 @@ namespace BackEnd.Tests
                     Exec(shop, "INSERT INTO POS_INTERFACE (ID, FDBH, NAME, APPKEY, APPSECRET, URL) VALUES (100, :ID, '总部', :SYSKEY, :SECRETKEY, :URL)", p);
                     Exec(shop, "DELETE FROM POSDATADEF WHERE TBLMC = 'RYXX'");
                     Exec(shop, "INSERT INTO POSDATADEF (TBLMC, SQLSTR, KEYSTR, BJ_UPLOAD) VALUES ('RYXX', :SQLSTR, 'PERSON_ID', 0)", p);
+                    Exec(shop, "DELETE FROM POSDATADEF WHERE TBLMC = 'BM'");
+                    Exec(shop, "INSERT INTO POSDATADEF (TBLMC, SQLSTR, KEYSTR, BJ_UPLOAD) VALUES ('BM', CONCAT('select DEPTID,BMDM,SYNC from BM where DEPTID=', :ID), 'DEPTID', 0)");
                     Exec(shop, "UPDATE RYXX SET TM = 5 WHERE PERSON_ID = :ID");
                     Exec(shop, "INSERT INTO RYXX (PERSON_ID, RYDM, PERSON_NAME, DEPTID, STATUS, TM, SYNC) VALUES (-:ID, 'Y1', '营业员', :ID, 1, 7, NOW() - INTERVAL 1 HOUR)");
 
@@ -217,13 +226,15 @@ namespace BackEnd.Tests
                         + " (SELECT UNIX_TIMESTAMP(SYNC) FROM RYXX WHERE PERSON_ID = -:ID) + 3600 - UNIX_TIMESTAMP(NOW()) AGE FROM POSDATADEF D WHERE D.TBLMC = 'RYXX'").Rows[0];
                     Assert.Equal(Convert.ToInt64(sync["NEWEST"]), Convert.ToInt64(sync["MAXSYNC"]));
                     Assert.InRange(Convert.ToInt64(sync["AGE"]), -60, 60);
+                    DataRow bm = Rows(shop, "SELECT D.MAXSYNC, (SELECT UNIX_TIMESTAMP(SYNC) FROM BM WHERE DEPTID = :ID) NEWEST FROM POSDATADEF D WHERE D.TBLMC = 'BM'").Rows[0];
+                    Assert.Equal(Convert.ToInt64(bm["NEWEST"]), Convert.ToInt64(bm["MAXSYNC"]));
 
                     Assert.EndsWith("数据[storeCode]缺失", (string)shop.Post(Route + "downloadofflinedata", new { sktno = shop.Till, storeCode = "" })["Msg"]);
                 }
                 finally
                 {
                     Exec(shop, "DELETE FROM POS_INTERFACE WHERE ID = 100 AND FDBH = :ID");
-                    Exec(shop, "DELETE FROM POSDATADEF WHERE TBLMC = 'RYXX'");
+                    Exec(shop, "DELETE FROM POSDATADEF WHERE TBLMC IN ('RYXX', 'BM')");
                     Exec(shop, "DELETE FROM RYXX WHERE PERSON_ID = -:ID");
                 }
             }

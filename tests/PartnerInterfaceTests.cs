@@ -64,6 +64,8 @@ namespace BackEnd.Tests
                     Assert.Equal("VCode数据缺失", (string)res["Msg"]);
                     Assert.Equal("20,10", Rows(shop, "SELECT SKJE FROM ORDER_PAYMENT_DETAIL WHERE SKTNO = :SKTNO AND STATUS = 1 AND LX = 14 ORDER BY KH"));
                     Assert.Equal("1,1", Rows(shop, "SELECT USESTATE FROM MKPT_COUPON WHERE CARDNO = :SKTNO ORDER BY VCODE"));
+                    res = shop.Post("zalbevo/pos/maoku/GetCanUseVouchersByUser", new { McShopID = "0", CrmShopID = "0", CardNo = shop.Till, Mobile = "", Amount = 100 });
+                    Assert.Empty(res["Data"]["CouponInfoList"]);
 
                     res = shop.Post("zalbevo/pos/maoku/cancelVoucher", new
                     {
