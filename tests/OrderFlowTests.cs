@@ -70,6 +70,7 @@ namespace BackEnd.Tests
 
             public void Dispose()
             {
+                Shop.Sql("DELETE FROM CRMSTUB_TRANS_ITEM WHERE TRANS_ID IN (SELECT XFJLID FROM POS_ORDER WHERE SKTNO = :SKTNO)");
                 Shop.Sql("DELETE FROM CRMSTUB_TRANS WHERE ID IN (SELECT XFJLID FROM POS_ORDER WHERE SKTNO = :SKTNO)");
                 foreach (string table in new[] { "ORDER_ITEM", "ORDER_ITEM_DISC", "ORDER_ITEM_DISCCOUPON", "ORDER_PAY", "ORDER_ITEM_PAY", "ORDER_PERSON", "ORDER_MEM", "QTTHSL" })
                 {
@@ -80,7 +81,8 @@ namespace BackEnd.Tests
                     "DELETE FROM SPXX WHERE FDBH = :ID", "DELETE FROM SPBARCODE WHERE SP_ID = :ID", "DELETE FROM GTSP WHERE DEPTID = :ID",
                     "DELETE FROM SKFS WHERE CODE = :ID + 1000000000", "DELETE FROM SKTCRMCFG WHERE ID = :ID", "DELETE FROM CRMSTUB_USER WHERE USER_ID = CONCAT('u', :ID)",
                     "DELETE FROM CRMSTUB_SESSION WHERE USER_ID = CONCAT('u', :ID)", "DELETE FROM CRMSTUB_MEMBER WHERE MEMBER_ID = :ID",
-                    "DELETE FROM MZKSXFSPTS WHERE FDBH = :ID", "DELETE FROM SKTGROUPITEM WHERE ID = :ID" })
+                    "DELETE FROM MZKSXFSPTS WHERE FDBH = :ID", "DELETE FROM SKTGROUPITEM WHERE ID = :ID",
+                    "DELETE FROM CRMSTUB_CENTRULE WHERE STORE_CODE = CONCAT('M', :ID)", "DELETE FROM CRMSTUB_DECRULE WHERE STORE_CODE = CONCAT('M', :ID)" })
                 {
                     Shop.Sql(sql);
                 }
@@ -125,6 +127,9 @@ namespace BackEnd.Tests
                 Refused(till.Post("preparecalculatepromotion", new { orderNo = "" }), "订单信息无效");
                 Assert.Equal("45.50", (string)till.Post("preparecalculatepromotion", new { orderNo })["Data"]["totalAmount"]);
 
+                // the CRM store's rules: 0.1 point for each 1.00 a member spends, 5.00 off every 40.00 paid with the first cash
+                till.Shop.Sql("INSERT INTO CRMSTUB_CENTRULE (STORE_CODE, KIND, RATE) VALUES (CONCAT('M', :ID), 'SALECENT', 0.1)");
+                till.Shop.Sql("INSERT INTO CRMSTUB_DECRULE (STORE_CODE, PAY_TYPE, FULL_MONEY, DEC_MONEY) VALUES (CONCAT('M', :ID), :ID, 40, 5)");
                 Refused(till.Post("prepare", new { orderNo = "" }), "订单信息无效");
                 JObject prepare = till.Post("prepare", new { orderNo });
                 Assert.Equal("45.50", (string)prepare["Data"]["totalAmount"]);
@@ -144,10 +149,11 @@ namespace BackEnd.Tests
                 Refused(till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "" } } }), "付款方式金额无效！");
                 JObject pay = till.Post("addpay", new { orderNo, payList = new[] {
                     new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "40.00" },
-                    new { payCode = till.Goods2.ToString(), payType = "1", payAmount = "5.50" } } });
+                    new { payCode = till.Goods2.ToString(), payType = "1", payAmount = "0.50" } } });
+                Assert.Equal("5.00", (string)pay["Data"]["decMoney"]);
                 Assert.Equal("0.00", (string)pay["Data"]["amountPayable"]);
                 DataTable pays = till.Rows("SELECT SKFS, SKJE FROM ORDER_PAY WHERE ORDERNO = :ORDERNO ORDER BY SKJE DESC", new { ORDERNO = orderNo });
-                Assert.Equal(new object[] { 40.00m, 5.50m }, new[] { pays.Rows[0]["SKJE"], pays.Rows[1]["SKJE"] });
+                Assert.Equal(new object[] { 40.00m, 0.50m }, new[] { pays.Rows[0]["SKJE"], pays.Rows[1]["SKJE"] });
                 Assert.Equal(3, Convert.ToInt32(till.Rows("SELECT STATUS FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["STATUS"]));
 
                 // the presale rules of the goods the salesperson sells (none without the promotion platform)
@@ -155,7 +161,9 @@ namespace BackEnd.Tests
                 Assert.Equal(JTokenType.Object, till.Post("queryPresaleRule", new { orderNo, personCode = "Y" + till.Shop.Id, personType = "2" })["Data"].Type);
 
                 Refused(till.Post("commit", new { orderNo = "" }), "订单信息无效");
-                Assert.Equal("0", (string)till.Post("commit", new { orderNo })["Code"]);
+                JObject commit = till.Post("commit", new { orderNo });
+                Assert.Equal("4.55", (string)commit["Data"]["cent"]);
+                Assert.Equal(104.55m, till.Rows("SELECT CENT FROM CRMSTUB_MEMBER WHERE MEMBER_ID = :ID").Rows[0]["CENT"]);
                 order = till.Rows("SELECT STATUS, JLBH, JSSJ FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
                 Assert.Equal(1, Convert.ToInt32(order["STATUS"]));
                 Assert.NotEqual(DBNull.Value, order["JSSJ"]);
@@ -171,8 +179,8 @@ namespace BackEnd.Tests
                 JObject query = till.Post("query", new { orderNo = "", status = "1", pageNo = 0, pageSize = 10,
                     beginTime = DateTime.Today.ToString("yyyy-MM-dd HH:mm:ss"), endTime = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss") });
                 Assert.Equal("1", (string)query["Data"]["orderCount"]);
-                Assert.Equal("45.50", (string)query["Data"]["orderList"][0]["totalAmount"]);
-                Assert.Contains("现金二:5.50", (string)query["Data"]["orderList"][0]["payListInfoStr"]);
+                Assert.Equal("40.50", (string)query["Data"]["orderList"][0]["totalAmount"]);
+                Assert.Contains("现金二:0.50", (string)query["Data"]["orderList"][0]["payListInfoStr"]);
 
                 // print goes as far as the report renderer's stand-in
                 Refused(till.Shop.Post(Route + "print", new { tplName = "", orderno = orderNo }), "模板名参数缺失");

@@ -364,6 +364,51 @@ namespace BackEnd.Tests
             }
         }
 
+        [Fact]
+        public void CodedCouponPaymentIsConsumedQueriedAndCancelledAtTheCrm()
+        {
+            using (var shop = new Shop())
+            {
+                string orderNo = SeedOrder(shop);
+                var codes = new { A = "K" + shop.Id + "-1", B = "K" + shop.Id + "-2" };
+                try
+                {
+                    shop.Db.ExecuteNonQuery("INSERT INTO CRMSTUB_CODEDCOUPON (CODE, NAME, BALANCE, DATE_VALID) VALUES (:A, '编码券', 5, '2099-12-31'), (:B, '编码券', 3, '2099-12-31')", codes);
+                    string Coupons() => string.Join(",", DbHelper.SelectAll("SELECT STATUS FROM CRMSTUB_CODEDCOUPON WHERE CODE IN (:A, :B) ORDER BY CODE", codes).Rows.Cast<DataRow>().Select(r => r["STATUS"]));
+                    string[] Lines() => DbHelper.SelectAll("SELECT CARDID, SKJE, STATUS FROM ORDER_PAYMENT_CRM WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo })
+                        .Rows.Cast<DataRow>().Select(r => r["CARDID"] + " " + r["SKJE"] + " " + r["STATUS"]).ToArray();
+                    string bmq = (shop.Id + 2).ToString();
+                    var coupons = new[] { new { payCode = bmq, couponCode = codes.A, amount = "5.00" }, new { payCode = bmq, couponCode = codes.B, amount = "3.00" } };
+                    JObject res = shop.Post("cyapi/pos/payment/Consume", new { orderno = orderNo, storeCode = shop.Store, guid = "G1", type = 4, saleType = 0, bmqCard = coupons });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal("11.70", (string)res["Data"]["amountPayable"]);
+                    Assert.Equal(new[] { codes.A + " 5.00 1", codes.B + " 3.00 1" }, Lines());
+                    Assert.Equal("2,2", Coupons());
+
+                    res = shop.Post("cyapi/pos/payment/Query", new { orderNo, code = bmq, type = 4 });
+                    Assert.Equal(new[] { "5.00", "3.00" }, res["Data"]["yhqCard"].Select(t => (string)t["usedMoney"]));
+
+                    res = shop.Post("cyapi/pos/payment/Cancel", new { orderno = orderNo, storeCode = shop.Store, sktno = shop.Till, jlbh = shop.Store, guid = "G1", type = 4, code = bmq, bmqCard = coupons });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal(new[] { codes.A + " 5.00 2", codes.B + " 3.00 2" }, Lines());
+                    Assert.Equal("0,0", Coupons());
+                    Assert.Equal("", Paid(orderNo));
+
+                    // a coupon pays no more than it holds
+                    res = shop.Post("cyapi/pos/payment/Consume", new { orderno = orderNo, storeCode = shop.Store, guid = "G2", type = 4, saleType = 0, bmqCard = new[] { new { payCode = bmq, couponCode = codes.B, amount = "4.00" } } });
+                    Assert.Equal("CRM编码券预扣款失败！", (string)res["Tips"]);
+                    Assert.Equal("0,0", Coupons());
+                }
+                finally
+                {
+                    DeleteOrder(shop, orderNo);
+                    shop.Db.ExecuteNonQuery("DELETE FROM CRMSTUB_TRANS WHERE ID IN (SELECT TRANS_ID FROM CRMSTUB_TRANS_ITEM WHERE CODE IN (:A, :B))", codes);
+                    shop.Db.ExecuteNonQuery("DELETE FROM CRMSTUB_TRANS_ITEM WHERE CODE IN (:A, :B)", codes);
+                    shop.Db.ExecuteNonQuery("DELETE FROM CRMSTUB_CODEDCOUPON WHERE CODE IN (:A, :B)", codes);
+                }
+            }
+        }
+
         /// <summary>Bank-card lines (type 1) are saved on the order and the payment query finds the lines that were saved.</summary>
         [Fact]
         public void BankCardLinesSavedAreTheLinesTheQueryFinds()

@@ -202,6 +202,7 @@ namespace CrmServer
                 case "0120": BillDecMoney(); break;
                 case "0121": AddMember(resp, Member()); break;
                 case "0122": if (V("memberid") != null) CentRebate(); else CodedCoupon(); break;
+                case "0123": PrepareCodedCoupons(); break;
                 case "0133": CancelMoneyToCent(); break;
                 case "0140": DiscountCoupon(); break;
                 case "0142": CentToCoupon(); break;
@@ -360,11 +361,12 @@ namespace CrmServer
             {
                 if (before == 2) throw new Refusal("交易[" + t["ID"] + "]已撤销");
                 if (before == 0) Effect(t, 1);
+                if ((string)t["KIND"] == "BILL") Put(resp, "cent_gain", t["CENT"]);
             }
             else if (step == "cancel")
             {
                 if (before == 1) Effect(t, -1);
-                if (before == 0 && (string)t["KIND"] == "GIFTCOUPON")
+                if (before == 0 && ((string)t["KIND"] == "GIFTCOUPON" || (string)t["KIND"] == "PAYCODED"))
                     db.Exec("UPDATE CRMSTUB_CODEDCOUPON SET STATUS=0 WHERE CODE IN (SELECT CODE FROM CRMSTUB_TRANS_ITEM WHERE TRANS_ID=@0)", t["ID"]);
             }
             else if (step == "prepare")
@@ -411,7 +413,7 @@ namespace CrmServer
                         throw new Refusal("储值卡[" + item["MEMBER_ID"] + "]余额不足");
                 }
             }
-            else if (kind == "GIFTCOUPON")
+            else if (kind == "GIFTCOUPON" || kind == "PAYCODED")
             {
                 db.Exec("UPDATE CRMSTUB_CODEDCOUPON SET STATUS=@0 WHERE CODE IN (SELECT CODE FROM CRMSTUB_TRANS_ITEM WHERE TRANS_ID=@1)",
                     sign > 0 ? 2 : 0, t["ID"]);
@@ -513,6 +515,25 @@ namespace CrmServer
             Put(resp, "limit_number", c["LIMIT_NUMBER"]);
             Put(resp, "member_id", c["MEMBER_ID"]);
             Put(resp, "payable_all_member", pay);
+        }
+
+        // 0123：编码券支付预处理（code_list/item 的 code 与 amount，不超过券的可付金额），确认（0109）时记为已使用
+        private void PrepareCodedCoupons()
+        {
+            long id = NewTrans("PAYCODED", 0, null, billId: V("server_bill_id"));
+            decimal total = 0;
+            foreach (XmlElement item in req.SelectNodes("code_list/item"))
+            {
+                string code = item.SelectSingleNode("code")?.InnerText;
+                decimal amount = Num(item.SelectSingleNode("amount")?.InnerText), payable = Payable(Dec(UsableCoded(code)["BALANCE"]));
+                if (amount <= 0 || amount > payable) throw new Refusal("券[" + code + "]可付" + Text(payable) + "，不能付" + Text(amount));
+                db.Exec("UPDATE CRMSTUB_CODEDCOUPON SET STATUS=1 WHERE CODE=@0", code);
+                db.Exec("INSERT INTO CRMSTUB_TRANS_ITEM (TRANS_ID, INX, CODE, AMOUNT) VALUES (@0,@1,@2,@3)", id, item.GetAttribute("inx"), code, amount);
+                total += amount;
+            }
+            if (total == 0) throw new Refusal("券列表为空");
+            db.Exec("UPDATE CRMSTUB_TRANS SET AMOUNT=@0 WHERE ID=@1", total, id);
+            Put(resp, "server_transaction_id", id);
         }
 
         // 0146：会员名下可用的编码券

@@ -116,7 +116,8 @@ namespace PaymentService.PaymentProc
                         CardCoupon coupon = new CardCoupon();
                         coupon.payCode = DbUtils.GetString(dt.Rows[i]["SKFS"]);
                         coupon.cardCode = DbUtils.GetString(dt.Rows[i]["HYID"]);
-                        coupon.cardId = DbUtils.GetInt(dt.Rows[i]["CARDID"]);
+                        // A coded coupon's line (BMQ) holds the coupon code in CARDID: no card id.
+                        coupon.cardId = CommonUtils.StringToInt(DbUtils.GetString(dt.Rows[i]["CARDID"]));
                         coupon.couponType = DbUtils.GetInt(dt.Rows[i]["YHQID"]);
                         coupon.couponTypeName = DbUtils.GetString(dt.Rows[i]["PARAM2"]);
                         coupon.usedMoney = DbUtils.GetString(dt.Rows[i]["SKJE"]);

@@ -466,6 +466,17 @@ namespace BrivoRio.Controllers.POS
                                 BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
                                 b = false;
                             }
+                            if (b && paramModel.bmqCard != null)
+                            {
+                                for (int i = 0; i < paramModel.bmqCard.Count; i++)
+                                {
+                                    OrderPayitem payItem = new OrderPayitem();
+                                    payItem.pay_code = paramModel.bmqCard[i].payCode;
+                                    payItem.pay_amount = paramModel.bmqCard[i].amount;
+                                    payItem.bfind = false;
+                                    payitemInfo.Add(payItem);
+                                }
+                            }
 
                             //将相同支付方式金额合并
                             for (int i = 0; i < payitemInfo.Count; i++)
