@@ -4,8 +4,8 @@
 // reads the same frame back. A request root bfcrm_req (zalvivex_req) is answered by bfcrm_resp (zalvivex_resp) with
 // success="Y", or "N" with message and fail_type ("session" for an unknown session id, which makes 005 log in again
 // with app 0000). Each app code that 005 sends is answered from the stand-in's own state, the CRMSTUB_* tables of
-// CrmServer.sql (users, members, coupons, coded coupons, gifts, point rules, vouchers bought with money and
-// transactions), which a test or a user seeds and which each operation changes as its name says.
+// CrmServer.sql (users, members, coupons, coded coupons, gifts, point and full-reduction rules, vouchers bought with
+// money and transactions), which a test or a user seeds and which each operation changes as its name says.
 // Run: mono CrmServer.exe [127.0.0.1:8092] [MySQL connection string]
 using System;
 using System.Data;
