@@ -262,9 +262,13 @@ namespace BackEnd.Tests
                     Assert.Equal(5.10m, till.Rows("SELECT ZKJE FROM ORDER_ITEM_DISC WHERE ORDERNO = :ORDERNO AND ZKLX = 24 AND INX = 1", new { ORDERNO = orderNo }).Rows[0]["ZKJE"]);
                     Assert.Equal("0", (string)till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "34.40" } } })["Code"]);
                     Assert.Equal("34.40", (string)till.Post("commit", new { orderNo })["Data"]["totalAmount"]);
+                    // the bill's confirmation at the CRM uses the coupon
+                    Assert.Equal(2, Convert.ToInt32(till.Rows("SELECT STATUS FROM CRMSTUB_CODEDCOUPON WHERE CODE = :CODE", new { CODE = "K" + till.Shop.Id }).Rows[0]["STATUS"]));
                 }
                 finally
                 {
+                    till.Shop.Sql("DELETE FROM CRMSTUB_TRANS WHERE KIND = 'DISCCODED' AND ID IN (SELECT TRANS_ID FROM CRMSTUB_TRANS_ITEM WHERE CODE = CONCAT('K', :ID))");
+                    till.Shop.Sql("DELETE FROM CRMSTUB_TRANS_ITEM WHERE CODE = CONCAT('K', :ID)");
                     till.Shop.Sql("DELETE FROM CRMSTUB_CODEDCOUPON WHERE CODE = CONCAT('K', :ID)");
                 }
             }

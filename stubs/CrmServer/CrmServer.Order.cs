@@ -4,7 +4,8 @@
 // CrmServer.cs.
 // A bill is a CRMSTUB_TRANS row of KIND BILL (ID = server_bill_id) with its articles as CRMSTUB_TRANS_ITEM rows; a
 // member's sale earns the points of the store's SALECENT rule (CRMSTUB_CENTRULE), its payments get the decrease of the
-// store's full-reduction rules (CRMSTUB_DECRULE).
+// store's full-reduction rules (CRMSTUB_DECRULE). The discount coupons the bill names (disc_voucher_code_list) are kept
+// as a DISCCODED transaction of the bill (REF_ID) and used when the bill is confirmed.
 using System;
 using System.Data;
 using System.Linq;
@@ -21,12 +22,21 @@ namespace CrmServer
             decimal amount = articles.Sum(a => Num(a.SelectSingleNode("amount")?.InnerText));
             decimal centAmount = articles.Where(a => a.SelectSingleNode("no_cent")?.InnerText != "Y").Sum(a => Num(a.SelectSingleNode("amount")?.InnerText));
             object memberId = Num(V("member_id")) > 0 ? (object)Num(V("member_id")) : null;
+            string[] codes = req.SelectNodes("bill/disc_voucher_code_list/code").Cast<XmlNode>().Select(c => c.InnerText).ToArray();
+            foreach (string code in codes)
+                UsableCoded(code);
             DataRow rule = db.Row("SELECT RATE FROM CRMSTUB_CENTRULE WHERE STORE_CODE=@0 AND KIND='SALECENT'", store);
             decimal cent = memberId != null && V("bill/head/type") == "sale" && rule != null ? Math.Round(centAmount * Dec(rule["RATE"]), 2) : 0;
             long id = NewTrans("BILL", 0, memberId, amount, cent, billId: V("bill/@id"));
             foreach (XmlElement a in articles)
                 db.Exec("INSERT INTO CRMSTUB_TRANS_ITEM (TRANS_ID, INX, CODE, AMOUNT) VALUES (@0,@1,@2,@3)",
                     id, a.GetAttribute("inx"), a.SelectSingleNode("code")?.InnerText, Num(a.SelectSingleNode("amount")?.InnerText));
+            if (codes.Length > 0)
+            {
+                long discId = NewTrans("DISCCODED", 0, memberId, refId: id);
+                foreach (string code in codes)
+                    db.Exec("INSERT INTO CRMSTUB_TRANS_ITEM (TRANS_ID, CODE) VALUES (@0,@1)", discId, code);
+            }
             Put(resp, "server_bill_id", id);
             PutDecrease(id, new[] { ("", amount) });
         }

@@ -390,6 +390,8 @@ namespace CrmServer
             if (kind == "BILL")
             {
                 db.Exec("UPDATE CRMSTUB_MEMBER SET CENT=CENT+@0 WHERE MEMBER_ID=@1", sign * Dec(t["CENT"]), t["MEMBER_ID"]);
+                db.Exec("UPDATE CRMSTUB_CODEDCOUPON SET STATUS=@0 WHERE CODE IN (SELECT I.CODE FROM CRMSTUB_TRANS_ITEM I, CRMSTUB_TRANS T " +
+                    "WHERE I.TRANS_ID=T.ID AND T.KIND='DISCCODED' AND T.REF_ID=@1)", sign > 0 ? 2 : 0, t["ID"]);
             }
             else if (kind == "PAYVOUCHER" || kind == "VOUCHER2CASH")
             {
