@@ -275,6 +275,28 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void CountDiscountRowKeepsItsBillWhenAddpayWritesItAgain()
+        {
+            using (var till = new Till())
+            {
+                // 9 折 from 2 pieces of goods 1 (JSZKD bill :ID, line 2): 2.00 off
+                till.Shop.Sql("INSERT INTO JSZKD (BILLID, INX, SHOPID, SP_ID, MINCOUNT, MAXCOUNT, ZKL, KSRQ, JSRQ) VALUES (:ID, 2, :ID, :ID, 2, 0, 0.9, '2020-01-01', '2099-12-31')");
+                try
+                {
+                    string orderNo = till.OrderWithGoods();
+                    Assert.Equal("43.50", (string)till.Post("prepare", new { orderNo })["Data"]["totalAmount"]);
+                    Assert.Equal("0", (string)till.Post("addpay", new { orderNo, payList = new[] { new { payCode = till.Shop.Id.ToString(), payType = "1", payAmount = "43.50" } } })["Code"]);
+                    Assert.Equal("2.00|3|" + till.Shop.Id + "|" + till.Shop.Id + "|2", (string)till.Rows("SELECT CONCAT(ZKJE, '|', ZKLX, '|', REFNO, '|', CXDBH, '|', CXDINX) AS R FROM ORDER_ITEM_DISC WHERE ORDERNO = :ORDERNO",
+                        new { ORDERNO = orderNo }).Rows[0]["R"]);
+                }
+                finally
+                {
+                    till.Shop.Sql("DELETE FROM JSZKD WHERE BILLID = :ID");
+                }
+            }
+        }
+
+        [Fact]
         public void StatusesGateTheSteps()
         {
             using (var till = new Till())

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CommonService.CrmData;
 using CommonService.PubData;
 using DataProvider;
-using PromotionService.Proc.CountDiscount.Proc;
 using PromotionService.Proc.MBDiscount.Proc;
 using PromotionService.Proc.VipDiscount.Proc;
 using Xunit;
@@ -43,28 +42,6 @@ namespace BackEnd.Tests
             finally
             {
                 db.ExecuteNonQuery("DELETE FROM MBJZGZ WHERE SHOPID = :SHOPID", new { SHOPID = shop });
-            }
-        }
-
-        [Fact]
-        public void CountDiscountLeavesItsBillWhereTheDiscountRowIsWritten()
-        {
-            IDataProvider db = DataProviderTests.Provider();
-            int shop = new Random().Next(100000, int.MaxValue);
-            db.ExecuteNonQuery("INSERT INTO JSZKD (BILLID, INX, SHOPID, SP_ID, MINCOUNT, MAXCOUNT, ZKL, KSRQ, JSRQ) VALUES (:SHOPID, 2, :SHOPID, 301, 2, 0, 0.9, :KSRQ, :JSRQ)",
-                new { SHOPID = shop, KSRQ = DateTime.Now.AddDays(-1), JSRQ = DateTime.Now.AddDays(1) });
-            try
-            {
-                // 2 × 10.00 reach the start of 2 pieces: 9 折 takes 2.00 off, in BackDiscount under the count bill
-                var goods = new List<Goods> { NewGoods(301, 1, 1000, 2) };
-                CountDiscountProc.ProcessCountDiscount(goods, shop);
-
-                Assert.Equal(200, goods[0].BackDiscount);
-                Assert.Equal(new[] { shop, 2, shop }, new[] { goods[0].backdiscountbill.BillId, goods[0].backdiscountbill.Inx, goods[0].backdiscountbill.Refno });
-            }
-            finally
-            {
-                db.ExecuteNonQuery("DELETE FROM JSZKD WHERE SHOPID = :SHOPID", new { SHOPID = shop });
             }
         }
 

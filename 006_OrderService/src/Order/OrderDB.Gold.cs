@@ -271,6 +271,8 @@ namespace OrderService.Order
                                             goods.BackDiscount = discMoney;
                                             goods.IRefNo_ZK = refNo;
                                             goods.backdiscountbill.Refno = refNo;
+                                            goods.backdiscountbill.BillId = DbUtils.GetInt(dt.Rows[i]["CXDBH"]);
+                                            goods.backdiscountbill.Inx = DbUtils.GetInt(dt.Rows[i]["CXDINX"]);
                                             break;
                                         case (int)DiscountType.单品减价折扣:
                                             goods.DecreaseDiscount = discMoney;
