@@ -187,43 +187,20 @@ namespace BackEnd.Tests
             }
         }
 
-        [Fact]
-        public void O2oSaleIsUnpaidAtTheGatewayUntilTheBuyerPaysAndTheQuerySavesIt()
+        /// <summary>
+        /// Runs a PRIVOLIX test on a shop whose till reaches the gateway's stand-in (its rows as in the README), with the order
+        /// no and merchant order no that it pays under; removes those rows and the order's payment records afterwards.
+        /// </summary>
+        private static void OnGateway(Action<Shop, string, string> test)
         {
             using (var shop = new Shop())
             {
                 shop.Sql("INSERT INTO POSPRIVOLIXCFG (ID, IP, PORT, ERPCODE, IS_CLOUD, IS_TRANSFORMATION) VALUES (:ID, '127.0.0.1', '8096', 'E1', 1, 1)");
                 shop.Sql("INSERT INTO POSO2OCFG (SKTNO, PRIVOLIX_MCHID, ERPCODE) VALUES (:SKTNO, '', 'E1')");
-                string orderNo = "O" + shop.Id, outTradeNo = "OT" + shop.Id;
+                string orderNo = "O" + shop.Id;
                 try
                 {
-                    JObject res = shop.Post("cyapi/pos/o2o/PosPay_o2o", new
-                    {
-                        AppCode = "PRIVOLIX", AppType = "SALE", PosId = shop.Till, ReceiptNo = "1", Orderno = orderNo, PayCode = shop.Store,
-                        Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1970", BuyerCode = "134567890123456789", PersonId = shop.Store
-                    });
-                    Assert.Equal("0", (string)res["Code"]);
-                    Assert.Equal("1", (string)res["Data"]["returnflag"]);
-                    Assert.Equal("INPROCESS", (string)res["Data"]["tradeState"]);
-
-                    var query = new { AppCode = "PRIVOLIX", AppType = "SALEQUERY", PosId = shop.Till, ReceiptNo = "1", Orderno = orderNo, PayCode = shop.Store, Guid = "G2", OutTradeNo_Old = outTradeNo, PersonId = shop.Store };
-                    res = shop.Post("cyapi/pos/o2o/PosPay_o2o", query);
-                    Assert.Equal("-1", (string)res["Code"]);
-                    Assert.Equal("订单未支付", (string)res["Msg"]);
-
-                    Assert.Equal("OK 1970", BuyerPays(outTradeNo));
-                    res = shop.Post("cyapi/pos/o2o/PosPay_o2o", query);
-                    Assert.Equal("0", (string)res["Code"]);
-                    Assert.Equal("支付成功", (string)res["Data"]["tradeState"]);
-                    Assert.Equal(1970, (int)res["Data"]["actTotalFee"]);
-
-                    DataTable rows = DbHelper.SelectAll("SELECT LX, SKJE, STATUS, WBDDH FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo });
-                    Assert.Equal(new[] { "0 19.70 0", "0 0.00 1", "3 19.70 1" },
-                        rows.Rows.Cast<DataRow>().Select(r => r["LX"] + " " + r["SKJE"] + " " + r["STATUS"]));
-                    Assert.Equal(outTradeNo, rows.Rows[2]["WBDDH"]);
-
-                    res = shop.Post("cyapi/pos/o2o/PosPay_o2o", new { AppCode = "PRIVOLIX", AppType = "", PosId = shop.Till });
-                    Assert.Equal("交易类型[AppType]错误", (string)res["Msg"]);
+                    test(shop, orderNo, "OT" + shop.Id);
                 }
                 finally
                 {
@@ -232,6 +209,38 @@ namespace BackEnd.Tests
                     shop.Db.ExecuteNonQuery("DELETE FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
                 }
             }
+        }
+
+        [Fact]
+        public void O2oSaleIsUnpaidAtTheGatewayUntilTheBuyerPaysAndTheQuerySavesIt()
+        {
+            OnGateway((shop, orderNo, outTradeNo) =>
+            {
+                JObject res = shop.Post("cyapi/pos/o2o/PosPay_o2o", new
+                {
+                    AppCode = "PRIVOLIX", AppType = "SALE", PosId = shop.Till, ReceiptNo = "1", Orderno = orderNo, PayCode = shop.Store,
+                    Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1970", BuyerCode = "134567890123456789", PersonId = shop.Store
+                });
+                Assert.Equal("0", (string)res["Code"]);
+                Assert.Equal("1", (string)res["Data"]["returnflag"]);
+                Assert.Equal("INPROCESS", (string)res["Data"]["tradeState"]);
+
+                var query = new { AppCode = "PRIVOLIX", AppType = "SALEQUERY", PosId = shop.Till, ReceiptNo = "1", Orderno = orderNo, PayCode = shop.Store, Guid = "G2", OutTradeNo_Old = outTradeNo, PersonId = shop.Store };
+                res = shop.Post("cyapi/pos/o2o/PosPay_o2o", query);
+                Assert.Equal("-1", (string)res["Code"]);
+                Assert.Equal("订单未支付", (string)res["Msg"]);
+
+                Assert.Equal("OK 1970", BuyerPays(outTradeNo));
+                res = shop.Post("cyapi/pos/o2o/PosPay_o2o", query);
+                Assert.Equal("0", (string)res["Code"]);
+                Assert.Equal("支付成功", (string)res["Data"]["tradeState"]);
+                Assert.Equal(1970, (int)res["Data"]["actTotalFee"]);
+
+                Assert.Equal(new[] { "0 19.70 0 " + outTradeNo, "0 0.00 1 ", "3 19.70 1 " + outTradeNo }, PaymentRows(orderNo));
+
+                res = shop.Post("cyapi/pos/o2o/PosPay_o2o", new { AppCode = "PRIVOLIX", AppType = "", PosId = shop.Till });
+                Assert.Equal("交易类型[AppType]错误", (string)res["Msg"]);
+            });
         }
 
         /// <summary>Posts a PRIVOLIX PosPay_o2o of the shop's till (the gateway's rows as in the README) with the given fields.</summary>
@@ -252,65 +261,42 @@ namespace BackEnd.Tests
         [Fact]
         public void O2oRefundOfAPaidSaleIsRecordedQueriedAndRefusedBeyondItsRest()
         {
-            using (var shop = new Shop())
+            OnGateway((shop, orderNo, outTradeNo) =>
             {
-                shop.Sql("INSERT INTO POSPRIVOLIXCFG (ID, IP, PORT, ERPCODE, IS_CLOUD, IS_TRANSFORMATION) VALUES (:ID, '127.0.0.1', '8096', 'E1', 1, 1)");
-                shop.Sql("INSERT INTO POSO2OCFG (SKTNO, PRIVOLIX_MCHID, ERPCODE) VALUES (:SKTNO, '', 'E1')");
-                string orderNo = "O" + shop.Id, outTradeNo = "OT" + shop.Id, refundNo = "RF" + shop.Id;
-                try
-                {
-                    O2o(shop, "SALE", new { Orderno = orderNo, Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1970", BuyerCode = "134567890123456789" });
-                    Assert.Equal("OK 1970", BuyerPays(outTradeNo));
-                    JObject res = O2o(shop, "REFUND", new { Orderno = orderNo, Guid = "G2", OutTradeNo = refundNo, OutTradeNo_Old = outTradeNo, TotalFee = "500", TotalFee_Old = "1970" });
-                    Assert.Equal("0", (string)res["Code"]);
-                    Assert.Equal(500, (int)res["Data"]["actTotalFee"]);
-                    Assert.Equal(refundNo, (string)res["Data"]["outRefundNo"]);
+                string refundNo = "RF" + shop.Id;
+                O2o(shop, "SALE", new { Orderno = orderNo, Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1970", BuyerCode = "134567890123456789" });
+                Assert.Equal("OK 1970", BuyerPays(outTradeNo));
+                JObject res = O2o(shop, "REFUND", new { Orderno = orderNo, Guid = "G2", OutTradeNo = refundNo, OutTradeNo_Old = outTradeNo, TotalFee = "500", TotalFee_Old = "1970" });
+                Assert.Equal("0", (string)res["Code"]);
+                Assert.Equal(500, (int)res["Data"]["actTotalFee"]);
+                Assert.Equal(refundNo, (string)res["Data"]["outRefundNo"]);
 
-                    res = O2o(shop, "REFUNDQUERY", new { Orderno = orderNo, Guid = "G3", OutTradeNo = refundNo, OutTradeNo_Old = outTradeNo });
-                    Assert.Equal("0", (string)res["Code"]);
-                    Assert.Equal(500, (int)res["Data"]["actTotalFee"]);
-                    Assert.Equal(outTradeNo, (string)res["Data"]["outTradeNo"]);
+                res = O2o(shop, "REFUNDQUERY", new { Orderno = orderNo, Guid = "G3", OutTradeNo = refundNo, OutTradeNo_Old = outTradeNo });
+                Assert.Equal("0", (string)res["Code"]);
+                Assert.Equal(500, (int)res["Data"]["actTotalFee"]);
+                Assert.Equal(outTradeNo, (string)res["Data"]["outTradeNo"]);
 
-                    res = O2o(shop, "REFUND", new { Orderno = orderNo, Guid = "G4", OutTradeNo = "RG" + shop.Id, OutTradeNo_Old = outTradeNo, TotalFee = "1500", TotalFee_Old = "1970" });
-                    Assert.Equal("-1", (string)res["Code"]);
-                    Assert.Equal("退款金额1500超过可退金额1470", (string)res["Msg"]);
+                res = O2o(shop, "REFUND", new { Orderno = orderNo, Guid = "G4", OutTradeNo = "RG" + shop.Id, OutTradeNo_Old = outTradeNo, TotalFee = "1500", TotalFee_Old = "1970" });
+                Assert.Equal("-1", (string)res["Code"]);
+                Assert.Equal("退款金额1500超过可退金额1470", (string)res["Msg"]);
 
-                    Assert.Equal(new[] { "0 19.70 0 " + outTradeNo, "0 0.00 1 ", "2 5.00 0 " + refundNo, "2 5.00 1 " + refundNo, "4 5.00 1 " + outTradeNo, "2 15.00 0 RG" + shop.Id },
-                        PaymentRows(orderNo));
-                }
-                finally
-                {
-                    shop.Sql("DELETE FROM POSPRIVOLIXCFG WHERE ID = :ID");
-                    shop.Sql("DELETE FROM POSO2OCFG WHERE SKTNO = :SKTNO");
-                    shop.Db.ExecuteNonQuery("DELETE FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
-                }
-            }
+                Assert.Equal(new[] { "0 19.70 0 " + outTradeNo, "0 0.00 1 ", "2 5.00 0 " + refundNo, "2 5.00 1 " + refundNo, "4 5.00 1 " + outTradeNo, "2 15.00 0 RG" + shop.Id },
+                    PaymentRows(orderNo));
+            });
         }
 
         [Fact]
         public void O2oCancelClosesAnUnpaidSale()
         {
-            using (var shop = new Shop())
+            OnGateway((shop, orderNo, outTradeNo) =>
             {
-                shop.Sql("INSERT INTO POSPRIVOLIXCFG (ID, IP, PORT, ERPCODE, IS_CLOUD, IS_TRANSFORMATION) VALUES (:ID, '127.0.0.1', '8096', 'E1', 1, 1)");
-                shop.Sql("INSERT INTO POSO2OCFG (SKTNO, PRIVOLIX_MCHID, ERPCODE) VALUES (:SKTNO, '', 'E1')");
-                string orderNo = "O" + shop.Id, outTradeNo = "OT" + shop.Id;
-                try
-                {
-                    O2o(shop, "SALE", new { Orderno = orderNo, Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1970", BuyerCode = "134567890123456789" });
-                    JObject res = O2o(shop, "CANCEL", new { Orderno = orderNo, Guid = "G2", OutTradeNo_Old = outTradeNo, TotalFee = "1970" });
-                    Assert.Equal("0", (string)res["Code"]);
-                    Assert.Equal("SUCCESS", (string)res["Data"]["tradeState"]);
-                    Assert.Equal("交易已关闭", (string)O2o(shop, "SALEQUERY", new { Orderno = orderNo, Guid = "G3", OutTradeNo_Old = outTradeNo })["Msg"]);
-                    Assert.Equal(new[] { "0 19.70 0 " + outTradeNo, "0 0.00 1 ", "1 19.70 0 ", "1 0.00 1 " + outTradeNo }, PaymentRows(orderNo));
-                }
-                finally
-                {
-                    shop.Sql("DELETE FROM POSPRIVOLIXCFG WHERE ID = :ID");
-                    shop.Sql("DELETE FROM POSO2OCFG WHERE SKTNO = :SKTNO");
-                    shop.Db.ExecuteNonQuery("DELETE FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
-                }
-            }
+                O2o(shop, "SALE", new { Orderno = orderNo, Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1970", BuyerCode = "134567890123456789" });
+                JObject res = O2o(shop, "CANCEL", new { Orderno = orderNo, Guid = "G2", OutTradeNo_Old = outTradeNo, TotalFee = "1970" });
+                Assert.Equal("0", (string)res["Code"]);
+                Assert.Equal("SUCCESS", (string)res["Data"]["tradeState"]);
+                Assert.Equal("交易已关闭", (string)O2o(shop, "SALEQUERY", new { Orderno = orderNo, Guid = "G3", OutTradeNo_Old = outTradeNo })["Msg"]);
+                Assert.Equal(new[] { "0 19.70 0 " + outTradeNo, "0 0.00 1 ", "1 19.70 0 ", "1 0.00 1 " + outTradeNo }, PaymentRows(orderNo));
+            });
         }
 
         private static string Scan(string sktno, string jlbh, string content)
