@@ -45,6 +45,8 @@ namespace BaseService.Common
                 if (jlbh > 0)
                 {
                     SqlBuilder.Append(@" AND JLBH=:JLBH ");
+                    // Callers read the first row, so the store's own row comes before the global one.
+                    SqlBuilder.Append(" ORDER BY CASE WHEN FDBH='-1' THEN 1 ELSE 0 END");
                 }
                 // JLBH is passed even when the filter is not appended, so the parameter object
                 // always carries both names.
@@ -144,7 +146,7 @@ namespace BaseService.Common
                 SqlBuilder.Append("," + 1500001103);
                 SqlBuilder.Append("," + 1500001101);
                 SqlBuilder.Append("," + 1101002005);
-                SqlBuilder.Append(")");
+                SqlBuilder.Append(") ORDER BY CASE WHEN FDBH='-1' THEN 0 ELSE 1 END");
                 paramValues = new { FDBH = fdbh };
                 global::System.Data.DataTable ds = DbHelper.SelectAll(SqlBuilder.ToString(), paramValues);
                 if (ds != null && ds.Rows.Count > 0)
@@ -195,9 +197,13 @@ namespace BaseService.Common
                                 }
                                 break;
                             case 1500001117:
-                                // Unlike the guarded cases, an empty or non-numeric value here
-                                // throws, so the item is neither cached nor returned complete.
-                                result.CXSPCOUNT = int.Parse(value);
+                                // An empty or non-numeric value here leaves the field at its
+                                // default.
+                                int cxspCount;
+                                if (int.TryParse(value, out cxspCount))
+                                {
+                                    result.CXSPCOUNT = cxspCount;
+                                }
                                 break;
                             case 1500001102:
                                 result.BulkSP_JE = value;
@@ -209,9 +215,13 @@ namespace BaseService.Common
                                 result.BulkSP_ZL = value;
                                 break;
                             case 1101002005:
-                                // Same unguarded parse as above; an empty PLULENGTH value fails
-                                // the whole read.
-                                result.PLULENGTH = int.Parse(value);
+                                // Same guarded parse as above; an empty PLULENGTH value keeps
+                                // the default.
+                                int pluLength;
+                                if (int.TryParse(value, out pluLength))
+                                {
+                                    result.PLULENGTH = pluLength;
+                                }
                                 break;
                             default:
                                 break;
