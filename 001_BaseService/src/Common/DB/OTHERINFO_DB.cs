@@ -63,7 +63,7 @@ namespace BaseService.Common.DB
         {
             msgInfo = null;
             int rst = -1;
-            // id is never assigned the new key, so callers get an empty string back.
+            // id stays empty unless the insert succeeds.
             id = "";
             string newId = "";
             StringBuilder strSql = new StringBuilder();
@@ -105,6 +105,7 @@ namespace BaseService.Common.DB
                     msgInfo = ErrorMsg.E2001("SaveOtherInfo", "SaveOtherInfo失败！", "");
                     return false;
                 }
+                id = newId;
             }
             catch (Exception ex)
             {
