@@ -83,8 +83,8 @@ namespace BaseService.Common.DB
                 if (i != 1)
                 {
                     msgInfo = ErrorMsg.E2001("发票反写", "发票反写主表保存失败！", "");
-                    // Returning here skips both commit and rollback, so the open transaction on
-                    // posProvider is left as it is.
+                    // The open transaction on posProvider is rolled back before returning.
+                    DbHelper.RollBackTransaction(posProvider);
                     return false;
                 }
                 else
@@ -105,15 +105,16 @@ namespace BaseService.Common.DB
                         if (i != 1)
                         {
                             msgInfo = ErrorMsg.E2001("发票反写", "发票反写保存商品失败！", "");
+                            DbHelper.RollBackTransaction(posProvider);
                             return false;
                         }
                     }
 
                 }
-                // rst is set before the commit, so a failed commit returns true after the
+                // rst is set after the commit, so a failed commit returns false after the
                 // rollback.
-                rst = true;
                 DbHelper.CommitTransaction(posProvider);
+                rst = true;
             }
             catch (Exception ex)
             {
