@@ -30,13 +30,14 @@ namespace BackEnd.Tests
         {
             using (var shop = new Shop())
             {
-                var p = new { ID = shop.Id, SKTNO = shop.Till, KH = "G" + shop.Id, OLD = "X" + shop.Id, CODE = "B" + shop.Id, PHONE = "1" + shop.Id };
+                var p = new { ID = shop.Id, SKTNO = shop.Till, KH = "G" + shop.Id, OLD = "X" + shop.Id, CODE = "B" + shop.Id, PHONE = "1" + shop.Id, ORDERNO = "O" + shop.Id };
                 try
                 {
                     Exec(shop, "INSERT INTO SKTGLK (KH, FDBH, TYPE, NAME, START_TIME, END_TIME, THXE_DB, ZKXE_DB, THXE_LJ, ZKXE_LJ, STATUS) VALUES"
                         + " (:KH, :ID, 0, '店长卡', NOW() - INTERVAL 1 DAY, NOW() + INTERVAL 1 DAY, 500, 200, 5000, 2000, 0),"
                         + " (:OLD, -1, 0, '旧卡', NOW() - INTERVAL 9 DAY, NOW() - INTERVAL 1 DAY, 1, 1, 1, 1, 0)", p);
                     Exec(shop, "INSERT INTO SKTGLK_ZKL (KH, DEPTID, SPFL, ZKL, INX) VALUES (:KH, :ID, '01', 0.9, 2), (:KH, :ID, '02', 0.8, 1)", p);
+                    Exec(shop, "INSERT INTO POS_ORDER (ORDERNO, SKTNO, FDBH, STATUS) VALUES (:ORDERNO, :SKTNO, :ID, 0)", p);
                     Exec(shop, "INSERT INTO POS_VERSION (SKTNO, FDBH, VERSION_NEW, INX, FILENAME, LX) VALUES (:SKTNO, :ID, '2.1.0', 0, 'pos.zip', 0),"
                         + " (:SKTNO, -1, '0.9', 0, 'old.zip', 0), (:SKTNO, -1, '1.0.0', 1, 'a.dll', 1)", p);
                     Exec(shop, "INSERT INTO THYYDEF (THYYID, THYYMC) VALUES (:ID, '质量问题')", p);
@@ -51,7 +52,7 @@ namespace BackEnd.Tests
                     Exec(shop, "INSERT INTO FDDEF (FDBH, FDMC, DEPTID, FDLXDM) VALUES (-:ID, '配送中心', -:ID, 0)", p);
                     Exec(shop, "INSERT INTO BM (DEPTID, BMDM, DEPT_NAME, FDBH) VALUES (-:ID, 'B02', '配送部', -:ID)", p);
 
-                    JObject glk = shop.Post(Route + "getglk", new { sktno = shop.Till, storeCode = shop.Store, cardNo = p.KH, type = "0", personCode = shop.Cashier, orderNo = "O" + shop.Id, czlx = 1 });
+                    JObject glk = shop.Post(Route + "getglk", new { sktno = shop.Till, storeCode = shop.Store, cardNo = p.KH, type = "0", personCode = shop.Cashier, orderNo = p.ORDERNO, czlx = 1 });
                     Assert.Equal("0", (string)glk["Code"]);
                     Assert.Equal("200.00", (string)glk["Data"]["discountLimitAmount_One"]);
                     Assert.Equal("5000.00", (string)glk["Data"]["returnLimitAmount_Total"]);
@@ -60,6 +61,11 @@ namespace BackEnd.Tests
                     Assert.Equal(shop.Till, use["SKTNO"].ToString());
                     Assert.Equal(shop.Id, Convert.ToInt32(use["SKY"]));
                     Assert.Equal(1, Convert.ToInt32(use["INX"]));
+                    Assert.Equal(p.KH, Rows(shop, "SELECT GLKKH FROM POS_ORDER WHERE ORDERNO = :ORDERNO", p).Rows[0]["GLKKH"].ToString());
+                    // A card used on an order number that names no order links nothing and logs no use.
+                    JObject noOrder = shop.Post(Route + "getglk", new { sktno = shop.Till, storeCode = shop.Store, cardNo = p.KH, type = "0", personCode = shop.Cashier, orderNo = "N" + shop.Id, czlx = 1 });
+                    Assert.Equal("2001", (string)noOrder["Code"]);
+                    Assert.Equal(1, Rows(shop, "SELECT * FROM GLK_SYJL WHERE KH = :KH", p).Rows.Count);
                     JObject expired = shop.Post(Route + "getglk", new { sktno = shop.Till, storeCode = shop.Store, cardNo = p.OLD, type = "0" });
                     Assert.EndsWith("管理卡(" + p.OLD + " )已失效！", (string)expired["Msg"]);
 
@@ -88,7 +94,7 @@ namespace BackEnd.Tests
                 finally
                 {
                     foreach (string sql in new[] { "DELETE FROM SKTGLK WHERE KH IN (:KH, :OLD)", "DELETE FROM SKTGLK_ZKL WHERE KH = :KH", "DELETE FROM GLK_SYJL WHERE KH = :KH",
-                        "DELETE FROM POS_VERSION WHERE SKTNO = :SKTNO", "DELETE FROM THYYDEF WHERE THYYID = :ID", "DELETE FROM OTHERINFO WHERE ID = :CODE",
+                        "DELETE FROM POS_VERSION WHERE SKTNO = :SKTNO", "DELETE FROM POS_ORDER WHERE ORDERNO = :ORDERNO", "DELETE FROM THYYDEF WHERE THYYID = :ID", "DELETE FROM OTHERINFO WHERE ID = :CODE",
                         "DELETE FROM SHQY WHERE JLBH = :ID", "DELETE FROM GKXX WHERE SJDH = :PHONE", "DELETE FROM GTSP_YHCX WHERE FDBH = :ID",
                         "DELETE FROM BANKDEF WHERE CODE = :CODE", "DELETE FROM SKFS_CZK WHERE SKFS = :ID", "DELETE FROM FDDEF WHERE FDBH = -:ID", "DELETE FROM BM WHERE DEPTID = -:ID" })
                     {

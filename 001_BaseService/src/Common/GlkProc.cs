@@ -219,9 +219,14 @@ namespace BaseService.Common
                         sql.Append(" update POS_ORDER set GLKKH=:GLKKH ");
                         sql.Append(" where ORDERNO=:ORDERNO AND STATUS<>1");
                         param = new { GLKKH = resultInfo.cardNo, ORDERNO = paramInfo.orderNo };
-                        // This update count is overwritten before it is checked, so linking the
-                        // card to no order row does not stop the usage log.
+                        // If the card is linked to no order row, the call fails before the usage
+                        // log is written.
                         int updateRes = DbHelper.InsertOrUpdateSqlWithTran(sql.ToString(), param);
+                        if (updateRes == 0)
+                        {
+                            msgInfo = ErrorMsg.E2001("保存管理卡", "管理卡保存失败！", "");
+                            return false;
+                        }
 
                         int INX = 1;
                         sql.Length = 0;
