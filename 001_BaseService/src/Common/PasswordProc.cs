@@ -25,6 +25,7 @@ namespace BaseService.Common
             msgInfo = null;
             StringBuilder str = new StringBuilder();
             int personId = -1;//人员ID
+            string plainPassword = password;
 
             try
             {
@@ -119,7 +120,7 @@ namespace BaseService.Common
                     if (pwdType != "0")
                     {
                         var reason = "";
-                        if (!CommonUtils.CheckPassRule(password,pwdType,origanlPwd,ref reason))
+                        if (!CommonUtils.CheckPassRule(plainPassword,pwdType,origanlPwd,ref reason))
                         {
                             msgInfo = ErrorMsg.E888(reason, personId.ToString());
                             return false;
