@@ -72,6 +72,9 @@ namespace BackEnd.Tests
                     // Program files (INX 0) only when newer than the till's 1.0; other files always.
                     JObject version = shop.Post(Route + "getversion", new { sktno = shop.Till, storeCode = shop.Store, version = "1.0" });
                     Assert.Equal(new[] { "pos.zip", "a.dll" }, version["Data"]["files"].Select(f => (string)f["filename"]));
+                    // Versions compare part by part: 2.1.0 is older than a till's 3.0.
+                    JObject newer = shop.Post(Route + "getversion", new { sktno = shop.Till, storeCode = shop.Store, version = "3.0" });
+                    Assert.Equal(new[] { "a.dll" }, newer["Data"]["files"].Select(f => (string)f["filename"]));
 
                     JToken kcdd = shop.Post(Route + "getjdinfo", new { storeCode = shop.Store })["Data"]["kcdd"];
                     Assert.Equal("配送中心 " + -shop.Id, (string)kcdd["fdmc"] + " " + (string)kcdd["deptid"]);

@@ -86,12 +86,12 @@ namespace BaseService.Common
                         // with any other INX are always sent.
                         if (item.inx == 0)
                         {
-                            // Dots are removed and the rest compared as numbers, e.g. "1.2.10"
-                            // becomes 1210 and "1.3.1" becomes 131, so 1.2.10 counts as newer. A
-                            // version with other non-digit characters throws and fails the call.
-                            string nowVersion = item.version.Replace(".", "");
-                            string reqVersion = paramInfo.version.Replace(".", "");
-                            if (double.Parse(nowVersion) > double.Parse(reqVersion))
+                            // Versions are compared part by part as numbers between the dots, e.g.
+                            // "1.3.1" is newer than "1.2.10". A version with other non-digit
+                            // characters throws and fails the call.
+                            string nowVersion = item.version;
+                            string reqVersion = paramInfo.version;
+                            if (CompareVersion(nowVersion, reqVersion) > 0)
                             {
                                 resultInfo.files.Add(item);
                             }
@@ -116,6 +116,22 @@ namespace BaseService.Common
                 return false;
             }
             return true;
+        }
+
+        private static int CompareVersion(string a, string b)
+        {
+            string[] pa = a.Split('.');
+            string[] pb = b.Split('.');
+            for (int k = 0; k < Math.Max(pa.Length, pb.Length); k++)
+            {
+                double x = k < pa.Length && pa[k].Length > 0 ? double.Parse(pa[k]) : 0;
+                double y = k < pb.Length && pb[k].Length > 0 ? double.Parse(pb[k]) : 0;
+                if (x != y)
+                {
+                    return x.CompareTo(y);
+                }
+            }
+            return 0;
         }
     }
 }
