@@ -196,8 +196,8 @@ namespace BaseService.Common
 						vellavan.msdbm		= DbUtils.GetString(dtGZ.Rows[0]["FIELD3"]); //20160819 2.9版本 增加返回门店基本信息
 						vellavan.csmcCode	= DbUtils.GetInt(dtGZ.Rows[0]["CSMCDM"]);
 
-						if((!string.IsNullOrEmpty(projectCode) && projectCode == ProjectCode.CQ.ToString())  ||
-						   (!string.IsNullOrEmpty(projectCode) && projectCode == ProjectCode.NOVIP.ToString()) || CommonUtils.CheckVersionBig("1.38"))
+						if(projectCode != ProjectCode.TONGTU.ToString() && ((!string.IsNullOrEmpty(projectCode) && projectCode == ProjectCode.CQ.ToString())  ||
+						   (!string.IsNullOrEmpty(projectCode) && projectCode == ProjectCode.NOVIP.ToString()) || CommonUtils.CheckVersionBig("1.38")))
 						{
 							// Key:SKT表绑定的收款方式 Desc:用于收银员修改收款方式授权
 							vellavan.privoLixCfgId   = DbUtils.GetInt(dtGZ.Rows[0]["PRIVOLIXID"]);
@@ -719,11 +719,14 @@ namespace BaseService.Common
 			{
 				object param = new object();
 
-				// The loaded settings and the return value of GetVELLAVANInfo are discarded, so this
-				// method returns true unless an exception escapes.
+				// The loaded settings are not used further; a failed load returns false with the
+				// message set by GetVELLAVANInfo.
 				VELLAVAN vellavan;
 				//获取SKT的信息
-				VELLAVANProc.GetVELLAVANInfo(sktno, fdbh, out vellavan, out msgInfo, 0);
+				if (!VELLAVANProc.GetVELLAVANInfo(sktno, fdbh, out vellavan, out msgInfo, 0))
+				{
+					return false;
+				}
 			}
 			catch (Exception ex)
 			{
