@@ -104,11 +104,12 @@ namespace BaseService.Inventory
                             sb.Append(" update POS_INVENTORY_ITEM set COUNT=:COUNT where SKTNO = :SKTNO AND FDBH =:FDBH AND TYPE = :TYPE and LSH =:LSH and SPID=:SPID");
                             param = new{COUNT = req.goodList[i].count,SKTNO = req.sktno,FDBH = req.storeId,TYPE = req.type,LSH = req.lsh,SPID = req.goodList[i].id};
                             // This runs through the helper's own transaction call, not the
-                            // provider used for the other writes, and returns without an explicit
-                            // rollback.
+                            // provider used for the other writes, and rolls back the provider on
+                            // failure.
                             iRet = DbHelper.InsertOrUpdateSqlWithTran(sb.ToString(),param);//iRet == -1建表语句
                             if (iRet != 1)
                             {
+                                DbHelper.RollBackTransaction(provider);
                                 msgInfo = ErrorMsg.E2001("保存盘点失败", "POS_INVENTORY_ITEM失败！", TipsMsg.GetTipInfo("20045"));
                                 return false;
                             }
