@@ -694,7 +694,7 @@ namespace BaseService.Offline
                         str2 = str2.Substring(0, str2.Length - 1);//join
                         str3 = str3.Substring(0, str3.Length - 1) + ")";//join
 
-                        int resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str1, null, 0);
+                        int resultValue = str4.Length > 0 ? DbHelper.InsertOrUpdateSql(tranProvider, str1, null, 0) : 0;
                         if (resultValue <= 0)
                         {
                             resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str2 + str3, null, 0);
@@ -890,12 +890,13 @@ namespace BaseService.Offline
                         str2 = str2.Substring(0, str2.Length - 1);//join
                         str3 = str3.Substring(0, str3.Length - 1) + ")";//join
 
-                        int resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str1, null, 0);
+                        int resultValue = str4.Length > 0 ? DbHelper.InsertOrUpdateSql(tranProvider, str1, null, 0) : 0;
                         if (resultValue <= 0)
                         {
                             resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str2 + str3, null, 0);
                             if (resultValue != 1)
                             {
+                                DbHelper.RollBackTransaction(tranProvider);
                                 return false;
                             }
                         }
