@@ -290,6 +290,15 @@ namespace BackEnd.Tests
                     Assert.Equal("150.50", (string)cash["amount_bb"]);
                     Assert.Equal(shop.Cashier, (string)report["Data"]["cashierCode"]);
 
+                    // Asked by cashier code alone, another cashier's sale on the till stays out of counts and payments.
+                    var other = new { ORDERNO = "R" + shop.Id + "-4", SKTNO = shop.Till, ID = shop.Id, JZRQ = Today };
+                    Exec(shop, "INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, JYLX, DDLY, DDGN, KSSJ, JSSJ, SKY, XSJE, STATUS, JZRQ, DJDSTATUS)"
+                        + " VALUES (:ORDERNO, :SKTNO, :ID, :ID, 0, 0, 0, NOW(), NOW(), -:ID, 7, 1, :JZRQ, 0)", other);
+                    Exec(shop, "INSERT INTO ORDER_PAY (ORDERNO, SKFS, SKJE, SKJE_BB, YYJE, ZLJE) VALUES (:ORDERNO, :ID, 7, 7, 0, 0)", other);
+                    JObject byCode = shop.Post(Route + "report", new { sktno = shop.Till, storeCode = shop.Store, personId = 0, personCode = shop.Cashier, jzrq = Today });
+                    Assert.Equal(2, (int)byCode["Data"]["count_sale"]);
+                    Assert.Equal("150.50", (string)byCode["Data"]["reportPayList"].Single()["amount"]);
+
                     Assert.EndsWith("分店无效", (string)shop.Post(Route + "report", new { sktno = shop.Till, storeCode = "", personId = shop.Id })["Msg"]);
                 }
                 finally

@@ -599,11 +599,15 @@ namespace BaseService.Report
                     }
                 }
 
-                // The count filters on SKY only when personId is positive. Unlike the amount
-                // query, personCode adds no filter here.
+                // As in the amount query, the count filters on SKY for a positive personId, and
+                // otherwise on the cashier code when one is given.
                 if (personId > 0)
                 {
                     strSql.Append(" and SKY=:SKY");
+                }
+                else if (!string.IsNullOrEmpty(personCode))
+                {
+                    strSql.Append(" and SKY=(select PERSON_ID from RYXX where RYDM=:RYDM)");
                 }
                 if (!string.IsNullOrEmpty(ddly))
                 {
@@ -619,6 +623,7 @@ namespace BaseService.Report
                     FDBH = fdbh,
                     SKTNO = sktno,
                     SKY = personId,
+                    RYDM = personCode,
                     DDLY = ddly,
                     DDGN = ddgn
                 };
@@ -943,6 +948,10 @@ namespace BaseService.Report
                 {
                     strSql.Append(" and SKY=:SKY");
                 }
+                else if (!string.IsNullOrEmpty(personCode))
+                {
+                    strSql.Append(" and SKY=(select PERSON_ID from RYXX where RYDM=:RYDM)");
+                }
 
                 if (!string.IsNullOrEmpty(ddly))
                 {
@@ -958,6 +967,7 @@ namespace BaseService.Report
                     FDBH = fdbh,
                     SKTNO = sktno,
                     SKY = personId,
+                    RYDM = personCode,
                     DDLY = ddly,
                     DDGN = ddgn
                 };
@@ -1105,9 +1115,9 @@ namespace BaseService.Report
                     }
                 }
 
-                // Only a positive personId narrows the query to one cashier. The nested branch
-                // cannot reach the personCode filter, so a code alone does not filter payments.
-                if (personId > 0)
+                // A positive personId narrows the query to one cashier. Without one, a cashier
+                // code narrows it through RYXX.
+                if (personId > 0 || !string.IsNullOrEmpty(personCode))
                 {
                     if (personId > 0)
                     {
@@ -1258,7 +1268,7 @@ namespace BaseService.Report
                     }
                 }
 
-                if (personId > 0)
+                if (personId > 0 || !string.IsNullOrEmpty(personCode))
                 {
                     if (personId > 0)
                     {
@@ -1496,7 +1506,7 @@ namespace BaseService.Report
                     strSql.Append(" and B.SJ > " + DbUtils.GetToDate("to_date('" + dtbj.ToString("yyyyMMdd") + "','yyyyMMdd')"));
                 }
 
-                strSql.Append(" GROUP BY CODE");
+                strSql.Append(" GROUP BY A.CODE,C.NAME,C.TYPE");
 
                 param = new
                 {
