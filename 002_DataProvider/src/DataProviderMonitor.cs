@@ -89,11 +89,10 @@ namespace DataProvider
                 {
 
                     // With no ClientIP setting, the monitor address falls back to the caller's
-                    // address, trying X-Forwarded-For, then REMOTE_ADDR, then UserHostAddress.
+                    // address, trying REMOTE_ADDR, then UserHostAddress.
                     // Outside a request it stays null and nothing is sent.
                     if (HttpContext.Current != null)
                     {
-                        strClientIP = HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
                         if (string.IsNullOrEmpty(strClientIP))
                         {
                             strClientIP = HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"];
