@@ -29,22 +29,30 @@ namespace DataProvider
                 httpContent.Append("URL:" + context.Request.Url.ToString() + Environment.NewLine);
                 httpContent.Append("请求地址:" + context.Request.AppRelativeCurrentExecutionFilePath + Environment.NewLine);
                 httpContent.Append("请求方式:" + context.Request.HttpMethod + Environment.NewLine);
-                // Query-string and form values go into the log unfiltered, including anything
-                // posted in forms.
+                // Query-string and form values go into the log; values of fields whose names
+                // suggest secrets are masked.
                 httpContent.Append("请求参数:");
                 string[] allKey = context.Request.QueryString.AllKeys;
                 // A value without a key has a null key, so it prints as "    :value".
                 foreach (string key in allKey)
                 {
-                    httpContent.Append("    " + key + ":" + context.Request.QueryString[key] + Environment.NewLine);
+                    httpContent.Append("    " + key + ":" + (IsSecretKey(key) ? "******" : context.Request.QueryString[key]) + Environment.NewLine);
                 }
                 allKey = context.Request.Form.AllKeys;
                 foreach (string key in allKey)
                 {
-                    httpContent.Append("    " + key + ":" + context.Request.Form[key] + Environment.NewLine);
+                    httpContent.Append("    " + key + ":" + (IsSecretKey(key) ? "******" : context.Request.Form[key]) + Environment.NewLine);
                 }
                 return httpContent.ToString();
             }
+        }
+
+        private static bool IsSecretKey(string key)
+        {
+            if (key == null)
+                return false;
+            string k = key.ToLowerInvariant();
+            return new[] { "pass", "pwd", "secret", "token", "credential" }.Any(s => k.Contains(s));
         }
     }
 }
