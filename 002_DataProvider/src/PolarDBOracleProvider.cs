@@ -107,10 +107,10 @@ namespace DataProvider
             {
                 oTempOracDbType = EDBDbType.Real;
             }
-            //decimal：EDBDbType.Integer
+            //decimal：EDBDbType.Numeric
             else if (typeof(decimal) == csType)
             {
-                oTempOracDbType = EDBDbType.Integer;
+                oTempOracDbType = EDBDbType.Numeric;
             }
             //浮点数：EDBDbType.Double
             else if (typeof(double) == csType ||

@@ -4,7 +4,7 @@ using StandInDbClient;
 
 namespace EDBTypes
 {
-    public enum EDBDbType { Binary, Blob, Boolean, Char, Date, DateTime, Double, Float, Integer, NVarchar2, Number, Real, VarChar, Varchar }
+    public enum EDBDbType { Bigint, Binary, Blob, Boolean, Char, Date, DateTime, Double, Float, Integer, Numeric, NVarchar2, Number, Real, VarChar, Varchar }
 }
 
 namespace EnterpriseDB.EDBClient
