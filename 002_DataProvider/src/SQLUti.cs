@@ -360,8 +360,12 @@ namespace DataProvider
                     throw new Exception("表的实体不能是匿名类");
                 }
 
-                // Unlike the other statements, a missing ModelDescription leaves the table name
-                // empty here instead of falling back to the type name.
+                // As with the other statements, a missing ModelDescription falls back to the type
+                // name.
+                if (string.IsNullOrEmpty(tableName))
+                {
+                    tableName = t1.Name;
+                }
                 return this.ExceptWhere(string.Format(SQLConstruct.SELECTSTR, "*", tableName, string.Join(" AND ", _where.ToArray())));
             }
             else
@@ -388,8 +392,11 @@ namespace DataProvider
                     TableName = mdAttr.TableName;
                 }
 
-                // Table name comes only from ModelDescription; without it the statement has an
-                // empty table name.
+                // Table name comes from ModelDescription; without it the type name is used.
+                if (string.IsNullOrEmpty(TableName))
+                {
+                    TableName = t1.Name;
+                }
                 return string.Format(SQLConstruct.LOCKSTR, TableName);
             }
             else
