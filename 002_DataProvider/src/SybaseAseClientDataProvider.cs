@@ -106,15 +106,15 @@ namespace DataProvider
                 else
                     oVal = DateTime.Parse(value.ToString());
 
-                result = new AseParameter(name, AseDbType.Date);
+                result = new AseParameter(PRE_PARAM + name, AseDbType.Date);
                 result.Value = oVal;
             }
             else
             {
                 Type cstype = null;
-                // The type hint counts only for string values, so text can be sent as another
-                // type; value must not be null here.
-                if (value.GetType() != typeof(string))
+                // The type hint counts only for string and null values, so text can be sent as
+                // another type.
+                if (value != null && value.GetType() != typeof(string))
                 {
                     dbType = null;
                 }
@@ -128,7 +128,7 @@ namespace DataProvider
                 result = new AseParameter(PRE_PARAM + name, type);
                 // Strings are re-encoded to CP850 in this overload, but to GB2312 in the one
                 // below.
-                result.Value = result.Value = value != null && value.GetType() == typeof(string)? SybaseUtils.EncodingToCp850(value.ToString()) : value;
+                result.Value = result.Value = value != null && value.GetType() == typeof(string)? SybaseUtils.EncodingToCp850(value.ToString()) : (value ?? DBNull.Value);
             }
             return result;
         }
