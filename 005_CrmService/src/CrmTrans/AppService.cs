@@ -76,14 +76,14 @@ namespace CrmService.CrmTrans
                 #region get请求参数
                 if (isGet)
                 {
-                    // The GET request built here is never sent; the response below always comes
-                    // from req, the POST-style request made for the bare url.
+                    // The GET request built here carries the data in the url and replaces req, so
+                    // the response below comes from it.
                     WebRequest wq = WebRequest.Create(url + "&" + data);
                     HttpWebRequest hwRequest = (HttpWebRequest)wq;
                     hwRequest.Method = "GET";
                     hwRequest.ContentType = "application/x-www-form-urlencoded";
-                    hwRequest.ContentLength = bs.Length;
                     hwRequest.Timeout = timeout; //设置按照数据的超时秒数
+                    req = wq;
 
                 }
                 else
@@ -135,8 +135,8 @@ namespace CrmService.CrmTrans
                         HttpWebRequest hwRequest = (HttpWebRequest)wq;
                         hwRequest.Method = "GET";
                         hwRequest.ContentType = "application/x-www-form-urlencoded";
-                        hwRequest.ContentLength = bs.Length;
                         hwRequest.Timeout = timeout; //设置按照数据的超时秒数
+                        req = wq;
 
                     }
                     else
@@ -195,8 +195,8 @@ namespace CrmService.CrmTrans
                     HttpWebRequest hwRequest = (HttpWebRequest)wq;
                     hwRequest.Method = "GET";
                     hwRequest.ContentType = "application/x-www-form-urlencoded";
-                    hwRequest.ContentLength = bs.Length;
                     hwRequest.Timeout = 100 * 1000; //设置按照数据的超时秒数
+                    req = wq;
 
                 }
                 else
@@ -296,9 +296,9 @@ namespace CrmService.CrmTrans
                     StringBuilder sb = new StringBuilder();
                     // Reads the reply flag into the send buffer only to skip it; its content is
                     // not checked.
-                    stream.Read(conFlag, 0, conFlag.Length);
+                    ReadFull(stream, conFlag, conFlag.Length);
                     dataLength = new byte[10];
-                    stream.Read(dataLength, 0, 10);
+                    ReadFull(stream, dataLength, 10);
                     // Header layout is the same as on send: characters 2–9 give the body length,
                     // characters 0–1 the verify length.
                     int len = int.Parse(System.Text.Encoding.GetEncoding("gb2312").GetString(dataLength, 0, 10).Substring(2, 8));
@@ -313,20 +313,17 @@ namespace CrmService.CrmTrans
                     int totalLen = 0;
                     do
                     {
-                        _len = stream.Read(bytes, 0, bytes.Length);
+                        _len = stream.Read(bytes, totalLen, len - totalLen);
                         if (_len <= 0)
                             break;
-                        // When a read returns more than is still missing, only the missing part is
-                        // decoded, so the text never goes past len bytes.
-                        if (_len > len - totalLen)
-                            sb.Append(System.Text.Encoding.GetEncoding("gb2312").GetString(bytes, 0, len - totalLen));
-                        else
-                            sb.Append(System.Text.Encoding.GetEncoding("gb2312").GetString(bytes, 0, _len));
+                        // Each read fills the buffer after the bytes already received, so the text
+                        // is decoded once, never goes past len bytes.
                         totalLen += _len;
 
                         CommonService.LogHelper.Info("len_read:" + _len + ",totalRead:" + totalLen, "");
                     }
                     while (totalLen < len);
+                    sb.Append(System.Text.Encoding.GetEncoding("gb2312").GetString(bytes, 0, totalLen));
                     RetXml = sb.ToString();
                 }
             }
@@ -336,6 +333,18 @@ namespace CrmService.CrmTrans
             stream.Close();
             client.Close();
             return RetXml;
+        }
+
+        private static void ReadFull(NetworkStream stream, byte[] buffer, int count)
+        {
+            int offset = 0;
+            while (offset < count)
+            {
+                int n = stream.Read(buffer, offset, count - offset);
+                if (n <= 0)
+                    throw new IOException("连接已关闭");
+                offset += n;
+            }
         }
 
         private string CreateConnect()
