@@ -609,7 +609,7 @@ namespace CrmService.CrmTrans
             root.SetAttribute("session_id", loginData.sessionId);
             root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "verify_code", verifyCode));
             root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "server_bill_id", serverBillId.ToString()));
-            root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "time_shopping", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss")));
+            root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "time_shopping", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
             // get_payable_all_member=Y asks the front server to return payable_all_member. The
             // caller reads that into payableAllAmount.
             root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "get_payable_all_member", "Y"));
@@ -771,7 +771,7 @@ namespace CrmService.CrmTrans
             root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "member_type", vipType.ToString()));
             // This timestamp uses dots as separators, unlike the dash-separated time_shopping in
             // the voucher request.
-            root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "datetime", DateTime.Now.ToString("yyyy.MM.dd hh:mm:ss")));
+            root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "datetime", DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss")));
             XmlElement xnArticles = xmlDoc.CreateElement("article_list");
             root.AppendChild(xnArticles);
             // n is counted in this loop but not used in the request.
