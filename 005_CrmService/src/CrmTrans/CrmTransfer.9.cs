@@ -360,7 +360,7 @@ namespace CrmService.CrmTrans
             bfcrm_req.SetAttribute("session_id", loginData.sessionId);
             bfcrm_req.AppendChild(XmlUtils.AppendChildNode(doc, "step", "prepare"));
             bfcrm_req.AppendChild(XmlUtils.AppendChildNode(doc, "server_bill_id", serverBillId.ToString()));
-            bfcrm_req.AppendChild(XmlUtils.AppendChildNode(doc, "time_shopping", DateTime.Now.ToString("yyyy.MM.dd hh:mm:ss")));
+            bfcrm_req.AppendChild(XmlUtils.AppendChildNode(doc, "time_shopping", DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss")));
             // Member ids are sent only when positive, so zero or a negative id means no member for
             // that role.
             if (memberIdToGrantVoucher > 0)
