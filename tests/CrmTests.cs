@@ -366,5 +366,23 @@ namespace BackEnd.Tests
             Assert.Equal("2|20.00", One("SELECT CONCAT(T.STATUS, '|', C.BALANCE) FROM CRMSTUB_TRANS T, CRMSTUB_COUPON C WHERE T.ID = :ID + 1 AND C.MEMBER_ID = :ID"));
             Assert.Equal("78", One("SELECT GROUP_CONCAT(JLBH) FROM CRMJYBZ WHERE SKTNO = :SKTNO"));
         }
+
+        [Fact]
+        public void APendingBillWaitsUntilTheTillLogsInToTheCrm()
+        {
+            Sql("INSERT INTO CRMSTUB_TRANS (ID, KIND, STATUS, STORE_CODE, MEMBER_ID, AMOUNT, CENT) VALUES (:ID, 'BILL', 0, CONCAT('M', :ID), :ID, 120, 12)");
+            Sql("INSERT INTO POS_CRMREDO (ORDERNO, FDBH, SKTNO, XFJLID, FQHYID, HYKNO) VALUES (CONCAT('O', :ID), :ID, :SKTNO, :ID, 0, CONCAT('C', :ID))");
+            Sql("UPDATE CRMSTUB_USER SET PASSWD = 'other' WHERE USER_ID = CONCAT('U', :ID)");
+
+            JObject refused = Post("GetVipCard", new { sktno = shop.Till, storeCode = shop.Store, condType = 2, condValue = Card });
+            Assert.Contains("用户名或密码错误", (string)refused["Msg"]);
+            // a failed login resends nothing, so the bill keeps all its tries
+            Assert.Equal("0", One("SELECT FSCS FROM POS_CRMREDO WHERE SKTNO = :SKTNO"));
+
+            Sql("UPDATE CRMSTUB_USER SET PASSWD = 'pw' WHERE USER_ID = CONCAT('U', :ID)");
+            Ok(Post("GetVipCard", new { sktno = shop.Till, storeCode = shop.Store, condType = 2, condValue = Card }));
+            Assert.Empty(Rows("SELECT 1 FROM POS_CRMREDO WHERE SKTNO = :SKTNO"));
+            Assert.Equal("1", One("SELECT STATUS FROM CRMSTUB_TRANS WHERE ID = :ID"));
+        }
     }
 }

@@ -173,10 +173,11 @@ namespace CrmService.CrmTrans
         {
             // Logs in to the CRM for a terminal unless a usable session is already known, then
             // caches the login data. Pending resend rows are then flushed in the finally block,
-            // whether the login succeeded, failed or threw.
+            // but only once a usable session is known.
             msg = "";
             loginData = null;
             string session;
+            bool loggedIn = false;
             try
             {
                 bool isDbgetSessionId = false;
@@ -186,6 +187,7 @@ namespace CrmService.CrmTrans
                 {
                     if (needCheck)
                     {
+                        loggedIn = true;
                         return true;
                     }
                 }
@@ -206,6 +208,7 @@ namespace CrmService.CrmTrans
                     // same key that checkHasLogin reads first. The cache entry is replaced with
                     // the data that now carries the new session.
                     CacheProc.AddCache("CRMINFO",20, loginData, "&" + sktno);
+                    loggedIn = true;
                     return true;
                 }
 
@@ -215,8 +218,8 @@ namespace CrmService.CrmTrans
             {
                 //只要有一次登录成功了，就能确定前面的交易都已经提交到的CRM，不能等到最后的提交交易的时候去重传，否则很可能重传了多次
                 //就提交到CRM失败了
-                if (CommonUtils.CheckVersionBig("1.29")||
-                    VELLAVANProc.GetProjectCode(sktno, "105") == ProjectCode.OTHER.ToString())
+                if (loggedIn && (CommonUtils.CheckVersionBig("1.29")||
+                    VELLAVANProc.GetProjectCode(sktno, "105") == ProjectCode.OTHER.ToString()))
                 {
                     try
                     {
@@ -269,6 +272,7 @@ namespace CrmService.CrmTrans
             // Replaced by checkHasLogin_IP, which may set it to null when no configuration is
             // found.
             loginData = new CrmConfigData();
+            bool loggedIn = false;
 
             try
             {
@@ -280,6 +284,7 @@ namespace CrmService.CrmTrans
                     if (needCheck)
                     {
                         LogHelper.Info("取得的session_id1", "");
+                        loggedIn = true;
                         return true;
                     }
                 }
@@ -296,6 +301,7 @@ namespace CrmService.CrmTrans
                     //取返回的SESSION_ID，并记录在收款台CRM配置参数表里（providertype=1）
                     updateSessionId(sktno, session, out msg);
                     CacheProc.AddCache("CRMINFO",20, loginData, "&" + sktno);
+                    loggedIn = true;
                     return true;
                 }
 
@@ -305,8 +311,8 @@ namespace CrmService.CrmTrans
             {
                 //只要有一次登录成功了，就能确定前面的交易都已经提交到的CRM，不能等到最后的提交交易的时候去重传，否则很可能重传了多次
                 //就提交到CRM失败了
-                if (CommonUtils.CheckVersionBig("1.29")||
-                     VELLAVANProc.GetProjectCode(sktno, "105") == ProjectCode.OTHER.ToString())
+                if (loggedIn && (CommonUtils.CheckVersionBig("1.29")||
+                     VELLAVANProc.GetProjectCode(sktno, "105") == ProjectCode.OTHER.ToString()))
                 {
                     try
                     {
@@ -453,7 +459,7 @@ namespace CrmService.CrmTrans
         {
             message = string.Empty;
             loginData = null;
-            // A cache hit returns true without checking whether the cached sessionId is empty.
+            // A cache hit returns true; this method caches only data that carries a sessionId.
             loginData = CacheProc.GetCache<CommonService.PubData.CrmConfigData>("CRMINFO", "&" + sktno);
             if (loginData != null)
             {
@@ -563,7 +569,10 @@ namespace CrmService.CrmTrans
                 {
                     loginData.isUseCondType = configList[0].value;
                 }
-                CacheProc.AddCache("CRMINFO", 20, loginData, "&" + sktno);
+                if (!string.IsNullOrEmpty(loginData.sessionId))
+                {
+                    CacheProc.AddCache("CRMINFO", 20, loginData, "&" + sktno);
+                }
             }
             // True only when the row carried a stored SESSION_ID; an empty one makes the caller
             // log in.
