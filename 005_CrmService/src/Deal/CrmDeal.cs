@@ -485,9 +485,9 @@ namespace CrmService.Deal
 
                 if (flag)
                 {
-                    // res is reset to an empty instance after success, which discards anything CRM
-                    // filled in through ref.
-                    res = new R_FinishMember();
+                    // res is set to an empty instance only when CRM left it null.
+                    if (res == null)
+                        res = new R_FinishMember();
                     message.msg = "完善会员信息成功！";
 
                 }
@@ -2190,7 +2190,7 @@ namespace CrmService.Deal
                     TYPE = type,
                 };
                 flag = DbHelper.InsertOrUpdateSqlWithTran(sbSql.ToString(), param);
-                if (flag != 1)
+                if (flag < 1)
                 {
                     msg = ErrorMsg.E2001("更新EXCHANGEGIFT_CRM失败");
                     return false;//失败
