@@ -39,9 +39,9 @@ namespace CrmService.Query
             {
                 //客控直连猫酷
                 Object reqObj = null;
-                // condType 3 sends the value as MallCardNo. Every other type, including scans,
+                // condType 2 sends the value as MallCardNo. Every other type, including scans,
                 // sends it as Mobile.
-                if (param.condType == 3)
+                if (param.condType == 2)
                 {
                     reqObj = new
                     {
