@@ -649,9 +649,9 @@ namespace OrderService.Common
         {
             List<SelfShopInfo> item = null;
 
-            // The key is storeCode followed by the ID, so "1" with ID 23 and "12" with ID 3 both
-            // give "123" and share an entry.
-            item = CommonService.Cache.CacheProc.GetCache<List<SelfShopInfo>>("GetSelfShopInfoList", storeCode + selfShopId);
+            // The key is storeCode and the ID joined by "&", so "1" with ID 23 and "12" with ID 3
+            // give different entries.
+            item = CommonService.Cache.CacheProc.GetCache<List<SelfShopInfo>>("GetSelfShopInfoList", storeCode + "&" + selfShopId);
             if (item != null)
             {
                 return item;
@@ -698,7 +698,7 @@ namespace OrderService.Common
 
                 if (item != null)
                 {
-                    CacheProc.AddCache("GetSelfShopInfoList", 240, item, storeCode + selfShopId);
+                    CacheProc.AddCache("GetSelfShopInfoList", 240, item, storeCode + "&" + selfShopId);
                 }
 
             }
@@ -722,9 +722,9 @@ namespace OrderService.Common
         {
             List<DeliveryType> item = null;
 
-            // The same concatenated-key collision applies here, for example "1"+"23" and "12"+"3".
+            // The key joins storeCode and pslx by "&", as for the pickup points.
             // pslx -100 means every delivery type.
-            item = CommonService.Cache.CacheProc.GetCache<List<DeliveryType>>("GetDeliveryTypeInfoList", storeCode + pslx);
+            item = CommonService.Cache.CacheProc.GetCache<List<DeliveryType>>("GetDeliveryTypeInfoList", storeCode + "&" + pslx);
             if (item != null)
             {
                 return item;
@@ -771,7 +771,7 @@ namespace OrderService.Common
 
                 if (item != null)
                 {
-                    CacheProc.AddCache("GetDeliveryTypeInfoList", 240, item, storeCode + pslx);
+                    CacheProc.AddCache("GetDeliveryTypeInfoList", 240, item, storeCode + "&" + pslx);
                 }
 
             }
@@ -1137,14 +1137,16 @@ namespace OrderService.Common
                 LogHelper.Error("取GetPayBaseInfo异常！", ex);
                 return payBaseInfo;
             }
+            if (items == null)
+            {
+                return payBaseInfo;
+            }
 
             #region 扫码参数配置
             //扫码需补充一个支付宝基础信息
             PayBaseFkfsItem item1 = null;
             // The values below are appended to whatever rows came from B2C_FKFSITEM. When the
-            // query fails or returns no rows, items stays null and the first Add throws outside
-            // the try. Every path up to the Trade_type item reaches an Add, so a null items always
-            // throws before payBaseInfo is built.
+            // query fails or returns no rows, null is returned before this point.
             if (payme == 1)
             {
 
