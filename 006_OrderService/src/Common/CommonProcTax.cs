@@ -538,7 +538,7 @@ namespace OrderService.Common
                     // sysdate. The hour count is rounded, so a row 4.4 hours old gives 4 and fails
                     // ">4", while a row 4.6 hours old gives 5 and passes. Change both branches
                     // together.
-                    strSql.Append(" AND ROUND(CONVERT(NOW()-JYSJ,signed) * 24)>4");
+                    strSql.Append(" AND ROUND(TIMESTAMPDIFF(SECOND,JYSJ,NOW()) / 3600)>4");
                 }
                 else
                 {
