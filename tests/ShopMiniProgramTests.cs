@@ -213,6 +213,17 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AForcedUpdateTakesTheCardOfAMemberWhoseCardTypeAndVipIdAreStillEmpty()
+        {
+            string token = Login("F" + shop.Id);
+            JObject updated = Post("member/querymember", new { ddly = "13", storeId = Store, bindFlag = "2",
+                vipInfo = new { smgVipId = Member(0), cardNo = "V" + shop.Id, cardTypeId = "", vipId = "" } }, token);
+            Ok(updated);
+            Assert.Equal(1, (int)updated["Data"]["resultNumber"]);
+            Assert.Equal("V" + shop.Id, One("SELECT HYKNO FROM B2C_HYXXWX WHERE HYID = :HYID", new { HYID = Member(0) }));
+        }
+
+        [Fact]
         public void AShopperWithoutACrmMemberGetsACardOpenedForTheDecryptedPhone()
         {
             string code = "N" + shop.Id;

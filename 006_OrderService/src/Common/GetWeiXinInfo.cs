@@ -515,6 +515,12 @@ namespace OrderService.Common
             {
                 slat = slat + "unionId=" + tokenInfo.unionId;
             }
+            byte[] nonce = new byte[16];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(nonce);
+            }
+            slat = slat + "nonce=" + Convert.ToBase64String(nonce);
             tokenStr = EncryptUtils.GetMD5(slat, "UTF-8");
             if (!string.IsNullOrEmpty(tokenStr))
             {
@@ -734,7 +740,11 @@ namespace OrderService.Common
                     msgInfo = ErrorMsg.E2001("绑定的会员信息无效！");
                     return iResult;
                 }
-                if (UpdateHyxxTable(hyxxInfo.smgVipId, ddly, "", "", hyxxInfo.cardNo, "", int.Parse(hyxxInfo.cardTypeId), int.Parse(hyxxInfo.vipId)))
+                int cardTypeIdNum;
+                int.TryParse(hyxxInfo.cardTypeId, out cardTypeIdNum);
+                int vipIdNum;
+                int.TryParse(hyxxInfo.vipId, out vipIdNum);
+                if (UpdateHyxxTable(hyxxInfo.smgVipId, ddly, "", "", hyxxInfo.cardNo, "", cardTypeIdNum, vipIdNum))
                 {
                     iResult = 1;// 成功
                     msgInfo = null;
