@@ -256,7 +256,8 @@ namespace OrderService.Common
             catch(Exception e)
             {
                 LogHelper.Error("GetAlipayPayInfo异常！", e);
-                return bln;
+                msgInfo = ErrorMsg.E2001("支付宝小程序支付初始化失败");
+                return false;
             }
             return true;
 
@@ -388,7 +389,7 @@ namespace OrderService.Common
                 request.Code = code;
                 var parameters = request.GetParameters();
                 AlipaySystemOauthTokenResponse response = client.Execute<AlipaySystemOauthTokenResponse>(request); 
-                if (response == null)
+                if (response == null || response.IsError)
                 {
                     LogHelper.Info("小程序相关配置查找异常！", "getAlipayLoginInfo");
                     return blnRet;
@@ -437,7 +438,7 @@ namespace OrderService.Common
                 request.Code = code;
 
                 AlipaySystemOauthTokenResponse response = client.Execute(request);
-                if (response == null)
+                if (response == null || response.IsError)
                 {
                     LogHelper.Info("小程序相关配置查找异常！", "getAlipayLoginInfo");
                     return blnRet;
@@ -673,7 +674,7 @@ namespace OrderService.Common
             AlipayTradeCreateRequest request = new AlipayTradeCreateRequest();
             request.BizContent = biz_content;
             var parameters = request.GetParameters();
-            AlipayTradeCreateResponse response = client.Execute(request);
+            AlipayTradeCreateResponse response = client.Execute(request, null, appAuthToken);
             return response;
         }
 
