@@ -338,7 +338,7 @@ namespace OrderService.Common
                     else if (respGGFW != null && (respGGFW.ReturnCode == "0" || respGGFW.ReturnCode == "00"))
                     {
                         var travelInfo = JsonHelper.FromJson<P_TravelInfo>(JsonHelper.ToJson(respGGFW.Data));
-                        travelInfo.jkType = jkType;
+                        if (travelInfo != null) travelInfo.jkType = jkType;
 
                         if (travelInfo != null)
                         {
@@ -365,7 +365,7 @@ namespace OrderService.Common
                 if (respGGFW != null && (respGGFW.ReturnCode == "0" || respGGFW.ReturnCode == "00"))
                 {
                     var travelInfo = JsonHelper.FromJson<P_TravelInfo>(JsonHelper.ToJson(respGGFW.Data));
-                    travelInfo.jkType = jkType;
+                    if (travelInfo != null) travelInfo.jkType = jkType;
 
                     if (travelInfo != null)
                     {
@@ -402,7 +402,7 @@ namespace OrderService.Common
                 if (respGGFW != null && (respGGFW.ReturnCode == "0" || respGGFW.ReturnCode == "00"))
                 {
                     var travelInfo = JsonHelper.FromJson<P_TravelInfo>(JsonHelper.ToJson(respGGFW.Data));
-                    travelInfo.jkType = jkType;
+                    if (travelInfo != null) travelInfo.jkType = jkType;
 
                     if (travelInfo != null)
                     {
@@ -444,7 +444,7 @@ namespace OrderService.Common
                         if (respGGFW != null && (respGGFW.ReturnCode == "0" || respGGFW.ReturnCode == "00"))
                         {
                             var travelInfo = JsonHelper.FromJson<P_TravelInfo>(JsonHelper.ToJson(respGGFW.Data));
-                            travelInfo.jkType = jkType;
+                            if (travelInfo != null) travelInfo.jkType = jkType;
 
                             if (travelInfo != null)
                             {
@@ -570,7 +570,7 @@ namespace OrderService.Common
                 }
 
                 var travelInfoRes = JsonHelper.FromJson<P_TravelInfo>(JsonHelper.ToJson(resp.Data));
-                travelInfoRes.jkType = jkType;
+                if (travelInfoRes != null) travelInfoRes.jkType = jkType;
                 if (travelInfoRes != null)
                 {
                     R_TripsInfo trip = new R_TripsInfo();
