@@ -499,10 +499,10 @@ namespace OrderService.Order.GARDELIX
                 }
                 foreach(Goods TmpGoods in goodsList_Total)
                 {
-                    // Each goods line is given its write-off product id; a negative id is logged
-                    // and stops the write-off.
+                    // Each goods line is given its write-off product id; an id of 0 or below is
+                    // logged and stops the write-off.
                     TmpGoods.Id= GetCouponDeduGoods(TmpGoods.Code);
-                    if (TmpGoods.Id<0)
+                    if (TmpGoods.Id<=0)
                     {
                         SaveCouonDeduLog(req.cashierNo, req.flowNo, "商品:" + TmpGoods.Code + ("," + "对应的SP_ID_CXQ:") + TmpGoods.Id + "错误");
                         return;
@@ -983,8 +983,8 @@ namespace OrderService.Order.GARDELIX
         /// <returns></returns>
         public static int GetCouponDeduGoods(string code)
         {
-            // Returns 0 when the code is not found or the lookup fails; callers stop only on
-            // negative ids.
+            // Returns 0 when the code is not found or the lookup fails; callers stop on ids of
+            // 0 or below.
             int id = 0;
             StringBuilder sb = new StringBuilder();
             object objUpdate = new object();
