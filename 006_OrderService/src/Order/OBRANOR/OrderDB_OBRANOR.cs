@@ -75,9 +75,8 @@ namespace OrderService.Order.OBRANOR
                 {
                     sb.Append(" from ORDER_ITEM A");
                 }
-                // SPXX is joined for tax-free orders too, but its join condition is only added
-                // from 1.10 on; below that a tax-free order joins without a condition on B.
-                if (order.FreeTax_BJ == 1 || CommonUtils.CheckVersionBig("1.10"))
+                // SPXX is joined only from 1.10 on, where its join condition is added below.
+                if (CommonUtils.CheckVersionBig("1.10"))
                 {
                     sb.Append(",SPXX B");
                 }
@@ -98,6 +97,10 @@ namespace OrderService.Order.OBRANOR
                 if (CommonUtils.CheckVersionBig("1.10"))
                 {
                     sb.Append(" AND A.SP_ID=B.SP_ID AND B.FDBH=:FDBH");
+                }
+                if (order.FreeTax_BJ == 1)
+                {
+                    sb.Append(" AND A.GUID=C.GUID AND A.ORDERNO = C.ORDERNO");
                 }
                 // Rows come back grouped by sub-ticket and then line index, so the list order
                 // matches the ticket layout.
