@@ -397,9 +397,11 @@ namespace OrderService.Order
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged. The caller then gets msgInfo null and totalDecMoney
-                // 0, and the goods' reductions may already have been cleared.
+                // Exceptions are logged and reported through msgInfo with totalDecMoney 0. The
+                // goods' reductions may already have been cleared.
                 CommonService.LogHelper.Error("订单" + ticket.OrderNo + "订单满减计算异常！", ex);
+                totalDecMoney = 0d;
+                msgInfo = CommonService.PubData.ErrorMsg.E2001("满减计算有误！" + ex.Message);
             }
         }
 
