@@ -641,8 +641,8 @@ namespace OrderService.Order
                             sbSql.Length = 0;
                             sbSql.Append("insert into ORDER_OFFERCOUPON_BMQ(ID,NAME,CODE,YE,TYPE,YXQ,ORDERNO,INX,NOTE1,NOTE2)");
                             sbSql.Append("values (:ID,:NAME,:CODE,:YE,:TYPE,:YXQ,:ORDERNO,:INX,:NOTE1,:NOTE2)");
-                            objParam = new ClassLibrary.PackClass.ParamObject<int, string, string, string, int, string, string, string, string, int>
-                              (codeCoupon.codeCouponId, codeCoupon.codeCouponName, codeCoupon.couponCode, codeCoupon.balance, codeCoupon.couponType, codeCoupon.dateValid, codeCoupon.note1, codeCoupon.note2, orderNo, inx);
+                            objParam = new ClassLibrary.PackClass.ParamObject<int, string, string, string, int, string, string, int, string, string>
+                              (codeCoupon.codeCouponId, codeCoupon.codeCouponName, codeCoupon.couponCode, codeCoupon.balance, codeCoupon.couponType, codeCoupon.dateValid, orderNo, inx, codeCoupon.note1, codeCoupon.note2);
                             result = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), objParam, 0);
                             if (result != 1) {
                                 LogHelper.Error("返券编码券明细保存失败！orderNo=" + orderNo, null);
