@@ -695,7 +695,7 @@ namespace OrderService.Order {
                 };
 
                 if (DbHelper.InsertOrUpdateSql(dataProvider, strSql.ToString(), objSelect) != 1) {
-                    rst = false;
+                    return false;
                 }
 
                 rst = true;
