@@ -409,7 +409,10 @@ namespace OrderService.Order
                     string tckt_inx_max = DbUtils.GetString(dt.Rows[0]["TCKT_INX"]);
                     // If the value cannot be parsed as an integer, an exception is raised, and the
                     // catch turns it into a false return.
-                    tckt_inx = int.Parse(tckt_inx_max);
+                    if (!string.IsNullOrEmpty(tckt_inx_max))
+                    {
+                        tckt_inx = int.Parse(tckt_inx_max);
+                    }
                 }
             }
             catch (Exception ex)
