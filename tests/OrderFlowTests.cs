@@ -188,6 +188,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void GoodsAddedWithAWarehouseKeepTheirRemarkAndBookingFlag()
+        {
+            using (var till = new Till())
+            {
+                // a booked goods under negative-sale control takes no appliance stock check for its warehouse
+                till.Shop.Sql("UPDATE SPXX SET FKCXSBJ = 1 WHERE SP_ID = :ID");
+                string orderNo = (string)till.Post("create", new { orderFunction = 0, operatorCode = till.Shop.Cashier })["Data"]["orderNo"];
+                Assert.Equal("0", (string)till.Post("addgoods", new { orderNo, barcode = "B" + till.Shop.Id, personCode = "Y" + till.Shop.Id, count = "1",
+                    ckdd = "CK1", ydbj = 1, desc = "少冰" })["Code"]);
+                DataRow item = till.Rows("SELECT YDBJ, DESCMSG, BZ FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0];
+                Assert.Equal(new object[] { 1, "少冰", "少冰" }, new object[] { Convert.ToInt32(item["YDBJ"]), item["DESCMSG"], item["BZ"] });
+            }
+        }
+
+        [Fact]
         public void CommittedSaleIsReturnedLineByLine()
         {
             using (var till = new Till())

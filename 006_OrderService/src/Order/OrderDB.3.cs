@@ -217,10 +217,6 @@ namespace OrderService.Order
                         {
                             sbSql.Append(",:XSDD_JLBH,:SPJX");
                         }
-                        if (!string.IsNullOrEmpty(paramInfo.ckdd))
-                        {
-                            sbSql.Append(",:YDBJ");
-                        }
                         if (!string.IsNullOrEmpty(paramInfo.tasteId))
                         {
                             sbSql.Append(",:TASTEID");
@@ -228,6 +224,10 @@ namespace OrderService.Order
                         if (!string.IsNullOrEmpty(paramInfo.desc))
                         {
                             sbSql.Append(",:DESCMSG,:BZ");
+                        }
+                        if (!string.IsNullOrEmpty(paramInfo.ckdd))
+                        {
+                            sbSql.Append(",:YDBJ");
                         }
                         if (!string.IsNullOrEmpty(goods.Xj_Barcode))
                         {
@@ -512,14 +512,8 @@ namespace OrderService.Order
                     }
                 }
                 oParam = new { ORDERNO = orderNo, GUID = guid, CXSPBJ = cxspbj };
-                int iResult = CommonService.Utils.Db.DbHelper.DeleteSql(_dataProvider, sbSql.ToString(), oParam);
-                // Deleting nothing counts as failure, so a second delete of the same GUID returns
-                // false.
-                if (iResult <= 0)
-                {
-                    msgInfo = ErrorMsg.E2001("订单商品操作", "订单商品删除失败！", "");
-                    return false;
-                }
+                string itemSql = sbSql.ToString();
+                int iResult;
                 // The till is looked up from the order header because only the order number and
                 // store are passed in.
                 TicketInfo order = GetOrderInfo(storeId, orderNo, out msgInfo, "", "", 0,"","");
@@ -540,8 +534,8 @@ namespace OrderService.Order
                     }
                     if (cxspbj > 0)
                     {
-                        // The subquery reads ORDER_ITEM after the item rows were already deleted
-                        // above, so it only matches GUIDs still present.
+                        // The subquery reads ORDER_ITEM before the item rows are deleted below,
+                        // so it matches the GUIDs of the lines being removed.
                         sbSql.Append(" AND GUID in( select GUID from ORDER_ITEM ");
                         if (cxspbj == 100)
                         {
@@ -556,12 +550,20 @@ namespace OrderService.Order
                     oParam = new { ORDERNO = orderNo, GUID = guid, CXSPBJ = cxspbj };
                     iResult = CommonService.Utils.Db.DbHelper.DeleteSql(_dataProvider, sbSql.ToString(), oParam);
                     // When the till allows tax-free sales and no tax-free row matches, the call
-                    // returns false even though the item rows are already gone.
+                    // returns false before the item rows are deleted.
                     if (iResult <= 0)
                     {
                         msgInfo = ErrorMsg.E2001("订单商品操作", "订单免税商品删除失败！", "");
                         return false;
                     }
+                }
+                iResult = CommonService.Utils.Db.DbHelper.DeleteSql(_dataProvider, itemSql, oParam);
+                // Deleting nothing counts as failure, so a second delete of the same GUID returns
+                // false.
+                if (iResult <= 0)
+                {
+                    msgInfo = ErrorMsg.E2001("订单商品操作", "订单商品删除失败！", "");
+                    return false;
                 }
                 result = true;
             }
@@ -687,12 +689,12 @@ namespace OrderService.Order
             {
                 foreach (Goods goods in goodsList)
                 {
-                    // A line with zero or negative sale money stops the whole loop, so later goods
-                    // in the list are not processed; this also keeps the divisions below from
+                    // A line with zero or negative sale money is skipped, so later goods in the
+                    // list are still processed; this also keeps the divisions below from
                     // dividing by zero.
                     if (goods.SaleMoney <= 0)
                     {
-                        break;
+                        continue;
                     }
                     int discount = 0;
                     int refNo = -1;
