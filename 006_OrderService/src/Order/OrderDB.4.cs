@@ -884,7 +884,11 @@ namespace OrderService.Order
 
                 if (_dt != null && _dt.Rows.Count > 0)
                 {
-                    _fdbh = DbUtils.GetInt(_dt.Rows[0]["FDBH"]);
+                    foreach (System.Data.DataRow _row in _dt.Rows)
+                    {
+                        _fdbh = DbUtils.GetInt(_row["FDBH"]);
+                        fdList.Add(_fdbh);
+                    }
                 }
             }
             catch (Exception ex)
