@@ -1035,9 +1035,11 @@ namespace OrderService.Order
                     INFO = info,
                     MOBILE = vip.mobile
                 };
-                // The insert goes through InsertOrUpdateSqlWithTran, not the dataProvider
-                // argument, so it does not run in the caller's transaction.
-                int iResult = DbHelper.InsertOrUpdateSqlWithTran(strSql.ToString(), param);
+                // With a dataProvider argument the insert runs on it, in the caller's transaction.
+                // Without one it goes through InsertOrUpdateSqlWithTran.
+                int iResult = dataProvider != null
+                    ? DbHelper.InsertOrUpdateSql(dataProvider, strSql.ToString(), param)
+                    : DbHelper.InsertOrUpdateSqlWithTran(strSql.ToString(), param);
                 if (iResult != 1)
                 {
                     msgInfo = ErrorMsg.E2001("订单会员操作", "会员保存失败！", "");
