@@ -83,6 +83,7 @@ namespace OrderService.Order
                 if (ticketInfo.Jlbh <= 0)
                 {
                     msgInfo = ErrorMsg.E2001("记录编号获取失败！");
+                    return false;
                 }
             }
 
@@ -110,6 +111,7 @@ namespace OrderService.Order
                 if (success1 != 1)
                 {
                     msgInfo = ErrorMsg.E2001("取消钱买分", "取消钱买分保存失败！");
+                    DbHelper.RollBackTransaction(_dataProvider);
                     return false;
                 }
                 #endregion
@@ -147,6 +149,7 @@ namespace OrderService.Order
                     if (success1 != 1)
                     {
                         msgInfo = ErrorMsg.E2001("取消钱买分", "取消钱买分保存失败！");
+                        DbHelper.RollBackTransaction(_dataProvider);
                         return false;
                     }
                 }
@@ -174,6 +177,7 @@ namespace OrderService.Order
                 if (success1 != 1)
                 {
                     msgInfo = ErrorMsg.E2001("取消钱买分", "取消钱买分保存失败！");
+                    DbHelper.RollBackTransaction(_dataProvider);
                     return false;
                 }
 
@@ -196,6 +200,7 @@ namespace OrderService.Order
                 if (success1 != 1)
                 {
                     msgInfo = ErrorMsg.E2001("取消钱买分", "取消钱买分保存失败！");
+                    DbHelper.RollBackTransaction(_dataProvider);
                     return false;
                 }
 
@@ -243,6 +248,7 @@ namespace OrderService.Order
                 if (ticketInfo.Jlbh <= 0)
                 {
                     msgInfo = ErrorMsg.E2001("记录编号获取失败！");
+                    return false;
                 }
             }
 
@@ -268,6 +274,7 @@ namespace OrderService.Order
                 if (success1 != 1)
                 {
                     msgInfo = ErrorMsg.E2001("取消钱买券", "取消钱买券保存失败！");
+                    DbHelper.RollBackTransaction(_dataProvider);
                     return false;
                 }
                 #endregion
@@ -299,6 +306,7 @@ namespace OrderService.Order
                     if (success1 != 1)
                     {
                         msgInfo = ErrorMsg.E2001("取消钱买券", "取消钱买券保存失败！");
+                        DbHelper.RollBackTransaction(_dataProvider);
                         return false;
                     }
                 }
@@ -326,6 +334,7 @@ namespace OrderService.Order
                 if (success1 != 1)
                 {
                     msgInfo = ErrorMsg.E2001("取消钱买分and券", "取消钱买分and券保存失败！");
+                    DbHelper.RollBackTransaction(_dataProvider);
                     return false;
                 }
 
@@ -350,6 +359,7 @@ namespace OrderService.Order
                 if (success1 != 1)
                 {
                     msgInfo = ErrorMsg.E2001("取消钱买券", "取消钱买券保存失败！");
+                    DbHelper.RollBackTransaction(_dataProvider);
                     return false;
                 }
                 #endregion
@@ -820,7 +830,7 @@ namespace OrderService.Order
                 if (pageSize < 0) pageSize = 0;
 
                 sql.Length = 0;
-                sql.Append(" SELECT A.ORDERNO,0 FLAG & FROM POS_ORDER A");
+                sql.Append(" SELECT A.ORDERNO,0 FLAG FROM POS_ORDER A");
                 sql.Append(" where A.FDBH =:FDBH ");
                 if (!string.IsNullOrEmpty(paramInfo.status))
                 {
@@ -856,7 +866,7 @@ namespace OrderService.Order
                 // to choose the table when they load the member.
                 sql.Append(" UNION ");
 
-                sql.Append("SELECT A.ORDERNO,1 FLAG & FROM SKTPOS_ORDER A");
+                sql.Append("SELECT A.ORDERNO,1 FLAG FROM SKTPOS_ORDER A");
                 sql.Append(" where A.FDBH =:FDBH ");
                 if (!string.IsNullOrEmpty(paramInfo.status))
                 {
