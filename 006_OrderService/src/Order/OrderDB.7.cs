@@ -99,9 +99,9 @@ namespace OrderService.Order
                 // the passenger and duty-free lookups so they read the matching table set.
                 sb.Append(" select A.ORDERNO,A.SKTNO,A.JLBH,A.FDBH,A.JYLX,A.DDLY,A.DDGN,A.KSSJ,A.JSSJ,A.QXSJ,A.SKY,A.XSJE,A.STATUS,A.JYJF,A.OLDORDERNO,A.SMG_HYID,A.PHONE,A.ZLJE,A.JZRQ,0 FLAG");
                 // TABLEID and DINNERS are selected only when the till's permit_cy is 0. The
-                // history branch and the row reader use the same test, so the UNION halves keep
-                // equal column counts and the reader never asks for a column that was not
-                // selected.
+                // history branch uses the same test, so the UNION halves keep equal column
+                // counts, and the row reader also checks the columns are present, so it never
+                // asks for a column that was not selected.
                 if (vellavan != null && vellavan.permit_cy == 0)
                 {
                     sb.Append(",TABLEID,DINNERS");
@@ -457,7 +457,7 @@ namespace OrderService.Order
                         {
                             ticket.DJDstatus = CommonService.Utils.Db.DbUtils.GetInt(row["DJDSTATUS"]);
                         }
-                        if (vellavan != null && vellavan.permit_cy == 0)
+                        if (vellavan != null && vellavan.permit_cy == 0 && dt.Columns.Contains("TABLEID") && dt.Columns.Contains("DINNERS"))
                         {
                             ticket.TableId = CommonService.Utils.Db.DbUtils.GetInt(row["TABLEID"]);
                             ticket.MealsCount = CommonService.Utils.Db.DbUtils.GetInt(row["DINNERS"]);
