@@ -658,7 +658,7 @@ namespace OrderService.Order
             catch (Exception ex)
             {
                 LogHelper.Error("订单" + orderNo + "订单收款方式查找异常！", ex);
-                ErrorMsg.E2001("订单收款方式查找异常", "订单收款方式查找异常!", "");
+                msgInfo = ErrorMsg.E2001("订单收款方式查找异常", "订单收款方式查找异常!", "");
                 return list;
             }
             return list;
