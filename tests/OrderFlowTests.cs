@@ -290,6 +290,35 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ManagerCardSingleLimitCountsOnlyTheLineDiscounted()
+        {
+            using (var till = new Till())
+            {
+                // the order's manager card allows 3.00 per discount and half of any line
+                string orderNo = till.OrderWithGoods();
+                till.Shop.Sql("INSERT INTO SKTGLK (KH, FDBH, TYPE, NAME, ZKXE_DB, ZKXE_LJ, LJZKJE, STATUS) VALUES (CONCAT('G', :ID), :ID, 0, '店长卡', 3, 1000, 0, 0)");
+                till.Shop.Sql("INSERT INTO SKTGLK_ZKL (KH, SPFL, ZKL, INX) VALUES (CONCAT('G', :ID), '', 50, 1)");
+                till.Shop.Db.ExecuteNonQuery("INSERT INTO GLK_SYJL (ORDERNO, KH, INX, STATUS) VALUES (:ORDERNO, :KH, 1, 1)", new { ORDERNO = orderNo, KH = "G" + till.Shop.Id });
+                try
+                {
+                    DataTable items = till.Rows("SELECT GUID FROM ORDER_ITEM WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderNo });
+                    Assert.Equal("0", (string)till.Post("frontdiscount", new { orderNo, goodsGuid = (string)items.Rows[0]["GUID"], discountType = "0", discount = "9" })["Code"]);
+                    // 9 折 on 25.50 is 2.55, within the 3.00; the 2.00 already on the first line is not counted again
+                    JObject front = till.Post("frontdiscount", new { orderNo, goodsGuid = (string)items.Rows[1]["GUID"], discountType = "0", discount = "9" });
+                    Assert.Equal("0", (string)front["Code"]);
+                    Assert.Equal("4.55", (string)front["Data"]["totalDiscount"]);
+                }
+                finally
+                {
+                    foreach (string table in new[] { "SKTGLK", "SKTGLK_ZKL", "GLK_SYJL" })
+                    {
+                        till.Shop.Sql("DELETE FROM " + table + " WHERE KH = CONCAT('G', :ID)");
+                    }
+                }
+            }
+        }
+
+        [Fact]
         public void CountDiscountRowKeepsItsBillWhenAddpayWritesItAgain()
         {
             using (var till = new Till())

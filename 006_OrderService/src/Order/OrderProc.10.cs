@@ -549,10 +549,10 @@ namespace OrderService.Order
                         }
                     }
 
-                    // This is added for every line, not only the matched one. Lines not matched
-                    // keep whatever FrontDiscount they were loaded with, and that counts toward
-                    // the card limits.
-                    needDiscount += g.FrontDiscount;
+                    // Only the matched line counts toward the card limits, with either its
+                    // normal or its special-type front discount.
+                    if (paramInfo.goodsGuid == g.GoodsGuid)
+                        needDiscount += g.FrontDiscount + g.FrontDiscount_TS;
                 }
             }
             // These two project codes run their own member pricing after any cashier discount, on
