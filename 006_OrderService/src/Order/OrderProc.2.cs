@@ -361,7 +361,7 @@ namespace OrderService.Order
                         // A partial unit is rounded up to a whole taxed unit. For example, 2.5
                         // excess with a unit measure of 1 taxes 3 units and leaves the excess at
                         // −0.5, which ends the loop.
-                        if ((Math.Ceiling(xgzl / (gs * wjs)) >= GoodsList[xh].SaleCount * (gs * wjs)))
+                        if ((Math.Ceiling(xgzl / (gs * wjs)) >= GoodsList[xh].SaleCount))
                         {
                             GoodsList[xh].Outcount = GoodsList[xh].SaleCount;
                             xgzl = xgzl - gs * wjs * GoodsList[xh].SaleCount;
@@ -383,6 +383,8 @@ namespace OrderService.Order
                 {
                     //获得类别免税税额最小的
                     xh = GetMINMSSE(myGoods1.Ms_spdl, GoodsList);
+                    if (xh == -1)
+                        break;
                     if (GoodsList[xh].Weight == 0)
                     {
                         wjs = 1;
@@ -410,7 +412,7 @@ namespace OrderService.Order
                     }
                     else
                     {
-                        if ((Math.Ceiling(xgsl / (gs * wjs)) >= GoodsList[xh].SaleCount * (gs * wjs)))
+                        if ((Math.Ceiling(xgsl / (gs * wjs)) >= GoodsList[xh].SaleCount))
                         {
                             GoodsList[xh].Outcount = GoodsList[xh].SaleCount;
                             xgsl = xgsl - gs * wjs * GoodsList[xh].SaleCount;
@@ -647,6 +649,7 @@ namespace OrderService.Order
                         {
                             mygoods1.SaleCount += mygoods.SaleCount;
                             mygoods1.SaleMoney += mygoods.SaleMoney;
+                            mygoods1.Discount += mygoods.Discount;
                             mygoods1.Weight += mygoods.Weight;
                             isexist = true;
                         }
@@ -703,6 +706,8 @@ namespace OrderService.Order
                     // certificate.
                     strsql.Append(" where A.ZJLX=:ZJLX AND A.ZJHM=:ZJHM AND A.MS_SPLB=:MS_SPLB");
 
+                    ygsl = 0;
+                    ygzl = 0;
                     obj = new { MS_SPLB = mygoods.Ms_spdl, ORDERNO = orderno, ZJLX = zjlx, ZJHM = zjhm };
                     dt = DbHelper.SelectAll(strsql.ToString(), obj);
                     if (dt != null && dt.Rows.Count > 0)
@@ -921,7 +926,7 @@ namespace OrderService.Order
                         msgInfo = ErrorMsg.E2001("未找到此订单的配送信息！");
                         return false;
                     }
-                    if (!(orderIdentity.passengerName.Replace(" ", "") == memberInfo.vipName.Replace(" ", "") && orderIdentity.idNo.Replace(" ", "") == memberInfo.idNo.Replace(" ", "") || orderIdentity.phone.Replace(" ", "") == memberInfo.mobile.Replace(" ", "")))
+                    if (!(orderIdentity.passengerName.Replace(" ", "") == memberInfo.vipName.Replace(" ", "") && (orderIdentity.idNo ?? "").Replace(" ", "") == (memberInfo.idNo ?? "").Replace(" ", "") || (orderIdentity.phone ?? "").Replace(" ", "") == (memberInfo.mobile ?? "").Replace(" ", "")))
                     {
                         msgInfo = ErrorMsg.E2001("订单顾客信息的与会员信息不符！");
                         return false;
