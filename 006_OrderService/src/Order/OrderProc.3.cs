@@ -79,8 +79,8 @@ namespace OrderService.Order {
                     }
                     //对比订单和会员信息
                     if (orderIdentityInfo.passengerName.Replace(" ", "") != memberInfo.vipName.Replace(" ", "")
-                       && orderIdentityInfo.idNo.Replace(" ", "") != memberInfo.idNo.Replace(" ", "")
-                       || orderIdentityInfo.phone.Replace(" ", "") != memberInfo.mobile.Replace(" ", "")) {
+                       && orderIdentityInfo.idNo.Replace(" ", "") != (memberInfo.idNo ?? "").Replace(" ", "")
+                       || orderIdentityInfo.phone.Replace(" ", "") != (memberInfo.mobile ?? "").Replace(" ", "")) {
                         msgInfo = ErrorMsg.E2001("订单顾客信息的与会员信息不符！");
                         return false;
                     }
@@ -136,6 +136,7 @@ namespace OrderService.Order {
                 ticketInfo.Jlbh = GetJLBH(ticketInfo.VellavanNo, int.Parse(ticketInfo.StoreCode));
                 if (ticketInfo.Jlbh <= 0) {
                     msgInfo = ErrorMsg.E2001("准备付款,记录编号获取失败！");
+                    return false;
                 }
             }
             PrepareMoneyToVoucherRequest request = new PrepareMoneyToVoucherRequest();
