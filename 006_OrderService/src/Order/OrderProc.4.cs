@@ -583,7 +583,7 @@ namespace OrderService.Order
                     flag = OrderDB.DelPOS_ORDER_Receive(provider, int.Parse(ticket.StoreCode), ticket.OrderNo, out msgInfo);
                     foreach (var vv in originalOrderLists)
                     {
-                        flag = OrderDB.SavePOS_ORDER_Receive(provider, int.Parse(ticket.StoreCode), ticket.OrderNo, int.Parse(vv.storeCode), vv.originalOrderNo, out msgInfo);
+                        flag = flag && OrderDB.SavePOS_ORDER_Receive(provider, int.Parse(ticket.StoreCode), ticket.OrderNo, int.Parse(vv.storeCode), vv.originalOrderNo, out msgInfo);
                         if (!flag)
                         {
                             break;
@@ -598,7 +598,7 @@ namespace OrderService.Order
                     flag = OrderDB.DelPOS_ORDER_DELIVERY(provider, int.Parse(ticket.StoreCode), ticket.OrderNo, out msgInfo);
                     foreach (DELIVERYITEM vv in ticket.DeliveryList)
                     {
-                        flag = OrderDB.SavePOS_ORDER_DELIVERY(provider, int.Parse(ticket.StoreCode), ticket.OrderNo, vv, out msgInfo);
+                        flag = flag && OrderDB.SavePOS_ORDER_DELIVERY(provider, int.Parse(ticket.StoreCode), ticket.OrderNo, vv, out msgInfo);
                     }
                 }
                 if (vellavan.projectCode == ProjectCode.YF2.ToString())
@@ -607,7 +607,7 @@ namespace OrderService.Order
                     // ParentOrderno.
                     if (!string.IsNullOrEmpty(xshth) && string.IsNullOrEmpty(ticket.ParentOrderno))
                     {
-                        flag = OrderDB.SavePOS_XSHT(provider, xshth, ticket, out msgInfo);
+                        flag = flag && OrderDB.SavePOS_XSHT(provider, xshth, ticket, out msgInfo);
                     }
                 }
                 if (flag)
