@@ -119,7 +119,7 @@ namespace OrderService.Order
                                 , ticket.VellavanNo, ticket.Vip, ticket.GoodsList);
 
                             //自动多货处理
-                            foreach (Goods ggg in ticket.GoodsList)
+                            foreach (Goods ggg in ticket.GoodsList.ToArray())
                             {
                                 // Only part of the quantity qualifies for the discount, so the
                                 // line is split. For example, SaleCount 5 with DiscountCount 3
