@@ -275,6 +275,7 @@ namespace OrderService.Order
                             {
                                 item.overflowAmount = CommonUtils.MoneyToString(overflowAmount);
                                 item.payAmount = CommonUtils.MoneyToString(CommonUtils.StringToMoney(item.payAmount) - overflowAmount);
+                                overflowAmount = 0;
                             }
                         }
                         if (item.payType == ((int)CommonService.PubData.PayType.PAY_CASH).ToString() && changeAmount > 0)
@@ -399,6 +400,11 @@ namespace OrderService.Order
                 if (lbRet == true)
                 {
                     lsbRet = true;
+                }
+                else
+                {
+                    DbHelper.RollBackTransaction(hzfd_iDataProvider);
+                    return false;
                 }
 
 
