@@ -139,6 +139,7 @@ namespace OrderService.Order
 
             // Each incoming payment either updates the saved entry with the same pay code or
             // becomes a new entry. ok is reset on every pass so it only reports the current item.
+            HashSet<TicketPayItem> djdMerged = new HashSet<TicketPayItem>();
             foreach (PayItem payInfo in paramInfo.payList)
             {
                 ok = false;
@@ -146,7 +147,7 @@ namespace OrderService.Order
                 foreach (TicketPayItem payInfo2 in order.PayList)
                 {
                     //二维码单收款方式
-                    if (payInfo2.DJDPayInfoList != null)
+                    if (payInfo2.DJDPayInfoList != null && djdMerged.Add(payInfo2))
                     {
                         foreach (TicketPayItem djdPayInfo in payInfo2.DJDPayInfoList)
                         {
@@ -494,6 +495,10 @@ namespace OrderService.Order
                             }
 
                             ok = OrderDB.SaveORDER_PAY(db, paramInfo.orderNo, paramInfo.sktno, payItem, order.Jlbh, out msgInfo);
+                            if (!ok)
+                            {
+                                break;
+                            }
 
                             if (ok)
                             {
