@@ -598,6 +598,10 @@ namespace OrderService.Order
                         }
 
                         isok = OrderDB.SaveORDER_PAY(provider, paramInfo.orderNo, paramInfo.sktno, item, ticketInfo.Jlbh, out msgInfo);
+                        if (!isok)
+                        {
+                            break;
+                        }
                         if (isok)
                         {
 
@@ -697,7 +701,10 @@ namespace OrderService.Order
                             // msgInfo is overwritten on each lookup, so only the last voucher's
                             // message remains.
                             List<TicketPayItem> list = OrderDB.GetOrderPayList(storeId, di.djdh, sktno, out msgInfo);
-                            ticketPayItems.AddRange(list);
+                            if (list != null)
+                            {
+                                ticketPayItems.AddRange(list);
+                            }
                         }
                     }
                 }
