@@ -1023,7 +1023,7 @@ namespace OrderService.Order
                                 result = OrderDB.ProcPOS_ORDER(provider, ticketInfo.OrderNo, out ret_msg);
                             }
 
-                            if (ticketInfo.OrderFunction == (int)OrderFunctionEnum.FastPick)
+                            if (result && ticketInfo.OrderFunction == (int)OrderFunctionEnum.FastPick)
                             {
 
                                 result = OrderDB.ProcPOS_ORDERtoXSJL(provider, ticketInfo.Oldjzrq.ToString(), int.Parse(paramInfo.storeCode), ticketInfo.OrderNo, out ret_msg);
