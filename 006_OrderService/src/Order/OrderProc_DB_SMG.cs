@@ -320,7 +320,7 @@ namespace OrderService.Order
                         // values come back in plain integer form.
                         paymentInfo.skfs = CommonService.Utils.Db.DbUtils.GetInt(dt.Rows[i]["CODE"]).ToString();
                         paymentInfo.skfsType = CommonService.Utils.Db.DbUtils.GetInt(dt.Rows[i]["TYPE"]).ToString();
-                        paymentInfo.jlbh = CommonService.Utils.Db.DbUtils.GetString(dt.Rows[i]["ORDERNO"]);
+                        paymentInfo.jlbh = CommonService.Utils.Db.DbUtils.GetString(dt.Rows[i]["JLBH"]);
                         paymentInfo.outTradeNo = CommonService.Utils.Db.DbUtils.GetString(dt.Rows[i]["OUTTRADENO"]);
                         paymentInfo.orderTime = CommonService.Utils.Db.DbUtils.GetDateTime(dt.Rows[i]["ORDERTIME"]);
 
