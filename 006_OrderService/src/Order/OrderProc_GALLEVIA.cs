@@ -395,8 +395,8 @@ namespace OrderService.Order
                 int intGetPos = int.Parse(sktno);
                 //生成LONG型编号
                 string Get_Pos_NO = intGetPos.ToString() + jlbh.ToString();
-                //客户编号转化为INT类型
-                int cust_no = int.Parse(Get_Pos_NO);
+                //客户编号转化为LONG类型
+                long cust_no = long.Parse(Get_Pos_NO);
                 //获取密钥
                 int u5 = int.Parse(parm.Appkey);
                 //加密规则：交易流水号和密钥异或运算，结果转换为字符串
