@@ -179,7 +179,7 @@ namespace OrderService.Order
                             PROM_AMT = CommonUtils.MoneyToDouble(info.Discount),//单品整单促销优惠金额
                             SALE_AMT = CommonUtils.MoneyToDouble(info.SaleMoney - info.Discount),//订单明细商品实付金额
                             SALE_PRICE = CommonUtils.MoneyToDouble(info.SaleMoney),
-                            ORD_TYPE_CD = "002",//011核销，012结算，002退单，
+                            ORD_TYPE_CD = "011",//011核销，012结算，002退单，
                             COMPANY_NO = ticketInfo.StoreCode,//--companyId  第三方营销系统当前登录POS所在门店
                             ITEMID = info.Code,//pos商品编码  第三方营销系统商品id
                             BARCODE = info.BarCode,//--barCode  条码
