@@ -202,6 +202,16 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void SaveOrder105KeepsTheCardPaymentDetail()
+        {
+            Sql("UPDATE FDDEF SET FDLXDM = 2 WHERE FDBH = :ID");
+            Ok(Post("saveorder", new { version = "105", storeCode = Store, storeId = Store, ddly = 1, orderNo = "C105-" + Id, cashierNo = Till, flowNo = 3,
+                saleTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), jzrq = Day(0), totalMoney = 2500, totalCount = "3", personID = Id.ToString(), checkFlow = 1,
+                goodsList = Goods, payList = Pays, yhkList = new[] { new { id = (Id + 1).ToString(), money = 1000, payno = "6222" + Id, jylsh = "L" + Id } } }));
+            Assert.Equal("10|6222" + Id + "|L" + Id, One("SELECT CONCAT(SKJE, '|', KH, '|', LSH) FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = CONCAT('C105-', :ID)"));
+        }
+
+        [Fact]
         public void SaveOrderTestPostsAFinishedOrderToTheSitesSaveOrder()
         {
             shop.Db.ExecuteNonQuery("INSERT INTO POS_INTERFACE (ID, FDBH, NAME, APPKEY, APPSECRET, URL, VAL1, VAL2) VALUES (1, :ID, '线上服务', CONCAT('K', :ID), CONCAT('S', :ID), :URL, '801', '1')",

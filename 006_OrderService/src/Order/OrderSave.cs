@@ -1384,7 +1384,7 @@ namespace OrderService.Order
 
                     if (DbHelper.InsertOrUpdateSql(_dataProvider, sb.ToString(), paramter) != 1)
                     {
-                        blflag = true;
+                        blflag = false;
                     }
 
                     if (blflag)
@@ -1468,7 +1468,7 @@ namespace OrderService.Order
                         };
                         if (DbHelper.InsertOrUpdateSql(_dataProvider, sb.ToString(), paramter) != 1)
                         {
-                            blflag = true;
+                            blflag = false;
                         }
                     }
                 }
@@ -1707,6 +1707,7 @@ namespace OrderService.Order
                         ORDERSTATUS = ticketInfo.yhkList[i].jysj_old,
                         YJYRQ = "",
                         YZDH = "",
+                        YXQ = "",
                         GUID = Guid.NewGuid().ToString("N"),
                         ISNEEDSAVE = 1
                     };
@@ -1791,10 +1792,12 @@ namespace OrderService.Order
                             if (pay.SYFTJE != 0)
                             {
                                 // The second pass adds or removes one unit per eligible item per
-                                // round until SYFTJE reaches zero. The sign follows the goods
-                                // amount, so refund lines move in the other direction.
-                                while (pay.SYFTJE != 0)
+                                // round until SYFTJE reaches zero or a round assigns nothing. The
+                                // sign follows the remainder, so it always moves toward zero.
+                                int syftjePrev = 0;
+                                while (pay.SYFTJE != 0 && pay.SYFTJE != syftjePrev)
                                 {
+                                    syftjePrev = pay.SYFTJE;
 
                                     foreach (R_PosGoodsItemInfo goods in ticketInfo.goodsList)
                                     {
@@ -1818,7 +1821,7 @@ namespace OrderService.Order
                                                 // payment types gets no more units.
                                                 if (data.cjftje - skeip != 0 && pay.SYFTJE != 0)
                                                 {
-                                                    if (goods.amount > 0)
+                                                    if (pay.SYFTJE > 0)
                                                     {
                                                         data.skje = data.skje + 1;
                                                         pay.SYFTJE = pay.SYFTJE - 1;
@@ -2246,7 +2249,12 @@ namespace OrderService.Order
                                     SKY = ticketInfo.personID,
                                     VIPTYPE = -1,
                                     VIPID = -1,
-                                    XSJE = CommonUtils.MoneyToDouble(ticketInfo.totalMoney)
+                                    XSJE = CommonUtils.MoneyToDouble(ticketInfo.totalMoney),
+                                    HYKNO = ticketInfo.vipNo,
+                                    VIPNUM = ticketInfo.vipid,
+                                    GRADE_DIS = ticketInfo.vipTypeName,
+                                    GRADE = ticketInfo.vipTypeName,
+                                    AREA = "CN"
                                 };
                             }
                             else
@@ -2707,7 +2715,7 @@ namespace OrderService.Order
                     }
                     if (DbHelper.InsertOrUpdateSql(_dataProvider, sb.ToString(), paramter) != 1)
                     {
-                        blflag = true;
+                        blflag = false;
                     }
                     // Discount rows are written only for the BREAD, FENNOLOR and ElveTra projects.
                     // Payment split rows are written only for BREAD.
@@ -2939,7 +2947,7 @@ namespace OrderService.Order
                     };
                     if (DbHelper.InsertOrUpdateSql(_dataProvider, sb.ToString(), paramter) != 1)
                     {
-                        blflag = true;
+                        blflag = false;
                     }
                 }
             }
