@@ -40,8 +40,7 @@ namespace OrderService.Order
                 sbSql.Length = 0;
                 sbSql.Append("select ORDERNO,LKXM,GJ,CSRQ,ZJLX,ZJHM,FZJG,HBH,LDKA,LDSJ,LDTYPE,DJPXX,SJHM,BJ_SSSFZ,BJ_SSDJP,PTDWXSBJ,YZJHM,ZJQFD,THDH,FHDH,XSXPH,AIRCREW,THDD,PSFS,CFD,MDD,LDKAID,KSED");
                 // The face-confirmation columns are only selected above version 1.12. Below that,
-                // reading RZDBBJ and RZDBJT from the row throws, and the catch reports a lookup
-                // failure.
+                // RZDBBJ and RZDBJT are not read, and the two fields keep empty defaults.
                 if (CommonUtils.CheckVersionBig("1.12"))
                 {
                     sbSql.Append(",RZDBBJ,RZDBJT");
@@ -90,8 +89,8 @@ namespace OrderService.Order
                         depPort = DbUtils.GetString(dtResult.Rows[0]["CFD"]),
                         arrPort = DbUtils.GetString(dtResult.Rows[0]["MDD"]),
                         ksed = DbUtils.GetMoney(dtResult.Rows[0]["KSED"]),
-                        idFaceConfirm = DbUtils.GetInt(dtResult.Rows[0]["RZDBBJ"]),
-                        idFaceConfirmid = DbUtils.GetString(dtResult.Rows[0]["RZDBJT"]),
+                        idFaceConfirm = dtResult.Columns.Contains("RZDBBJ") ? DbUtils.GetInt(dtResult.Rows[0]["RZDBBJ"]) : 0,
+                        idFaceConfirmid = dtResult.Columns.Contains("RZDBJT") ? DbUtils.GetString(dtResult.Rows[0]["RZDBJT"]) : "",
                     };
                 }
                 else
@@ -549,9 +548,14 @@ namespace OrderService.Order
             try
             {
                 sbSql.Length = 0;
-                // No category filter is applied, so the type argument is ignored and the first row
-                // of MSSPLB is returned.
+                // The rows are filtered by the type argument, so the row of MSSPLB for that
+                // category is returned.
                 sbSql.Append("select MS_SPLB,MS_LBMC,XGSL,XGZL from MSSPLB ");
+                sbSql.Append(" where MS_SPLB=:MS_SPLB");
+                param = new
+                {
+                    MS_SPLB = type
+                };
 
                 DataTable dtResult = DbHelper.SelectAll(sbSql.ToString(), param);
                 if (dtResult != null && dtResult.Rows.Count > 0)
@@ -859,9 +863,10 @@ namespace OrderService.Order
                 string yblx = ""; //其他类型
                 string fdbh = "";
                 string vellavan = "";
+                bool hasXsxph = !string.IsNullOrEmpty(xsxph);
                 // With an empty xsxph, the flight, time, pickup and sort number are rewritten and
-                // a new XSXPH is built. With one supplied, only XSXPH is set, and the dates stay
-                // DateTime.Now, unused.
+                // a new XSXPH is built. With one supplied, only XSXPH is set, and the new leave
+                // time stays DateTime.Now, unused.
                 if (string.IsNullOrEmpty(xsxph))
                 {
                     OrderService.Data.TicketInfo ticketInfo = OrderDB.GetOrderInfo(storeId, orderNo, out msgInfo, "", "", 0, "", "");
@@ -877,6 +882,10 @@ namespace OrderService.Order
                     fdbh = sktinfo.msdbh;
                     vellavan = ticketInfo.VellavanNo;
                     leaveDate = Convert.ToDateTime(orderIdentityInfo.leaveDate, dtFormat);
+                    leaveDate2 = Convert.ToDateTime(OldleaveDate, dtFormat);
+                }
+                else if (string.IsNullOrEmpty(orderNo))
+                {
                     leaveDate2 = Convert.ToDateTime(OldleaveDate, dtFormat);
                 }
 
@@ -929,16 +938,15 @@ namespace OrderService.Order
                 // The same change is repeated on the SKTPOS copy of the table, so the current and
                 // the SKTPOS rows stay in step.
                 sbSql.Append(" update SKTPOS_CERTIFICATEINFO set");
-                if (!string.IsNullOrEmpty(xsxph))
+                if (hasXsxph)
                 {
                     sbSql.Append(" XSXPH=:XSXPH");
                 }
                 else
                 {
                     sbSql.Append(" HBH=:HBH,LDSJ=:LDSJ,THDH=:THDH,FHDH=:FHDH,XSXPH=:XSXPH");
-                    // By this point xsxph was already set in the first block, so this branch does
-                    // not run for the second table.
-                    xsxph = fdbh + yblx + DateTime.Now.ToString("yyMMdd") + vellavan + DateTime.Now.ToString("HHmmss");
+                    // xsxph still holds the number built for the first table, so both rows get the
+                    // same XSXPH.
                 }
 
                 if (string.IsNullOrEmpty(orderNo))
@@ -1012,8 +1020,10 @@ namespace OrderService.Order
                     ORDERNO = oldOrderNo
                 };
 
-                // This uses its own transaction, apart from the caller's _dataProvider.
-                int count = DbHelper.InsertOrUpdateSqlWithTran(sbSql.ToString(), param);
+                // This joins the caller's _dataProvider, or uses its own transaction when none is given.
+                int count = _dataProvider == null
+                    ? DbHelper.InsertOrUpdateSqlWithTran(sbSql.ToString(), param)
+                    : DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
                 if (count <= 0)
                 {
                     msgInfo = ErrorMsg.E2001("客户身份明细保存失败！");
@@ -2650,7 +2660,7 @@ namespace OrderService.Order
                 dtFormat.ShortDatePattern = "yyyy-MM-dd hh:mm:ss";
                 // A null or empty leaveDate converts to DateTime.MinValue, and the LDSJ filter
                 // below is then left out.
-                DateTime jscSj = Convert.ToDateTime(paramInfo.leaveDate, dtFormat);
+                DateTime jscSj = string.IsNullOrEmpty(paramInfo.leaveDate) ? DateTime.MinValue : Convert.ToDateTime(paramInfo.leaveDate, dtFormat);
                 //航班计划取非空的离岛时间的最近航班号
                 sbSql.Length = 0;
                 sbSql.Append("select idtype,idno,name,flightno,leavetype,leavedate,departurecustoms");
