@@ -736,10 +736,19 @@ namespace OrderService.Order
                 }
 
                 P_OrderIdentityInfo ticketInfo = new P_OrderIdentityInfo();
+                if (o != null)
+                {
+                    ticketInfo = JsonHelper.FromJson<P_OrderIdentityInfo>(JsonHelper.ToJson(o));
+                }
+                else
+                {
+                    ticketInfo.idType = paramInfo.idType;
+                    ticketInfo.idNo = paramInfo.idNo;
+                    ticketInfo.passengerName = paramInfo.passengerName;
+                }
                 ticketInfo.storeCode = paramInfo.storeCode;
                 ticketInfo.sktno = paramInfo.sktno;
                 ticketInfo.orderNo = paramInfo.orderNo;
-                ticketInfo = JsonHelper.FromJson<P_OrderIdentityInfo>(JsonHelper.ToJson(o));
                 P_TravelInfo flightInfo = null;
                 if (!InterFaceProc.QueryFlightInfo(ticketInfo, out flightInfo, out msgInfo))
                 {
@@ -867,6 +876,7 @@ namespace OrderService.Order
                 LogHelper.Error("修改订单航班信息出错！" + paramInfo.orderNo, ex);
                 orderIdentityInfo = null;
                 msgInfo = ErrorMsg.E1002("修改订单航班信息出错！", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -995,8 +1005,9 @@ namespace OrderService.Order
                 else
                 {
                     ticketInfo.flightNo = paramInfo.flightNo;
+                    ticketInfo.leaveDate = paramInfo.flightDate;
                     // The check uses only the date part. If flightDate is 10 characters or
-                    // shorter, the stored leave date is sent to the check unchanged.
+                    // shorter, it is sent to the check as given.
                     if (paramInfo.flightDate.Length > 10)
                     {
                         ticketInfo.leaveDate = paramInfo.flightDate.Substring(0, 10);
@@ -1108,6 +1119,7 @@ namespace OrderService.Order
                 LogHelper.Error("修改订单行程信息出错！" + paramInfo.orderNo, ex);
                 orderIdentityInfo = null;
                 msgInfo = ErrorMsg.E1002("修改订单行程信息出错！", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -1306,6 +1318,7 @@ namespace OrderService.Order
                 LogHelper.Error("修改订单行程信息出错！" + paramInfo.orderNo, ex);
                 orderIdentityInfo = null;
                 msgInfo = ErrorMsg.E1002("修改订单行程信息出错！", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -1730,6 +1743,7 @@ namespace OrderService.Order
             {
                 LogHelper.Error("销售订单信息推送出错！" + ticketInfo.OrderNo, ex);
                 msgInfo = ErrorMsg.E1002("销售订单信息推送出错！", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -1862,6 +1876,7 @@ namespace OrderService.Order
             {
                 LogHelper.Error("销售订单信息手工推送出错！" + ticketInfo.OrderNo, ex);
                 msgInfo = ErrorMsg.E1002("销售订单信息手工推送出错！", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -1959,6 +1974,7 @@ namespace OrderService.Order
             {
                 LogHelper.Error("退货信息推送出错！" + ticketInfo.OrderNo, ex);
                 msgInfo = ErrorMsg.E1002("退货信息推送出错！", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -2071,6 +2087,7 @@ namespace OrderService.Order
             {
                 LogHelper.Error("订单冲红信息推送出错！" + ticketInfo.OrderNo, ex);
                 msgInfo = ErrorMsg.E1002("订单冲红信息推送出错！", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -2162,6 +2179,7 @@ namespace OrderService.Order
             {
                 LogHelper.Error("订单冲红信息推送出错！" + ticketInfo.OrderNo, ex);
                 msgInfo = ErrorMsg.E1002("订单冲红信息推送出错！", "", ex, "");
+                return false;
             }
             return true;
         }
