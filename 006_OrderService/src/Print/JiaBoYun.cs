@@ -107,10 +107,9 @@ namespace OrderService.Print
                         {
                             msgDetail += "<gpWord Align=0 Bold=0 Wsize=0 Hsize=0 Reverse=0 Underline=0>" + subTicket.goodsList[j].name + "[" + subTicket.goodsList[j].barcode + "]</gpWord>";
                             msgDetail += "<gpWord Align=0 Bold=0 Wsize=0 Hsize=0 Reverse=0 Underline=0>" + string.Format("{0:N2}", subTicket.goodsList[j].price) + "        " + subTicket.goodsList[j].saleCount + "        " + string.Format("{0:N2}", subTicket.goodsList[j].saleMoney) + "</gpWord>";
-                            // NumberStyles.None rejects a sign, decimal point or spaces, so a
-                            // fractional or negative count throws here and the request is never
-                            // sent.
-                            scount += double.Parse(subTicket.goodsList[j].saleCount, System.Globalization.NumberStyles.None);
+                            // NumberStyles.Float accepts a sign, decimal point and spaces, so
+                            // fractional and negative counts are added to the total.
+                            scount += double.Parse(subTicket.goodsList[j].saleCount, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     msgDetail += "<gpWord Align=0 Bold=0 Wsize=0 Hsize=0 Reverse=0 Underline=0>--------------------------------</gpWord>";
