@@ -88,10 +88,9 @@ namespace OrderService.Print
                             isSentAll = false;
                             foreach (var deptInfo in rOrder.subTickets)
                             {
-                                // Only the first sub-ticket is checked against a prefix-code
-                                // printer: the loop breaks whether or not its dept code starts
-                                // with BMDM, so the deptId test below never runs for printers that
-                                // carry a BMDM.
+                                // Each sub-ticket is checked against a prefix-code printer: the
+                                // loop stops at the first dept code that starts with BMDM, and the
+                                // deptId test below never runs for printers that carry a BMDM.
                                 if (!string.IsNullOrEmpty(printSetInfo.BMDM) && printSetInfo.BMDM.Length <= deptInfo.deptCode.Length)
                                 {
                                     // Prefix match: BMDM "01" covers dept codes "01", "0103" and
@@ -104,8 +103,9 @@ namespace OrderService.Print
                                         // order.
                                         deptInfo.deptName = printSetInfo.BMMC;
                                         isSentAll = true;
+                                        break;
                                     }
-                                    break;
+                                    continue;
                                 }
                                 // Without a BMDM, a printer matches on department id, and only
                                 // when its store number equals the order's store code.
@@ -627,7 +627,7 @@ namespace OrderService.Print
                 DataRow dr = tb.NewRow();
                 for (int r = 0; r < strRows.Length; r++)
                 {
-                    dr[r] = strRows[r];
+                    dr[r] = strRows[r].Substring(strRows[r].IndexOf(':') + 1);
                 }
                 tb.Rows.Add(dr);
                 tb.AcceptChanges();
