@@ -935,11 +935,12 @@ namespace OrderService.Proc
                                 ticketInfo.flowNo = OrderSave.GetJLBH(ticketInfo.cashierNo, Int32.Parse(ticketInfo.storeId));
                             }
                             
-                            // On the 105 path a failed number only sets msgInfo and processing
-                            // continues; the 801 path below returns false in the same situation.
+                            // On the 105 path a failed number sets msgInfo and returns false,
+                            // as the 801 path below does in the same situation.
                             if (ticketInfo.flowNo <= 0)
                             {
                                 msgInfo = ErrorMsg.E2001("记录编号获取失败！");
+                                return false;
                             }
                         }
                     }
@@ -1063,7 +1064,7 @@ namespace OrderService.Proc
                 // For 705 a saler's department id is replaced by the department code of every
                 // goods line with the same department id. After the first replacement it compares
                 // against a code, so later matches depend on ids and codes happening to be equal.
-                if (ticketInfo.version.Equals("705"))
+                if (ticketInfo.version.Equals("705") && ticketInfo.salerInfoList != null)
                 {
                     // 营业部门处理
                     for (int i = 0; i < ticketInfo.salerInfoList.Count; i++)
