@@ -157,7 +157,7 @@ namespace OrderService.Proc
                             // Under BHZX, deposit slips are updated only when the ticket carries
                             // at least one slip and totalMoney is positive. Refunds and zero
                             // totals skip this step.
-                            if (ticketInfo.djdList != null && ticketInfo.djdList.Count > 0 && ticketInfo.totalMoney > 0)
+                            if (flag && ticketInfo.djdList != null && ticketInfo.djdList.Count > 0 && ticketInfo.totalMoney > 0)
                             {
                                 flag = false;
                                 flag = OrderSave.UpdateSKTDJD_705(sqlpro, ticketInfo);
@@ -269,7 +269,7 @@ namespace OrderService.Proc
                                     // GALLEVIA also updates the deposit slips before the procedure,
                                     // under the same rule as elsewhere: slips present and
                                     // totalMoney positive.
-                                    if (ticketInfo.djdList != null && ticketInfo.djdList.Count > 0 && ticketInfo.totalMoney > 0)
+                                    if (flag && ticketInfo.djdList != null && ticketInfo.djdList.Count > 0 && ticketInfo.totalMoney > 0)
                                     {
                                         flag = false;
                                         flag = OrderSave.UPDATESKTDJD(sqlpro, ticketInfo);
@@ -300,7 +300,7 @@ namespace OrderService.Proc
                                         // For GALLEVIA, orderFunction 5 tickets without a deposit
                                         // list update the deposit slips after the procedure has
                                         // run. The flag then takes the result of this update.
-                                        if (ticketInfo.orderFunction == 5 && ticketInfo.djdList == null)
+                                        if (flag && ticketInfo.orderFunction == 5 && ticketInfo.djdList == null)
                                         {
                                             flag = false;
                                             flag = OrderSave.UPDATESKTDJD(sqlpro, ticketInfo);
@@ -570,6 +570,7 @@ namespace OrderService.Proc
                             sktno = ticketInfo.cashierNo, storeCode = ticketInfo.storeCode };
                         if (!CrmQuery.GetVipCard(memReq, ref vipCardTemp, ref msgInfo))
                         {
+                            DbHelper.RollBackTransaction(sqlpro);
                             return false;
                         }
                     }
@@ -599,7 +600,7 @@ namespace OrderService.Proc
                             // has entries.
                             if (!string.IsNullOrEmpty(projectCode) && projectCode.Equals(ProjectCode.ZHST.ToString()))
                             {
-                                if (ticketInfo.couponList != null && ticketInfo.couponList.Count > 0)//保存优惠券交易记录
+                                if (flag && ticketInfo.couponList != null && ticketInfo.couponList.Count > 0)//保存优惠券交易记录
                                 {
                                     flag = OrderProc_LANVEZO.SaveORDER_PAY_Coupon(sqlpro, ticketInfo);
                                 }
@@ -609,7 +610,7 @@ namespace OrderService.Proc
                             // is skipped.
                             if (ticketInfo.ddly == 8)
                             {
-                                if (ticketInfo.djdList != null && ticketInfo.djdList.Count > 0)
+                                if (flag && ticketInfo.djdList != null && ticketInfo.djdList.Count > 0)
                                 {
                                     flag = false;
                                     string err;
