@@ -103,7 +103,6 @@ namespace OrderService.Proc
                     {
                         for (int i = 0; i < goodsList.Count; i++)
                         { 
-                            ret = false;                            
                             if (item.Key.Equals(goodsList[i].code))
                             {
                                 goodsList[i].id = item.Value;
@@ -118,7 +117,6 @@ namespace OrderService.Proc
                     {
                         for (int i = 0; i < goodsList.Count; i++)
                         {
-                            ret = false;
                             if (item.Key.Equals(goodsList[i].barcode))
                             {
                                 goodsList[i].id = item.Value;
@@ -129,7 +127,7 @@ namespace OrderService.Proc
                 }
                 else
                 {
-                    ret = false;
+                    ret = dicList != null && dicList.Count > 0;
                 }
             }
             catch (Exception ex)
@@ -335,13 +333,13 @@ namespace OrderService.Proc
                     }
                     
                     strSql.Append(" where SKTNO=:SKTNO AND JLBH=:JLBH");
-                    if (string.IsNullOrEmpty(orderNo))
+                    if (!string.IsNullOrEmpty(orderNo))
                     {
                         strSql.Append(" AND ORDERNO=:ORDERNO");
                     }
                     // FHSJ is always bound, even when the SQL leaves it out. It then carries the
                     // current time, and ORDERNO carries the order number read above.
-                    paraMap = new { JZRQ = jzrq, FHSJ = t, SKTNO = paramInfo.cashierNo, JLBH = paramInfo.orderNum.ToString(), ORDERNO = orderNo };
+                    paraMap = new { JZRQ = jzrq, FHSJ = t, SKTNO = vellavanNo, JLBH = jlbhOrder.ToString(), ORDERNO = orderNo };
                     // A count of zero or less means no row matched the key, and the caller is told
                     // the update failed.
                     int ret = DbHelper.InsertOrUpdateSqlWithTran(strSql.ToString(), paraMap);
@@ -416,7 +414,8 @@ namespace OrderService.Proc
             catch (Exception ex)
             {
                 orderIdentityInfo = null;
-                CommonService.PubData.ErrorMsg.E1002("绑定身份信息" + paramInfo.orderNo, "", ex, "");
+                msgInfo = CommonService.PubData.ErrorMsg.E1002("绑定身份信息" + paramInfo.orderNo, "", ex, "");
+                return false;
             }
 
             return true;
@@ -479,6 +478,7 @@ namespace OrderService.Proc
             {
                 orderIdentityInfo = null;
                 msgInfo = ErrorMsg.E1002("修改航班信息！" + paramInfo.orderNo, "", ex, "");
+                return false;
             }
 
             return true;
@@ -702,6 +702,7 @@ namespace OrderService.Proc
             {
                 orderIdentityInfo = null;
                 msgInfo = ErrorMsg.E1002("查询顾客额度", "", ex, "");
+                return false;
             }
 
             return true;
@@ -770,6 +771,7 @@ namespace OrderService.Proc
             {
                 LogHelper.Error("获取分货号", ex);
                 msgInfo = ErrorMsg.E2001("获取分货单号异常！");
+                return false;
             }
 
             return true;
@@ -934,6 +936,7 @@ namespace OrderService.Proc
             catch (Exception ex)
             {
                 msgInfo = ErrorMsg.E1002("库存冲红！" + paramInfo.orderNo, "", ex, "");
+                return false;
             }
 
             return true;
