@@ -19,6 +19,10 @@ namespace OrderService.Proc
             // This returns null, with msgInfo set, when no promotion interface parameter is
             // defined for the store.
             PlatformOrderData.P_SaveCX_ORDER param = MakeP_SaveCXORDERINFO(ticketInfo, out msgInfo);
+            if (param == null)
+            {
+                return false;
+            }
 
             string msg;
             PlatformOrderData.R_SaveCX_ORDER res = PlatformService.Proc.PlatformProc.SAVECX_ORDER(param, out msg);
