@@ -227,13 +227,12 @@ namespace OrderService.Proc
                     var ok = Order.OrderDB.UpDateOrderAndOrderItem(top10, orderInfo, out msgInfo, false);
                     if (orderInfo.DeliveryList != null && orderInfo.DeliveryList.Count > 0 && ok)
                     {
-                        // Delivery rows are deleted and then written again. Each save overwrites
-                        // ok, so only the result of the last delivery row decides whether the
-                        // transaction commits.
+                        // Delivery rows are deleted and then written again. Once the delete or
+                        // any save fails, ok stays false and the transaction is rolled back.
                         ok = Order.OrderDB.DelPOS_ORDER_DELIVERY(top10, Int32.Parse(orderInfo.StoreCode), orderInfo.OrderNo, out msgInfo);
                         foreach (var m_DELIVERYITEM in orderInfo.DeliveryList)
                         {
-                            ok = Order.OrderDB.SavePOS_ORDER_DELIVERY(top10, Int32.Parse(orderInfo.StoreCode), orderInfo.OrderNo, m_DELIVERYITEM, out msgInfo);
+                            ok = ok && Order.OrderDB.SavePOS_ORDER_DELIVERY(top10, Int32.Parse(orderInfo.StoreCode), orderInfo.OrderNo, m_DELIVERYITEM, out msgInfo);
                         }
 
                     }
