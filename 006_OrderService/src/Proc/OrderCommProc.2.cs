@@ -75,7 +75,8 @@ namespace OrderService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                CommonService.PubData.ErrorMsg.E1002("CreatOrder" , "" , ex , "");
+                msgInfo = CommonService.PubData.ErrorMsg.E1002("CreatOrder" , "" , ex , "");
+                return false;
             }
             return true;
         }
