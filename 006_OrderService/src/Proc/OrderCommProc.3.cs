@@ -313,8 +313,8 @@ namespace OrderService.Proc
                     return false;
                 }
 
-                // memberInfo stays null when no card comes back. The goodsList.Add at the end then
-                // throws, and the catch turns that into an E1002 error.
+                // memberInfo stays null when no card comes back, and no goods are added to it at
+                // the end.
                 if (null != vbcard)
                 {
                     memberInfo = MemberAssign(vbcard);
@@ -441,7 +441,10 @@ namespace OrderService.Proc
                 {
                     var gR = GoodsAssign(goodsR);
 
-                    memberInfo.goodsList.Add(gR);
+                    if (null != memberInfo)
+                    {
+                        memberInfo.goodsList.Add(gR);
+                    }
                 }
             }
             catch (Exception ex)
