@@ -619,6 +619,11 @@ namespace OrderService.Proc
                 msgInfo = ErrorMsg.E2001("订单信息无效");
                 return false;
             }
+            if (string.IsNullOrEmpty(paramInfo.storeCode))
+            {
+                msgInfo = ErrorMsg.E2001("分店无效");
+                return false;
+            }
             if (string.IsNullOrEmpty(paramInfo.discountType))
             {
                 msgInfo = ErrorMsg.E2001("前台折扣类型无效");
@@ -652,8 +657,8 @@ namespace OrderService.Proc
             else
             {
                 // The order is read again after the discount so that the caller gets the updated
-                // amounts. storeCode is parsed here although it was never validated in this
-                // method.
+                // amounts. storeCode was checked as non-empty above, before the discount is
+                // saved.
                 TicketInfo R_OrderInfo = OrderDB.GetOrderInfoAllBase(int.Parse(paramInfo.storeCode), paramInfo.orderNo, paramInfo.ddly, out msgInfo);
                 R_orderInfo = OrderAssign(R_OrderInfo);
             }
