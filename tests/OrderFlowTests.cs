@@ -245,6 +245,26 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void PartlyReturnedLineReturnsOnlyWhatIsLeft()
+        {
+            using (var till = new Till())
+            {
+                // a sale of 2 × 10.00 of which 1 was already returned
+                till.Shop.Sql("INSERT INTO POS_ORDER (ORDERNO, SKTNO, JLBH, FDBH, JYLX, DDLY, DDGN, KSSJ, JSSJ, SKY, XSJE, STATUS) VALUES " +
+                    "(CONCAT('S', :ID), :SKTNO, 1, :ID, 0, 0, 0, NOW(), NOW(), :ID, 20.00, 1)");
+                till.Shop.Sql("INSERT INTO ORDER_ITEM (ORDERNO, SKTNO, JLBH, TCKT_INX, INX, DEPTID, DEPTCODE, SP_ID, BARCODE, CODE, INPUTCODE, LSDJ, XSSL, XSJE, ZKJE, CRMINX, GUID, YYY, CXSPBJ) VALUES " +
+                    "(CONCAT('S', :ID), :SKTNO, 1, 0, 0, :ID, 'B01', :ID, CONCAT('P', :ID), CONCAT('P', :ID), CONCAT('B', :ID), 10.00, 2, 20.00, 0, 0, CONCAT('G1', :ID), :ID + 1000000000, 0)");
+                till.Shop.Sql("INSERT INTO ORDER_PAY (ORDERNO, SKTNO, JLBH, SKFS, SKJE, YYJE) VALUES (CONCAT('S', :ID), :SKTNO, 1, :ID, 20.00, 0)");
+                till.Shop.Sql("INSERT INTO QTTHSL (ORDERNO, TCKT_INX, INX, SP_ID, THSL) VALUES (CONCAT('S', :ID), 0, 0, :ID, 1)");
+                Func<string, object> line = count => new { id = till.Shop.Id.ToString(), goodsGuid = "G1" + till.Shop.Id, code = "P" + till.Shop.Id, barcode = "P" + till.Shop.Id,
+                    price = "10.00", saleCount = "-" + count, saleMoney = "-" + count + "0.00", discount = "0", deptId = till.Shop.Id.ToString(), deptCode = "B01" };
+
+                Refused(till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = "S" + till.Shop.Id, returnReason = "退货", goodsList = new[] { line("2") } }), "退单为：-2");
+                Assert.Equal("-10.00", (string)till.Post("backgoodsprepare", new { ddlx = "1", operatorCode = till.Shop.Cashier, oldOrderNo = "S" + till.Shop.Id, returnReason = "退货", goodsList = new[] { line("1") } })["Data"]["totalAmount"]);
+            }
+        }
+
+        [Fact]
         public void FrontDiscountAndDiscountCouponLowerTheLines()
         {
             using (var till = new Till())

@@ -240,9 +240,9 @@ namespace OrderService.Proc
                             }
 
                             // Compares the absolute quantity against the quantity on the original
-                            // line; HasedRefundCount is not subtracted here, so earlier partial
-                            // returns are not counted by this check.
-                            if (Math.Abs(goods.SaleCount) > orderGoods.SaleCount)
+                            // line less HasedRefundCount, so earlier partial returns are counted
+                            // by this check.
+                            if (Math.Abs(goods.SaleCount) > orderGoods.SaleCount - orderGoods.HasedRefundCount)
                             {
                                 msgInfo = ErrorMsg.E2001("商品(" + goods.BarCode + ")商品数量校验失败！原单为：" + orderGoods.SaleCount + "退单为：" + (goods.SaleCount));
                                 return false;
