@@ -134,6 +134,7 @@ namespace OrderService.Proc
                 // on the order.
                 lastErrorMsg = lastErrorMsg + ex.Message;
                 CommonService.LogHelper.Error(@"UploadPosOrder_Offline异常！", ex);
+                msgInfo = CommonService.PubData.ErrorMsg.E2001(lastErrorMsg);
                 return false;
             }
             finally
@@ -141,13 +142,14 @@ namespace OrderService.Proc
                 // This runs on every exit after the order was marked, including the early returns
                 // inside the try. It records status 1 when the upload succeeded, and otherwise
                 // status 0 with the collected error text.
+                CommonService.PubData.MsgInfo tjscMsgInfo;
                 if (res)
                 {
-                    Order.OrderDB.UpdatePos_TJSC(offlineStoreCode, offlineOrderNo, 1, "",out msgInfo);
+                    Order.OrderDB.UpdatePos_TJSC(offlineStoreCode, offlineOrderNo, 1, "",out tjscMsgInfo);
                 }
                 else
                 {
-                    Order.OrderDB.UpdatePos_TJSC(offlineStoreCode, offlineOrderNo, 0, lastErrorMsg, out msgInfo);
+                    Order.OrderDB.UpdatePos_TJSC(offlineStoreCode, offlineOrderNo, 0, lastErrorMsg, out tjscMsgInfo);
                 }
             }
         }
@@ -799,6 +801,8 @@ namespace OrderService.Proc
 
                 if (!saveRes)
                 {
+                    //回滚
+                    CommonService.Utils.Db.DbHelper.RollBackTransaction(dp);
                     return false;
                 }
 
