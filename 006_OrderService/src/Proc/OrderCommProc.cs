@@ -629,6 +629,7 @@ namespace OrderService.Proc
                         if (!salerExists)
                         {
                             ShopEmployeeInfo saler = new ShopEmployeeInfo();
+                            saler.TicktInx = CommonUtils.StringToInt(subTicket.tcktInx);
                             saler.PersonCode = subTicket.personInfo.personCode;
                             saler.PersonId = subTicket.personInfo.personId;
                             saler.PersonName = subTicket.personInfo.personName;
@@ -651,7 +652,7 @@ namespace OrderService.Proc
                         payItem.PayCode = payInfo.payCode;
                         payItem.PayAmount = CommonUtils.StringToMoney(payInfo.payAmount);
                         payItem.OverflowAmount = CommonUtils.StringToMoney(payInfo.overflowAmount);
-                        payItem.PayAmount = CommonUtils.StringToMoney(payInfo.payAmount);
+                        payItem.PayAmount_kt = CommonUtils.StringToMoney(payInfo.payAmount_kt);
                         payItem.PayAmount_tax_share = CommonUtils.StringToMoney(payInfo.taxAmount);
                         payItem.PayType = payInfo.payType;
                         if (payInfo.payInfoList != null)
