@@ -47,8 +47,8 @@ namespace OrderService.Proc
                 else
                 {
                     CommonService.LogHelper.Info("查FPJL失败！","");
-                    // A failed lookup only clears flag and processing continues. The method can
-                    // still reach the web service call below and return true from there.
+                    // A failed lookup clears flag and processing continues. The method returns
+                    // false before the web service call below.
                     flag = false;
                 }
                 // More than one invoice record for the original sale stops the electronic reversal
@@ -258,9 +258,9 @@ namespace OrderService.Proc
 
                 //待开票金额和商品原价总金额比例
                 double amountRate = 0;
-                // If the item amounts sum to zero this divides by zero in double arithmetic and
-                // yields NaN or infinity, which then flows into every per-item split below.
-                amountRate = (double)invoiceAmount / (double)amount;
+                // If the item amounts sum to zero the rate is 0, so every per-item split below is
+                // zero instead of NaN or infinity.
+                amountRate = amount == 0 ? 0 : (double)invoiceAmount / (double)amount;
 
                 int temp = 0; //每种商品已开票累计金额
                 //重新计算每种商品开票标准（价税合计）
@@ -332,7 +332,7 @@ namespace OrderService.Proc
                 }
                 else
                 {
-                    flagResult = true;
+                    flagResult = false;
                     CommonService.LogHelper.Info("开票记录查询失败！", "");
                     flag = false;
                 }
@@ -548,6 +548,10 @@ namespace OrderService.Proc
                     theBillingTaxAmt += Math.Abs(CommonService.Utils.Common.CommonUtils.StringToMoney(goodsArray[i].tax));
                 }
 
+                if (!flag)
+                {
+                    return false;
+                }
                 try
                 {
                     SKPDZFP.WebService1SoapClient client = new SKPDZFP.WebService1SoapClient();
