@@ -136,7 +136,7 @@ namespace OrderService.Order
             }
             CommonService.PubData.OrderJYLX jylx = CommonService.PubData.OrderJYLX.KPDD;
 
-            goods = GoodsService.Bussiness.GoodsProc.GetGoodsInfo(int.Parse(paramInfo.storeId),
+            goods = GoodsService.Bussiness.GoodsProc.GetGoodsInfo(int.Parse(paramInfo.storeCode),
                                             jylx, paramInfo.barcode, paramInfo.orderNo, paramInfo.sktno, out msgInfo);
             if (goods == null)
             {

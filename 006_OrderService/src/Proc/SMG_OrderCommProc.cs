@@ -973,15 +973,23 @@ namespace OrderService.Proc
                 }
                 IDataProvider provider = DbHelper.PosProvider();
                 DbHelper.BeginTransaction(provider);
-                foreach (Data.SMG_DataReqAndRes.SMG_YYYInfo item in paramInfo.personList)
+                try
                 {
-                    Data.ShopEmployeeInfo shopEmployeeInfoEx = new Data.ShopEmployeeInfo() { TicktInx = int.Parse(item.tcktInx), PersonId = int.Parse(item.personId), PersonDeptId = int.Parse(item.deptId) };
-                    ticketInfo.SalerInfoList.Add(shopEmployeeInfoEx);
-                    result = OrderDB.SaveOrder_Person(provider, Convert.ToInt32(paramInfo.storeCode), paramInfo.sktno, paramInfo.orderNo, Convert.ToInt32(item.personId), Convert.ToInt32(item.tcktInx), Convert.ToInt32(item.deptId), 0, out msgInfo);
-                    if (!result)
+                    foreach (Data.SMG_DataReqAndRes.SMG_YYYInfo item in paramInfo.personList)
                     {
-                        break;
+                        Data.ShopEmployeeInfo shopEmployeeInfoEx = new Data.ShopEmployeeInfo() { TicktInx = int.Parse(item.tcktInx), PersonId = int.Parse(item.personId), PersonDeptId = int.Parse(item.deptId) };
+                        ticketInfo.SalerInfoList.Add(shopEmployeeInfoEx);
+                        result = OrderDB.SaveOrder_Person(provider, Convert.ToInt32(paramInfo.storeCode), paramInfo.sktno, paramInfo.orderNo, Convert.ToInt32(item.personId), Convert.ToInt32(item.tcktInx), Convert.ToInt32(item.deptId), 0, out msgInfo);
+                        if (!result)
+                        {
+                            break;
+                        }
                     }
+                }
+                catch (Exception)
+                {
+                    DbHelper.RollBackTransaction(provider);
+                    throw;
                 }
                 if (!result)
                 {
@@ -1057,6 +1065,11 @@ namespace OrderService.Proc
                 if (ticketInfo == null)
                 {
                     msgInfo = ErrorMsg.E2001("订单查询失败！" + msgInfo.msg);
+                    return info;
+                }
+                if (ticketInfo.SMG_hyid.ToString() != SMG_hyid)
+                {
+                    msgInfo = ErrorMsg.E2001("订单查询失败！订单人员不匹配");
                     return info;
                 }
                 Data.SMG_DataReqAndRes.R_OrderDetalInfoBase baseInfo = OrderAssignBase(ticketInfo);
@@ -1237,9 +1250,20 @@ namespace OrderService.Proc
                 if (paramInfo.couponPayments != null && paramInfo.couponPayments.Count > 0)
                 {
                     CommonService.CrmData.VipCard vip = OrderService.Common.GetWeiXinInfo.GetOnlineMember(Convert.ToInt32(paramInfo.storeCode), SMG_hyid, paramInfo.ddly);
-                    Data.OrderCommReqAndRes.PayItem couponPayItem = new Data.OrderCommReqAndRes.PayItem();
+                    if (vip == null)
+                    {
+                        msgInfo = ErrorMsg.E2001("会员信息无效！");
+                        return false;
+                    }
+                    Dictionary<string, Data.OrderCommReqAndRes.PayItem> couponPayItems = new Dictionary<string, Data.OrderCommReqAndRes.PayItem>();
                     foreach (Data.SMG_DataReqAndRes.CouponPayment_POS yhqItem in paramInfo.couponPayments)
                     {
+                        Data.OrderCommReqAndRes.PayItem couponPayItem;
+                        if (!couponPayItems.TryGetValue(yhqItem.payCode, out couponPayItem))
+                        {
+                            couponPayItem = new Data.OrderCommReqAndRes.PayItem();
+                            couponPayItems.Add(yhqItem.payCode, couponPayItem);
+                        }
                         couponPayItem.payAmount = ((CommonUtils.StringToMoney(couponPayItem.payAmount) + CommonUtils.StringToMoney(yhqItem.payMoney)) * 0.01).ToString();
                         couponPayItem.payCode = yhqItem.payCode;
                         couponPayItem.payType = yhqItem.payType;
@@ -1287,7 +1311,7 @@ namespace OrderService.Proc
                                 storeCode = ticketInfo.StoreCode,
                                 sktno = ticketInfo.VellavanNo
                             };
-                            couponAddPay.payList.Add(couponPayItem);
+                            couponAddPay.payList.Add(couponPayItems[pay.code]);
                             Data.OrderCommReqAndRes.R_OrderAddPay couponAddPayResult;
                             if (!OrderCommProc.OrderAddPay(SMG_hyid, couponAddPay, out couponAddPayResult, out msgInfo))
                             {
@@ -1360,6 +1384,7 @@ namespace OrderService.Proc
             catch (Exception ex)
             {
                 msgInfo = ErrorMsg.E1002("创建正式订单", "", ex);
+                return false;
             }
             return true;
         }
@@ -1441,6 +1466,7 @@ namespace OrderService.Proc
                 {
                     ddly = paramInfo.ddly,
                     storeId = paramInfo.storeId,
+                    storeCode = paramInfo.storeCode,
                     dhfs = "8",
                     tempOrderNum = orderNum,
                     deliveryType = -2//快速开单店内自取
@@ -1501,6 +1527,11 @@ namespace OrderService.Proc
                 Data.TicketInfo ticketInfo = OrderDB.GetOrderInfo(Convert.ToInt32(storeCode), orderNo, out msgInfo);
                 if (ticketInfo == null)
                 {
+                    return false;
+                }
+                if (ticketInfo.SMG_hyid.ToString() != SMG_hyid)
+                {
+                    msgInfo = ErrorMsg.E2001("订单查询失败！订单人员不匹配");
                     return false;
                 }
                 if (ticketInfo.Status == 1)
@@ -1586,6 +1617,7 @@ namespace OrderService.Proc
             catch (Exception ex)
             {
                 msgInfo = ErrorMsg.E1002("创建临时订单", "", ex);
+                return false;
             }
             return true;
         }
