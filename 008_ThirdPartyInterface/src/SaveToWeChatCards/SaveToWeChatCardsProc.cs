@@ -195,7 +195,7 @@ namespace ThirdPartyInterface.SaveToWeChatCards
                     CreateCardReq.invoice_info.type = "增值税普通发票";
                     CreateCardReq.invoice_info.base_info = new WXCreateCardBaseInfo();
                     CreateCardReq.invoice_info.base_info.logo_url = "http://mmbiz.qpic.cn/mmbiz_png/8ibd3WBwVgOmB41WgmNNESc6y3uw7zqYwpdeJokYmL8Ukc8KyuOpe0Ghtib2AeehdQIThiaGZWAaV42tltLribpulw/0";
-                    CreateCardReq.invoice_info.base_info.title = "测试项目";
+                    CreateCardReq.invoice_info.base_info.title = System.Configuration.ConfigurationManager.AppSettings["MCNAME"];
                     isSuccess = WXCardProc.WXCard_CreateCard(accessToken, CreateCardReq, ref CreateCardRes);
                     cardId = CreateCardRes.card_id;
                     LogHelper.Info("createcard isSuccess:" + isSuccess.ToString(), "");
