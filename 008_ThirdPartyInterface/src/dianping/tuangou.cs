@@ -661,9 +661,9 @@ namespace ThirdPartyInterface.dianping
                 return false;
             }
 
-            // Uses the same prepare endpoint as Prepare, with requestid, count and the cashier
-            // fields added to the signed parameters.
-            string url = "https://openapi.dianping.com/router/tuangou/receipt/prepare";
+            // Uses the consume endpoint, with requestid, count and the cashier fields added to the
+            // signed parameters.
+            string url = "https://openapi.dianping.com/router/tuangou/receipt/consume";
             SortedDictionary<string, object> paramap = new SortedDictionary<string, object>();
             paramap.Add("app_key", config.app_key);
             paramap.Add("timestamp", String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now));
