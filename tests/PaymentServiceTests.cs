@@ -43,5 +43,29 @@ namespace BackEnd.Tests
             Assert.True(BasePayment.CancelPayment(req, out res, out msg));
             Assert.Equal(2, Status(orderno, 5001));
         }
+
+        /// <summary>
+        /// 储值卡取消失败而后面的优惠券取消成功时，整次取消仍报失败。
+        /// </summary>
+        [Fact]
+        public void CancellingFailsWhenACardFailsThoughTheCouponsCancel()
+        {
+            string orderno = "PAY" + new Random().Next(100000, 999999);
+            Assert.Equal(1, DbHelper.InsertOrUpdateSqlWithTran(
+                "INSERT INTO ORDER_PAYMENT_CRM (ORDERNO, INX, SKTNO, JLBH, LX, CARDID, YHQID, SKJE, STATUS, GUID) VALUES (:ORDERNO, 0, 'T1', '9', 4, 5003, 7, '5.00', 1, 'g')",
+                new { ORDERNO = orderno }));
+            P_Payment_Consume req = new P_Payment_Consume
+            {
+                orderno = orderno,
+                sktno = "T1",
+                jlbh = "9",
+                guid = "g",
+                type = 4,
+                czkCard = new List<CashCard_Save> { new CashCard_Save { cardId = 5001 } },
+                yhqCard = new List<CardCoupon> { new CardCoupon { cardId = 5003, couponType = 7 } }
+            };
+
+            Assert.False(BasePayment.CancelPayment(req, out R_Payment_Consume res, out MsgInfo msg));
+        }
     }
 }

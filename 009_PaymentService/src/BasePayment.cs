@@ -283,10 +283,10 @@ namespace PaymentService
                     PaymentProc.YHK yhk = new PaymentProc.YHK();
                     bo_return = yhk.PreSave(reqData, out msgInfo);
 
-                    // If otherPayList has entries, its result replaces the PreSave result. A
-                    // failed PreSave followed by a successful SaveGood_Pay_YHJE therefore still
-                    // counts as success. The SaleType comes from the first yhkCard entry only.
-                    if (reqData.otherPayList != null && reqData.otherPayList.Count > 0)
+                    // If PreSave succeeded and otherPayList has entries, the SaveGood_Pay_YHJE
+                    // result replaces the PreSave result. The SaleType comes from the first
+                    // yhkCard entry only.
+                    if (bo_return && reqData.otherPayList != null && reqData.otherPayList.Count > 0)
                     {
                         // int.Parse throws on an empty or non-numeric jlbh. The catch block below
                         // then cancels the payment.
@@ -507,6 +507,7 @@ namespace PaymentService
                     PaymentProc.YHK yhk = new PaymentProc.YHK();
                     bo_return = yhk.PreSave(reqData, out msgInfo);
                     resData = new R_Payment_Consume();
+                    if (bo_return == false) return false;
                 }
 
                 //储值卡付款预保存
@@ -514,6 +515,7 @@ namespace PaymentService
                 {
                     PaymentProc.CZK czk = new PaymentProc.CZK();
                     bo_return = czk.PreSave(reqData, out msgInfo);
+                    if (bo_return == false) return false;
                 }
 
                 //有价券付款预保存
@@ -521,6 +523,7 @@ namespace PaymentService
                 {
                     PaymentProc.YHQ yhq = new PaymentProc.YHQ();
                     bo_return = yhq.PreSave(reqData, out msgInfo);
+                    if (bo_return == false) return false;
                 }
 
                 //不免劵付款预保存
@@ -637,6 +640,7 @@ namespace PaymentService
             resData = null;
 
             bool bo_return = false;
+            bool bo_failed = false;
             string interMsg;
 
             //传入数据合法性检查
@@ -668,6 +672,7 @@ namespace PaymentService
                     }
                     PaymentProc.CZK czk = new PaymentProc.CZK();
                     bo_return = czk.Cancel(reqData, out msgInfo);
+                    bo_failed = bo_failed || !bo_return;
                     resData = new R_Payment_Consume();
                 }
 
@@ -682,6 +687,7 @@ namespace PaymentService
                     }
                     PaymentProc.YHQ yhq = new PaymentProc.YHQ();
                     bo_return = yhq.Cancel(reqData, out msgInfo);
+                    bo_failed = bo_failed || !bo_return;
                     resData = new R_Payment_Consume();
                 }
 
@@ -702,7 +708,7 @@ namespace PaymentService
 
                 // If none of the lists has entries, bo_return stays false and the call reports a
                 // failure.
-                if (bo_return == false)
+                if (bo_return == false || bo_failed)
                 {
                     msgInfo = ErrorMsg.E2001("取消收款方式失败");
                     return false;
@@ -714,7 +720,8 @@ namespace PaymentService
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("CancelPayment", "", ex, "");
+                msgInfo = ErrorMsg.E1002("CancelPayment", "", ex, "");
+                return false;
             }
             return true;
         }
@@ -746,7 +753,7 @@ namespace PaymentService
                 {
                     PaymentProc.YHK yhk = new PaymentProc.YHK();
                     bo_return = yhk.Query(reqData, out resData, out msgInfo);
-                    return true;
+                    return bo_return;
                 }
                 else if (reqData.type == (int)enumPaymentMode.type_02
                         || reqData.type == (int)enumPaymentMode.type_04
