@@ -67,5 +67,30 @@ namespace BackEnd.Tests
 
             Assert.False(BasePayment.CancelPayment(req, out R_Payment_Consume res, out MsgInfo msg));
         }
+
+        /// <summary>
+        /// 取消优惠券付款只取消本次付款（GUID）的明细，同一张卡同一券种之前已确认的付款仍是 STATUS 1。
+        /// </summary>
+        [Fact]
+        public void CancellingCouponsLeavesAnEarlierAttemptConfirmed()
+        {
+            string orderno = "PAY" + new Random().Next(100000, 999999);
+            Assert.Equal(2, DbHelper.InsertOrUpdateSqlWithTran(
+                "INSERT INTO ORDER_PAYMENT_CRM (ORDERNO, INX, SKTNO, JLBH, LX, CARDID, YHQID, SKJE, STATUS, GUID) VALUES (:ORDERNO, 0, 'T1', '9', 4, 5003, 7, '5.00', 1, 'g1'), (:ORDERNO, 1, 'T1', '9', 4, 5003, 7, '3.00', 0, 'g2')",
+                new { ORDERNO = orderno }));
+            P_Payment_Consume req = new P_Payment_Consume
+            {
+                orderno = orderno,
+                sktno = "T1",
+                jlbh = "9",
+                guid = "g2",
+                type = 4,
+                yhqCard = new List<CardCoupon> { new CardCoupon { cardId = 5003, couponType = 7 } }
+            };
+
+            Assert.True(BasePayment.CancelPayment(req, out R_Payment_Consume res, out MsgInfo msg));
+            DataTable dt = DbHelper.SelectAll("SELECT GUID, STATUS FROM ORDER_PAYMENT_CRM WHERE ORDERNO = :ORDERNO ORDER BY INX", new { ORDERNO = orderno });
+            Assert.Equal(new[] { "g1 1", "g2 2" }, new[] { dt.Rows[0]["GUID"] + " " + dt.Rows[0]["STATUS"], dt.Rows[1]["GUID"] + " " + dt.Rows[1]["STATUS"] });
+        }
     }
 }

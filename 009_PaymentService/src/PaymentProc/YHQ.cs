@@ -345,17 +345,17 @@ namespace PaymentService.PaymentProc
                     object objSql = new object();
 
                     sbSql.Length = 0;
-                    // Unlike Update, this does not filter on GUID, so every LX 4 row for the
-                    // order, card and coupon type is set to status 2, including rows written under
-                    // other GUIDs.
-                    sbSql.Append(" UPDATE ORDER_PAYMENT_CRM  SET STATUS=2  WHERE ORDERNO=:ORDERNO  AND CARDID=:CARDID AND LX=:LX  AND YHQID=:YHQID");
+                    // Like Update, this filters on GUID, so only the LX 4 rows for the order, card
+                    // and coupon type written under this payment attempt are set to status 2.
+                    sbSql.Append(" UPDATE ORDER_PAYMENT_CRM  SET STATUS=2  WHERE ORDERNO=:ORDERNO  AND CARDID=:CARDID AND LX=:LX AND GUID=:GUID AND YHQID=:YHQID");
  
                     objSql = new
                     {
                         ORDERNO = payitem.orderno, 
                         CARDID = payitem.yhqCard[i].cardId,
                         YHQID = payitem.yhqCard[i].couponType,
-                        LX = 4
+                        LX = 4,
+                        GUID = payitem.guid
                     };
                     iRtn = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), objSql);
                     if (iRtn <= 0)
