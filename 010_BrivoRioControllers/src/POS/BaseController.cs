@@ -170,7 +170,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     baseInfo.sys_id = SystemInfo.sysId;
                 }
-                else
+                else if (!database)
                 {
                     _sysInfo = new ApiSystemInfo();
                 }
