@@ -248,11 +248,8 @@ namespace BrivoRio.Controllers.POS
             catch (Exception ex1)
             {
                 LogHelper.Error("查询商品-异常", RequestId, ex1);
-                if (msgInfo != null)
-                {
-                    resp.Code = "2002";
-                    resp.Msg = "服务器发生异常";
-                }
+                resp.Code = "2002";
+                resp.Msg = "服务器发生异常";
             }
             stopwatch.Stop();
             string processTime = stopwatch.ElapsedMilliseconds + "ms";
@@ -306,11 +303,8 @@ namespace BrivoRio.Controllers.POS
             catch (Exception ex1)
             {
                 LogHelper.Error("查询商品-异常", RequestId, ex1);
-                if (msgInfo != null)
-                {
-                    resp.Code = "2002";
-                    resp.Msg = "服务器发生异常";
-                }
+                resp.Code = "2002";
+                resp.Msg = "服务器发生异常";
             }
             stopwatch.Stop();
             string processTime = stopwatch.ElapsedMilliseconds + "ms";
