@@ -214,6 +214,7 @@ namespace BrivoRio.Controllers.POS
                     catch (Exception ex)
                     {
                         CommonService.LogHelper.Error(path, RequestId, "mbyz_ServiceCash_desk异常" + ex.Message);
+                        ret = false;
 
                         result.Code = "2002";
                         result.Msg = "mbyz_ServiceCash_desk发生异常";
@@ -357,6 +358,7 @@ namespace BrivoRio.Controllers.POS
                     catch (Exception ex)
                     {
                         CommonService.LogHelper.Error(path, RequestId, "mbyz_lpkSALE异常" + ex.Message);
+                        ret = false;
 
                         result.Code = "2002";
                         result.Msg = "发生异常";
@@ -435,6 +437,7 @@ namespace BrivoRio.Controllers.POS
                     catch (Exception ex)
                     {
                         CommonService.LogHelper.Error(path, RequestId, "mbyz_LPKREFUND异常" + ex.Message);
+                        ret = false;
 
                         result.Code = "2002";
                         result.Msg = "发生异常";
@@ -509,6 +512,7 @@ namespace BrivoRio.Controllers.POS
                     catch (Exception ex)
                     {
                         CommonService.LogHelper.Error(path, RequestId, "mbyz_LPKQUERY异常" + ex.Message);
+                        ret = false;
 
                         result.Code = "2002";
                         result.Msg = "发生异常";
