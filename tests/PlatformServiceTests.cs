@@ -1,4 +1,5 @@
 using System;
+using CommonService.Pos_Interface;
 using DataProvider;
 using PlatformService.Proc;
 using Xunit;
@@ -28,6 +29,27 @@ namespace BackEnd.Tests
             finally
             {
                 db.ExecuteNonQuery("DELETE FROM POS_INTERFACE WHERE FDBH = :FDBH", new { FDBH = store + 1 });
+            }
+        }
+
+        [Fact]
+        public void InterfaceLookupPrefersTheStoresRowAndListsEachKindApart()
+        {
+            IDataProvider db = DataProviderTests.Provider();
+            int store = new Random().Next(100000, int.MaxValue), id = new Random().Next(1000000, int.MaxValue);
+            string msg;
+            db.ExecuteNonQuery("INSERT INTO POS_INTERFACE (ID, FDBH, NAME, URL) VALUES (:ID, -1, '共用', 'http://shared/'), (:ID, :FDBH, '门店', 'http://store/'), (850, :FDBH, '门店800', '')",
+                new { ID = id, FDBH = store });
+            try
+            {
+                Assert.Equal("http://store/", PosInterfaceProc.GetInterfaceParamBase(store.ToString(), id.ToString(), out msg).Url);
+
+                Assert.DoesNotContain(PosInterfaceProc.GetInterfaceParamBase(store.ToString(), 800, out msg), i => i.Id == id);
+                Assert.Contains(PosInterfaceProc.GetInterfaceParamBase(store.ToString(), 0, out msg), i => i.Id == id);
+            }
+            finally
+            {
+                db.ExecuteNonQuery("DELETE FROM POS_INTERFACE WHERE ID = :ID OR FDBH = :FDBH", new { ID = id, FDBH = store });
             }
         }
     }

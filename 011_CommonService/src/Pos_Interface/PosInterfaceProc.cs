@@ -62,10 +62,11 @@ namespace CommonService.Pos_Interface
                 {
                     sqlSb.Append(" AND (FDBH=-1 OR FDBH=:FDBH)");
                 }
+                sqlSb.Append(" ORDER BY CASE WHEN FDBH=-1 THEN 1 ELSE 0 END");
                 sqlParams = new { ID = idValue, FDBH = fdbh };
                 DataTable dtInterface = DbHelper.SelectAll(sqlSb.ToString(), sqlParams);
-                // Only Rows[0] is used and the query sets no order. When a shared row and a store
-                // row both match, this code does not fix which one is returned.
+                // Only Rows[0] is used. When a shared row and a store row both match, the store
+                // row is ordered first.
                 if (dtInterface != null && dtInterface.Rows.Count > 0)
                 {
                     dataInterfaceParamBase = new InterfaceParamBase();
@@ -120,14 +121,14 @@ namespace CommonService.Pos_Interface
             List<InterfaceParamBase> dataInterfaceParamList = null;
             #region 进行缓存
             // fdbh must not be null here, because ToString runs outside the try. The cache key is
-            // fdbh alone, so a list cached for one lx is returned for any lx until it expires.
-            string cacheValue = CacheProc.GetCache<string>("GetInterfaceParamBaseList", fdbh.ToString());
+            // fdbh and lx, so each lx has its own cached list.
+            string cacheValue = CacheProc.GetCache<string>("GetInterfaceParamBaseList", fdbh.ToString() + "&" + lx);
             //防止击穿
             if (cacheValue == "无此操作")
             {
                 return dataInterfaceParamList;
             }
-            dataInterfaceParamList = CacheProc.GetCache<List<InterfaceParamBase>>("GetInterfaceParamBaseList", fdbh.ToString());
+            dataInterfaceParamList = CacheProc.GetCache<List<InterfaceParamBase>>("GetInterfaceParamBaseList", fdbh.ToString() + "&" + lx);
             if (dataInterfaceParamList != null)
             {
                 return dataInterfaceParamList;
@@ -177,16 +178,16 @@ namespace CommonService.Pos_Interface
                 else
                 {
                     //防止击穿
-                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, "无此操作", fdbh.ToString());
-                    // The marker shares the fdbh-only key. A miss for one lx makes later calls for
-                    // any lx return null without a query until the marker expires.
+                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, "无此操作", fdbh.ToString() + "&" + lx);
+                    // The marker shares the fdbh and lx key. A miss for one lx makes later calls for
+                    // that lx return null without a query until the marker expires.
                     msg = "此接口参数未定义";
                     return dataInterfaceParamList;
                 }
                 #region 加载缓存
                 if (dataInterfaceParamList != null)
                 {
-                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, dataInterfaceParamList, fdbh.ToString());
+                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, dataInterfaceParamList, fdbh.ToString() + "&" + lx);
                 }
                 #endregion
             }
@@ -209,10 +210,9 @@ namespace CommonService.Pos_Interface
             msg = string.Empty;
             List<InterfaceParamBase> dataInterfaceParamList = null;
             #region 进行缓存
-            // This overload reads the same "GetInterfaceParamBaseList" entry and fdbh-only key as
-            // the one above, and checks no not-defined marker first. A list cached by either
-            // overload is returned whatever vellavanNo or lx is passed.
-            dataInterfaceParamList = CacheProc.GetCache<List<InterfaceParamBase>>("GetInterfaceParamBaseList", fdbh.ToString());
+            // This overload reads the "GetInterfaceParamBaseList" entry under a key of fdbh, lx
+            // and vellavanNo, and checks no not-defined marker first.
+            dataInterfaceParamList = CacheProc.GetCache<List<InterfaceParamBase>>("GetInterfaceParamBaseList", fdbh.ToString() + "&" + lx + "&" + vellavanNo);
             if (dataInterfaceParamList != null)
             {
                 return dataInterfaceParamList;
@@ -269,16 +269,15 @@ namespace CommonService.Pos_Interface
                 else
                 {
                     //防止击穿
-                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, "无此操作", fdbh.ToString());
-                    // The marker written here goes under the key that the other list overload
-                    // checks.
+                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, "无此操作", fdbh.ToString() + "&" + lx + "&" + vellavanNo);
+                    // The marker written here goes under this overload's own key.
                     msg = "此接口参数未定义";
                     return dataInterfaceParamList;
                 }
                 #region 加载缓存
                 if (dataInterfaceParamList != null)
                 {
-                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, dataInterfaceParamList, fdbh.ToString());
+                    CacheProc.AddCache("GetInterfaceParamBaseList", 240, dataInterfaceParamList, fdbh.ToString() + "&" + lx + "&" + vellavanNo);
                 }
                 #endregion
             }
