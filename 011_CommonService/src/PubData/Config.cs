@@ -52,12 +52,11 @@ namespace CommonService.PubData
             sign_type_Sha = "SHA";
             sign_type_Rsa = "RSA2";
 
-            // Int32.Parse throws on a missing or non-numeric picWidthHeight, and the empty catch
-            // then skips every read after it, so those settings stay "" and PicWidthHeight stays
-            // 0.
+            // A missing or non-numeric picWidthHeight leaves PicWidthHeight at 0, and the reads
+            // after it still run.
             try
             {
-                picWidthHeight = Int32.Parse(ConfigurationManager.AppSettings["picWidthHeight"]);
+                Int32.TryParse(ConfigurationManager.AppSettings["picWidthHeight"], out picWidthHeight);
                 // AppSettings returns null for an absent key, so a missing setting leaves null
                 // rather than "".
                 notifyUrl = ConfigurationManager.AppSettings["notifyUrl"];
