@@ -630,10 +630,10 @@ namespace CommonService.PubData {
 				return i;
 			}
 			set {
-				// Unlike the other discount setters, this one does not check the ZTCX setting. It
-				// never adds or updates an entry; it only removes FrontRateTS entries when the
-				// value is zero. A non-zero value lives only in the field, and the getter reads
-				// that field only while the list is empty.
+				// Unlike the other discount setters, removal does not check the ZTCX setting. It
+				// removes FrontRateTS entries when the value is zero. A non-zero value updates
+				// existing FrontRateTS entries, or adds one when the list already holds entries or
+				// ZTCX is on; otherwise it lives only in the field.
 				frontDiscount_TS = value;
 
 				if(frontDiscount_TS == 0) {
@@ -644,6 +644,27 @@ namespace CommonService.PubData {
 								DiscountBillList.Remove(DiscountBillList[i]);
 							}
 						}
+					}
+				} else {
+					string ZTCX = ConfigurationManager.AppSettings["ZTCX"];
+					bool hasDel = false;
+					if(DiscountBillList != null && DiscountBillList.Count > 0) {
+						for(int i = DiscountBillList.Count - 1; i >= 0; i--) {
+							if(DiscountBillList[i].DiscountType == (int)DiscountBillBusiType.FrontRateTS) {
+								DiscountBillList[i].DiscountMoney = frontDiscount_TS;
+								hasDel = true;
+							}
+						}
+					}
+
+					if(!hasDel && ((DiscountBillList != null && DiscountBillList.Count > 0) || (!string.IsNullOrEmpty(ZTCX) && ZTCX.ToUpper() == "Y"))) {
+						if(DiscountBillList == null) {
+							DiscountBillList = new List<GoodsDiscountBill>();
+						}
+						GoodsDiscountBill bill = new GoodsDiscountBill();
+						bill.DiscountMoney = frontDiscount_TS;
+						bill.DiscountType = (int)DiscountBillBusiType.FrontRateTS;
+						DiscountBillList.Add(bill);
 					}
 				}
 
@@ -1310,12 +1331,12 @@ namespace CommonService.PubData {
 		}
 
 		/// <summary>
-		/// 总优惠=前台折扣+促销折扣+会员折扣+降价折扣+改价+优惠券折扣+导购折扣+前台特折
+		/// 总优惠=前台折扣+促销折扣+会员折扣+降价折扣+改价+优惠券折扣+导购折扣+前台特折+团购优惠+黄金工费优惠
 		/// </summary>
 		public int Discount {
 			// The total sums every bill type except YouHuiJe, so a bill type added later is
-			// counted automatically. The fallback adds up only the eight named categories and
-			// leaves out group buy, gold processing and reduction discounts. The setter stores
+			// counted automatically. The fallback adds up the named categories, including group
+			// buy and gold processing, and leaves out reduction discounts. The setter stores
 			// into a field that this getter never reads.
 			get {
 				int i = 0;
@@ -1328,7 +1349,7 @@ namespace CommonService.PubData {
 				} else {
 					// This branch runs only on an empty list, so each of these getters returns its
 					// own field here.
-					i = FrontDiscount + BackDiscount + MemberDiscount + DecreaseDiscount + ChangeDiscount + DiscountCouponDiscount + TourGuideDiscount + FrontDiscount_TS; //这个是合计
+					i = FrontDiscount + BackDiscount + MemberDiscount + DecreaseDiscount + ChangeDiscount + DiscountCouponDiscount + TourGuideDiscount + FrontDiscount_TS + GroupBuyDiscount + GoldProcessingDiscount; //这个是合计
 				}
 
 				return i;
