@@ -347,12 +347,12 @@ namespace CommonService.PubData
 
         }
         /// <summary>
-        /// The getter always returns a new empty list and never the value stored by the setter.
+        /// The getter returns the list stored by the setter, or a new empty list if none is stored.
         /// </summary>
         public static List<tip> TipsList
         {
             get {
-                List<tip> list = new List<tip>();
+                List<tip> list = tipsList ?? new List<tip>();
                 
                 return list;
             }
@@ -438,8 +438,7 @@ namespace CommonService.PubData
 
             if(TipsList!=null)
             {
-                // TipsList builds a new empty list on each read, so this loop finds nothing and
-                // the method returns an empty string.
+                // Searches the stored tips; with no match the method returns an empty string.
                 foreach (tip item in TipsList)
                 { 
                     if(item.id == id)
