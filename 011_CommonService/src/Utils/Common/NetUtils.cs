@@ -238,16 +238,16 @@ namespace CommonService.Utils.Common
                 {
                     int index = 0;
                     // The SortedDictionary yields keys in ordinal order, so the body is stable,
-                    // e.g. a=1&b=2. Keys and values are not URL-encoded.
+                    // e.g. a=1&b=2. Keys and values are URL-encoded.
                     foreach (String key in paramsMap.Keys)
                     {
                         if (index > 0)
                         {
-                            arr.AppendFormat("&{0}={1}", key, paramsMap[key]);
+                            arr.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         else
                         {
-                            arr.AppendFormat("{0}={1}", key, paramsMap[key]);
+                            arr.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         index++;
                     }
@@ -289,7 +289,7 @@ namespace CommonService.Utils.Common
 
         /// <summary>
         /// Despite the name, this sends a GET through RestSharp with the parameters in the query
-        /// string. It returns true whenever no WebException escapes, even for an HTTP error status.
+        /// string. It returns false with an error text when the request fails or the status is not successful.
         /// </summary>
         public static bool PostTransKeyAndValu(string url, SortedDictionary<string, string> paramsMap, ref string resp)
         {
@@ -304,11 +304,11 @@ namespace CommonService.Utils.Common
                     {
                         if (index > 0)
                         {
-                            arr.AppendFormat("&{0}={1}", key, paramsMap[key]);
+                            arr.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         else
                         {
-                            arr.AppendFormat("{0}={1}", key, paramsMap[key]);
+                            arr.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         index++;
                     }
@@ -319,6 +319,12 @@ namespace CommonService.Utils.Common
                 client.Timeout = -1; 
                 var request = new RestSharp.RestRequest(RestSharp.Method.GET);
                 RestSharp.IRestResponse response = client.Execute(request);
+                if (!response.IsSuccessful)
+                {
+                    resp = "访问失败：" + (response.ErrorMessage ?? response.StatusDescription);
+                    LogHelper.InfoInterface("接口接收 ", "[" + url + "]错误:" + resp);
+                    return false;
+                }
                 resp= response.Content;
                 LogHelper.InfoInterface("接口接收 ", "[" + url + "]数据:" + resp);
                 return true;
