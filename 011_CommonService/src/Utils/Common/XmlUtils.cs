@@ -31,8 +31,9 @@ namespace CommonService.Utils.Common
         /// <param name="elementText"></param>
         public static XmlElement AppendElement(XmlDocument doc, string elementName, string elementText)
         {
-            // elementText is not used, and the element comes back empty and unattached.
+            // The element is created but not attached. The caller must append it.
             XmlElement el = doc.CreateElement(elementName);
+            el.InnerText = elementText;
             return el;
         }
 
