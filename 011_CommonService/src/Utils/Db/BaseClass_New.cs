@@ -32,18 +32,23 @@ namespace CommonService.Utils.Db
         /// </summary>
         static DbCryptoContext _dc = new DbCryptoContext(CipherDB.BF8_DES);
         private static object lockObj = new object();
+        private static Random randomObj = new Random();
         /// <summary>
         /// 生成TimestampID
         /// </summary>
         /// <returns></returns>
         public static string GenerateTimestampId()
         {
-            // A new Random is created on every call, seeded from the clock.
-            Random random = new Random();
+            // One shared Random is used for every call.
+            Random random = randomObj;
             // This is a 17-character local timestamp to the millisecond. The random suffix is 1 to
             // 999 without padding, so the result is 18 to 20 characters long.
             string timestamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-            string randomNumber = random.Next(1, 1000).ToString();
+            string randomNumber;
+            lock (randomObj)
+            {
+                randomNumber = random.Next(1, 1000).ToString();
+            }
             return timestamp + randomNumber;
         }
         /// <summary>
@@ -164,9 +169,8 @@ namespace CommonService.Utils.Db
                     pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
                     dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
                     _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
-                    // VAL must be a byte array. DBNull or a string throws InvalidCastException
-                    // here, the outer catch swallows it, and the method returns null.
-                    var dt = (byte[])dt1.Rows[0]["VAL"];
+                    // dt holds VAL when it is a byte array, otherwise null.
+                    var dt = dt1.Rows[0]["VAL"] as byte[];
                     try
                     {
                         // If decryption fails, pwd keeps the text form of VAL read above.
@@ -229,7 +233,7 @@ namespace CommonService.Utils.Db
                     pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
                     dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
                     _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
-                    var dt = (byte[])dt1.Rows[0]["VAL"];
+                    var dt = dt1.Rows[0]["VAL"] as byte[];
                     try
                     {
                          pwd = _dc.DecFromByte((byte[])dt1.Rows[0]["VAL"]);
@@ -239,6 +243,8 @@ namespace CommonService.Utils.Db
 
                 }
 
+                lock (lockObj)
+                {
                 if (DbConnInfo == null)
                 {
                     DbConnInfo = new Dictionary<int, DbConnectionInfo>();
@@ -274,10 +280,8 @@ namespace CommonService.Utils.Db
                             catch
                             { }
                         }
-                        // The BFPOS entry takes its password from the PWD app setting, while dp1
-                        // just below is built with the SYSTEMINFO password. Providers rebuilt
-                        // later from this entry therefore use the app-setting password.
-                        DbConnInfo.Add((int)DbConnection.BFPOS, new DbConnectionInfo { dsn = dsn, mc = user, psw = _pwd, dbType = _dbType });
+                        // The BFPOS entry uses the SYSTEMINFO password, as dp1 just below does.
+                        DbConnInfo.Add((int)DbConnection.BFPOS, new DbConnectionInfo { dsn = dsn, mc = user, psw = pwd, dbType = _dbType });
                         //该方法内部做了加密处理
                         IDataProvider dp1 = InitProvider(dsn, user, pwd, _dbType);
 
@@ -304,6 +308,7 @@ namespace CommonService.Utils.Db
                 // swallowed by the catch below, and the method returns null.
                 DbConnectionInfo connInfo = DbConnInfo[(int)dbname];
                 dataprovider = InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw, connInfo.dbType);
+                }
 
             }
             catch (Exception ex)
@@ -330,6 +335,8 @@ namespace CommonService.Utils.Db
         /// <returns></returns>
         public static DataProvider.IDataProvider GetDataprovider2(DbConnection dbname)
         {
+            lock (lockObj)
+            {
             if (DbConnInfo == null)
             {
                 DbConnInfo = new Dictionary<int, DbConnectionInfo>();
@@ -419,6 +426,7 @@ namespace CommonService.Utils.Db
             }
             DbConnectionInfo connInfo = DbConnInfo[(int)dbname];
             return InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw, connInfo.dbType);
+            }
         }
 
         /// <summary>
@@ -440,6 +448,8 @@ namespace CommonService.Utils.Db
                 sysid = "500" + _storeId.ToString().PadLeft(3, '0');
             }
 
+            lock (lockObj)
+            {
             if (DbConnInfo == null)
             {
                 DbConnInfo = new Dictionary<int, DbConnectionInfo>();
@@ -527,6 +537,7 @@ namespace CommonService.Utils.Db
 
             DbConnectionInfo connInfo = DbConnInfo[(int)dbname];
             return InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw, connInfo.dbType);
+            }
         }
 
 
@@ -552,6 +563,8 @@ namespace CommonService.Utils.Db
                     sysid = "500" + _storeId.ToString().PadLeft(3, '0');
                 }
             }
+            lock (lockObj)
+            {
             DbConnectionInfo connInfo = null;
             if (DbConnInfo == null)
             {
@@ -689,6 +702,7 @@ namespace CommonService.Utils.Db
                 }
                 return InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw, connInfo.dbType);
             }
+            }
         }
 
 
@@ -702,6 +716,8 @@ namespace CommonService.Utils.Db
         /// <returns></returns>
         public static DataProvider.IDataProvider GetDataprovider_Platform(DbConnection dbname)
         {
+            lock (lockObj)
+            {
             if (DbConnInfo == null)
             {
                 DbConnInfo = new Dictionary<int, DbConnectionInfo>();
@@ -777,8 +793,7 @@ namespace CommonService.Utils.Db
                         DbConnInfo.Remove((int)DbConnection.HQ);
                     }
                     DbConnInfo.Add((int)DbConnection.HQ, new DbConnectionInfo { dsn = dsn, mc = user, psw = pwd, dbType = _dbType });
-                    // On the load call, BFPOS returns the HQ provider. Later calls for BFPOS look
-                    // up a BFPOS key, which this loader never adds.
+                    // On the load call and on later calls, BFPOS is served by the HQ entry.
                     if (dbname == DbConnection.BFPOS)
                     {
                         return dp1;
@@ -786,8 +801,9 @@ namespace CommonService.Utils.Db
 
                 }
             }
-            DbConnectionInfo connInfo = DbConnInfo[(int)dbname];
+            DbConnectionInfo connInfo = DbConnInfo[(int)(dbname == DbConnection.BFPOS ? DbConnection.HQ : dbname)];
             return InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw, connInfo.dbType);
+            }
         }
 
         /// <summary>
@@ -797,6 +813,7 @@ namespace CommonService.Utils.Db
         /// <param name="dbname"></param>
         /// <returns></returns>
         public static DataProvider.IDataProvider GetDataprovider_Platform_Yun(DbConnection dbname) {
+          lock (lockObj) {
           if (DbConnInfo == null) {
             DbConnInfo = new Dictionary<int, DbConnectionInfo>();
           }
@@ -889,10 +906,11 @@ namespace CommonService.Utils.Db
 
             }
           }
-          DbConnectionInfo connInfo = DbConnInfo[(int)dbname];
+          DbConnectionInfo connInfo = DbConnInfo[(int)(dbname == DbConnection.BFPOS ? DbConnection.HQ : dbname)];
           // Rebuilt providers also go through InitProvider_YUN, so every entry in this table must
           // hold the comma form.
           return InitProvider_YUN(connInfo.dsn, connInfo.mc, connInfo.psw, connInfo.dbType);
+          }
         }
 
         #region 获取连接串相关
