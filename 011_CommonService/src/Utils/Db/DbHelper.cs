@@ -215,9 +215,8 @@ namespace CommonService.Utils.Db
         }
         public static object ExecuteProcedure(IDataProvider _provider, string proName, ProcxsjlReq3 ParamStr)
         {
-            // Passes typeof(ProcxsjlReq2) while the argument is a ProcxsjlReq3, so parameters are
-            // described by the other type.
-            object ss = _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq2), ParamStr);
+            // Passes typeof(ProcxsjlReq3) so parameters are described by the argument's own type.
+            object ss = _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq3), ParamStr);
 
             return ss;
         }
@@ -259,19 +258,20 @@ namespace CommonService.Utils.Db
         }
         
         /// <summary>
-        /// With MySQL, LIMIT takes an offset and a count, so maxsize is used as a row count.
-        /// Elsewhere, ROWNUM &gt;= minsize above 1 returns no rows, because ROWNUM is assigned as
-        /// rows pass the filter.
+        /// With MySQL, LIMIT takes an offset and a count, so the row range is converted to them.
+        /// Elsewhere, ROWNUM is numbered in an inner query before the lower bound is applied,
+        /// because ROWNUM is assigned as rows pass the filter.
         /// </summary>
         public static DataTable SelectRN(string sql, object arg, int minsize, int maxsize)
         {
             if (DbUtils.GetCurrentDbType() == DbType.MySql)
             {
-                sql = sql + " LIMIT " + minsize + "," + maxsize;
+                int offset = Math.Max(minsize, 1) - 1;
+                sql = sql + " LIMIT " + offset + "," + (maxsize - offset);
             }
             else
             {
-                sql = "SELECT * from (" + sql + " ) WHERE ROWNUM >=" + minsize + " and ROWNUM <=" + maxsize;
+                sql = "SELECT * from (SELECT t.*, ROWNUM RN FROM (" + sql + " ) t WHERE ROWNUM <=" + maxsize + ") WHERE RN >=" + minsize;
             }
             LogHelper.Info("SQL",sql, arg, "");
             IDataProvider _provider = PosProvider();
