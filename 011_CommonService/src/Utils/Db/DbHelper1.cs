@@ -72,11 +72,12 @@ namespace CommonService.Utils.Db
         {
             if (DbUtils.GetCurrentDbType() == DbType.MySql)
             {
-                sql = sql + " LIMIT " + minsize + "," + maxsize;
+                int firstRow = Math.Max(minsize, 1);
+                sql = sql + " LIMIT " + (firstRow - 1) + "," + Math.Max(maxsize - firstRow + 1, 0);
             }
             else
             {
-                sql = "SELECT * from (" + sql + " ) WHERE ROWNUM >=" + minsize + " and ROWNUM <=" + maxsize;
+                sql = "SELECT * from (SELECT t_rn.*, ROWNUM rn_ FROM (" + sql + " ) t_rn WHERE ROWNUM <=" + maxsize + ") WHERE rn_ >=" + minsize;
             }
             LogHelper.Info("SQL", sql, arg, "");
             IDataProvider _provider = PosProvider(dns, user, pwd, providerName);
