@@ -861,7 +861,9 @@ namespace DataProvider
                 foreach (DataColumn dc in dt.Columns)
                     {
                     PropertyInfo pi = t.GetProperty(dc.ColumnName);
-                    if (dr[dc.ColumnName] != null)
+                    if (pi == null)
+                        continue;
+                    if (!dr.IsNull(dc))
                         {
                         if (pi.PropertyType == typeof(decimal))
                             pi.SetValue(o, Convert.ToDecimal(dr[dc.ColumnName]), null);
@@ -870,7 +872,7 @@ namespace DataProvider
                         else
                             pi.SetValue(o, dr[dc.ColumnName].ToString(), null);
                         }
-                    else
+                    else if (pi.PropertyType == TypeOfString)
                         pi.SetValue(o, string.Empty, null);
                     }
                 objs.Add((T)o);
@@ -895,7 +897,7 @@ namespace DataProvider
                     PropertyInfo pi = type.GetProperty(dc.ColumnName);
                     if (pi == null)
                         continue;
-                    if (dr[dc.ColumnName] != null)
+                    if (!dr.IsNull(dc))
                         {
                         if (pi.PropertyType == typeof(decimal))
                             pi.SetValue(o, Convert.ToDecimal(dr[dc.ColumnName]), null);
@@ -904,7 +906,7 @@ namespace DataProvider
                         else
                             pi.SetValue(o, dr[dc.ColumnName].ToString(), null);
                         }
-                    else
+                    else if (pi.PropertyType == TypeOfString)
                         pi.SetValue(o, string.Empty, null);
                     }
                 objs.Add(o);
@@ -1079,10 +1081,16 @@ namespace DataProvider
 
         void timercall(object state)
         {
-            if (this._TimeOut != null)
-                this._TimeOut.Dispose();
-            this.AbortTransaction();
-            throw new System.Exception("操作超时");
+            try
+            {
+                if (this._TimeOut != null)
+                    this._TimeOut.Dispose();
+                this.AbortTransaction();
+            }
+            catch (Exception ex)
+            {
+                mon.SendMsg_sql("操作超时#" + ex.Message, 5, DateTime.Now, DateTime.Now);
+            }
         }
 
         /// <summary>

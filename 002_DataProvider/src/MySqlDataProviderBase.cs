@@ -1319,7 +1319,8 @@ namespace DataProvider
                 foreach (DataColumn dc in dt.Columns)
                 {
                     prop = type.GetProperty(dc.ColumnName);
-                    if (dr1[dc.ColumnName] != null)
+                    if (prop == null) continue;
+                    if (!dr1.IsNull(dc))
                     {
                         if (prop.PropertyType == typeof(decimal))
                         {
@@ -1334,7 +1335,7 @@ namespace DataProvider
                             prop.SetValue(objInstance, dr1[dc.ColumnName].ToString(), null);
                         }
                     }
-                    else
+                    else if (prop.PropertyType == typeof(string))
                     {
                         prop.SetValue(objInstance, string.Empty, null);
                     }
@@ -1355,7 +1356,7 @@ namespace DataProvider
                 {
                     prop = type.GetProperty(dc.ColumnName, BindingFlags.Public | BindingFlags.IgnoreCase | BindingFlags.Instance);
                     if (prop == null) continue;
-                    if (dr1[dc.ColumnName] != null)
+                    if (!dr1.IsNull(dc))
                     {
                         if (prop.PropertyType == typeof(decimal))
                         {
@@ -1370,7 +1371,7 @@ namespace DataProvider
                             prop.SetValue(objInstance, dr1[dc.ColumnName].ToString(), null);
                         }
                     }
-                    else
+                    else if (prop.PropertyType == typeof(string))
                     {
                         prop.SetValue(objInstance, string.Empty, null);
                     }
