@@ -460,7 +460,7 @@ namespace DataProvider
                 fieldStr = fieldStr.ToUpper();
                 string ascStr = ((sort == null || sort.IsAsc) ? "ASC" : "DESC");
 
-                return string.Format("SELECT * FROM ( {0} ) ORDER BY {1} {2}", sql, fieldStr, ascStr);
+                return string.Format("SELECT * FROM ( {0} ) T ORDER BY {1} {2}", sql, fieldStr, ascStr);
 
             }
         }

@@ -488,7 +488,7 @@ namespace DataProvider
                 }
                 fields = fields.ToUpper();
                 string sequenceStr = (sort.IsAsc || sort == null) ? "ASC" : "DESC";
-                return string.Format("SELECT * FROM ( {0} ) ORDER BY {1} {2}", sql, fields, sequenceStr);
+                return string.Format("SELECT * FROM ( {0} ) T ORDER BY {1} {2}", sql, fields, sequenceStr);
 			}
 		}
 
@@ -550,12 +550,16 @@ namespace DataProvider
                             {
                                 pi.SetValue(obj, Convert.ToInt32(reader.GetValue(i)), null);
                             }
-                            else
+                            else if (pi.PropertyType.IsAssignableFrom(typeof(string)))
                             {
                                 pi.SetValue(obj, reader.GetValue(i).ToString(), null);
                             }
+                            else
+                            {
+                                pi.SetValue(obj, Convert.ChangeType(reader.GetValue(i), Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType), null);
+                            }
                         }
-                        else
+                        else if (pi.PropertyType.IsAssignableFrom(typeof(string)))
                         {
                             pi.SetValue(obj, string.Empty, null);
                         }
@@ -1128,7 +1132,7 @@ namespace DataProvider
 
                 comm = CreateCommand();
                 comm.Connection = Connection;
-                String s = "exec " + proName + "(";
+                String s = "call " + proName + "(";
                 string[] setsA;
                 setsA = ParamStr != null ? ParamStr.Split(';') : new string[0];
                 if (ParamStr != null && ParamStr.Length > 0)
@@ -1427,7 +1431,8 @@ namespace DataProvider
 				foreach (DataColumn dc in dt.Columns)
 				{
 					pi = type.GetProperty(dc.ColumnName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
-					if (dr[dc.ColumnName] != null)
+					if (pi == null) continue;
+					if (dr[dc.ColumnName] != null && dr[dc.ColumnName] != DBNull.Value)
 					{
 						if (pi.PropertyType == typeof(decimal))
 						{
@@ -1442,7 +1447,7 @@ namespace DataProvider
 							pi.SetValue(obj, dr[dc.ColumnName].ToString(), null);
 						}
 					}
-					else
+					else if (pi.PropertyType == typeof(string))
 					{
 						pi.SetValue(obj, string.Empty, null);
 					}
@@ -1467,7 +1472,7 @@ namespace DataProvider
 
 					if (pi == null) continue;
 
-					if (dr[dc.ColumnName] != null)
+					if (dr[dc.ColumnName] != null && dr[dc.ColumnName] != DBNull.Value)
 					{
 						if (pi.PropertyType == typeof(decimal))
 						{
@@ -1482,7 +1487,7 @@ namespace DataProvider
 							pi.SetValue(obj, dr[dc.ColumnName].ToString(), null);
 						}
 					}
-					else
+					else if (pi.PropertyType == typeof(string))
 					{
 						pi.SetValue(obj, string.Empty, null);
 					}
@@ -1579,9 +1584,16 @@ namespace DataProvider
 
 		private void timercall(object state)
 		{
-			if (_TimeOut != null) _TimeOut.Dispose();
-			AbortTransaction();
-			throw new Exception("操作超时"); ;
+			try
+			{
+				if (_TimeOut != null) _TimeOut.Dispose();
+				AbortTransaction();
+				throw new Exception("操作超时"); ;
+			}
+			catch (Exception ex)
+			{
+				mon.SendMsg_sql(ex.Message, 5, DateTime.Now, DateTime.Now);
+			}
 		}
 
 
