@@ -681,7 +681,7 @@ namespace DataProvider
                 sb.AppendFormat("INSERT INTO {0} (", tableName);
                 sb.Append(string.Join(",", columnArrary));
                 sb.Append(") VALUES (");
-                sb.Append(":" + string.Join(",:", columnArrary));
+                sb.Append(PRE_PARAM + string.Join("," + PRE_PARAM, columnArrary));
                 sb.Append(")");
                 this.OpenConnection();
                 MySqlCommand cmd = new MySqlCommand();

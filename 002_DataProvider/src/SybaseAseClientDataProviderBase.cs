@@ -411,7 +411,7 @@ namespace DataProvider
 								p.SetValue(result, value != null && value.GetType() == typeof(string) ? SybaseUtils.EncodingToGb2312(value.ToString()) : value, null);
 							}
                         }
-                        else
+                        else if (p.PropertyType == typeof(string))
                         {
 							p.SetValue(result, string.Empty, null);
 						}
@@ -560,7 +560,7 @@ namespace DataProvider
 
 					sbSQL.Append(") VALUES (");
 
-					sbSQL.Append(":" + string.Join(",:", columnNames));
+					sbSQL.Append(PRE_PARAM + string.Join("," + PRE_PARAM, columnNames));
 					sbSQL.Append(")");
 					OpenConnection();
 					trans = ((AseConnection)Connection).BeginTransaction(IsolationLevel.Unspecified);
@@ -738,7 +738,7 @@ namespace DataProvider
 			else if (value is Guid[])
 				dbtype = AseDbType.VarChar;
 			else if (value is bool[] || value is bool[])
-				dbtype = AseDbType.VarBinary;
+				dbtype = AseDbType.Bit;
 			else if (value is Byte[] || value is Byte[][])
 				dbtype = AseDbType.VarBinary;
 			else if (value is char[])
@@ -1034,8 +1034,6 @@ namespace DataProvider
 			string sql = sc.SQLConvert(sqlType, modelInfo, out reflectParams);
 			string executeSql = AppendPagingSQL(pageSize, pageIndex, sql, sort);
 
-			executeSql = GetDataBaseExeSql(executeSql);
-
 			List<IDataParameter> paramList = new List<IDataParameter>();
 			foreach (ReflectParam p in reflectParams)
             {
@@ -1151,8 +1149,10 @@ namespace DataProvider
 				foreach (DataColumn col in dt.Columns)
 				{
 					p = type.GetProperty(col.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+					if (p == null)
+						continue;
 
-					if (row[col.ColumnName] != null)
+					if (row[col.ColumnName] != DBNull.Value)
 					{
 						if (p.PropertyType == typeof(decimal))
 						{
@@ -1167,7 +1167,7 @@ namespace DataProvider
 							p.SetValue(objM, row[col.ColumnName].ToString(), null);
 						}
 					}
-					else
+					else if (p.PropertyType == typeof(string))
 					{
 						p.SetValue(objM, string.Empty, null);
 					}
@@ -1193,7 +1193,7 @@ namespace DataProvider
 					//目标model的属性不存在的情况
 					if (p == null)
 						continue;
-					if (row[col.ColumnName] != null)
+					if (row[col.ColumnName] != DBNull.Value)
 					{
 						if (p.PropertyType == typeof(decimal))
 						{
@@ -1208,7 +1208,7 @@ namespace DataProvider
 							p.SetValue(obj, row[col.ColumnName].ToString(), null);
 						}
 					}
-					else
+					else if (p.PropertyType == typeof(string))
 					{
 						p.SetValue(obj, string.Empty, null);
 					}
@@ -1293,8 +1293,16 @@ namespace DataProvider
 		{
 			if(_TimeOut!=null)
 				_TimeOut.Dispose();
-			AbortTransaction();
-			throw new Exception("操作超时");
+			try
+			{
+				AbortTransaction();
+			}
+			catch (Exception e)
+			{
+				mon.SendMsg_sql(e.Message + "#操作超时", 5, DateTime.Now, DateTime.Now);
+				return;
+			}
+			mon.SendMsg_sql("操作超时", 5, DateTime.Now, DateTime.Now);
 		}
 		public void CommitTransaction()
 		{
