@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Linq;
@@ -39,6 +40,37 @@ namespace BackEnd.Tests
             Row row = Assert.IsType<Row>(rows.Single());
             Assert.Equal("收银台", row.NAME);
             db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+        }
+
+        [Fact]
+        public void MySqlProviderListsANullNumberAsZero()
+        {
+            IDataProvider db = Provider();
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS T_PROVIDER_TEST (ID INT PRIMARY KEY, NAME VARCHAR(40))", null);
+            int id = new Random().Next(1, int.MaxValue);
+            db.ExecuteNonQuery("INSERT INTO T_PROVIDER_TEST (ID, NAME) VALUES (:ID, :NAME)", new Row { ID = id, NAME = "收银台" });
+
+            object[] rows = db.ExecuteList(typeof(Row), "SELECT NULL AS ID, NAME FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+
+            Row row = Assert.IsType<Row>(rows.Single());
+            Assert.Equal(0, row.ID);
+            Assert.Equal("收银台", row.NAME);
+            db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+        }
+
+        [Fact]
+        public void MySqlProviderBatchInsertsEveryRow()
+        {
+            IDataProvider db = Provider();
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS T_PROVIDER_TEST (ID INT PRIMARY KEY, NAME VARCHAR(40))", null);
+            int id = new Random().Next(1, int.MaxValue - 1);
+
+            int count = db.BatchInsert("T_PROVIDER_TEST", new Dictionary<string, object> { { "ID", new[] { id, id + 1 } }, { "NAME", new[] { "甲", "乙" } } }, 2);
+
+            Assert.Equal(2, count);
+            DataTable dt = db.ExecuteTable("SELECT NAME FROM T_PROVIDER_TEST WHERE ID IN (:ID, :NEXT) ORDER BY ID", new { ID = id, NEXT = id + 1 });
+            Assert.Equal(new[] { "甲", "乙" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["NAME"]));
+            db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID IN (:ID, :NEXT)", new { ID = id, NEXT = id + 1 });
         }
 
         [Fact]

@@ -1534,7 +1534,7 @@ namespace DataProvider
                         o = Convert.ChangeType(reader.GetValue(0), ret);
                         objs.Add(o);
                     }
-                    break;
+                    continue;
                 }
 
                 o = ret.Assembly.CreateInstance(ret.FullName);
@@ -1545,7 +1545,7 @@ namespace DataProvider
                         continue;
                     if (!reader.IsDBNull(i))
                     {
-                        //更改Decimal,int类型外的类型都按照string类型处理（源程序方式）
+                        //Decimal,int,string类型外的类型按属性类型转换
                         if (pi.PropertyType == typeof(Decimal))
                         {
                             pi.SetValue(o, Convert.ToDecimal(reader.GetValue(i)), null);
@@ -1554,12 +1554,16 @@ namespace DataProvider
                         {
                             pi.SetValue(o, Convert.ToInt32(reader.GetValue(i)), null);
                         }
-                        else
+                        else if (pi.PropertyType == TypeOfString)
                         {
                             pi.SetValue(o, reader.GetValue(i).ToString(), null);
                         }
+                        else
+                        {
+                            pi.SetValue(o, Convert.ChangeType(reader.GetValue(i), Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType), null);
+                        }
                     }
-                    else
+                    else if (pi.PropertyType == TypeOfString)
                     {
                         pi.SetValue(o, string.Empty, null);
                     }

@@ -500,7 +500,7 @@ namespace DataProvider
             //将SQL执行结果绑定至T类型数组
             while (reader.Read())
             {
-                //如果泛型T的类型为基本类型，则直接将查询结果（结果应为一行一列）赋予该类型数组并返回
+                //如果泛型T的类型为基本类型，则直接将每行查询结果的第一列赋予该类型数组
                 if (IsSimpleType(ret))
                 {
                     if (fieldCount > 0)
@@ -508,7 +508,7 @@ namespace DataProvider
                         objInstance = Convert.ChangeType(reader.GetValue(0), ret);
                         resultList.Add(objInstance);
                     }
-                    break;
+                    continue;
                 }
 
                 objInstance = ret.Assembly.CreateInstance(ret.FullName);
@@ -527,13 +527,17 @@ namespace DataProvider
                             {
                                 prop.SetValue(objInstance, Convert.ToInt32(reader.GetValue(i)), null);
                             }
-                            else
+                            else if (prop.PropertyType == typeof(string))
                             {
                                 prop.SetValue(objInstance, reader.GetValue(i).ToString(), null);
                             }
+                            else
+                            {
+                                prop.SetValue(objInstance, Convert.ChangeType(reader.GetValue(i), Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType), null);
+                            }
 
                         }
-                        else
+                        else if (prop.PropertyType == typeof(string))
                         {
                             prop.SetValue(objInstance, string.Empty, null);
                         }
@@ -702,7 +706,14 @@ namespace DataProvider
                 try
                 {
                     cmd.Transaction = transaction;
-                    result = cmd.ExecuteNonQuery();
+                    for (int i = 0; i < len; i++)
+                    {
+                        foreach (string col in columnArrary)
+                        {
+                            cmd.Parameters[col].Value = ((Array)columnRowData[col]).GetValue(i);
+                        }
+                        result += cmd.ExecuteNonQuery();
+                    }
                     transaction.Commit();
                 }
                 catch (Exception ex)

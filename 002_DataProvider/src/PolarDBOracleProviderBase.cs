@@ -491,7 +491,7 @@ namespace DataProvider
                         objResult = Convert.ChangeType(reader.GetValue(0), ret);
                         alResult.Add(objResult);
                     }
-                    break;
+                    continue;
                 }
 
                 //获取实例
@@ -514,9 +514,13 @@ namespace DataProvider
                             {
                                 pInfo.SetValue(objResult, Convert.ToInt32(reader.GetValue(i)), null);
                             }
-                            else
+                            else if (pInfo.PropertyType == typeof(string))
                             {
                                 pInfo.SetValue(objResult, reader.GetValue(i).ToString(), null);
+                            }
+                            else
+                            {
+                                pInfo.SetValue(objResult, Convert.ChangeType(reader.GetValue(i), Nullable.GetUnderlyingType(pInfo.PropertyType) ?? pInfo.PropertyType), null);
                             }
                         }
                         else

@@ -527,8 +527,8 @@ namespace DataProvider
                         obj = Convert.ChangeType(reader.GetValue(0), type);
                         list.Add(obj);
                     }
-                    //简单类型的数据就从这里退出
-                    break;
+                    //简单类型的数据就从这里读下一行
+                    continue;
                 }
                 //抛弃构造函数，创建返回类型实例
                 obj = type.Assembly.CreateInstance(type.FullName);

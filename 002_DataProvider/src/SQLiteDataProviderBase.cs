@@ -526,7 +526,7 @@ namespace DataProvider
 						obj = Convert.ChangeType(reader.GetValue(0), ret);
 						objects.Add(obj);
 					}
-					break;
+					continue;
 				}
 
 				// 创建值对象实例
@@ -550,12 +550,16 @@ namespace DataProvider
 						{
 							p.SetValue(obj, Convert.ToInt32(reader.GetValue(i)), null);
 						}
-						else
+						else if (p.PropertyType == typeof(string))
 						{
 							p.SetValue(obj, reader.GetValue(i).ToString(), null);
 						}
+						else
+						{
+							p.SetValue(obj, Convert.ChangeType(reader.GetValue(i), Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType), null);
+						}
 					}
-					else
+					else if (p.PropertyType == typeof(string))
 					{
 						p.SetValue(obj, string.Empty, null);
 					}
@@ -765,7 +769,14 @@ namespace DataProvider
 				try
 				{
 					cmd.Transaction = trans;
-					cnt += cmd.ExecuteNonQuery();
+					for (int i = 0; i < len; i++)
+					{
+						foreach (string key in fieldArray)
+						{
+							cmd.Parameters[key].Value = ((Array)columnRowData[key]).GetValue(i);
+						}
+						cnt += cmd.ExecuteNonQuery();
+					}
 					trans.Commit();
 				}
 				catch (Exception ex)
@@ -1151,7 +1162,7 @@ namespace DataProvider
 								}
 								else
 								{
-									value = int.Parse(sv[2]);
+									value = decimal.Parse(sv[2]);
 								}
 								break;
 							case "STRING":
@@ -1440,7 +1451,9 @@ namespace DataProvider
 				foreach (DataColumn dc in dt.Columns)
 				{
 					p = t.GetProperty(dc.ColumnName);
-					if (dr[dc.ColumnName] != null)
+					if (p == (PropertyInfo)null)
+						continue;
+					if (dr[dc.ColumnName] != null && dr[dc.ColumnName] != DBNull.Value)
 					{
 						if (p.PropertyType == typeof(decimal))
 						{
@@ -1455,7 +1468,7 @@ namespace DataProvider
 							p.SetValue(item, dr[dc.ColumnName].ToString(), null);
 						}
 					}
-					else
+					else if (p.PropertyType == typeof(string))
 					{
 						p.SetValue(item, string.Empty, null);
 					}
@@ -1479,7 +1492,7 @@ namespace DataProvider
 					{
 						continue;
 					}
-					if (dr[dc.ColumnName] != null)
+					if (dr[dc.ColumnName] != null && dr[dc.ColumnName] != DBNull.Value)
 					{
 						if (p.PropertyType == typeof(decimal))
 						{
@@ -1494,7 +1507,7 @@ namespace DataProvider
 							p.SetValue(item, dr[dc.ColumnName].ToString(), null);
 						}
 					}
-					else
+					else if (p.PropertyType == typeof(string))
 					{
 						p.SetValue(item, string.Empty, null);
 					}
@@ -1586,8 +1599,14 @@ namespace DataProvider
 		{
 			if (_TimeOut != null)
 				_TimeOut.Dispose();
-			this.AbortTransaction();
-			throw new Exception("操作超时");
+			try
+			{
+				this.AbortTransaction();
+			}
+			catch (Exception ex)
+			{
+				mon.SendMsg_sql(ex.Message + "#操作超时", 5, System.DateTime.Now, System.DateTime.Now, new object[] { });
+			}
 		}
 		public void CommitTransaction()
 		{

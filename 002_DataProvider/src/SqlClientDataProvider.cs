@@ -499,7 +499,7 @@ namespace DataProvider
 						object val = Convert.ChangeType(reader.GetValue(0),ret);
 						rVal.Add(val);
 					}
-					break;
+					continue;
 				}
 				//遍历每个字段并取值
 				object target=ret.Assembly.CreateInstance(ret.FullName);
@@ -523,10 +523,14 @@ namespace DataProvider
 							{
                                 p.SetValue(target, Convert.ToInt32(reader.GetValue(n)), null);
 							}
-							//其他类型均转化为字符型
-							else
+							//字符型
+							else if (!p.PropertyType.IsValueType)
 							{
 								p.SetValue(target,reader.GetValue(n).ToString(),null);
+							}
+							else
+							{
+								p.SetValue(target, Convert.ChangeType(reader.GetValue(n), Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType), null);
 							}
 						}
 						else

@@ -386,7 +386,7 @@ namespace DataProvider
 						result = Convert.ChangeType(value != null && value.GetType() == typeof(string) ? SybaseUtils.EncodingToGb2312(value.ToString()) : value, ret);
 						resultList.Add(result);
 					}
-					break;
+					continue;
 				}
 				result = ret.Assembly.CreateInstance(ret.FullName);
 
