@@ -552,7 +552,7 @@ namespace DataProvider
                             case "NUMBER":
                                 ptype = DbType.Decimal;
                                 if (tmp[2] == "") paramvalue = 0;
-                                else paramvalue = int.Parse(tmp[2]);
+                                else paramvalue = decimal.Parse(tmp[2]);
                                 break;
                             case "STRING":
                                 ptype = DbType.String;

@@ -1063,7 +1063,7 @@ namespace DataProvider
                                 if (par[2] == "")
                                     value = 0;
                                 else
-                                    value = Int32.Parse(par[2]);
+                                    value = decimal.Parse(par[2]);
                                 break;
                             case "STRING":
                                 str = DbType.String;
@@ -1473,8 +1473,16 @@ namespace DataProvider
         private void timercall(object state)
         {
             if (_TimeOut != null) _TimeOut.Dispose();
-            this.AbortTransaction();
-            throw new Exception("操作超时");
+            try
+            {
+                this.AbortTransaction();
+            }
+            catch (Exception e)
+            {
+                mon.SendMsg_sql(e.Message + "#操作超时", 5, DateTime.Now, DateTime.Now);
+                return;
+            }
+            mon.SendMsg_sql("操作超时", 5, DateTime.Now, DateTime.Now);
         }
         /// <summary>
         /// 提交事务

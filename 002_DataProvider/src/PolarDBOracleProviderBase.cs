@@ -523,7 +523,7 @@ namespace DataProvider
                                 pInfo.SetValue(objResult, Convert.ChangeType(reader.GetValue(i), Nullable.GetUnderlyingType(pInfo.PropertyType) ?? pInfo.PropertyType), null);
                             }
                         }
-                        else
+                        else if (pInfo.PropertyType == typeof(string))
                         {
                             pInfo.SetValue(objResult, string.Empty, null);
                         }
@@ -896,7 +896,7 @@ namespace DataProvider
             }
             else if (value is long[])
             {
-                pgsqlDbType = EDBDbType.Integer;
+                pgsqlDbType = EDBDbType.Bigint;
             }
             else if (value is decimal[] || value is double[] || value is float[])
             {
@@ -1158,7 +1158,7 @@ namespace DataProvider
                                 }
                                 else
                                 {
-                                    objValue = int.Parse(pl2[2]);
+                                    objValue = decimal.Parse(pl2[2]);
                                 }
                                 break;
                             case "STRING":
@@ -1472,7 +1472,8 @@ namespace DataProvider
                 {
                     pInfo = t.GetProperty(column.ColumnName
                          , BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
-                    if (row[column.ColumnName] != null)
+                    if (pInfo == null) { continue; }
+                    if (row[column.ColumnName] != null && row[column.ColumnName] != DBNull.Value)
                     {
                         if (pInfo.PropertyType == typeof(decimal))
                         {
@@ -1487,7 +1488,7 @@ namespace DataProvider
                             pInfo.SetValue(obj, row[column.ColumnName].ToString(), null);
                         }
                     }
-                    else
+                    else if (pInfo.PropertyType == typeof(string))
                     {
                         pInfo.SetValue(obj, string.Empty, null);
                     }
@@ -1516,7 +1517,7 @@ namespace DataProvider
 
 
                     if (pInfo == null) { continue; }
-                    if (row[column.ColumnName] != null)
+                    if (row[column.ColumnName] != null && row[column.ColumnName] != DBNull.Value)
                     {
                         if (pInfo.PropertyType == typeof(decimal))
                         {
@@ -1531,7 +1532,7 @@ namespace DataProvider
                             pInfo.SetValue(obj, row[column.ColumnName].ToString(), null);
                         }
                     }
-                    else
+                    else if (pInfo.PropertyType == typeof(string))
                     {
                         pInfo.SetValue(obj, string.Empty, null);
                     }
@@ -1649,11 +1650,22 @@ namespace DataProvider
 
         private Timer _TimeOut = null;
 
+        private readonly object _transactionLock = new object();
+
         private void timercall(object state)
         {
-            if (_TimeOut != null) _TimeOut.Dispose();
-            AbortTransaction();
-            throw new Exception("操作超时");
+            try
+            {
+                lock (_transactionLock)
+                {
+                    if (_TimeOut != null) _TimeOut.Dispose();
+                    AbortTransaction();
+                }
+                mon.SendMsg_sql("操作超时", 5, DateTime.Now, DateTime.Now);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>
@@ -1663,23 +1675,26 @@ namespace DataProvider
         {
             DateTime Date1 = DateTime.Now;
             mon.SendMsg_sql("事务提交", 4, Date1, Date1);
-            if (_HasTransaction && IsTransaction)
+            lock (_transactionLock)
             {
-                if (_TimeOut != null) _TimeOut.Dispose();
-                if (_transaction != null)
+                if (_HasTransaction && IsTransaction)
                 {
-                    _transaction.Commit();
-                    _transaction = null;
+                    if (_TimeOut != null) _TimeOut.Dispose();
+                    if (_transaction != null)
+                    {
+                        _transaction.Commit();
+                        _transaction = null;
+                    }
                 }
-            }
-            if (Connection != null)
-            {
-                if (Connection.State != System.Data.ConnectionState.Closed)
+                if (Connection != null)
                 {
-                    Connection.Close();
+                    if (Connection.State != System.Data.ConnectionState.Closed)
+                    {
+                        Connection.Close();
+                    }
+                    Connection.Dispose();
+                    Connection = null;
                 }
-                Connection.Dispose();
-                Connection = null;
             }
         }
 
@@ -1690,24 +1705,27 @@ namespace DataProvider
         {
             DateTime Date1 = DateTime.Now;
             mon.SendMsg_sql("事务回滚", 4, Date1, Date1);
-            if (_HasTransaction && IsTransaction)
+            lock (_transactionLock)
             {
-                if (_TimeOut != null) _TimeOut.Dispose();
-                if (_transaction != null)
+                if (_HasTransaction && IsTransaction)
                 {
-                    _transaction.Rollback();
-                    _transaction.Dispose();
-                    _transaction = null;
+                    if (_TimeOut != null) _TimeOut.Dispose();
+                    if (_transaction != null)
+                    {
+                        _transaction.Rollback();
+                        _transaction.Dispose();
+                        _transaction = null;
+                    }
                 }
-            }
-            if (Connection != null)
-            {
-                if (Connection.State != System.Data.ConnectionState.Closed)
+                if (Connection != null)
                 {
-                    Connection.Close();
+                    if (Connection.State != System.Data.ConnectionState.Closed)
+                    {
+                        Connection.Close();
+                    }
+                    Connection.Dispose();
+                    Connection = null;
                 }
-                Connection.Dispose();
-                Connection = null;
             }
         }
 

@@ -1155,7 +1155,7 @@ namespace DataProvider
                                 }
                                 else
                                 {
-                                    txPm = int.Parse(setsB[2]);
+                                    txPm = decimal.Parse(setsB[2]);
                                 }
                                 break;
                             case "STRING":

@@ -1412,8 +1412,16 @@ namespace DataProvider
         private void timercall(object state)
         {
             if (_TimeOut != null) { _TimeOut.Dispose(); }
-            AbortTransaction();
-            throw new Exception("操作超时");
+            try
+            {
+                AbortTransaction();
+            }
+            catch (Exception e)
+            {
+                mon.SendMsg_sql(e.Message + "#操作超时", 5, DateTime.Now, DateTime.Now);
+                return;
+            }
+            mon.SendMsg_sql("操作超时", 5, DateTime.Now, DateTime.Now);
         }
 
         public void CommitTransaction()

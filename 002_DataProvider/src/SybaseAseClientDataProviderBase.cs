@@ -731,7 +731,7 @@ namespace DataProvider
 			else if (value is int[] || value is short[])
 				dbtype = AseDbType.Integer;
 			else if (value is long[])
-				dbtype = AseDbType.Integer;
+				dbtype = AseDbType.Decimal;
 			else if (value is decimal[] || value is double[] || value is float[])
 				dbtype = AseDbType.Numeric;
 			//不存在Guid
@@ -908,7 +908,7 @@ namespace DataProvider
 									o = 0;
 									break;
 								}
-								o = int.Parse(sTemp[2]);
+								o = decimal.Parse(sTemp[2]);
 								break;
 							case "STRING":
 								temp = AseDbType.NVarChar;
