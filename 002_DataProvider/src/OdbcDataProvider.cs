@@ -107,7 +107,7 @@ namespace DataProvider
                 oTempOdbcDbType = OdbcType.DateTime;
             }
             //decimal：OdbcType.Decimal
-            else if (typeof(decimal) == tType)
+            else if (typeof(decimal) == tType || typeof(Int64) == tType)
             {
                 oTempOdbcDbType = OdbcType.Decimal;
             }

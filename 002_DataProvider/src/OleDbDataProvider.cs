@@ -112,7 +112,7 @@ namespace DataProvider
                 oTempOleDbType = OleDbType.Double;
             }
             //decimal：OleDbType.Decimal
-            else if (typeof(decimal) == tType)
+            else if (typeof(decimal) == tType || typeof(Int64) == tType)
             {
                 oTempOleDbType = OleDbType.Decimal;
             }

@@ -92,7 +92,7 @@ namespace DataProvider
 
             }
             //整数类型：OracleDbType.Decimal
-            else if (typeof(Int32) == tType)
+            else if (typeof(Int32) == tType || typeof(Int64) == tType)
             {
                 oTempOracDbType = OracleDbType.Decimal;
             }

@@ -108,7 +108,7 @@ namespace DataProvider
                 oTempOracDbType = EDBDbType.Real;
             }
             //decimal：EDBDbType.Numeric
-            else if (typeof(decimal) == csType)
+            else if (typeof(decimal) == csType || typeof(Int64) == csType)
             {
                 oTempOracDbType = EDBDbType.Numeric;
             }

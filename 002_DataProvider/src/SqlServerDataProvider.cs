@@ -65,9 +65,9 @@ namespace DataProvider
             {
                 return SqlDbType.VarChar;
             }
-            if (typeof(int) == csType)
+            if (typeof(int) == csType || typeof(long) == csType)
             {
-                // int is sent as Decimal, not Int.
+                // int and long are sent as Decimal, not Int.
                 return SqlDbType.Decimal;
             }
             if (typeof(byte[]) == csType)

@@ -86,7 +86,7 @@ namespace DataProvider
             {
                 return AseDbType.Double;
             }
-            if (typeof(decimal) == csType)
+            if (typeof(decimal) == csType || typeof(long) == csType)
             {
                 return AseDbType.Decimal;
             }
