@@ -76,8 +76,8 @@ namespace DataProvider
             }
             else if (typeof(int) == objType || typeof(long) == objType)
             {
-                // int and long map to Decimal; bool, Guid, nullable int and other types outside this
-                // list throw a CodingException.
+                // int and long map to Decimal; Guid, nullable int and other types outside this list
+                // throw a CodingException.
                 result = MySqlDbType.Decimal;
             }
             else if (typeof(Byte[]) == objType)
@@ -99,6 +99,10 @@ namespace DataProvider
             else if (typeof(decimal) == objType)
             {
                 result = MySqlDbType.Decimal;
+            }
+            else if (typeof(bool) == objType)
+            {
+                result = MySqlDbType.Byte;
             }
             else
             {

@@ -79,7 +79,7 @@ namespace DataProvider
             }
             else if (typeof(int) == objType)
             {
-                // int maps to Decimal here; types outside this list, including long, bool, float,
+                // int maps to Decimal here; types outside this list, including float,
                 // Guid and nullable int, throw a CodingException.
                 result = DbType.Decimal;
             }
@@ -98,6 +98,14 @@ namespace DataProvider
             else if (typeof(double) == objType || typeof(double?) == objType)
             {
                 result = DbType.Double;
+            }
+            else if (typeof(long) == objType)
+            {
+                result = DbType.Int64;
+            }
+            else if (typeof(bool) == objType)
+            {
+                result = DbType.Boolean;
             }
             else
             {
