@@ -89,7 +89,7 @@ namespace DataProvider
 
             }
             //整数类型：EDBDbType.Integer
-            else if (typeof(Int32) == csType)
+            else if (typeof(Int32) == csType || typeof(short) == csType)
             {
                 oTempOracDbType = EDBDbType.Integer;
             }
@@ -117,6 +117,10 @@ namespace DataProvider
                     typeof(double) == csType)
             {
                 oTempOracDbType = EDBDbType.Double;
+            }
+            else if (typeof(bool) == csType)
+            {
+                oTempOracDbType = EDBDbType.Boolean;
             }
             //未找到类型
             else
@@ -154,7 +158,14 @@ namespace DataProvider
                 {
                     csType = Type.GetType("System." + dbType.ToString());
                 }
-                EDBDbType item = ConvertToOracleDbType(value, ref csType);
+                EDBDbType item;
+                if (csType == null && dbType is EDBDbType)
+                {
+                    item = (EDBDbType)dbType;
+                    csType = (value == null) ? typeof(string) : value.GetType();
+                }
+                else
+                    item = ConvertToOracleDbType(value, ref csType);
                 parameter = new EDBParameter(name.ToLower(), item);
                 parameter.Value =(value == null || string.IsNullOrEmpty(value.ToString())) ? System.DBNull.Value : System.Convert.ChangeType(value, csType);
             }

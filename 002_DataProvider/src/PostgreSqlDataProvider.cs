@@ -119,6 +119,22 @@ namespace DataProvider
             {
                 oTempOracDbType = NpgsqlDbType.Double;
             }
+            else if (typeof(bool) == csType)
+            {
+                oTempOracDbType = NpgsqlDbType.Boolean;
+            }
+            else if (typeof(long) == csType)
+            {
+                oTempOracDbType = NpgsqlDbType.Bigint;
+            }
+            else if (typeof(short) == csType)
+            {
+                oTempOracDbType = NpgsqlDbType.Smallint;
+            }
+            else if (typeof(Guid) == csType)
+            {
+                oTempOracDbType = NpgsqlDbType.Uuid;
+            }
             //未找到类型
             else
             {
@@ -157,7 +173,14 @@ namespace DataProvider
                 {
                     csType = Type.GetType("System." + dbType.ToString());
                 }
-                NpgsqlDbType item = ConvertToOracleDbType(value, ref csType);
+                NpgsqlDbType item;
+                if (csType == null && dbType is NpgsqlDbType)
+                {
+                    item = (NpgsqlDbType)dbType;
+                    csType = (value == null) ? typeof(string) : value.GetType();
+                }
+                else
+                    item = ConvertToOracleDbType(value, ref csType);
                 parameter = new NpgsqlParameter(name.ToLower(), item);
                 
                 parameter.Value = (value == null || string.IsNullOrEmpty(value.ToString())) ? System.DBNull.Value : System.Convert.ChangeType(value, csType);
@@ -214,9 +237,9 @@ namespace DataProvider
             int maxIndex = minIndex + pageSize;
             StringBuilder sb = new StringBuilder();
 
-            sb.Append("SELECT * FROM (SELECT V.*, ROWNUM AS N FROM (");
+            sb.Append("SELECT * FROM (SELECT V.*, ROW_NUMBER() OVER () AS N FROM (");
             sb.Append(sortedSql);
-            sb.Append(") V) WHERE N >= ");
+            sb.Append(") V) T WHERE N >= ");
             sb.Append(minIndex);
             sb.Append(" AND N < ");
             sb.Append(maxIndex);
