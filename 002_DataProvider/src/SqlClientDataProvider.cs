@@ -469,7 +469,7 @@ namespace DataProvider
 			sortCriteria = sortCriteria.ToUpper();
 			string asc = ( sort == null || sort.IsAsc ) ? "ASC" : "DESC";
 
-			return string.Format("SELECT * FROM ( {0} ) ORDER BY {1} {2}",sql,sortCriteria,asc);
+			return string.Format("SELECT * FROM ( {0} ) T ORDER BY {1} {2}",sql,sortCriteria,asc);
 		}
         #endregion
         #region 内部方法
@@ -533,7 +533,7 @@ namespace DataProvider
 								p.SetValue(target, Convert.ChangeType(reader.GetValue(n), Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType), null);
 							}
 						}
-						else
+						else if (!p.PropertyType.IsValueType)
 						{
 							p.SetValue(target,string.Empty,null);
 						}
@@ -978,7 +978,7 @@ namespace DataProvider
                                 }
                                 else
                                 {
-                                    paramValue = int.Parse(param[2]);
+                                    paramValue = decimal.Parse(param[2]);
                                 }
                                 break;
                             case "STRING":
@@ -1262,7 +1262,7 @@ namespace DataProvider
                     PropertyInfo p = type.GetProperty(dc.ColumnName);
                     if (p == (PropertyInfo)null)
                         continue;
-                    if (dr[dc.ColumnName] != null)
+                    if (dr[dc.ColumnName] != DBNull.Value)
                     {
                         //Decimal 类型
                         if (p.PropertyType == typeof(decimal))
@@ -1280,7 +1280,7 @@ namespace DataProvider
                             p.SetValue(t, dr[dc.ColumnName].ToString(), null);
                         }
                     }
-                    else
+                    else if (!p.PropertyType.IsValueType)
                     {
                         p.SetValue(t, string.Empty, null);
                     }
@@ -1302,7 +1302,7 @@ namespace DataProvider
                     PropertyInfo p = type.GetProperty(dc.ColumnName);
                     if (p != (PropertyInfo)null)
                     {
-                        if (dr[dc.ColumnName] != null)
+                        if (dr[dc.ColumnName] != DBNull.Value)
                         {
                             //Decimal 类型
                             if (p.PropertyType == typeof(decimal))
@@ -1320,7 +1320,7 @@ namespace DataProvider
                                 p.SetValue(t, dr[dc.ColumnName].ToString(), null);
                             }
                         }
-                        else
+                        else if (!p.PropertyType.IsValueType)
                         {
                             p.SetValue(t, string.Empty, null);
                         }

@@ -360,7 +360,7 @@ namespace DataProvider
 			}
 			fields=fields.ToUpper();
 			string ascORdesc = (sort == null || sort.IsAsc)?"ASC":"DESC";
-			return string.Format("SELECT * FROM ( {0} ) ORDER BY {1} {2}",sql,fields,ascORdesc);
+			return string.Format("SELECT * FROM ( {0} ) T ORDER BY {1} {2}",sql,fields,ascORdesc);
 		}
 		
 		private object[] ConvertDataReaderToObjects(System.Type ret, IDataReader reader)
