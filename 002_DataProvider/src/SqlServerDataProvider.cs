@@ -76,8 +76,8 @@ namespace DataProvider
             }
             if (typeof(DateTime) == csType)
             {
-                // Date holds no time of day, so the time part of a DateTime is not kept.
-                return SqlDbType.Date;
+                // DateTime keeps both the date and the time of day.
+                return SqlDbType.DateTime;
             }
             if (typeof(decimal) == csType)
             {

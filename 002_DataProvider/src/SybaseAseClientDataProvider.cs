@@ -76,7 +76,7 @@ namespace DataProvider
             }
             if (typeof(DateTime) == csType)
             {
-                return AseDbType.Date;
+                return AseDbType.DateTime;
             }
             if (typeof(float) == csType)
             {

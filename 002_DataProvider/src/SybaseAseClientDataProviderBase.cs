@@ -725,7 +725,7 @@ namespace DataProvider
 			if (value is string[])
 				dbtype = AseDbType.VarChar;
 			else if (value is DateTime[])
-				dbtype = AseDbType.Date;
+				dbtype = AseDbType.DateTime;
 			else if (value is float[])
 				dbtype = AseDbType.Double;
 			else if (value is int[] || value is short[])

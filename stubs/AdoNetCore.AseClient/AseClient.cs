@@ -5,7 +5,7 @@ using StandInDbClient;
 
 namespace AdoNetCore.AseClient
 {
-    public enum AseDbType { Bit, Char, Date, Decimal, Double, Integer, NVarChar, Numeric, Text, VarBinary, VarChar }
+    public enum AseDbType { Bit, Char, Date, DateTime, Decimal, Double, Integer, NVarChar, Numeric, Text, VarBinary, VarChar }
 
     public class AseConnection : StandInConnection
     {
