@@ -404,6 +404,9 @@ namespace BackEnd.Tests
 
                     res = shop.Post("cyapi/pos/payment/Query", new { orderNo, code = czk, type = 2 });
                     Assert.Equal(new[] { "10.00 1", "9.70 1" }, res["Data"]["czkCard"].Select(t => (string)t["amount"] + " " + (string)t["status"]));
+                    // a query without a payment code lists the order's card payments of every code
+                    res = shop.Post("cyapi/pos/payment/Query", new { orderNo, type = 2 });
+                    Assert.Equal(2, res["Data"]["czkCard"].Count());
 
                     res = shop.Post("cyapi/pos/payment/Cancel", new { orderno = orderNo, storeCode = shop.Store, sktno = shop.Till, jlbh = shop.Store, guid = "G1", type = 2, code = czk, czkCard = cards });
                     Assert.Equal("0", (string)res["Code"]);
@@ -439,6 +442,8 @@ namespace BackEnd.Tests
 
                     res = shop.Post("cyapi/pos/payment/Query", new { orderNo, code = yhq, type = 4 });
                     Assert.Equal(new[] { "C1 5.00", "C2 3.00" }, res["Data"]["yhqCard"].Select(t => (string)t["cardCode"] + " " + (string)t["usedMoney"]));
+                    res = shop.Post("cyapi/pos/payment/Query", new { orderNo, type = 4 });
+                    Assert.Equal(2, res["Data"]["yhqCard"].Count());
 
                     res = shop.Post("cyapi/pos/payment/Cancel", new { orderno = orderNo, storeCode = shop.Store, sktno = shop.Till, jlbh = shop.Store, guid = "G1", type = 4, code = yhq, yhqCard = coupons });
                     Assert.Equal("0", (string)res["Code"]);

@@ -85,9 +85,8 @@ namespace PaymentService.PaymentProc
             {
                 object param = new Object();
 
-                // A null code is not equal to the empty string, so it takes this branch and
-                // filters on a null SKFS.
-                if (payitem.code != "")
+                // A null or empty code takes the else branch and does not filter on SKFS.
+                if (!string.IsNullOrEmpty(payitem.code))
                 {
                     sbSql.Append("select ORDERNO,INX,SKFS,SKTNO,JLBH,JYSJ,LX,JYTYPE,CARDID,SKJE,STATUS,YE,TRANSID from ORDER_PAYMENT_CRM where ORDERNO =:ORDERNO AND SKFS=:SKFS AND LX=2");
 

@@ -79,7 +79,7 @@ namespace PaymentService.PaymentProc
             {
                 object param = new Object();
 
-                if (payitem.code != "")
+                if (!string.IsNullOrEmpty(payitem.code))
                 {
                     sbSql.Append("select ORDERNO,INX,SKFS,SKTNO,JLBH,JYSJ,LX,JYTYPE,SKJE,YHJE,YHJE_SHOP,YHID,KH,CKH,PZH,LSH,STATUS from ORDER_PAYMENT_DETAIL where ORDERNO =:ORDERNO AND SKFS=:SKFS AND LX=1");
 

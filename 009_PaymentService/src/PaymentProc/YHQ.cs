@@ -102,7 +102,7 @@ namespace PaymentService.PaymentProc
             try
             {
                 sbSql.Append("select SKFS,HYID,CARDID,YHQID,SKJE,YE,PARAM2 from ORDER_PAYMENT_CRM where ORDERNO =:ORDERNO AND LX=4");
-                if (payitem.code != "")
+                if (!string.IsNullOrEmpty(payitem.code))
                 {
                     sbSql.Append(" AND SKFS=:SKFS");
                 }
