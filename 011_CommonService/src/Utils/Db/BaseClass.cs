@@ -24,6 +24,8 @@ namespace CommonService.Utils.Db
 
         private static object lockObj = new object();
 
+        private static readonly Random sharedRandom = new Random();
+
 		/// <summary>
 		/// 数据库连接字符串信息
 		/// </summary>
@@ -35,11 +37,15 @@ namespace CommonService.Utils.Db
 		/// </summary>
 		public static string GenerateTimestampId()
 		{
-			// A new Random is seeded from the clock on each call, so calls in the same tick can
-			// repeat both the timestamp and the suffix.
-			Random objSeed = new Random();
+			// One shared Random is used for every call, so calls in the same tick draw successive
+			// suffixes instead of repeating a clock-seeded one.
+			Random objSeed = sharedRandom;
 			string currDateTime = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-			string random = objSeed.Next(1, 1000).ToString();
+			string random;
+			lock (objSeed)
+			{
+				random = objSeed.Next(1, 1000).ToString();
+			}
 
 			return currDateTime + random;
 		}
@@ -121,14 +127,16 @@ namespace CommonService.Utils.Db
         /// </summary>
         public static IDataProvider GetDataprovider(DbConnection dbname)
         {
+            lock (lockObj)
+            {
             if (DbConnInfo == null)
             {
                 DbConnInfo = new Dictionary<int, DbConnectionInfo>();
             }
 
 
-            // The count is read outside the lock, so two threads can both enter and rebuild; the
-            // lock only serialises the rebuild itself.
+            // The count, the rebuild and the final lookup all run under the lock, so only one
+            // thread touches the cache at a time.
             if (DbConnInfo.Count < 2)
             {
 
@@ -182,8 +190,8 @@ namespace CommonService.Utils.Db
                     IDataProvider objProvider = InitProvider(DSNstr, System.Configuration.ConfigurationManager.AppSettings["USER"], pwdTemp);
                     //增加直接连接
                     string bfuser = System.Configuration.ConfigurationManager.AppSettings["USER"];
-                    string bfpwd = System.Configuration.ConfigurationManager.AppSettings["PWD"];
-                    // This login uses PWD without decryption, which is what slot 1 and the BFPOS
+                    string bfpwd = pwdTemp;
+                    // This login uses the decrypted PWD, which is what slot 1 and the BFPOS
                     // return carry.
                     IDataProvider bfobjProvider = InitProvider(DSNstr, bfuser, bfpwd);
 
@@ -207,6 +215,7 @@ namespace CommonService.Utils.Db
             // Throws KeyNotFoundException if dbname is neither 0 nor 1.
             DbConnectionInfo connInfo = DbConnInfo[(int)dbname];
             return InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw);
+            }
 
         }
 
@@ -439,9 +448,8 @@ namespace CommonService.Utils.Db
 
 			if (ProviderName.ToLower().Contains("oracle"))
 			{
-				// The pool fragment repeats its key, and the provider receives the text as
-				// written.
-				strinit = "Data Source=" + SNAME + ";User ID=" + user + ";Password=" + pwd + ";Min Pool Size=Min Pool Size=1; Max Pool Size=100;";
+				// The provider receives the pool fragment as written.
+				strinit = "Data Source=" + SNAME + ";User ID=" + user + ";Password=" + pwd + ";Min Pool Size=1; Max Pool Size=100;";
 			}
 
 			return strinit;

@@ -1093,7 +1093,7 @@ namespace CommonService.Utils.Db
             {
                 // Only Oracle produces a string. Any other providerName returns an empty string.
                 connstr = "Data Source=" + strDatabase + ";User ID=" + iDataProvider + ";Password=" +
-                          strUserID + ";Min Pool Size=Min Pool Size=1; Max Pool Size=100;";
+                          strUserID + ";Min Pool Size=1; Max Pool Size=100;";
             }
             return connstr;
         }
