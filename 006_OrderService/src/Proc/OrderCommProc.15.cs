@@ -19,8 +19,7 @@ namespace OrderService.Proc
         public static bool DoPostOrdertoXSJL(OrderService.Data.TicketInfo ticketInfo, out MsgInfo msgInfo)
         {
             // msgInfo starts as null and is overwritten by the lookups below. On an exception the
-            // method only logs and returns false, so msgInfo then holds whatever the last lookup
-            // left in it.
+            // method logs and returns false with an error message.
             msgInfo = null;
             try
             {
@@ -327,7 +326,8 @@ namespace OrderService.Proc
             }
             catch (Exception ex)
             {
-                LogHelper.Error("订单传XSJL异常:" + ticketInfo.OrderNo, ex);
+                LogHelper.Error("订单传XSJL异常:" + ticketInfo?.OrderNo, ex);
+                msgInfo = CommonService.PubData.ErrorMsg.E2001("订单传XSJL异常！");
                 return false;
             }
 
@@ -571,8 +571,9 @@ namespace OrderService.Proc
             catch (Exception ex)
             {
                 // The exception is logged against the reloaded order number, and the method
-                // returns false.
-                LogHelper.Error("订单传XSJL异常:" + ticketInfo.OrderNo, ex);
+                // returns false with an error message.
+                LogHelper.Error("订单传XSJL异常:" + ticketInfo?.OrderNo, ex);
+                msgInfo = CommonService.PubData.ErrorMsg.E2001("订单传XSJL异常！");
                 return false;
             }
 

@@ -33,7 +33,7 @@ namespace OrderService.Proc
                 // The caller's ticket is used only for its key fields (store, order number,
                 // source, flag); it is then replaced by the full order read from the database. A
                 // null ticket or a non-numeric StoreCode throws here and is caught below, which
-                // returns false with msgInfo still null.
+                // returns false with an error message.
                 ticketInfo = OrderService.Order.OrderDB.GetOrderInfoAll(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, ticketInfo.Ddly.ToString(), out msgInfo,"", ticketInfo.Flag);
                 if (ticketInfo == null || ticketInfo.GoodsList == null)
                 {
@@ -43,7 +43,7 @@ namespace OrderService.Proc
 
                 // Val1 carries the protocol version, Val2 the CRM check flag, Url is the endpoint
                 // base, and Appkey/Appsecret feed the signature. Val2 must parse as an integer, or
-                // int.Parse below throws and the method returns false with no message.
+                // int.Parse below throws and the method returns false with an error message.
                 InterfaceParamBase paraInfo = CommonService.Pos_Interface.PosInterfaceProc.GetInterfaceParamBase(ticketInfo.StoreCode, ((int)Pos_ParameterFunction.PosOrderToXSJL).ToString(), out errMsg);
                 if (paraInfo == null)
                 {
@@ -262,7 +262,8 @@ namespace OrderService.Proc
             }
             catch (Exception ex)
             {
-                LogHelper.Error("订单传XSJL异常:" + ticketInfo.OrderNo,ex);
+                LogHelper.Error("订单传XSJL异常:" + ticketInfo?.OrderNo,ex);
+                msgInfo = ErrorMsg.E2001("订单传XSJL异常！");
                 return false;
             }
             return true;
@@ -412,10 +413,11 @@ namespace OrderService.Proc
             }
             catch (Exception ex)
             {
-                // An exception still returns true, with msgInfo set and res possibly null or
-                // partly filled. Callers must check msgInfo as well as the return value.
+                // An exception returns false, with msgInfo set and res possibly null or
+                // partly filled.
                 LogHelper.Error("获取家居销售合同", ex);
                 msgInfo = ErrorMsg.E2001("获取家居销售合同异常！");
+                return false;
             }
             return true;
         }
@@ -577,13 +579,17 @@ namespace OrderService.Proc
                     catch (Exception ex)
                     {
                         LogHelper.Error("Login", "crm登陆失败", ex, "");
+                        ticketInfo.CrmOnline = (int)IsAsyn.Yes;
+                        msgInfo = ErrorMsg.E2001("crm登陆失败");
+                        return false;
                     }
                     finally
                     {
                         // The CRM state is saved on every path through the try block, including
                         // the early return false and the caught exception. Its msgInfo output
-                        // replaces the login failure message.
-                        OrderDB.UpdateTicketCrmOnline(ticketInfo.CrmOnline, int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out msgInfo);
+                        // is not returned to the caller.
+                        MsgInfo updMsgInfo;
+                        OrderDB.UpdateTicketCrmOnline(ticketInfo.CrmOnline, int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out updMsgInfo);
                     }
                 }
             }
@@ -684,8 +690,8 @@ namespace OrderService.Proc
                     List<CxReqGoodGift> giftInfo = null;
                     string fullprice = null;
                     // Since vellaVanInfo is dereferenced here, an unknown register throws at this
-                    // point. The exception is swallowed, and the method returns true with res
-                    // null.
+                    // point. The exception is caught and logged, and the method returns false
+                    // with res null.
                     PromotionService.Proc.PlatformDiscountProc.ProcessDiscount(int.Parse(paramInfo.storeCode), paramInfo.orderNo, orderType, goodsList, null, null, vellaVanInfo.ztcxms, ref JzrqList, ref cxysdList, ref ismj, ref goodBuyInfo, ref giftInfo, ref fullprice,"",0, paramInfo.ysdbh,true);
 
                     res = new OrderService.Data.OrderCommReqAndRes.R_QueryPresaleRule();
@@ -719,8 +725,12 @@ namespace OrderService.Proc
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error("查询预售规则", ex);
+                msgInfo = ErrorMsg.E2001("查询预售规则异常！");
+                res = null;
+                return false;
             }
             return true;
         }
