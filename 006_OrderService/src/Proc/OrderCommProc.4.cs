@@ -245,18 +245,18 @@ namespace OrderService.Proc
                         return false;
                     }
                 }
+                // The request can only change the function of a normal sale; any other function
+                // already on the order is kept.
+                if (ticketInfo.OrderFunction == (int)OrderFunctionEnum.普通销售 && paramInfo.orderFunction != (int)OrderFunctionEnum.普通销售)
+                {
+                    ticketInfo.OrderFunction = paramInfo.orderFunction;
+                }
                 // For a deposit order the sale amount becomes the deposit amount sent in the
                 // request, not the goods total.
                 if (ticketInfo.OrderFunction == (int)OrderFunctionEnum.定金单)
                 {
                     ticketInfo.Phone = paramInfo.phone;
                     ticketInfo.SaleMoney = CommonUtils.StringToMoney(paramInfo.djdAmount);
-                }
-                // The request can only change the function of a normal sale; any other function
-                // already on the order is kept.
-                if (ticketInfo.OrderFunction == (int)OrderFunctionEnum.普通销售 && paramInfo.orderFunction != (int)OrderFunctionEnum.普通销售)
-                {
-                    ticketInfo.OrderFunction = paramInfo.orderFunction;
                 }
 
                 //先获取商品信息
@@ -837,8 +837,8 @@ namespace OrderService.Proc
         
                 //先获取商品信息
                 ticketInfo.GoodsList = OrderDB.GetOrderGoodsList(int.Parse(paramInfo.storeCode), paramInfo.orderNo, out msgInfo, 0, (int)QuantityEnum.普通商品, false, -1);
-                // The goods list is not checked for null before its count is read here.
-                if (ticketInfo.GoodsList.Count <= 0)
+                // A missing or empty goods list means the order has no goods.
+                if (ticketInfo.GoodsList == null || ticketInfo.GoodsList.Count <= 0)
                 {
                     msgInfo = ErrorMsg.E2001("订单无商品");
                     return false;

@@ -88,6 +88,12 @@ namespace OrderService.Proc
                     return false;
                 }
 
+                // The order function is only taken from the request when the stored order has none
+                // (0); a non-zero stored value is never overwritten.
+                if (orderInfo.OrderFunction == 0 && paramInfo.orderFunction != 0)
+                {
+                    orderInfo.OrderFunction = paramInfo.orderFunction;
+                }
                 //定金单订单特殊处理
                 if (orderInfo.OrderFunction == 1)
                 {
@@ -97,12 +103,6 @@ namespace OrderService.Proc
                     // amount before pricing.
                     orderInfo.SaleMoney = CommonUtils.StringToMoney(paramInfo.djdAmount);
 
-                }
-                // The order function is only taken from the request when the stored order has none
-                // (0); a non-zero stored value is never overwritten.
-                if (orderInfo.OrderFunction == 0 && paramInfo.orderFunction != 0)
-                {
-                    orderInfo.OrderFunction = paramInfo.orderFunction;
                 }
 
                 // For these order sources, goods come from the member's shopping cart rather than
