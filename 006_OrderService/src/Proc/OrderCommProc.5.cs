@@ -81,7 +81,7 @@ namespace OrderService.Proc
                 {
                     return false;
                 }
-                // Only orders in status 1, 3 or 4 can be prepared; every other status is rejected.
+                // Orders in status 1, 3, 4 or 6 cannot be prepared; every other status can.
                 if (!(orderInfo.Status != 1 && orderInfo.Status != 4 && orderInfo.Status != 3) || orderInfo.Status == 6)
                 {
                     msgInfo = CommonService.PubData.ErrorMsg.E2001("此订单状态，不允许此操作！");
