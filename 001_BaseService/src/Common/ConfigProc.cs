@@ -199,11 +199,7 @@ namespace BaseService.Common
                             case 1500001117:
                                 // An empty or non-numeric value here leaves the field at its
                                 // default.
-                                int cxspCount;
-                                if (int.TryParse(value, out cxspCount))
-                                {
-                                    result.CXSPCOUNT = cxspCount;
-                                }
+                                result.CXSPCOUNT = CommonUtils.StringToInt(value, result.CXSPCOUNT);
                                 break;
                             case 1500001102:
                                 result.BulkSP_JE = value;
@@ -217,11 +213,7 @@ namespace BaseService.Common
                             case 1101002005:
                                 // Same guarded parse as above; an empty PLULENGTH value keeps
                                 // the default.
-                                int pluLength;
-                                if (int.TryParse(value, out pluLength))
-                                {
-                                    result.PLULENGTH = pluLength;
-                                }
+                                result.PLULENGTH = CommonUtils.StringToInt(value, result.PLULENGTH);
                                 break;
                             default:
                                 break;
