@@ -337,7 +337,7 @@ namespace CommonService.Utils.Db
                     // Non-MySQL/SQLite databases wrap the query and filter on ROWNUM. Here maxsize
                     // is used as the upper ROWNUM bound, whereas MySQL and SQLite use it as a row
                     // count.
-                    data = "SELECT * from (" + data + " ) WHERE ROWNUM >=" + minsize + " and ROWNUM <=" + maxsize + " " + txt;
+                    data = "SELECT * from (select rownum as rowno,r.* from(" + data + " ) r where rownum<=" + maxsize + ") r2 WHERE r2.rowno>=" + minsize + " " + txt;
                 }
             }
             return data;
@@ -559,12 +559,11 @@ namespace CommonService.Utils.Db
             TblName = TblName.ToUpper();
             object param = new { FDBH = storeId, TBLNAME = TblName };
             // MySQL uses an upsert keyed by the table's unique key. Every other database gets the
-            // MERGE, which matches on table name alone, so FDBH is written only when the row is
-            // first inserted.
+            // MERGE, which matches on table name and store id.
             string sql = BaseClass.GetCurrentDbType() == DbType.MySql ? "insert into BHZT(TBLNAME, REC_NUM, FDBH) values(:TBLNAME, 1, :FDBH) on duplicate key update REC_NUM = REC_NUM + 1 " :
                 @"merge into bhzt t1
-                                        using (select :TBLNAME tblname from dual) t2
-                                        on (t1.tblname = t2.tblname)
+                                        using (select :TBLNAME tblname, :FDBH fdbh from dual) t2
+                                        on (t1.tblname = t2.tblname and t1.fdbh = t2.fdbh)
                                         when matched then
                                           update set t1.rec_num = t1.rec_num + 1
                                         when not matched then
