@@ -54,10 +54,12 @@ namespace GoodsService.Bussiness
             }
             catch (System.Exception)
             {
+                msgInfo = ErrorMsg.E2001("GetSPJX", "取商品机型异常");
+                return false;
             }
 
-            // Always true, even when the query threw inside the try: an empty list then means
-            // either no rows or a failed read, and msgInfo stays null in both cases.
+            // True once the query has run: an empty list then means no rows, and msgInfo stays
+            // null; a failed read returns false with msgInfo set.
             return true;
         }
     }
