@@ -50,5 +50,20 @@ namespace BackEnd.Tests
             CallBackInfo cbi = Lib().GetPost(Notify("1", "4A6ECD03CDC02AFF2A0F9F41C86FC526"), BankType.WxPay);
             Assert.Equal(SuccessType.Error, cbi.Type);
         }
+
+        /// <summary>Two ALiPay2 instances for two merchants: the first one's payment string carries its own app id.</summary>
+        [Fact]
+        public void AliPay2PaysWithItsOwnMerchant()
+        {
+            var gen = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            gen.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 1024));
+            string key = System.Convert.ToBase64String(Org.BouncyCastle.Pkcs.PrivateKeyInfoFactory.CreatePrivateKeyInfo(gen.GenerateKeyPair().Private).GetEncoded());
+            System.Func<string, PaymentLib.ALiPay2.ALiPay2> make = app => new PaymentLib.ALiPay2.ALiPay2(new PaymentLib.ALiPay2.AliBaseInfo
+                { Appid = app, PrivateKey = key, Sign_type = "RSA2", Input_charset = "utf-8", GateUri = "http://127.0.0.1:1/gateway.do" });
+            PaymentLib.ALiPay2.ALiPay2 first = make("2021000000000001");
+            make("2021000000000002");
+            string body = first.Ali2_Pay(new PaymentLib.ALiPay2.AliPayInfo { Out_trade_no = "20261213001", Subject = "s", Total_amount = 1m });
+            Assert.Contains("app_id=2021000000000001", body);
+        }
     }
 }

@@ -42,8 +42,8 @@ namespace PaymentLib.ALiPay2
           
         #region 构造函数
         /// <summary>
-        /// Config is static, so every instance shares it. All clients built in this class read from
-        /// it, so the settings of the most recently constructed instance apply to every instance.
+        /// Config is static, so every instance shares it. The clients built in this class read
+        /// their settings from baseinfo, so each instance uses its own settings.
         /// </summary>
         public ALiPay2(AliBaseInfo info)
         {
@@ -65,7 +65,7 @@ namespace PaymentLib.ALiPay2
         /// <param name="info"></param>
         public string Ali2_Pay(AliPayInfo info)
         {
-            IAopClient client = new DefaultAopClient(Config.gatewayUrl, Config.app_id, Config.private_key, "json", "1.0", Config.sign_type, Config.alipay_public_key, Config.charset, true);
+            IAopClient client = new DefaultAopClient(baseinfo.GateUri, baseinfo.Appid, baseinfo.PrivateKey, "json", "1.0", baseinfo.Sign_type, baseinfo.PublicKey, baseinfo.Input_charset, true);
             /**********************/
             // wap 手机网站支付接口2.0 , AlipayTradeWapPayRequest
             /**********************/
@@ -92,11 +92,11 @@ namespace PaymentLib.ALiPay2
                 // Shorter timeouts are sent as whole minutes, e.g. 30.7 minutes becomes "30m".
                 int T = (int)timeout.TotalMinutes;
                 timeoutExpress = T.ToString() + "m";
-                // From 60 minutes up, only the Hours component is sent. So 90 minutes becomes
-                // "1h", and 25 hours also becomes "1h" because days are not counted.
-                if ((int)timeout.TotalMinutes >= 60)
+                // From 60 minutes up, whole hours are sent in hours, e.g. 25 hours becomes
+                // "25h"; other values such as 90 minutes stay in minutes.
+                if ((int)timeout.TotalMinutes >= 60 && (int)timeout.TotalMinutes % 60 == 0)
                 {
-                    timeoutExpress = timeout.Hours + "h";
+                    timeoutExpress = ((int)timeout.TotalMinutes / 60) + "h";
                 }
             }
             string strresult;
@@ -262,7 +262,7 @@ namespace PaymentLib.ALiPay2
         public CallBackInfo Ali2_Sch(AliSchInfo info)
         {
             CallBackInfo cbi = new CallBackInfo();
-            IAopClient client = new DefaultAopClient(Config.gatewayUrl, Config.app_id, Config.private_key, "json", "1.0", Config.sign_type, Config.alipay_public_key, Config.charset, true);
+            IAopClient client = new DefaultAopClient(baseinfo.GateUri, baseinfo.Appid, baseinfo.PrivateKey, "json", "1.0", baseinfo.Sign_type, baseinfo.PublicKey, baseinfo.Input_charset, true);
             //商户订单号
             string out_trade_no = info.Out_trade_no;
             //交易订单号
@@ -346,7 +346,7 @@ namespace PaymentLib.ALiPay2
             //需要退款的金额，该金额不能大于订单金额,必填
             //退款的原因说明
             //标识一次退款请求，同一笔交易多次退款需要保证唯一，如需部分退款，则此参数必传
-            IAopClient client = new DefaultAopClient(Config.gatewayUrl, Config.app_id, Config.private_key, "json", "1.0", Config.sign_type, Config.alipay_public_key, Config.charset, true);
+            IAopClient client = new DefaultAopClient(baseinfo.GateUri, baseinfo.Appid, baseinfo.PrivateKey, "json", "1.0", baseinfo.Sign_type, baseinfo.PublicKey, baseinfo.Input_charset, true);
             AlipayTradeRefundModel model = new AlipayTradeRefundModel();
             model.TradeNo = info.TradeNo;
             model.OutTradeNo = info.OutTradeNo;
@@ -465,7 +465,7 @@ namespace PaymentLib.ALiPay2
             string jsonresult = string.Empty;
             //的商户订单号和支付宝交易号不能同时为空。 trade_no、  out_trade_no如果同时存在优先取trade_no
             //退款请求号，为发起退款时传入的请求号
-            IAopClient client = new DefaultAopClient(Config.gatewayUrl, Config.app_id, Config.private_key, "json", "1.0", Config.sign_type, Config.alipay_public_key, Config.charset, true);
+            IAopClient client = new DefaultAopClient(baseinfo.GateUri, baseinfo.Appid, baseinfo.PrivateKey, "json", "1.0", baseinfo.Sign_type, baseinfo.PublicKey, baseinfo.Input_charset, true);
 
             AlipayTradeFastpayRefundQueryModel model = new AlipayTradeFastpayRefundQueryModel();
             model.TradeNo = info.TradeNo;

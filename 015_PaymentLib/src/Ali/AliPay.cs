@@ -16,9 +16,9 @@ namespace PaymentLib.Ali
         AliBaseInfo baseinfo;
         public ALiPay(AliBaseInfo info)
         {
-            // The constructor copies the settings into the static Config. Config is shared by the
-            // whole process, so the most recently built instance's settings apply to every
-            // instance.
+            // The constructor copies the settings into the static Config, which is shared by the
+            // whole process. Submit and Notify read the settings from baseinfo, so each instance
+            // uses its own settings.
             baseinfo = info;
             Config.GateUri1 = info.GateUri;
             Config.Input_charset = info.Input_charset;
@@ -67,10 +67,10 @@ namespace PaymentLib.Ali
                 if (tesp == TimeSpan.MinValue) utstr = "1h";
                 else
                 {
-                    // A timeout below an hour is sent in whole minutes, so 45 minutes becomes
-                    // "45m".
+                    // A timeout is sent in whole minutes, so 45 minutes becomes "45m"; from 60
+                    // minutes up, whole hours are sent in hours, so 25 hours becomes "25h".
                     utstr = ((int)tesp.TotalMinutes).ToString() + "m";
-                    if ((int)tesp.TotalMinutes >= 60) utstr = tesp.Hours + "h";
+                    if ((int)tesp.TotalMinutes >= 60 && (int)tesp.TotalMinutes % 60 == 0) utstr = ((int)tesp.TotalMinutes / 60) + "h";
                 }
                 
                 dic.Add("timeout_rule", utstr);
@@ -86,7 +86,7 @@ namespace PaymentLib.Ali
                 dic.Add("it_b_pay", utstr);
             }
             
-            Submit submit = new Submit();
+            Submit submit = new Submit(baseinfo);
             string subBuildData;
             // An empty request type falls back to "post".
             subBuildData = string.IsNullOrEmpty(baseinfo.AliPayRequestType) ? "post" : baseinfo.AliPayRequestType;
@@ -116,7 +116,7 @@ namespace PaymentLib.Ali
             dic.Add("seller_user_id", baseinfo.Seller_id);
             dic.Remove("schuri");
             dic.Remove("seller_id");
-            Submit submit = new Submit();
+            Submit submit = new Submit(baseinfo);
             return submit.BuildRefundRequest(dic, "get", "确认");
 
         }
@@ -133,7 +133,7 @@ namespace PaymentLib.Ali
             SortedDictionary<string, string> dic = new SortedDictionary<string, string>();
             AddDIc(ref dic, baseinfo);
             AddDIc(ref dic, info);
-            Submit submit = new Submit();
+            Submit submit = new Submit(baseinfo);
             // The signed parameters are encoded with the configured charset and appended to SchUri
             // as a query string.
             string pdata = submit.BuildRequestParaToString(dic, BaseEncoding);
@@ -214,7 +214,7 @@ namespace PaymentLib.Ali
             }
             if (dic.Count > 0)
             {
-                Notify notify = new Notify();
+                Notify notify = new Notify(baseinfo);
                 string notitfy_id = isget ? context.Request.QueryString["notify_id"] : context.Request.Form["notify_id"];
                 string sign = isget ? context.Request.QueryString["sign"] : context.Request.Form["sign"];
                 if (notify.Verify(dic, notitfy_id, sign))
@@ -348,7 +348,7 @@ namespace PaymentLib.Ali
         {
             BulidPram(xml.ChildNodes[2].ChildNodes[0], ref pram);
             string sign = xml.ChildNodes[3].InnerText;
-            Notify notify = new Notify();
+            Notify notify = new Notify(baseinfo);
 
             return notify.Verify(pram, "", sign);
         }

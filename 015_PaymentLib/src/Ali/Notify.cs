@@ -6,10 +6,16 @@ using System.Text;
 namespace PaymentLib.Ali
 {
     /// <summary>
-    /// 支付宝通知的验证：签名按Submit的规则用Config.Key验证；有notify_id时再向网关确认通知为真
+    /// 支付宝通知的验证：签名按Submit的规则用本实例设置的Sign验证；有notify_id时再向网关确认通知为真
     /// </summary>
     internal class Notify
     {
+        AliBaseInfo baseinfo;
+        public Notify(AliBaseInfo info)
+        {
+            baseinfo = info;
+        }
+
         public bool Verify(SortedDictionary<string, string> inputPara, string notify_id, string sign)
         {
             bool isSign = GetSignVeryfy(inputPara, sign);
@@ -24,7 +30,7 @@ namespace PaymentLib.Ali
         private bool GetSignVeryfy(SortedDictionary<string, string> inputPara, string sign)
         {
             string preSignStr = Submit.CreateLinkString(Submit.FilterPara(inputPara));
-            return !string.IsNullOrEmpty(sign) && AlipayMD5.Verify(preSignStr, sign, Config.Key, Config.Input_charset);
+            return !string.IsNullOrEmpty(sign) && AlipayMD5.Verify(preSignStr, sign, baseinfo.Sign, baseinfo.Input_charset);
         }
 
         /// <summary>
@@ -32,7 +38,7 @@ namespace PaymentLib.Ali
         /// </summary>
         private string GetResponseTxt(string notify_id)
         {
-            string veryfy_url = Config.GateUri1 + "service=notify_verify&partner=" + Config.Partner + "&notify_id=" + notify_id;
+            string veryfy_url = baseinfo.GateUri + "service=notify_verify&partner=" + baseinfo.Partner + "&notify_id=" + notify_id;
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(veryfy_url);

@@ -6,14 +6,21 @@ namespace PaymentLib.Ali
 {
     /// <summary>
     /// 支付宝请求的签名和表单：参数去掉空值、sign、sign_type后按参数名排序，
-    /// 拼成key=value&amp;...，用Config.Key做MD5签名
+    /// 拼成key=value&amp;...，用本实例设置的Sign做MD5签名
     /// </summary>
     internal class Submit
     {
+        AliBaseInfo baseinfo;
+        public Submit(AliBaseInfo info)
+        {
+            baseinfo = info;
+            GATEWAY_NEW = info.GateUri;
+        }
+
         /// <summary>
         /// 支付宝网关地址
         /// </summary>
-        public string GATEWAY_NEW = Config.GateUri1;
+        public string GATEWAY_NEW;
 
         /// <summary>
         /// 除去空值和签名参数
@@ -46,9 +53,9 @@ namespace PaymentLib.Ali
         /// <summary>
         /// 待签名串的签名
         /// </summary>
-        public static string BuildRequestMysign(SortedDictionary<string, string> sPara)
+        public string BuildRequestMysign(SortedDictionary<string, string> sPara)
         {
-            return AlipayMD5.Sign(CreateLinkString(sPara), Config.Key, Config.Input_charset);
+            return AlipayMD5.Sign(CreateLinkString(sPara), baseinfo.Sign, baseinfo.Input_charset);
         }
 
         /// <summary>
@@ -59,7 +66,7 @@ namespace PaymentLib.Ali
             SortedDictionary<string, string> sPara = FilterPara(sParaTemp);
             string mysign = BuildRequestMysign(sPara);
             sPara.Add("sign", mysign);
-            sPara.Add("sign_type", Config.Sign_type);
+            sPara.Add("sign_type", baseinfo.Sign_type);
             return sPara;
         }
 
@@ -91,14 +98,14 @@ namespace PaymentLib.Ali
         /// </summary>
         public string BuildRefundRequest(SortedDictionary<string, string> sParaTemp, string strMethod, string strButtonValue)
         {
-            return BuildForm(Config.RefundUri, sParaTemp, strMethod, strButtonValue);
+            return BuildForm(baseinfo.RefundUri, sParaTemp, strMethod, strButtonValue);
         }
 
         private string BuildForm(string gateway, SortedDictionary<string, string> sParaTemp, string strMethod, string strButtonValue)
         {
             SortedDictionary<string, string> dicPara = BuildRequestPara(sParaTemp);
             StringBuilder sbHtml = new StringBuilder();
-            sbHtml.Append("<form id='alipaysubmit' name='alipaysubmit' action='" + gateway + "_input_charset=" + Config.Input_charset + "' method='" + strMethod.ToLower().Trim() + "'>");
+            sbHtml.Append("<form id='alipaysubmit' name='alipaysubmit' action='" + gateway + "_input_charset=" + baseinfo.Input_charset + "' method='" + strMethod.ToLower().Trim() + "'>");
             foreach (KeyValuePair<string, string> temp in dicPara)
             {
                 sbHtml.Append("<input type='hidden' name='" + temp.Key + "' value='" + HttpUtility.HtmlAttributeEncode(temp.Value) + "'/>");
