@@ -65,5 +65,15 @@ namespace BackEnd.Tests
             string body = first.Ali2_Pay(new PaymentLib.ALiPay2.AliPayInfo { Out_trade_no = "20261213001", Subject = "s", Total_amount = 1m });
             Assert.Contains("app_id=2021000000000001", body);
         }
+
+        /// <summary>A refund form built on an ALiPay instance leaves its payment form on the payment service.</summary>
+        [Fact]
+        public void AliPayFormAfterRefundUsesPayService()
+        {
+            var pay = new PaymentLib.Ali.ALiPay(new PaymentLib.Ali.AliBaseInfo { Partner = "p1", Sign = "k1", Sign_type = "MD5", Input_charset = "utf-8", GateUri = "http://127.0.0.1:1/gateway.do?" });
+            pay.Ali_Refund(new PaymentLib.Ali.AliRefundInfo { Batch_no = "20261213001", Detail_data = new PaymentLib.Ali.AliRefundItemInfo { Qid_old = "T1", Je = 1m, Msg = "r" } });
+            string form = pay.Ali_Pay(new PaymentLib.Ali.AliPayInfo { Out_trade_no = "20261213002", Subject = "s", Total_fee = 1m });
+            Assert.Contains("name='service' value='create_direct_pay_by_user'", form);
+        }
     }
 }

@@ -97,11 +97,13 @@ namespace PaymentLib.Ali
         /// </summary>
         public string Ali_Refund(AliRefundInfo info)
         {
-            // This overwrites baseinfo.Service, and later calls on the same instance still see the
-            // refund service.
+            // The refund service is set on baseinfo only while its fields are read, and the
+            // previous service is put back afterwards.
+            string prevService = baseinfo.Service;
             baseinfo.Service = "refund_fastpay_by_platform_pwd";
             SortedDictionary<string, string> dic = new SortedDictionary<string, string>();
             AddDIc(ref dic, baseinfo);
+            baseinfo.Service = prevService;
             dic.Add("batch_num", info.Batch_num);
             dic.Add("batch_no", info.Batch_no);
             // The gateway takes the refund time as text in this fixed 24-hour pattern.
@@ -127,11 +129,14 @@ namespace PaymentLib.Ali
         public CallBackInfo Ali_Sch(AliSchInfo info)
         {
             CallBackInfo cinfo = new CallBackInfo();
-            // This overwrites baseinfo.Service as well. Ali_GetPost reads that field later to
-            // decide whether the order is forex.
+            // The query service is set on baseinfo only while its fields are read. Ali_GetPost
+            // reads that field later to decide whether the order is forex, so the previous
+            // service is put back.
+            string prevService = baseinfo.Service;
             baseinfo.Service = "single_trade_query";
             SortedDictionary<string, string> dic = new SortedDictionary<string, string>();
             AddDIc(ref dic, baseinfo);
+            baseinfo.Service = prevService;
             AddDIc(ref dic, info);
             Submit submit = new Submit(baseinfo);
             // The signed parameters are encoded with the configured charset and appended to SchUri
