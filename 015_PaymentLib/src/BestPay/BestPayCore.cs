@@ -48,7 +48,7 @@ namespace PaymentLib.BestPay
             temp.Append("&ORDERCCY=" + param.ORDERCCY);
             temp.Append("&SERVICECODE=" + param.SERVICECODE);
             temp.Append("&PRODUCTID=" + param.PRODUCTID);
-            temp.Append("&PRODUCTDESC=" + param.PRODUCTDESC);
+            temp.Append("&PRODUCTDESC=" + Uri.EscapeDataString(param.PRODUCTDESC ?? string.Empty));
             temp.Append("&LOGINNO=" + param.LOGINNO);
             temp.Append("&PROVINCECODE=" + param.PROVINCECODE);
             temp.Append("&CITYCODE=" + param.CITYCODE);
@@ -57,22 +57,26 @@ namespace PaymentLib.BestPay
             temp.Append("&MAC=" + param.MAC);
             temp.Append("&SESSIONKEY=" + param.SESSIONKEY);
             temp.Append("&ENCODE=" + param.ENCODE);
-            temp.Append("&ATTACH=" + param.ATTACH);
+            temp.Append("&ATTACH=" + Uri.EscapeDataString(param.ATTACH ?? string.Empty));
             temp.Append("&REQUESTSYSTEM=" + param.REQUESTSYSTEM);
             temp.Append("&RISKCONTROLINFO=" + param.RISKCONTROLINFO);
             temp.Append("&MCHNT_BR_CODE=" + param.MCHNT_BR_CODE);
 
-            // Only '+' is escaped so it is not read as a space by the form decoder; other reserved
-            // characters such as '&' or '=' inside a value are sent as they are and would split
-            // the field.
+            // '+' is escaped so it is not read as a space by the form decoder; the product
+            // description and attach values are escaped in full above, while other values are
+            // sent as they are.
             string paramstr = temp.ToString().Replace("+", "%2B");
             log.Info("BestPay-CreateBestPayOrder-paramstr", paramstr);
             
             var result = WebUtil.RequestPostData(baseInfo.submitUrl, paramstr, "application/x-www-form-urlencoded");
             log.Info("BestPay-CreateBestPayOrder-result", result);
             // The reply is expected to be '&'-separated with the code first and the message
-            // second. A reply without '&' makes resultlist[1] throw, and a null reply throws on
-            // Split.
+            // second. An empty reply returns a failed result, and a reply without '&' uses the
+            // whole reply as the message.
+            if (string.IsNullOrEmpty(result))
+            {
+                return resultinfo;
+            }
             string[] resultlist = result.Split('&');
             // Both "00" and "1101" count as a successful creation; any other code leaves flag
             // false but still returns the code, message and raw reply.
@@ -81,7 +85,7 @@ namespace PaymentLib.BestPay
                 resultinfo.flag = true;
             }
             resultinfo.code = resultlist[0] ;
-            resultinfo.msg = resultlist[1];
+            resultinfo.msg = resultlist.Length > 1 ? resultlist[1] : result;
             resultinfo.data = result;
 
             return resultinfo;
