@@ -85,7 +85,7 @@ namespace PaymentLib.BestPay.Util
         {
             if (!string.IsNullOrEmpty(GetData))
             {
-                GetURL += (GetURL.IndexOf("?") > 0) ? GetData : ("?" + GetData);
+                GetURL += (GetURL.IndexOf("?") > 0) ? ((GetURL.EndsWith("?") || GetURL.EndsWith("&") || GetData.StartsWith("&")) ? GetData : ("&" + GetData)) : ("?" + GetData);
             }
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(GetURL);
             request.Method = "GET";
