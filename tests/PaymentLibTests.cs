@@ -75,5 +75,14 @@ namespace BackEnd.Tests
             string form = pay.Ali_Pay(new PaymentLib.Ali.AliPayInfo { Out_trade_no = "20261213002", Subject = "s", Total_fee = 1m });
             Assert.Contains("name='service' value='create_direct_pay_by_user'", form);
         }
+
+        /// <summary>CCB payment address for TYPE 0 carries the order, amount and merchant fields before the MAC.</summary>
+        [Fact]
+        public void CcbPayAddressCarriesOrder()
+        {
+            string page = new PaymentLib.CCB.CCBPay(new PaymentLib.CCB.CCBBaseInfo { MERCHANTID = "M1", POSID = "P1", BRANCHID = "B1", TYPE = "0", URL = "http://127.0.0.1:1/ccb" })
+                .Pay(new PaymentLib.CCB.CCBPayInfo { Orderid = "20261213001", Je = 1250 });
+            Assert.Contains("ccb?MERCHANTID=M1&POSID=P1&BRANCHID=B1&ORDERID=20261213001&PAYMENT=12.5", page);
+        }
     }
 }

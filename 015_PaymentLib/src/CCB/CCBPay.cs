@@ -48,11 +48,11 @@ namespace PaymentLib.CCB
             // orgcmd, which leaves out PUB.
             string MAC = "";
             string pubcmd = "";
-            string orgcmd = "";
+            string orgcmd = info1;
 
             pubcmd = info1;
-            // Only TYPE "3" fills orgcmd. For every other value orgcmd stays empty, so the address
-            // carries only "?&MAC=", and the MAC covers info1 alone.
+            // Only TYPE "3" extends orgcmd. For every other value orgcmd stays info1, and the MAC
+            // covers info1 alone.
             switch (baseInfo.TYPE)
             {
                 case "0":
@@ -342,8 +342,8 @@ namespace PaymentLib.CCB
                     else
                     {
                         cbi.Type = SuccessType.Fail;
-                        // The node searched for here is DOCUMENT under DOCUMENT.
-                        cbi.Msg = QDOCUMENT.SelectSingleNode("DOCUMENT").InnerText;
+                        // The status text is passed on as the message.
+                        cbi.Msg = xStatus.InnerText;
                     }
                 }
 
