@@ -354,6 +354,12 @@ namespace PaymentLib.CMB
             retstr = retstr.Replace("<html>", "").Replace("<body>", "").Replace("<div>", "").Replace("</div>", "").Replace("</body>", "").Replace("</html>", "");
             retstr = getDecryptDataStr(retstr);
             string[] rr = retstr.Split('|');
+            if (rr.Length < 4)
+            {
+                respInfo.Type = SuccessType.Error;
+                respInfo.Msg = "fail";
+                return respInfo;
+            }
             string OrderNumber = rr[0];
             string pirce = rr[1];
             string result = rr[2];
