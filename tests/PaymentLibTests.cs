@@ -84,5 +84,14 @@ namespace BackEnd.Tests
                 .Pay(new PaymentLib.CCB.CCBPayInfo { Orderid = "20261213001", Je = 1250 });
             Assert.Contains("ccb?MERCHANTID=M1&POSID=P1&BRANCHID=B1&ORDERID=20261213001&PAYMENT=12.5", page);
         }
+
+        /// <summary>ChinaPay's payment form keeps a commodity name with an apostrophe inside its field.</summary>
+        [Fact]
+        public void ChinaPayFormKeepsApostropheInValue()
+        {
+            string form = new PaymentLib.ChinaPay2016.ChinaPay(new PaymentLib.ChinaPay2016.ChinaBaseInfo { Payuri = "http://127.0.0.1:1/pay" })
+                .BuildRequest(new System.Collections.Hashtable { { "CommodityMsg", "Tom's tea" } }, "POST", "submit");
+            Assert.Contains("name='CommodityMsg' value='Tom&#39;s tea'", form);
+        }
     }
 }

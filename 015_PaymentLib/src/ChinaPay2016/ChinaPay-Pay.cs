@@ -80,7 +80,7 @@ namespace PaymentLib.ChinaPay2016
 
             foreach (System.Collections.DictionaryEntry de in hs)
             {
-                sbHtml.Append("<input type='hidden' name='" + de.Key + "' value='" + de.Value + "'/>");
+                sbHtml.Append("<input type='hidden' name='" + HttpUtility.HtmlEncode(Convert.ToString(de.Key)) + "' value='" + HttpUtility.HtmlEncode(Convert.ToString(de.Value)) + "'/>");
             }
 
             sbHtml.Append("<input type='submit' value='" + strButtonValue + "' style='display:none;'></form>");
