@@ -1,5 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Web;
 using PaymentLib;
+using PaymentLib.ICBC;
 using PaymentLib.Wx;
 using Xunit;
 
@@ -92,6 +100,49 @@ namespace BackEnd.Tests
             string form = new PaymentLib.ChinaPay2016.ChinaPay(new PaymentLib.ChinaPay2016.ChinaBaseInfo { Payuri = "http://127.0.0.1:1/pay" })
                 .BuildRequest(new System.Collections.Hashtable { { "CommodityMsg", "Tom's tea" } }, "POST", "submit");
             Assert.Contains("name='CommodityMsg' value='Tom&#39;s tea'", form);
+        }
+
+        /// <summary>A bank's address on 127.0.0.1 for one test: answer(path, body) gives each request's reply.</summary>
+        private static HttpListener Gateway(Func<string, string, string> answer, out string url)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext c = listener.GetContext();
+                        string body = new StreamReader(c.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                        byte[] reply = Encoding.UTF8.GetBytes(answer(c.Request.Url.AbsolutePath, body));
+                        c.Response.OutputStream.Write(reply, 0, reply.Length);
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        /// <summary>An ICBC refund: the signing service's Base64 text (with '+', '/' and '=') reaches the bank as reqData unchanged.</summary>
+        [Fact]
+        public void IcbcRefundSendsTheSignedTextUnchanged()
+        {
+            string url;
+            using (Gateway((path, body) => path.EndsWith("/sign") ? "<r><sign>MIIB+k/9Qw==</sign></r>" : HttpUtility.ParseQueryString(body)["reqData"], out url))
+            {
+                var pay = new ICBCPay(new ICBCBaseInfo { SignUri = url + "sign", NCuri = url.TrimEnd('/'), Id = "u1", Cis = "c1" });
+                CallBackInfo cb = pay.ICBC_Refund(new ICBCRefundInfo { PackageID = "p1", OrderNum = "20261213001", PayAmt = "100" });
+                Assert.Equal("MIIB+k/9Qw==", cb.Msg);
+            }
         }
     }
 }

@@ -56,8 +56,8 @@ namespace PaymentLib.ICBC
                 "userID=" + this.baseinfo.Id +
                 "&PackageID=" + info.PackageID +
                 "&SendTime=" + System.DateTime.Now.ToString("yyyyMMddHHmmssfff000");
-            // reqData holds the signed text as returned, unencoded; an empty Cert= is still sent.
-            string UsePost = "Version=0.0.0.1&TransCode=EBUSCOM&BankCode=102&GroupCIS=" + this.baseinfo.Cis + "&ID=" + this.baseinfo.Id + "&PackageID=" + info.PackageID + "&Cert=&reqData=" + signstr;
+            // reqData holds the signed text URL-encoded; an empty Cert= is still sent.
+            string UsePost = "Version=0.0.0.1&TransCode=EBUSCOM&BankCode=102&GroupCIS=" + this.baseinfo.Cis + "&ID=" + this.baseinfo.Id + "&PackageID=" + info.PackageID + "&Cert=&reqData=" + HttpUtility.UrlEncode(signstr, base.BaseEncoding);
             HttpWebResponse rep= GetResponse(UseURI,UsePost,base.BaseEncoding);
             StreamReader SR = new StreamReader(rep.GetResponseStream(), this.BaseEncoding);
             string returnstring = SR.ReadToEnd();
@@ -191,9 +191,9 @@ namespace PaymentLib.ICBC
             }
             byte[] backinfo=System.Convert.FromBase64String(notifyData);
             string notifyDatastring=System.Text.Encoding.Default.GetString(backinfo);
-            // The signature covers the decoded text, not the Base64 form. The length passed is in
-            // characters, which differs from the byte count for multi-byte text.
-            ret=rc.verifySignC(notifyDatastring,notifyDatastring.Length,signMsg,signMsg.Length);
+            // The signature covers the decoded text, not the Base64 form. The length passed is the
+            // byte count in the default code page.
+            ret=rc.verifySignC(notifyDatastring,System.Text.Encoding.Default.GetBytes(notifyDatastring).Length,signMsg,signMsg.Length);
             if(ret==0)
                 return true;
             else
@@ -444,9 +444,8 @@ namespace PaymentLib.ICBC
                     call.OrderCurrency = (value=="001"?CurrencyType.RMB:CurrencyType.USD);
                     break;
                 case "orderid":
-                    // Round-trips through int, dropping leading zeros, e.g. "000123" gives "123";
-                    // a non-numeric or over-long id throws.
-                    call.OrderNumber = Convert.ToInt32(value).ToString();
+                    // The order id is kept exactly as the bank returns it.
+                    call.OrderNumber = value;
                     break;
                 case "TranBatchNo":
                     call.Qid=value;
@@ -534,7 +533,7 @@ namespace PaymentLib.ICBC
             // over the plain text.
             string TransData = System.Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(TransDataBase));
             //签名
-            string sign = B2C.signC(TransDataBase, TransDataBase.Length);
+            string sign = B2C.signC(TransDataBase, System.Text.Encoding.Default.GetBytes(TransDataBase).Length);
             if (string.IsNullOrEmpty(sign))
             {
                 throw (new Exception("签名失败！错误原因：" + B2C.getRC().ToString()));
