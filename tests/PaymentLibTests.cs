@@ -6,8 +6,10 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Web;
+using System.Xml;
 using PaymentLib;
 using PaymentLib.ICBC;
+using PaymentLib.MAli;
 using PaymentLib.Wx;
 using Xunit;
 
@@ -143,6 +145,25 @@ namespace BackEnd.Tests
                 CallBackInfo cb = pay.ICBC_Refund(new ICBCRefundInfo { PackageID = "p1", OrderNum = "20261213001", PayAmt = "100" });
                 Assert.Equal("MIIB+k/9Qw==", cb.Msg);
             }
+        }
+
+        /// <summary>A mobile Alipay order with no timeout set and an ampersand in its subject: well-formed req_data, valid for the day ("1c").</summary>
+        [Fact]
+        public void MobileAlipayOrderWithoutTimeoutIsValidForTheDay()
+        {
+            string url, reqData = null;
+            using (Gateway((path, body) =>
+            {
+                reqData = HttpUtility.ParseQueryString(body)["req_data"];
+                return "res_data=<direct_trade_create_res><request_token>T1</request_token></direct_trade_create_res>";
+            }, out url))
+            {
+                new MALiPay(new MAliBaseInfo { GATEWAY_NEW = url + "gateway?" }).MAli_Pay(new MAliPayInfo { Req_id = "r1", Out_trade_no = "20261213001", Subject = "Tea & Cake", Total_fee = "0.01" });
+            }
+            var doc = new XmlDocument();
+            doc.LoadXml(reqData);
+            Assert.Equal("Tea & Cake", doc.SelectSingleNode("/direct_trade_create_req/subject").InnerText);
+            Assert.Equal("1c", doc.SelectSingleNode("/direct_trade_create_req/it_b_pay").InnerText);
         }
     }
 }

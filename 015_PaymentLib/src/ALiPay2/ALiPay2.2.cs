@@ -82,8 +82,8 @@ namespace PaymentLib.ALiPay2
             // 超时时间 可空
             TimeSpan timeout = info.Timeout_express;
             string timeoutExpress = "";
-            // TimeSpan.MinValue stands for "not set" and falls back to one hour.
-            if (timeout == TimeSpan.MinValue)
+            // TimeSpan.MinValue or Zero stands for "not set" and falls back to one hour.
+            if (timeout == TimeSpan.MinValue || timeout == TimeSpan.Zero)
             {
                 timeoutExpress = "1h";
             }

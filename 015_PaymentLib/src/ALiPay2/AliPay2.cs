@@ -196,8 +196,7 @@ namespace PaymentLib.ALiPay2
         private string _subject;
         private string _out_trade_no;
         /// <summary>
-        /// A new instance holds TimeSpan.Zero here. Zero is not the TimeSpan.MinValue used as
-        /// "unset" in the forex timeout.
+        /// A new instance holds TimeSpan.Zero here, which counts as "unset" like TimeSpan.MinValue.
         /// </summary>
         private TimeSpan _timeout_express;
         /// <summary>

@@ -62,9 +62,9 @@ namespace PaymentLib.Ali
                 dic.Add("currency", "USD");
                 TimeSpan tesp=info.It_b_pa;
                 string utstr = "";
-                // TimeSpan.MinValue means no timeout was given, and the forex default of "1h" is
-                // used.
-                if (tesp == TimeSpan.MinValue) utstr = "1h";
+                // TimeSpan.MinValue or Zero means no timeout was given, and the forex default of
+                // "1h" is used.
+                if (tesp == TimeSpan.MinValue || tesp == TimeSpan.Zero) utstr = "1h";
                 else
                 {
                     // A timeout is sent in whole minutes, so 45 minutes becomes "45m"; from 60
@@ -81,7 +81,7 @@ namespace PaymentLib.Ali
                 // timeout set, "1c" is sent.
                 TimeSpan tesp = info.It_b_pa;
                 string utstr = "";
-                if (tesp == TimeSpan.MinValue) utstr = "1c";
+                if (tesp == TimeSpan.MinValue || tesp == TimeSpan.Zero) utstr = "1c";
                 else utstr = ((int)tesp.TotalMinutes).ToString() + "m";
                 dic.Add("it_b_pay", utstr);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -36,21 +37,21 @@ namespace PaymentLib.MAli {
             string total_fee = info.Total_fee; ;
             TimeSpan time = info.It_b_pay;
             string it_b_pay = ""; 
-            if (time == TimeSpan.MinValue) {
+            if (time == TimeSpan.MinValue || time == TimeSpan.Zero) {
                 it_b_pay = "1c";
             } else {
                 it_b_pay = (int)time.TotalMinutes + "m";
             }
             #region 第一次请求
             string req_data = "<direct_trade_create_req>" +
-                                      "<notify_url>" + notify_url + "</notify_url>" +
-                                      "<call_back_url>" + call_back_url + "</call_back_url>" +
-                                      "<seller_account_name>" + seller_email + "</seller_account_name>" +
-                                      "<out_trade_no>" + out_trade_no + "</out_trade_no>" +
-                                      "<subject>" + subject + "</subject>" +
-                                      "<total_fee>" + total_fee + "</total_fee>" +
+                                      "<notify_url>" + SecurityElement.Escape(notify_url) + "</notify_url>" +
+                                      "<call_back_url>" + SecurityElement.Escape(call_back_url) + "</call_back_url>" +
+                                      "<seller_account_name>" + SecurityElement.Escape(seller_email) + "</seller_account_name>" +
+                                      "<out_trade_no>" + SecurityElement.Escape(out_trade_no) + "</out_trade_no>" +
+                                      "<subject>" + SecurityElement.Escape(subject) + "</subject>" +
+                                      "<total_fee>" + SecurityElement.Escape(total_fee) + "</total_fee>" +
                                       "<it_b_pay>" + it_b_pay + "</it_b_pay>" +
-                                      "<merchant_url>" + merchant_url + "</merchant_url>" +
+                                      "<merchant_url>" + SecurityElement.Escape(merchant_url) + "</merchant_url>" +
                                       "</direct_trade_create_req>";
 
             Dictionary<string, string> sParaTemp = new Dictionary<string, string>();
