@@ -230,7 +230,7 @@ namespace PaymentLib.MCCB
 
                 //添加表单上的隐藏域
 
-                sb.Append("\t<input type='hidden' name='" + paramAttr.ParamName + "' value='" + propertyvalue.ToString() + "' />\r\n");
+                sb.Append("\t<input type='hidden' name='" + paramAttr.ParamName + "' value='" + HttpUtility.HtmlEncode(propertyvalue.ToString()) + "' />\r\n");
             }
 
             string pkey = MD5EncryptPlus(this.info.SignKey, "UTF-8");
