@@ -165,5 +165,39 @@ namespace BackEnd.Tests
             Assert.Equal("Tea & Cake", doc.SelectSingleNode("/direct_trade_create_req/subject").InnerText);
             Assert.Equal("1c", doc.SelectSingleNode("/direct_trade_create_req/it_b_pay").InnerText);
         }
+
+        /// <summary>The CCB signing service's reply arrives in two TCP segments: the whole reply, up to its CR LF, is returned.</summary>
+        [Fact]
+        public void CcbSigningReplyInTwoSegmentsIsReadWhole()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var serve = new Thread(() =>
+            {
+                try
+                {
+                    using (Socket s = server.AcceptSocket())
+                    {
+                        s.Receive(new byte[2048]);
+                        s.Send(Encoding.ASCII.GetBytes("Y"));
+                        Thread.Sleep(300);
+                        s.Send(Encoding.ASCII.GetBytes("0123456789abcdef\r\n"));
+                        s.Receive(new byte[16]);
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+            }) { IsBackground = true };
+            serve.Start();
+            try
+            {
+                Assert.Equal("Y0123456789abcdef\r\n", new NetPaySocketUtil().exeSign("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port, "ORDERID=1"));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -44,13 +45,24 @@ public class NetPaySocketUtil
         byte[] OutBuff = new byte[2048];
 
         //接收签名之后的数据，并保存到OutBuff缓冲区
-        int iRtn = socket_dst.Receive(OutBuff);
+        MemoryStream received = new MemoryStream();
+        int iRtn;
+        while ((iRtn = socket_dst.Receive(OutBuff)) > 0)
+        {
+            received.Write(OutBuff, 0, iRtn);
+            /*以回车换行符作为帧尾结束标志*/
+            if (OutBuff[iRtn - 1] == (byte)'\n')
+            {
+                break;
+            }
+        }
 
         //socket结束连接时执行以下代码
         socket_dst.Shutdown(SocketShutdown.Both);
         socket_dst.Close();
 
         //返回签名结果
-        return Encoding.GetEncoding("GBK").GetString(OutBuff, 0, iRtn);
+        byte[] allBytes = received.ToArray();
+        return Encoding.GetEncoding("GBK").GetString(allBytes, 0, allBytes.Length);
     }
 }
