@@ -10,6 +10,7 @@ using System.Xml;
 using PaymentLib;
 using PaymentLib.ICBC;
 using PaymentLib.MAli;
+using PaymentLib.Union;
 using PaymentLib.Wx;
 using Xunit;
 
@@ -197,6 +198,20 @@ namespace BackEnd.Tests
             finally
             {
                 server.Stop();
+            }
+        }
+
+        /// <summary>UnionPay declines a back-end card payment with a reply that has no qid or cupReserved: the result is an error with the code.</summary>
+        [Fact]
+        public void DeclinedUnionPayBackPaymentIsAnError()
+        {
+            string url;
+            using (Gateway((path, body) => "respCode=51&respMsg=declined", out url))
+            {
+                var pay = new UnionPay(new UnionBaseInfo { BackPayURL = url, MerId = "m1", SecurityKey = "k1" });
+                CallBackInfo cb = pay.Union_PayBack(new UnionPayInfo { OrderNumber = "20261213001", OrderAmount = 100, OrderTime = DateTime.Now });
+                Assert.Equal(SuccessType.Error, cb.Type);
+                Assert.Contains("[51]", cb.Msg);
             }
         }
     }

@@ -88,8 +88,8 @@ namespace PaymentLib.Union
             CallBackInfo cb = new CallBackInfo();
             string v = result.ResponseCode;
             cb.Type = SuccessType.Success;
-            cb.CupReserved = result.Fields["cupReserved"];
-            cb.Qid = result.Fields["qid"];
+            cb.CupReserved = result.HasField("cupReserved") ? result.Fields["cupReserved"] : "";
+            cb.Qid = result.HasField("qid") ? result.Fields["qid"] : "";
             if (v == "00")
             {
                 cb.Type = SuccessType.Success;
@@ -116,12 +116,12 @@ namespace PaymentLib.Union
             CallBackInfo cb = new CallBackInfo();
             string v = result.ResponseCode;
             cb.Type = SuccessType.Success;
-            cb.CupReserved = result.Fields["cupReserved"];
-            cb.Qid = result.Fields["qid"];
-            cb.RespTime = DateTime.ParseExact(result.Fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
-            cb.OrderAmount = Convert.ToInt32(result.Fields["orderAmount"]);
-            cb.OrderCurrency = (result.Fields["orderCurrency"] == "156" ? CurrencyType.人民 : CurrencyType.美元);
-            cb.OrderNumber = result.Fields["orderNumber"];
+            cb.CupReserved = result.HasField("cupReserved") ? result.Fields["cupReserved"] : "";
+            cb.Qid = result.HasField("qid") ? result.Fields["qid"] : "";
+            if (result.HasField("respTime")) cb.RespTime = DateTime.ParseExact(result.Fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
+            cb.OrderAmount = result.HasField("orderAmount") ? Convert.ToInt32(result.Fields["orderAmount"]) : 0;
+            cb.OrderCurrency = (result.HasField("orderCurrency") && result.Fields["orderCurrency"] == "156" ? CurrencyType.人民 : CurrencyType.美元);
+            cb.OrderNumber = result.HasField("orderNumber") ? result.Fields["orderNumber"] : "";
 
             if (v == "00")
             {
@@ -180,10 +180,10 @@ namespace PaymentLib.Union
           { "orderTime", info.OrderTime.ToString("yyyyMMddHHmmss") },
           { "merReserved", info.MerReserved } })).Request();
             CallBackInfo cb = new CallBackInfo();
-            string v = queryResult.Fields["queryResult"];
+            string v = queryResult.HasField("queryResult") ? queryResult.Fields["queryResult"] : "";
             cb.Type = SuccessType.Success;
-            cb.CupReserved = queryResult.Fields["cupReserved"];
-            cb.Qid = queryResult.Fields["qid"];
+            cb.CupReserved = queryResult.HasField("cupReserved") ? queryResult.Fields["cupReserved"] : "";
+            cb.Qid = queryResult.HasField("qid") ? queryResult.Fields["qid"] : "";
             cb.OrderNumber = info.OrderNumber;
             /*
             0 – 成功 查询交易成功。（原交易成功的结果）
@@ -243,12 +243,12 @@ namespace PaymentLib.Union
             SrvResponse frontRev = new SrvResponse(Uri.UnescapeDataString(reader.ReadToEnd()));
             CallBackInfo cb = new CallBackInfo();
             Dictionary<string, string> fields = frontRev.Fields;
-            cb.Msg = fields["respMsg"];
-            cb.OrderAmount = Convert.ToInt32(fields["orderAmount"]);
-            cb.OrderCurrency = (fields["orderCurrency"] == "156" ? CurrencyType.人民 : CurrencyType.美元);
-            cb.OrderNumber = fields["orderNumber"];
-            cb.Qid = fields["qid"];
-            cb.RespTime = DateTime.ParseExact(fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
+            cb.Msg = frontRev.HasField("respMsg") ? fields["respMsg"] : "";
+            cb.OrderAmount = frontRev.HasField("orderAmount") ? Convert.ToInt32(fields["orderAmount"]) : 0;
+            cb.OrderCurrency = (frontRev.HasField("orderCurrency") && fields["orderCurrency"] == "156" ? CurrencyType.人民 : CurrencyType.美元);
+            cb.OrderNumber = frontRev.HasField("orderNumber") ? fields["orderNumber"] : "";
+            cb.Qid = frontRev.HasField("qid") ? fields["qid"] : "";
+            if (frontRev.HasField("respTime")) cb.RespTime = DateTime.ParseExact(fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
             cb.Type = (frontRev.ResponseCode == "00" ? SuccessType.Success : SuccessType.Fail);
             return cb;
         }
