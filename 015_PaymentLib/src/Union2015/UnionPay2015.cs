@@ -259,7 +259,7 @@ namespace PaymentLib.Union2015
                     cb.Qid = respParam["queryId"];
                     cb.RespTime = DateTime.ParseExact(respParam["txnTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
                     cb.Type = respCode == "00" ? SuccessType.Success : SuccessType.Fail;
-                    cb.CupReserved = respParam.ContainsKey("reserved") ?  respParam["reserved"]: "";
+                    cb.CupReserved = respParam.ContainsKey("reqReserved") ?  respParam["reqReserved"]: "";
                 }
                 else
                 {
