@@ -492,7 +492,8 @@ namespace PlatformService.Proc
             }
 
             R_PlatformArealistQueryRes objCache = null;
-            objCache = CacheProc.GetCache<R_PlatformArealistQueryRes>("AreaList", paramInfo.code);
+            string cacheKey = paramInfo.code + "_" + paramInfo.finalMark;
+            objCache = CacheProc.GetCache<R_PlatformArealistQueryRes>("AreaList", cacheKey);
             if (objCache != null) return objCache;
 
             CommonService.PubData.PlatformAreaData.ArealistQueryReq area = new CommonService.PubData.PlatformAreaData.ArealistQueryReq();
@@ -701,7 +702,7 @@ namespace PlatformService.Proc
             // outArea is always a new object by this point, so the result is always cached. That
             // includes a tree with no items.
             if ((outArea as object) != null)
-                CacheProc.AddCache("AreaList",24*60, outArea,paramInfo.code);
+                CacheProc.AddCache("AreaList",24*60, outArea,cacheKey);
             return outArea;
         }
         #endregion
