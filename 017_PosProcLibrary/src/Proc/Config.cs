@@ -79,11 +79,11 @@ namespace PosProcLibrary.Proc
             sign_type_Md5 = "MD5";
             sign_type_Sha = "SHA";
             sign_type_Rsa = "RSA2";
-            // picWidthHeight is parsed first. If it is missing or not an integer, int.Parse throws
-            // and every key after it in this block stays "". The exception is swallowed.
+            // picWidthHeight is parsed first. If it is missing or not an integer, it is set to 0
+            // and the remaining keys in this block still load.
             try
             {
-                picWidthHeight = int.Parse(ConfigurationManager.AppSettings["picWidthHeight"]);
+                int.TryParse(ConfigurationManager.AppSettings["picWidthHeight"], out picWidthHeight);
                 notifyUrl = ConfigurationManager.AppSettings["notifyUrl"];
                 certificate = ConfigurationManager.AppSettings["certificate"];
                 goods_tag = ConfigurationManager.AppSettings["goods_tag"];
@@ -130,8 +130,8 @@ namespace PosProcLibrary.Proc
                 alipay_store_id = "";
             }
 
-            // picWidthHeight and goods_tag are read here a second time. If picWidthHeight fails
-            // again, appId2 through goods_tag keep their earlier values.
+            // picWidthHeight and goods_tag are read here a second time. If picWidthHeight is
+            // missing or not an integer, it is set to 0 and appId2 through goods_tag still load.
             try
             {
                 appId1 = ConfigurationManager.AppSettings["appId1"];
@@ -139,7 +139,7 @@ namespace PosProcLibrary.Proc
                 key1 = ConfigurationManager.AppSettings["key1"];
                 op_user_id1 = ConfigurationManager.AppSettings["op_user_id1"];
                 picPath = ConfigurationManager.AppSettings["picPath"];
-                picWidthHeight = int.Parse(ConfigurationManager.AppSettings["picWidthHeight"]);
+                int.TryParse(ConfigurationManager.AppSettings["picWidthHeight"], out picWidthHeight);
                 appId2 = ConfigurationManager.AppSettings["appId2"];
                 mch_id2 = ConfigurationManager.AppSettings["mch_id2"];
                 key2 = ConfigurationManager.AppSettings["key2"];
