@@ -14,7 +14,6 @@ namespace PosProcLibrary.Proc.HYWK
 {
     public class O2OSaleProc_HYWK_Alipay
     {
-        static IAopClient client;
         const string appSale = "ZFB2Sale";
         const string appPreSale = "ZFB2PreSale";
 
@@ -762,7 +761,7 @@ namespace PosProcLibrary.Proc.HYWK
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, sDebug + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "]" +
                                         " ver[" + version + "] 公[" + pub + "]");
 
-                client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
+                IAopClient client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
 
                 var response2 = Prepay(client, setList.ToString());
                 if (response2 == null)
@@ -1310,7 +1309,7 @@ namespace PosProcLibrary.Proc.HYWK
                                         " ver[" + version + "]" +
                                         "  公[" + pub + "]");
 
-                client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
+                IAopClient client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
 
                 var response2 = Pay(client, setList.ToString());
                 if (response2 == null)
@@ -1590,7 +1589,7 @@ namespace PosProcLibrary.Proc.HYWK
                                         " ver[" + version + "]" +
                                         " 公[" + pub + "]");
 
-                client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
+                IAopClient client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
 
                 var response2 = Query(client, setList.ToString());
 
@@ -1899,7 +1898,7 @@ namespace PosProcLibrary.Proc.HYWK
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, sDebug + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "]" +
                                         " ver[" + version + "] 公[" + pub + "]");
 
-                client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
+                IAopClient client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
 
                 var response2 = Refund(client, setList.ToString());
                 if (response2 == null)
@@ -2160,7 +2159,7 @@ namespace PosProcLibrary.Proc.HYWK
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, sDebug + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "]" +
                                         " ver[" + version + "] 公[" + pub + "]");
 
-                client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
+                IAopClient client = new DefaultAopClient(_gatewayUrl, request.Req_Base.Mch_Id, pri, "", version, sign_type, pub, input_charset, true);
 
                 var response2 = Cancel(client, setList.ToString());
                 if (response2 == null)
@@ -2475,15 +2474,16 @@ namespace PosProcLibrary.Proc.HYWK
                 sUrl = response2.BillDownloadUrl;
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, sDebug + "<2.7.3.1>下载地址:" + sUrl);
 
-                DoDownBill(request.Req_Work.PosId, request.Req_Base.LogPath,
+                int downReturn = DoDownBill(request.Req_Work.PosId, request.Req_Base.LogPath,
                             sUrl,
                             sShortBillDate,
                             sAccountName,
                             ref sDownMsg);
 
                 PosO2OResponse_zfb zfbResponse = new PosO2OResponse_zfb();
+                zfbResponse.Error = sDownMsg;
 
-                int payReturn = 0;
+                int payReturn = downReturn;
                 if (payReturn < 0)
                 {
                     response.ReturnMsg = zfbResponse.Error;
@@ -2517,6 +2517,7 @@ namespace PosProcLibrary.Proc.HYWK
 
             if (string.IsNullOrEmpty(sUrl))
             {
+                msg = "失败:下载地址为空";
                 return iStatus;
             }
 
@@ -2595,6 +2596,7 @@ namespace PosProcLibrary.Proc.HYWK
                     CsvFunc.OpenCSV(sTempDir, out list);
 
                     CommonUtils.WriteVELLAVANLog(1, sDevice, sPos, sDebug + "<2.2.5.1.2> 准备读取目录下的CSV [取到的单据数据:" + list.Count + "] ");
+                    iStatus = 0;
                     //写到汇总表
                     if (list.Count > 0)
                     {
@@ -2603,6 +2605,8 @@ namespace PosProcLibrary.Proc.HYWK
                 }
                 catch (Exception ex)
                 {
+                    iStatus = -1;
+                    msg = "失败3:读取或导入文件失败" + ex.Message;
                     CommonUtils.WriteVELLAVANLog(1, sDevice, sPos, sDebug + "<2.2.4.1> 错误: [" + ex.Message + "] ");
                 }
             }
