@@ -637,7 +637,7 @@ namespace PosProcLibrary.Proc
             dirData.Add("ledgerAccount", jsonData["ledgerAccount"].ToString());
             // Verifies against the string built above using the sorted key=value layout from
             // getSign.
-            return new CommonTools.SHA256WithRSA().Verify(getSign(dirData), sign, "certifypath");
+            return new CommonTools.SHA256WithRSA().Verify(getSign(dirData), sign, ConfigurationManager.AppSettings["BestPay3_certificate_path"]);
         }
     }
 }
