@@ -923,8 +923,8 @@ namespace PosProcLibrary.Proc
                         }
                         else if (string.IsNullOrEmpty(request.Req_Work.TransactionId_Old) && !string.IsNullOrEmpty(request.Req_Work.OutTradeNo_Old))
                         {
-                            request.Req_Work.OutTradeNo_Old = request.Req_Work.OutTradeNo_Old.PadRight(32, ' ');
-                            request.Req_Work.TransactionId_Old = outTradeNo.PadRight(64, ' ');
+                            request.Req_Work.OutTradeNo_Old = request.Req_Work.OutTradeNo_Old.PadRight(64, ' ');
+                            request.Req_Work.TransactionId_Old = outTradeNo.PadRight(32, ' ');
                         }
 
                         dataIn = "000174"
@@ -1084,6 +1084,8 @@ namespace PosProcLibrary.Proc
                 offset_tol += offset;
                 int.TryParse(SubComment(dataOut, 492 - offset_tol, 12, out offset).Replace(" ", ""), out privolixreturn.preferentialAmount);//支付宝退款交易的金额 
                 offset_tol += offset;
+                int.TryParse(SubComment(dataOut, 504 - offset_tol, 12, out offset).Replace(" ", ""), out privolixreturn.preferentialAmount_QT);//其它优惠(退的京东优惠）
+                offset_tol += offset;
                 // Channel 0701 uses payAmount alone as the original total. Other types add the
                 // discount amounts.
                 int totalFee = 0;
@@ -1099,8 +1101,6 @@ namespace PosProcLibrary.Proc
                 {
                     totalFee = privolixreturn.payAmount + privolixreturn.preferentialAmount;
                 }
-                int.TryParse(SubComment(dataOut, 504 - offset_tol, 12, out offset).Replace(" ", ""), out privolixreturn.preferentialAmount_QT);//其它优惠(退的京东优惠） 
-                offset_tol += offset;
                 privolixreturn.merchantName = SubComment(dataOut, 516 - offset_tol, 32, out offset).Replace(" ", "");//L商户名称
                 offset_tol += offset;
                 privolixreturn.merchantId = SubComment(dataOut, 548 - offset_tol, 40, out offset).Replace(" ", "");//商户编号
