@@ -976,7 +976,7 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.OrderTime_Old = request.Req_Work.OrderTime_Old.PadRight(14, ' ');
                 request.Req_Work.Channel = request.Req_Work.Channel.PadRight(8, ' ');
                 request.Req_Work.Terminal_Params = request.Req_Work.Terminal_Params.PadRight(8, ' ');
-                string text4 = "000154" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + receiverId
+                string text4 = "000158" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + receiverId
                    + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old
                    + request.Req_Work.Channel + request.Req_Work.Terminal_Params;
                 string text5 = "";
