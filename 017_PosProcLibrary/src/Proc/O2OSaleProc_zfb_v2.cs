@@ -17,8 +17,6 @@ namespace PosProcLibrary.Proc
 {
     public class O2OSaleProc_zfb_v2
     {
-        private static IAopClient client = null;
-
         private const string appSale = "ZFB2Sale";
         private const string appPreSale = "ZFB2PreSale";
         private const string appQuery = "ZFB2Query";
@@ -714,7 +712,7 @@ namespace PosProcLibrary.Proc
                 #region <2.6>-提交客户端
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "] 公[" + _alipay_public_key + "] 私[***]");
 
-                client = new DefaultAopClient(gateway_url,
+                IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
@@ -1251,7 +1249,7 @@ namespace PosProcLibrary.Proc
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "输入数据<1.3>:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "]  公[" + _alipay_public_key + "] 私[***]");
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "]  公[" + _alipay_public_key + "] 私[***]");
 
-                client = new DefaultAopClient(gateway_url,
+                IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
@@ -1545,7 +1543,7 @@ namespace PosProcLibrary.Proc
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "] 公[" + _alipay_public_key + "] 私[***]");
 
                 bool test3 = true;
-                client = new DefaultAopClient(gateway_url,
+                IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
@@ -1813,6 +1811,10 @@ namespace PosProcLibrary.Proc
                         //特惠退货逻辑
                         xmlSb.Append("{\"out_trade_no\":\"" + JsonText(request.Req_Work.OutTradeNo_Old) + "\",");
                     }
+                    else
+                    {
+                        xmlSb.Append("{\"out_trade_no\":\"" + JsonText(request.Req_Work.TransactionId_Old) + "\",");
+                    }
                 }
                 
                 xmlSb.Append("\"refund_amount\":\"" + JsonText(request.Req_Work.TotalFee) + "\",");
@@ -1873,7 +1875,7 @@ namespace PosProcLibrary.Proc
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "] 公[" + _alipay_public_key + "] 私[***]");
 
                 bool test3 = true;
-                client = new DefaultAopClient(gateway_url,
+                IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
@@ -2147,7 +2149,7 @@ namespace PosProcLibrary.Proc
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "] 公[" + _alipay_public_key + "] 私[***]");
 
                 bool test3 = true;
-                client = new DefaultAopClient(gateway_url,
+                IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
@@ -2459,13 +2461,14 @@ namespace PosProcLibrary.Proc
                 sUrl = orderResponse.BillDownloadUrl;
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.7.3.1>下载地址:" + sUrl);
 
-                DoDownBill(request.Req_Work.PosId, request.Req_Base.LogPath, sUrl, sDay, strAct, ref sBackMsg);
+                int nDown = DoDownBill(request.Req_Work.PosId, request.Req_Base.LogPath, sUrl, sDay, strAct, ref sBackMsg);
 
                 #endregion
 
                 #region <3.1>---处理返回数据
                 PosO2OResponse_zfb zfbResponse = new PosO2OResponse_zfb();
-                int nInt = 0;
+                int nInt = nDown;
+                zfbResponse.Error = sBackMsg;
                 if (nInt < 0)
                 {
                     response.ReturnMsg = zfbResponse.Error;
@@ -2655,6 +2658,7 @@ namespace PosProcLibrary.Proc
             int flag = -1;
             if (string.IsNullOrEmpty(sUrl))
             {
+                msg = "失败:下载地址为空";
                 return flag;
             }
             const string zipFileName = "zfbbill";
@@ -2717,6 +2721,7 @@ namespace PosProcLibrary.Proc
                     CsvFunc.OpenCSV(sFilePath, out list);
                     CommonUtils.WriteVELLAVANLog(1, sDevice, sPos, "[下载文件]" + "<2.2.5.1.2> 准备读取目录下的CSV [取到的单据数据:" + list.Count + "] ");
 
+                    flag = 0;
                     if (list.Count > 0)
                     {
                         //插入数据库表
@@ -2727,6 +2732,8 @@ namespace PosProcLibrary.Proc
                 }
                 catch (Exception ex)
                 {
+                    flag = -1;
+                    msg = "失败3:读取或导入文件失败" + ex.Message;
                     CommonUtils.WriteVELLAVANLog(1, sDevice, sPos, "[下载文件]" + "<2.2.4.1> 错误: [" + ex.Message + "] ");
                 }
 
