@@ -286,6 +286,20 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void O2oRefundOfWeighedGoodsIsSent()
+        {
+            OnGateway((shop, orderNo, outTradeNo) =>
+            {
+                O2o(shop, "SALE", new { Orderno = orderNo, Guid = "G1", OutTradeNo = outTradeNo, TotalFee = "1543", BuyerCode = "134567890123456789" });
+                Assert.Equal("OK 1543", BuyerPays(outTradeNo));
+                string goods = "[{\"spcode\":\"P1\",\"spbarcode\":\"B1\",\"spname\":\"苹果\",\"splm\":\"01\",\"splmmc\":\"水果\",\"spsb\":\"1\",\"lsdj\":\"1250\",\"quantity\":\"1.2345\",\"unit\":\"kg\",\"obligate\":\"\"}]";
+                JObject res = O2o(shop, "REFUND", new { Orderno = orderNo, Guid = "G2", OutTradeNo = "RF" + shop.Id, OutTradeNo_Old = outTradeNo, TotalFee = "1543", TotalFee_Old = "1543", Attach = goods });
+                Assert.Equal("0", (string)res["Code"]);
+                Assert.Equal(1543, (int)res["Data"]["actTotalFee"]);
+            });
+        }
+
+        [Fact]
         public void O2oCancelClosesAnUnpaidSale()
         {
             OnGateway((shop, orderNo, outTradeNo) =>

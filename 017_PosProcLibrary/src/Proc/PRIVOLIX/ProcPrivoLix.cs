@@ -708,8 +708,8 @@ namespace PosProcLibrary.Proc.PRIVOLIX {
 				
 				if (request.ReqPrivolixBase.IsNeedTransformation == 1) {
 					if (request.ReqPrivolixBase.IsLocalSpecial == 1) {
-							// Without goods: 262+96 plus the terminal length, or a fixed 358.
-							req_length = (262 + len_Terminal + 96).ToString();
+							// Without goods: 262 plus the terminal length, or a fixed 358.
+							req_length = (262 + len_Terminal).ToString();
 					} else {
 							req_length = (358).ToString();
 					}
@@ -877,9 +877,9 @@ namespace PosProcLibrary.Proc.PRIVOLIX {
 					
 					string priceInt = data.lsdj.Trim().PadRight(12, ' ');
 					// Refund quantities are sent negative and in thousandths: 2 becomes "-2000". A
-					// result with a fraction, such as 1.2345 becoming 1234.5, makes int.Parse
-					// throw.
-					string quantity = (-(int.Parse((double.Parse((data.quantity.Trim())) * 1000) + ""))).ToString().PadRight(10, ' ');
+					// result with a fraction, such as 1.2345 becoming 1234.5, is rounded to a
+					// whole number.
+					string quantity = (-(int)Math.Round(double.Parse(data.quantity.Trim()) * 1000)).ToString().PadRight(10, ' ');
 
                     CommonUtils.WriteVELLAVANLog(1, shopId + "_" + request.Req_Work.PosId, where, xzlog + "<2.1.1.2.3> 商品请求数据长度2:[sp.spcode=" + data.spcode.Length +
 							",sp.spbarcode=" + data.spbarcode.Length +
