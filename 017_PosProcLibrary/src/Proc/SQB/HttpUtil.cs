@@ -36,13 +36,15 @@ namespace PosProcLibrary.Proc.SQB
             stream.Close();
             // GetResponse throws a WebException on an error status or network failure, and nothing
             // here catches it, so the caller gets the exception.
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-            Encoding enc = System.Text.Encoding.GetEncoding("UTF-8");
-            StreamReader sr = new StreamReader(response.GetResponseStream(), enc);
-
-            // The body is read in full as UTF-8 whatever charset the server sends back.
-            return sr.ReadToEnd();
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            {
+                Encoding enc = System.Text.Encoding.GetEncoding("UTF-8");
+                using (StreamReader sr = new StreamReader(response.GetResponseStream(), enc))
+                {
+                    // The body is read in full as UTF-8 whatever charset the server sends back.
+                    return sr.ReadToEnd();
+                }
+            }
         }
     }
 }
