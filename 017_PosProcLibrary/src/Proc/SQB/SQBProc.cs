@@ -792,14 +792,19 @@ namespace PosProcLibrary.Proc.SQB
             }
 
             // A query returns 0 only when result_code is SUCCESS and the order's data status is
-            // also SUCCESS. A result_code of PAY_IN_PROGRESS returns 1. Any other combination
-            // returns -1, which doQuery reports as a failure.
+            // also SUCCESS. A result_code of PAY_IN_PROGRESS, or SUCCESS with an order still in
+            // CREATED state, returns 1. Any other combination returns -1, which doQuery reports
+            // as a failure.
             vResult = -1;
             if (TradeStatus_SuccessQuery.Equals(desc.result_code))
             {
                 if (OrderStatus_Success.Equals(desc.status))
                 {
                     vResult = 0;
+                }
+                else if (OrderStatus_Success_PreSale.Equals(desc.status) || OrderStatus_Success_PreSale.Equals(desc.order_status))
+                {
+                    vResult = 1;
                 }
             }
             else if (OrderStatus_Paying.Equals(desc.result_code))
