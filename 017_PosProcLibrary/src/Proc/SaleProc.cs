@@ -196,7 +196,7 @@ namespace PosProcLibrary.Proc
                 {
                     // For a query only the exact gateway text "支付成功" becomes "success". Every
                     // other state, including null, stays as the raw gateway text set just above.
-                    if (Resp.TradeState.Equals("支付成功"))
+                    if ("支付成功".Equals(Resp.TradeState))
                     {
                         zfbResponse.Trade_status = "success";
                     }
