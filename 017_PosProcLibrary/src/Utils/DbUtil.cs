@@ -55,8 +55,8 @@ namespace PosProcLibrary.Utils
 
         public static DbConnection GetDBConnection(string DbName)
         {
-            // Always resolves the "ERPDB" connection string.
-            DbConnSettings dbConnSettings = GetDbConnSettings("ERPDB");
+            // Resolves the connection string named by DbName.
+            DbConnSettings dbConnSettings = GetDbConnSettings(DbName);
             DbConnection dbConn = dbConnSettings.ProviderFactory.CreateConnection();
             dbConn.ConnectionString = dbConnSettings.ConnStr;
             return dbConn;
