@@ -1,9 +1,13 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using PosProcLibrary.Proc;
 using PosProcLibrary.Proc.SQB;
+using PosProcLibrary.Utils;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -32,6 +36,29 @@ namespace BackEnd.Tests
         {
             JObject reply = JObject.Parse("{\"result_code\":\"SUCCESS\",\"data\":{\"sn\":\"7894259244096169\",\"status\":\"CREATED\",\"order_status\":\"CREATED\"}}");
             Assert.Equal(1, SQBProc.assignData(reply, out WoSaiDataQueryResp resp));
+        }
+
+        /// <summary>Two threads logging at once to two logs of one folder: each log gets every line of its thread.</summary>
+        [Fact]
+        public void TwoThreadsLoggingToTwoFilesKeepEveryLine()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "logwriter" + Guid.NewGuid().ToString("N"));
+            Thread[] threads = Enumerable.Range(0, 2).Select(t => new Thread(() =>
+            {
+                for (int i = 0; i < 1000; i++) LogFileWriter.Write("L" + t, dir, "line", "");
+            })).ToArray();
+            foreach (Thread thread in threads) thread.Start();
+            foreach (Thread thread in threads) thread.Join();
+            for (int t = 0; t < 2; t++)
+            {
+                int lines = Directory.GetFiles(dir, "L" + t + "*").Sum(f =>
+                {
+                    using (var reader = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                        return reader.ReadToEnd().Split('\n').Count(l => l.Trim() == "line");
+                });
+                Assert.Equal(1000, lines);
+            }
+            Directory.Delete(dir, true);
         }
     }
 }

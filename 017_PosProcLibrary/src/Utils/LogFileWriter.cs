@@ -21,7 +21,7 @@ namespace PosProcLibrary.Utils
         }
 
         public MyStreamWriter(string path, bool append)
-            : base(path, append)
+            : base(new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
         {
             fileName = path;
         }
@@ -54,6 +54,8 @@ namespace PosProcLibrary.Utils
                 Directory.CreateDirectory(pathName);
 
             }
+            lock (sync)
+            {
             if (writer == null)
             {
                 try
@@ -115,6 +117,7 @@ namespace PosProcLibrary.Utils
                 }
                 catch { }
             }
+            }
         }
         /// <summary>
         /// Same as Write, but the file name is only logName + date + ".log". suffix is not used and
@@ -129,6 +132,8 @@ namespace PosProcLibrary.Utils
                 Directory.CreateDirectory(pathName);
 
             }
+            lock (sync)
+            {
             if (writer == null)
             {
                 try
@@ -157,6 +162,7 @@ namespace PosProcLibrary.Utils
                 {
                     try
                     {
+                        writer.BaseStream.Seek(0, SeekOrigin.End);
                         writer.WriteLine(logText);
                         writer.Flush();
                     }
@@ -185,6 +191,7 @@ namespace PosProcLibrary.Utils
                     writer.Flush();
                 }
                 catch { }
+            }
             }
         }
     }
