@@ -61,10 +61,9 @@ namespace WZFProfitShareService.Proc
             }
             catch (Exception ex)
             {
-                // An exception returns false with msgInfo left null. The E1002 result is not
-                // assigned, so callers that read msgInfo.msg must allow for null.
+                // An exception returns false with msgInfo set to the E1002 result.
                 resData = null;
-                ErrorMsg.E1002("分账绑定", "", ex);
+                msgInfo = ErrorMsg.E1002("分账绑定", "", ex);
                 return false;
             }
             return true;
@@ -108,7 +107,7 @@ namespace WZFProfitShareService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("分账解绑", "", ex);
+                msgInfo = ErrorMsg.E1002("分账解绑", "", ex);
                 return false;
             }
             return true;
@@ -167,7 +166,7 @@ namespace WZFProfitShareService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("请求单次分账", "", ex);
+                msgInfo = ErrorMsg.E1002("请求单次分账", "", ex);
                 return false;
             }
             return true;
@@ -221,7 +220,7 @@ namespace WZFProfitShareService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("查询分账结果", "", ex);
+                msgInfo = ErrorMsg.E1002("查询分账结果", "", ex);
                 return false;
             }
             return true;
@@ -290,7 +289,7 @@ namespace WZFProfitShareService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("完结分账", "", ex);
+                msgInfo = ErrorMsg.E1002("完结分账", "", ex);
                 return false;
             }
             return true;
@@ -361,7 +360,7 @@ namespace WZFProfitShareService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("完结分账", "", ex);
+                msgInfo = ErrorMsg.E1002("完结分账", "", ex);
                 return false;
             }
             return true;
@@ -422,7 +421,7 @@ namespace WZFProfitShareService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("分账回退", "", ex);
+                msgInfo = ErrorMsg.E1002("分账回退", "", ex);
                 return false;
             }
             return true;
@@ -487,7 +486,7 @@ namespace WZFProfitShareService.Proc
             catch (Exception ex)
             {
                 resData = null;
-                ErrorMsg.E1002("分账回退查询", "", ex);
+                msgInfo = ErrorMsg.E1002("分账回退查询", "", ex);
                 return false;
             }
             return true;

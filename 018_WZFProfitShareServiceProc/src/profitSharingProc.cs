@@ -215,13 +215,13 @@ namespace WZFProfitShareService.Proc
             }
             catch (Exception ex)
             {
-                // Only failures from building the parameters reach here. The ErrorMsg.E1002 result
-                // is not assigned, so msgInfo stays null on this path.
+                // Only failures from building the parameters reach here, with msgInfo set to the
+                // E1002 result.
                 resData = null;
 
 
 
-                ErrorMsg.E1002("分账绑定", "", ex);
+                msgInfo = ErrorMsg.E1002("分账绑定", "", ex);
                 return false;
             }
             return true;
@@ -336,7 +336,7 @@ namespace WZFProfitShareService.Proc
 
 
 
-                ErrorMsg.E1002("分账解绑", "", ex);
+                msgInfo = ErrorMsg.E1002("分账解绑", "", ex);
                 return false;
             }
             return true;
@@ -481,7 +481,7 @@ namespace WZFProfitShareService.Proc
 
 
 
-                ErrorMsg.E1002("请求单次分账", "", ex);
+                msgInfo = ErrorMsg.E1002("请求单次分账", "", ex);
                 return false;
             }
         }
@@ -592,7 +592,7 @@ namespace WZFProfitShareService.Proc
 
 
 
-                ErrorMsg.E1002("查询分账结果", "", ex);
+                msgInfo = ErrorMsg.E1002("查询分账结果", "", ex);
                 return false;
             }
             return true;
@@ -700,7 +700,7 @@ namespace WZFProfitShareService.Proc
 
 
 
-                ErrorMsg.E1002("完结分账", "", ex);
+                msgInfo = ErrorMsg.E1002("完结分账", "", ex);
                 return false;
             }
             return true;
@@ -805,7 +805,7 @@ namespace WZFProfitShareService.Proc
 
 
 
-                ErrorMsg.E1002("完结分账查询", "", ex);
+                msgInfo = ErrorMsg.E1002("完结分账查询", "", ex);
                 return false;
             }
             return true;
@@ -927,7 +927,7 @@ namespace WZFProfitShareService.Proc
 
 
 
-                ErrorMsg.E1002("分账回退", "", ex);
+                msgInfo = ErrorMsg.E1002("分账回退", "", ex);
                 return false;
             }
             return true;
@@ -1040,7 +1040,7 @@ namespace WZFProfitShareService.Proc
 
 
 
-                ErrorMsg.E1002("分账回退查询", "", ex);
+                msgInfo = ErrorMsg.E1002("分账回退查询", "", ex);
                 return false;
             }
             return true;
