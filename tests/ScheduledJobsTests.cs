@@ -139,6 +139,19 @@ namespace BackEnd.Tests
             Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
         }
 
+        [Fact]
+        public void ProfitShareRecordsTheFailureWhenThePlatformSettingsAreMissing()
+        {
+            string outTradeNo = WriteSale();
+            db.ExecuteNonQuery("DELETE FROM POS_INTERFACE WHERE ID = 8", null);
+
+            Run("S_Auto_ProfitShare", "SUCCESS");
+
+            DataRow row = ShareRow(outTradeNo);
+            Assert.Equal("FAIL", row["RESULTCODE"].ToString());
+            Assert.Equal(1, Convert.ToInt32(row["FSCS"]));
+        }
+
         // The platform's replacement (stubs/TaxOrderPlatform, started by run.sh) that POS_INTERFACE rows 99, 101 and 102
         // point at, with its app key and secret.
         private const string Platform = "http://127.0.0.1:8093/";

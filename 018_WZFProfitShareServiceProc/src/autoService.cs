@@ -25,8 +25,8 @@ namespace WZFProfitShareService.Proc
         /// <returns></returns>
         public static bool BackgroundThreadOrder_PROFITSHARE()
         {
-            // This older batch ignores the pre-save result and sends every loaded order, even ones
-            // already split. It always returns true unless no data is loaded.
+            // This older batch skips orders whose pre-save write failed or that are already split.
+            // It always returns true unless no data is loaded.
             MsgInfo msgInfo = null;
             bool rtn = false;
             try
@@ -48,7 +48,11 @@ namespace WZFProfitShareService.Proc
                     var _info = dataInfo[i];
                     int isfenringid = 0;
                     //1.1 预分账写表
-                    profitSharingDB.PreSaveOrderProfitShareInfo(_info, 0, out msgInfo, out isfenringid);
+                    rtn = profitSharingDB.PreSaveOrderProfitShareInfo(_info, 0, out msgInfo, out isfenringid);
+                    if (!rtn || isfenringid > 0)
+                    {
+                        continue;
+                    }
 
                     P_ProfitShareInfo req = null;
                     // 1.1 数据整理
@@ -145,10 +149,9 @@ namespace WZFProfitShareService.Proc
                             else
                             {
                                 rtn = false;
-                                // msgInfo is dereferenced here. CommProc sets it on every
-                                // validation failure, but the exception paths in CommProc do not
-                                // assign it, so it can be null.
-                                rtn = profitSharingDB.UpdateOrderProfitShareInfo(_info, "FAIL", msgInfo.msg, out msgInfo);
+                                // msgInfo is read null-safely here: it stays null when the
+                                // platform's settings (POS_INTERFACE 8) can't be read.
+                                rtn = profitSharingDB.UpdateOrderProfitShareInfo(_info, "FAIL", msgInfo?.msg, out msgInfo);
                                 if (!rtn) //分账失败了 msgInfo里都有
                                 {
                                     CommonService.LogHelper.Info($"分账失败了 ：" + msgInfo.ToJson() );
@@ -233,7 +236,7 @@ namespace WZFProfitShareService.Proc
                         else
                         {
                             rtn = false;
-                            rtn = profitSharingDB.UpdateOrderProfitShareInfo(_info, "FAIL", msgInfo.msg, out msgInfo);
+                            rtn = profitSharingDB.UpdateOrderProfitShareInfo(_info, "FAIL", msgInfo?.msg, out msgInfo);
                             if (!rtn) //分账失败了 msgInfo里都有
                             {
                                 CommonService.LogHelper.Info($"分账失败了 ：" + msgInfo.ToJson(), "");
@@ -316,7 +319,7 @@ namespace WZFProfitShareService.Proc
                         else
                         {
                             rtn = false;
-                            rtn = profitSharingDB.UpdateOrderProfitShareInfo(_info, "FAIL", msgInfo.msg, out msgInfo);
+                            rtn = profitSharingDB.UpdateOrderProfitShareInfo(_info, "FAIL", msgInfo?.msg, out msgInfo);
                             if (!rtn) //分账失败了 msgInfo里都有
                             {
                                 CommonService.LogHelper.Info($"分账失败了 ：" + msgInfo.ToJson(), "");
