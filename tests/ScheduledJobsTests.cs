@@ -21,11 +21,11 @@ namespace BackEnd.Tests
         private readonly IDataProvider db = DataProviderTests.Provider();
         private readonly int jlbh = new Random().Next(100000, 999999);
 
-        /// <summary>Removes the sale and its return that WriteSale and the return test wrote, and their splits.</summary>
+        /// <summary>Removes the sale and its return that WriteSale and the return tests wrote, and their splits.</summary>
         public void Dispose()
         {
-            var row = new { SKTNO = "9018", JLBH = jlbh, NEXT = jlbh + 1, HTH = "H" + jlbh };
-            foreach (string sql in new[] { "DELETE FROM O2OWX WHERE SKTNO = :SKTNO AND JLBH IN (:JLBH, :NEXT)", "DELETE FROM XSJLC WHERE SKTNO = :SKTNO AND JLBH = :JLBH",
+            var row = new { SKTNO = "9018", JLBH = jlbh, NEXT = jlbh + 1, LAST = jlbh + 2, HTH = "H" + jlbh };
+            foreach (string sql in new[] { "DELETE FROM O2OWX WHERE SKTNO = :SKTNO AND JLBH IN (:JLBH, :NEXT, :LAST)", "DELETE FROM XSJLC WHERE SKTNO = :SKTNO AND JLBH = :JLBH",
                 "DELETE FROM XSJL WHERE SKTNO = :SKTNO AND JLBH = :NEXT", "DELETE FROM O2OWX_FZ WHERE SKTNO = :SKTNO AND JLBH = :JLBH", "DELETE FROM SPXX WHERE SP_ID = :JLBH",
                 "DELETE FROM B2C_FKFSITEM WHERE HTH = :HTH", "DELETE FROM ORDER_PROFITSHARE WHERE SKTNO = :SKTNO AND JLBH IN (:JLBH, :NEXT)" })
                 db.ExecuteNonQuery(sql, row);
@@ -137,6 +137,22 @@ namespace BackEnd.Tests
             DataRow row = ShareRow(back.OUTTRADENO);
             Assert.Equal(ShareRow(outTradeNo)["OUTORDERNO"].ToString(), row["OUTORDERNO"].ToString());
             Assert.Equal(1, Convert.ToInt32(row["STATUS"]));
+        }
+
+        [Fact]
+        public void ProfitSharingReturnSkipsARefundWithoutItsSaleAndTakesBackTheNext()
+        {
+            string outTradeNo = WriteSale();
+            Run("S_Auto_ProfitShare", "SUCCESS");
+            // A refund that no return record links to a sale comes first, then the return of that sale.
+            var back = new { SKTNO = "9018", JLBH = jlbh + 1, LAST = jlbh + 2, OUTTRADENO = "R" + jlbh, ALONE = "U" + jlbh, JLBH_OLD = jlbh, SALE = outTradeNo };
+            db.ExecuteNonQuery("INSERT INTO O2OWX (SKTNO, JLBH, OUTTRADENO, TRADENO, JYSJ, SFJE, TYPE) VALUES (:SKTNO, :LAST, :ALONE, 'TX3', NOW(), 10, 1), (:SKTNO, :JLBH, :OUTTRADENO, 'TX2', NOW(), 100, 1)", back);
+            db.ExecuteNonQuery("INSERT INTO XSJL (SKTNO, JLBH, SKTNO_OLD, JLBH_OLD) VALUES (:SKTNO, :JLBH, :SKTNO, :JLBH_OLD)", back);
+            db.ExecuteNonQuery("INSERT INTO O2OWX_FZ (OUTTRADENO, SKTNO, JLBH) VALUES (:SALE, :SKTNO, :JLBH_OLD)", back);
+
+            Run("S_Auto_ProfitSharingReturn", "SUCCESS");
+
+            Assert.Equal(1, Convert.ToInt32(ShareRow(back.OUTTRADENO)["STATUS"]));
         }
 
         [Fact]

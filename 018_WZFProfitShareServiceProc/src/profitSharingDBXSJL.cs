@@ -216,8 +216,8 @@ namespace WZFProfitShareService.Proc
                             }
                         }
 
-                        // JLBH_OLD stays 0 when neither table has a link. In that case the whole
-                        // method returns at once, so later refund rows in this run are not read.
+                        // JLBH_OLD stays 0 when neither table has a link. In that case this
+                        // refund row is skipped and the loop moves on to the next one.
                         if (JLBH_OLD > 0)
                         {
                             sbSql.Length = 0;
@@ -255,7 +255,7 @@ namespace WZFProfitShareService.Proc
                         }
                         else
                         {
-                            return Emps;
+                            continue;
                         }
                         Emps.Add(order);
                         #endregion
