@@ -1,4 +1,4 @@
--- 001 BaseService: tables of the POS session jobs (login password check, till binding) and of the cyapi/pos/common
+-- BaseService: tables of the POS session jobs (login password check, till binding) and of the cyapi/pos/common
 -- jobs: base data, offline data, restaurant tables, cash deposit slips, till reports. Tables that other parts use too
 -- are created with their keys only; the columns these jobs read and write are added.
 

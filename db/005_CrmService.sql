@@ -1,4 +1,4 @@
--- 005 CrmService: CRM 交易冲正记录 (CrmDeal.WriteCancelFile / UpdateStatus / ReadTrans / DeleteCancel)
+-- CrmService: CRM 交易冲正记录 (CrmDeal.WriteCancelFile / UpdateStatus / ReadTrans / DeleteCancel)
 -- CRMJYLX 见 CrmCancelType；VAL1 为 CRM 交易号，VAL2 为金额（分）；STATUS 0 待冲正，2 冲正中
 CREATE TABLE IF NOT EXISTS CRMJYBZ (
   SKTNO    VARCHAR(20) NOT NULL,

@@ -1,4 +1,4 @@
--- 006 OrderService, whole-order saving, offline upload and duty-free (cyapi/pos/order saveorder…, kab, mhky):
+-- OrderService, whole-order saving, offline upload and duty-free (cyapi/pos/order saveorder…, kab, mhky):
 -- the tables and columns these jobs read and write. Tables other parts use too are created with their keys
 -- only; this file adds the columns its jobs read.
 

@@ -1,4 +1,4 @@
--- 006 OrderService: the order lifecycle of a till (cyapi/pos/order: create, addgoods, addmember, prepare, addpay,
+-- OrderService: the order lifecycle of a till (cyapi/pos/order: create, addgoods, addmember, prepare, addpay,
 -- commit, query, cancel, returns, discounts). Tables other parts use too are created with their keys only; this
 -- file adds the columns that these jobs read and write.
 

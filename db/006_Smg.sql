@@ -1,4 +1,4 @@
--- 006 OrderService, mini-program shop (cyapi/b2c/*): login token, members, stores, cart, delivery, pay parameters.
+-- OrderService, mini-program shop (cyapi/b2c/*): login token, members, stores, cart, delivery, pay parameters.
 -- Tables other parts use too are created with their keys only; this part adds the columns it reads.
 
 -- 小程序会员登录令牌（DDLY 13 微信小程序，12 支付宝小程序）

@@ -1,4 +1,4 @@
--- 008 MBYZProc（墨博云舟 柜台券/礼品卡）：预保存与回写的付款明细；其余列见 008_ThirdPartyInterface.sql
+-- ThirdPartyInterface's MBYZProc（墨博云舟 柜台券/礼品卡）：预保存与回写的付款明细；其余列见 008_ThirdPartyInterface.sql
 ALTER TABLE ORDER_PAYMENT_DETAIL ADD COLUMN IF NOT EXISTS KH VARCHAR(64), ADD COLUMN IF NOT EXISTS LSH VARCHAR(64);
 -- The other columns that the partner interfaces (MaoKuProc) write.
 ALTER TABLE ORDER_PAYMENT_DETAIL ADD COLUMN IF NOT EXISTS YHID VARCHAR(64), ADD COLUMN IF NOT EXISTS CKH VARCHAR(64),

@@ -1,4 +1,4 @@
--- 008 ThirdPartyInterface: PRIVOLIX 扫码付 (Pos_o2o.PosPay_o2o, O2OSaleProc_PrivoLix, PrivoLixProc.PreSave / Save)
+-- ThirdPartyInterface: PRIVOLIX 扫码付 (Pos_o2o.PosPay_o2o, O2OSaleProc_PrivoLix, PrivoLixProc.PreSave / Save)
 
 -- 款台的扫码付商户配置 (O2OSaleProc_PrivoLix.InitData_PrivoLix)
 CREATE TABLE IF NOT EXISTS POSO2OCFG (SKTNO VARCHAR(20) NOT NULL PRIMARY KEY);

@@ -1,4 +1,4 @@
--- 009 PaymentService: 储值卡、优惠券、编码券付款明细 (PaymentProc.CZK / YHQ / BMQ)
+-- PaymentService: 储值卡、优惠券、编码券付款明细 (PaymentProc.CZK / YHQ / BMQ)
 -- LX 见 enumPaymentMode（2 储值卡，4 券）；STATUS 0 预保存，1 已提交 CRM，2 已取消；CARDID 为会员卡 ID，编码券为券号
 CREATE TABLE IF NOT EXISTS ORDER_PAYMENT_CRM (
   ORDERNO  VARCHAR(40) NOT NULL,

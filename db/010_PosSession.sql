@@ -1,4 +1,4 @@
--- 010 BrivoRio: tables of the POS session job (cyapi/pos/common test, HeartBeat, init, login, loginout,
+-- BrivoRio: tables of the POS session job (cyapi/pos/common test, HeartBeat, init, login, loginout,
 -- changepassword), columns as the code's SQL reads and writes them. RYXX, XTCZY, XTCZY_STATION: db/001_BaseService.sql.
 
 -- 接入系统（BaseController 按 sys_key 取 SECRETKEY 验签）

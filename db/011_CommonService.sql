@@ -1,4 +1,4 @@
--- 011 CommonService: the tables its own code reads and writes (columns as its SQL names them).
+-- CommonService: the tables its own code reads and writes (columns as its SQL names them).
 
 -- 系统连接信息：DbHelper.PosProvider 未配置 POSDBCON=Y 时，按 ID 500（分店 500+门店号）取连接
 -- （MC 用户，VAL 密码，DB_TYPE 0 为 MySQL，CONN_STR 为 MySQL 连接串）

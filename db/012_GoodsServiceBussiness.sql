@@ -1,4 +1,4 @@
--- 012 GoodsService: tables of the goods and inventory jobs (goods lookup by code, goods lists, saleable stock).
+-- GoodsService: tables of the goods and inventory jobs (goods lookup by code, goods lists, saleable stock).
 
 -- 商品信息（FDBH=-1 为所有门店共用的商品）；价格为分
 CREATE TABLE IF NOT EXISTS SPXX (

@@ -1,4 +1,4 @@
--- 012 GoodsService, restaurant menu (cyapi/pos/common getCYList: FoodProc, GoodsFlavorProc). Loaded after
+-- GoodsService, restaurant menu (cyapi/pos/common getCYList: FoodProc, GoodsFlavorProc). Loaded after
 -- 012_GoodsServiceBussiness.sql, which creates SPXX.
 
 -- 餐饮分类（SXID 分类号，SXNR 名称）

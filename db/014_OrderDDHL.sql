@@ -1,4 +1,4 @@
--- 014 order_ddhl (S_Auto_Order_DDHL, through 006 OrderService): order backflow to the platform.
+-- order_ddhl (S_Auto_Order_DDHL, through OrderService): order backflow to the platform.
 -- Tables other parts use too are created with their keys only; this part adds the columns it reads.
 
 -- 订单单头

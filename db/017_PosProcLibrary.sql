@@ -1,4 +1,4 @@
--- 017 PosProcLibrary: O2O 支付
+-- PosProcLibrary: O2O 支付
 -- 支付宝对帐单业务明细 (CommonUtils.SaveAliPayDataList)
 CREATE TABLE IF NOT EXISTS ZFB_BILLDETAIL (
   BILLDATE      VARCHAR(20),

@@ -1,4 +1,4 @@
--- 018 WZFProfitShareService (and 007 S_Auto_Order_PROFITSHARE): automatic WeChat/Alipay profit sharing.
+-- WZFProfitShareService (and order_autoprofitshare's S_Auto_Order_PROFITSHARE): automatic WeChat/Alipay profit sharing.
 -- Tables other parts use too are created with their keys only; this part adds the columns it reads.
 
 -- 移动支付流水（TYPE 0 交易 1 退款）

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>The scheduler's profit-sharing jobs (007, 018) and order backflow (014), run by the example scheduler on rows the test writes.</summary>
+    /// <summary>The scheduler's profit-sharing jobs (order_autoprofitshare, WZFProfitShareService) and order backflow (order_ddhl), run by the example scheduler on rows the test writes.</summary>
     public class ScheduledJobsTests : IDisposable
     {
         // The profit-sharing platform's stand-in, where the site's setting WxSubaccoutWsServiceUrl points.

@@ -1,4 +1,4 @@
-// Stand-in for the AdoNetCore.AseClient Sybase ASE client (not served), used by 002's SybaseAseClientDataProvider:
+// Stand-in for the AdoNetCore.AseClient Sybase ASE client (not served), used by DataProvider's SybaseAseClientDataProvider:
 // the types and members it calls. No Sybase server is here: opening a connection fails.
 using System.Data;
 using StandInDbClient;

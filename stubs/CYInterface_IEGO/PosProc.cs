@@ -1,6 +1,6 @@
 // Stand-in for the maker's client library CYInterface_IEGO (the IEGO 平台 connector). The remote platform it talks
 // to cannot be reached from here. The one call whose request and answer the project types itself, the coupon-gain
-// calculation of 006's order backflow to IEGO (TradeType lorroza.omp.event.coupongain.cpfcalc, OrderProc_IEGO), is
+// calculation of OrderService's order backflow to IEGO (TradeType lorroza.omp.event.coupongain.cpfcalc, OrderProc_IEGO), is
 // answered by a small working replacement: the coupons that its own rules (IEGO_COUPONRULE, CYInterface_IEGO.sql;
 // rows a test or a user gives it) grant to the sale's store and amount, as coupon_gain. Every other call, whose JSON
 // the project passes through untouched, refuses: false, with the reason.

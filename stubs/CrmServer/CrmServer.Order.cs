@@ -1,4 +1,4 @@
-// Stand-in for the CRM server's sale bills (CRM 前置机), the part that 006's order flow reaches through 005 CrmDeal:
+// Stand-in for the CRM server's sale bills (CRM 前置机), the part that OrderService's order flow reaches through CrmService's CrmDeal:
 // app 0103 saves a till's sale or return bill (UpLoadGoodsToCrm, BackUpLoadGoodsToCrm), 0120 works out the bill's
 // decrease by its payments (CalDecMoneyToCrm). Confirming a bill (0104, CheckOutRSaleBill) is the Perform of
 // CrmServer.cs.

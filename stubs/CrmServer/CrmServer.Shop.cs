@@ -1,5 +1,5 @@
-// Stand-in for the CRM server's mini-program calls (CRM 前置机), the part that 006's shop (cyapi/b2c/member) reaches
-// through 005 CrmQuery: app 0149 opens a member card for a shopper's mobile (OpenVipCard), app 0401 answers a member's
+// Stand-in for the CRM server's mini-program calls (CRM 前置机), the part that OrderService's shop (cyapi/b2c/member) reaches
+// through CrmService's CrmQuery: app 0149 opens a member card for a shopper's mobile (OpenVipCard), app 0401 answers a member's
 // points and coupons (GetVipCouponCount: valid, expired and used coupons of CRMSTUB_COUPON).
 using System;
 using System.Data;

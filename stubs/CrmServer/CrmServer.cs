@@ -1,9 +1,9 @@
-// Stand-in for the CRM server (CRM 前置机) behind 005 CrmService, which can't be had here. 005's
+// Stand-in for the CRM server (CRM 前置机) behind CrmService, which can't be had here. CrmService's
 // AppService.submitToServer opens a TCP connection to SKTCRMCFG.URL ("host:port", CRMMode not HTTP) and sends
 // "BFCRMXML", a 10-digit header (2-digit verify length, 8-digit xml length), the request XML and the verify code; it
 // reads the same frame back. A request root bfcrm_req (zalvivex_req) is answered by bfcrm_resp (zalvivex_resp) with
-// success="Y", or "N" with message and fail_type ("session" for an unknown session id, which makes 005 log in again
-// with app 0000). Each app code that 005 sends is answered from the stand-in's own state, the CRMSTUB_* tables of
+// success="Y", or "N" with message and fail_type ("session" for an unknown session id, which makes CrmService log in again
+// with app 0000). Each app code that CrmService sends is answered from the stand-in's own state, the CRMSTUB_* tables of
 // CrmServer.sql (users, members, coupons, coded coupons, gifts, point and full-reduction rules, vouchers bought with
 // money and transactions), which a test or a user seeds and which each operation changes as its name says.
 // Run: mono CrmServer.exe [127.0.0.1:8092] [MySQL connection string]
@@ -58,7 +58,7 @@ namespace CrmServer
                 {
                     string head = Encoding.ASCII.GetString(Read(stream, 18));
                     if (!head.StartsWith(Flag)) return;
-                    // 005 writes the XML with Encoding.Default and reads the answer as gb2312.
+                    // CrmService writes the XML with Encoding.Default and reads the answer as gb2312.
                     string xml = Encoding.Default.GetString(Read(stream, int.Parse(head.Substring(10, 8))));
                     Read(stream, int.Parse(head.Substring(8, 2)));
                     string answer = Answer(xml);
@@ -242,7 +242,7 @@ namespace CrmServer
             return (XmlElement)parent.AppendChild(parent.OwnerDocument.CreateElement(name));
         }
 
-        /// <summary>Adds a child element with the value; a NULL adds nothing, so 005 reads its default.</summary>
+        /// <summary>Adds a child element with the value; a NULL adds nothing, so CrmService reads its default.</summary>
         public static void Put(XmlElement parent, string name, object value)
         {
             if (value != null && value != DBNull.Value) El(parent, name).InnerText = Text(value);

@@ -1,4 +1,4 @@
-// Stand-in for EnterpriseDB's .NET client (EDBDataProvider, not served), used by 002's PolarDBOracleProvider:
+// Stand-in for EnterpriseDB's .NET client (EDBDataProvider, not served), used by DataProvider's PolarDBOracleProvider:
 // the types and members it calls. No EnterpriseDB/PolarDB server is here: opening a connection fails.
 using StandInDbClient;
 

@@ -1,5 +1,5 @@
 // Stand-in for the maoku (猫酷) open platform, which can't be reached from here: the coupon, sales-import and
-// consumption-notice calls that 008 MaoKuProc (Trans) and 013 APIClient make. It speaks their protocol: a JSON POST
+// consumption-notice calls that ThirdPartyInterface's MaoKuProc (Trans) and Cynovia.OpenPlatform.Util's APIClient make. It speaks their protocol: a JSON POST
 // with the headers AppID, PublicKey, TimeStamp and Sign, where Sign is the middle 16 characters of
 // MD5("{publicKey:P,timeStamp:T,data:BODY,privateKey:K}") with K the private key of that app; it answers
 // {Code, Message, Data}, Code 1 on success. It answers from the coupons and sales it holds in its own tables

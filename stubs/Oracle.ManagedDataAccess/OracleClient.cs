@@ -1,5 +1,5 @@
 // Stand-in for Oracle's ODP.NET managed client (Oracle.ManagedDataAccess, not served for net48): the types and
-// members that 002's OracleDataProvider calls. No Oracle server is here: opening a connection fails.
+// members that DataProvider's OracleDataProvider calls. No Oracle server is here: opening a connection fails.
 using StandInDbClient;
 
 namespace Oracle.ManagedDataAccess.Client

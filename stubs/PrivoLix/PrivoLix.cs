@@ -1,4 +1,4 @@
-// Stand-in for the PRIVOLIX payment gateway (扫码付平台) that 017's O2OSaleProc_PrivoLix reaches through
+// Stand-in for the PRIVOLIX payment gateway (扫码付平台) that PosProcLibrary's O2OSaleProc_PrivoLix reaches through
 // Core.submitToServer: one fixed-length GBK message per TCP connection, answered and closed. The real gateway
 // can't be had here. It keeps the sales it gets and answers from them:
 //   01 消费      the sale is recorded; unpaid (SUCCESS/INPROCESS, 等待用户付款) unless the buyer has paid it

@@ -1,12 +1,12 @@
 // Stand-in for the tax-order platform (中台, dest=BFPLAT) that the order backflow posts to: POS_DDHL of
-// cyapi/pos/common and 014's S_Auto_Order_DDHL, both through PlatformService.Proc.PlatformProc.TaxOrderCreate /
+// cyapi/pos/common and order_ddhl's S_Auto_Order_DDHL, both through PlatformService.Proc.PlatformProc.TaxOrderCreate /
 // TaxOrderRefundCreate and CommonService NetUtils.PlatformBase_Util. The real platform can't be had here.
 // It takes POST URL?source=APPKEY&dest=BFPLAT&op=OP&verifycode=MD5(secret+body+secret) with the body
 // {token, data}, checks source and verifycode against the app key and secret it is given, keeps each order it
 // receives in its table TAXORDER_PLATFORM (TaxOrderPlatform.sql) and answers
 // {RetCode "0", RetMsg, SubRetCode, SubRetMsg, Data{tradeNo}} with a tradeNo of its own ("TO" + its row id).
 // An order posted again gets the tradeNo it got the first time; a refund needs the sale it refunds.
-// The same platform protocol (PlatformBase_UtilHT, dest = the row's VAL1) carries 014's appliance orders to the
+// The same platform protocol (PlatformBase_UtilHT, dest = the row's VAL1) carries order_ddhl's appliance orders to the
 // appliance ERP (op BFERP/SaveORDERINFO, POS_INTERFACE row 102; answer Data{XSDDBH[]}) and its promotion orders to
 // the promotion service (op BFPLAT.CXSRV.CXRESULT.SAVECX_ORDER, row 101; answer Data{orderno}): rows that point
 // here are kept and numbered the same way. The appliance ERP's stock (op BFERP/GetJDSPKC) is answered from its table

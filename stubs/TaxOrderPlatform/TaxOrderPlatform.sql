@@ -1,4 +1,4 @@
--- Stand-in for the tax-order platform (中台) that POS_DDHL and 014 post to (stubs/TaxOrderPlatform): its own state.
+-- Stand-in for the tax-order platform (中台) that POS_DDHL and order_ddhl post to (stubs/TaxOrderPlatform): its own state.
 -- 平台收到的订单：OP 为操作（TAXORDER.CREATE 销售、TAXORDEREFUNDPARTIAL.CREATE 退货、BFERP/SaveORDERINFO 家电订单、
 -- CXRESULT.SAVECX_ORDER 促销订单），TRADENO 为平台流水号
 CREATE TABLE IF NOT EXISTS TAXORDER_PLATFORM (ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY, APPKEY VARCHAR(64),

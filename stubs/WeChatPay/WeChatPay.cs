@@ -1,6 +1,6 @@
 // Stand-in for the WeChat Pay merchant API (api.mch.weixin.qq.com), which can't be reached from here: the calls that
 // the shop's pay parameters (cyapi/b2c/payment/wxparaminfo, pay/unifiedorder), its pay state and its pay notice
-// (pay/orderquery) make through 015's WxPay, at the addresses that the B2C_FKFSITEM rows FrontPayUri and SchUri give.
+// (pay/orderquery) make through PaymentLib's WxPay, at the addresses that the B2C_FKFSITEM rows FrontPayUri and SchUri give.
 // It checks each request's sign with the merchant's key and signs its answers (MD5 over the sorted fields, &key=),
 // keeps the orders placed with it, and answers them unpaid (NOTPAY) until the shopper pays: a test's own call
 // POST pay/shopperpay with <out_trade_no> marks the order paid and answers the payment notice that WeChat Pay sends.

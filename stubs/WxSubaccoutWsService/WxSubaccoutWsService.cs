@@ -1,4 +1,4 @@
-// Stand-in for the remote profit-sharing WebService (WxSubaccoutWsService) that 018's
+// Stand-in for the remote profit-sharing WebService (WxSubaccoutWsService) that WZFProfitShareService's
 // WZFProfitShareService.PrivoLixProfitShare client calls over SOAP 1.1. The real gateway can't be had here.
 // It answers every operation from the request it gets: returnCode SUCCESS, the request's order numbers echoed,
 // and resultCode PROCESSING (nothing split) unless a test's own call sets ResultCode.
