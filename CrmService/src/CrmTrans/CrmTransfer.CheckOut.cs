@@ -64,11 +64,11 @@ namespace CrmService.CrmTrans
                 }
                 string respXml;
 
-                bool bRes2 = DoPrepareCheckOutRSaleBill(ref msg, serverBillId, payments, memberIdToReturnVoucher, memberIdToGrantVoucher, loginData, out respXml);
+                bool isSucc = DoPrepareCheckOutRSaleBill(ref msg, serverBillId, payments, memberIdToReturnVoucher, memberIdToGrantVoucher, loginData, out respXml);
                 // The session is renewed only when the request reached the server and the reply
                 // reports a timed-out session; the prepare request is then sent once more with the
                 // new login data, and that second reply is the one parsed below.
-                if (bRes2 && CheckIsSessionTimeout(respXml))
+                if (isSucc && CheckIsSessionTimeout(respXml))
                 {
                     if (ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                     {
@@ -84,7 +84,7 @@ namespace CrmService.CrmTrans
                         }
                     }
 
-                    bRes2 = DoPrepareCheckOutRSaleBill(ref msg, serverBillId, payments, memberIdToReturnVoucher, memberIdToGrantVoucher, loginData, out respXml);
+                    isSucc = DoPrepareCheckOutRSaleBill(ref msg, serverBillId, payments, memberIdToReturnVoucher, memberIdToGrantVoucher, loginData, out respXml);
                 }
 
                 XmlDocument resp = new XmlDocument();
@@ -474,10 +474,10 @@ namespace CrmService.CrmTrans
                 }
                 string respXml;
 
-                bool bRes2 = DoCheckOutRSaleBill(ref msg, serverBillId, memberIdToGrantVoucher, memberCode, loginData, out respXml);
+                bool isSucc = DoCheckOutRSaleBill(ref msg, serverBillId, memberIdToGrantVoucher, memberCode, loginData, out respXml);
                 // As in the prepare step, only a reply reporting a timed-out session causes one
                 // renewal and one resend; the second reply replaces the first.
-                if (bRes2 && CheckIsSessionTimeout(respXml))
+                if (isSucc && CheckIsSessionTimeout(respXml))
                 {
 
                     if (ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
@@ -495,7 +495,7 @@ namespace CrmService.CrmTrans
                             return false;
                         }
                     }
-                    bRes2 = DoCheckOutRSaleBill(ref msg, serverBillId, memberIdToGrantVoucher, memberCode, loginData, out respXml);
+                    isSucc = DoCheckOutRSaleBill(ref msg, serverBillId, memberIdToGrantVoucher, memberCode, loginData, out respXml);
                 }
 
                 XmlDocument resp = new XmlDocument();

@@ -60,14 +60,14 @@ namespace CrmService.CrmTrans
                 }
 
                 string strResXml;
-                bool boo = DoGetVipCouponCount(ref msg, condValue, condType, loginData, out strResXml);
-                if (boo)
+                bool isSucc = DoGetVipCouponCount(ref msg, condValue, condType, loginData, out strResXml);
+                if (isSucc)
                 {
                     // The response is treated as a session timeout only after the call itself
                     // succeeded. Then a fresh session is fetched with the cached flag set to false
                     // and the request is sent once more. There is no second retry, so a repeated
                     // timeout reply is parsed like any other response.
-                    if (boo && CheckIsSessionTimeout(strResXml))
+                    if (isSucc && CheckIsSessionTimeout(strResXml))
                     {
                         if (System.Configuration.ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                         {
@@ -86,7 +86,7 @@ namespace CrmService.CrmTrans
                         // The result of the retry is assigned but not tested again. Parsing below
                         // runs on whatever strResXml holds now, and a failed or empty retry throws
                         // inside LoadXml and lands in the outer catch.
-                        boo = DoGetVipCouponCount(ref msg, condValue, condType, loginData, out strResXml);
+                        isSucc = DoGetVipCouponCount(ref msg, condValue, condType, loginData, out strResXml);
                     }
                     #region 解析返回数据
                     System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -276,15 +276,15 @@ namespace CrmService.CrmTrans
                 }
 
                 string strResXml;
-                bool boo = DoGetWaitCoupon(ref msg, condValue, verifyCode, requireValidDate, condType,
+                bool isSucc = DoGetWaitCoupon(ref msg, condValue, verifyCode, requireValidDate, condType,
                     loginData, out strResXml);
-                // The raw reply is logged before boo is checked, so an empty string is logged when
+                // The raw reply is logged before isSucc is checked, so an empty string is logged when
                 // the call failed.
                 LogHelper.InfoCrm("GetWaitCoupon", strResXml);
 
-                if (boo)
+                if (isSucc)
                 {
-                    if (boo && CheckIsSessionTimeout(strResXml))
+                    if (isSucc && CheckIsSessionTimeout(strResXml))
                     {
                         if (System.Configuration.ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                         {
@@ -300,7 +300,7 @@ namespace CrmService.CrmTrans
                                 return false;
                             }
                         }
-                        boo = DoGetWaitCoupon(ref msg, condValue, verifyCode, requireValidDate, condType,
+                        isSucc = DoGetWaitCoupon(ref msg, condValue, verifyCode, requireValidDate, condType,
                         loginData, out strResXml);
                     }
                     #region 解析返回数据
@@ -437,12 +437,12 @@ namespace CrmService.CrmTrans
                 }
 
                 string strResXml;
-                bool boo = DoCancelTransCashCardPayment(ref msg, transId, transMoney, loginData, out strResXml);
+                bool isSucc = DoCancelTransCashCardPayment(ref msg, transId, transMoney, loginData, out strResXml);
 
-                // Unlike the query methods, parsing here is not guarded by boo. When the first
+                // Unlike the query methods, parsing here is not guarded by isSucc. When the first
                 // call fails, strResXml is empty, LoadXml throws, and the outer catch replaces msg
                 // with the relay failure text.
-                if (boo && CheckIsSessionTimeout(strResXml))
+                if (isSucc && CheckIsSessionTimeout(strResXml))
                 {
                     if (System.Configuration.ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                     {
@@ -461,7 +461,7 @@ namespace CrmService.CrmTrans
                             return false;
                         }
                     }
-                    boo = DoCancelTransCashCardPayment(ref msg, transId, transMoney, loginData, out strResXml);
+                    isSucc = DoCancelTransCashCardPayment(ref msg, transId, transMoney, loginData, out strResXml);
                 }
                 #region 解析返回数据
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -583,9 +583,9 @@ namespace CrmService.CrmTrans
                 }
 
                 string strResXml;
-                bool boo = DoCancelTransCouponPayment(ref msg, transId, transMoney, loginData, out strResXml);
+                bool isSucc = DoCancelTransCouponPayment(ref msg, transId, transMoney, loginData, out strResXml);
 
-                if (boo && CheckIsSessionTimeout(strResXml))
+                if (isSucc && CheckIsSessionTimeout(strResXml))
                 {
                     if (System.Configuration.ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                     {
@@ -601,7 +601,7 @@ namespace CrmService.CrmTrans
                             return false;
                         }
                     }
-                    boo = DoCancelTransCouponPayment(ref msg, transId, transMoney, loginData, out strResXml);
+                    isSucc = DoCancelTransCouponPayment(ref msg, transId, transMoney, loginData, out strResXml);
                 }
                 #region 解析返回数据
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -706,9 +706,9 @@ namespace CrmService.CrmTrans
                 }
 
                 string strResXml;
-                bool boo = DoCancelRSaleBackBill(ref msg, serverBillId, billId, loginData, out strResXml);
+                bool isSucc = DoCancelRSaleBackBill(ref msg, serverBillId, billId, loginData, out strResXml);
 
-                if (boo && CheckIsSessionTimeout(strResXml))
+                if (isSucc && CheckIsSessionTimeout(strResXml))
                 {
                     if (System.Configuration.ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                     {
@@ -724,7 +724,7 @@ namespace CrmService.CrmTrans
                             return false;
                         }
                     }
-                    boo = DoCancelRSaleBackBill(ref msg, serverBillId, billId, loginData, out strResXml);
+                    isSucc = DoCancelRSaleBackBill(ref msg, serverBillId, billId, loginData, out strResXml);
                 }
                 #region 解析返回数据
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();

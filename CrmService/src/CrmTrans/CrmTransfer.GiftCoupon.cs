@@ -49,12 +49,12 @@ namespace CrmService.CrmTrans
                 LogHelper.InfoCrm("QueryGiftCoupon", request, "");
                 string resXml;
                 //调用CRM
-                bool flag = DoQueryGiftCoupon(ref msg, request, loginData, out resXml);
+                bool isSucc = DoQueryGiftCoupon(ref msg, request, loginData, out resXml);
                 // This is logged even when the transport failed, in which case resXml is the empty
                 // string set in DoQueryGiftCoupon.
                 LogHelper.InfoCrm("QueryGiftCoupon", resXml, "");
                 //处理返回报文信息
-                if (flag)
+                if (isSucc)
                 {
                     // The timeout check runs only after the transport succeeded. A timed-out
                     // session gets exactly one fresh login and one resend. A second timeout is not
@@ -74,8 +74,8 @@ namespace CrmService.CrmTrans
                                 return false;
                         }
 
-                        flag = DoQueryGiftCoupon(ref msg, request, loginData, out resXml);
-                        if (!flag)
+                        isSucc = DoQueryGiftCoupon(ref msg, request, loginData, out resXml);
+                        if (!isSucc)
                             return false;
                     }
                     XmlDocument xmlDoc = new XmlDocument();
@@ -194,10 +194,10 @@ namespace CrmService.CrmTrans
                 LogHelper.InfoCrm("PrepareGiftCoupon", request, "");
                 string resXml;
                 //调用CRM
-                bool flag = DoPrepareGiftCoupon(ref msg, request, loginData, out resXml);
+                bool isSucc = DoPrepareGiftCoupon(ref msg, request, loginData, out resXml);
                 LogHelper.InfoCrm("PrepareGiftCoupon", resXml, "");
                 //处理返回报文信息
-                if (flag)
+                if (isSucc)
                 {
                     // This uses the same single relogin-and-resend rule as QueryGiftCoupon.
                     if (CheckIsSessionTimeout(resXml))
@@ -213,8 +213,8 @@ namespace CrmService.CrmTrans
                                 return false;
                         }
 
-                        flag = DoPrepareGiftCoupon(ref msg, request, loginData, out resXml);
-                        if (!flag)
+                        isSucc = DoPrepareGiftCoupon(ref msg, request, loginData, out resXml);
+                        if (!isSucc)
                             return false;
                     }
                     XmlDocument xmlDoc = new XmlDocument();
@@ -328,10 +328,10 @@ namespace CrmService.CrmTrans
                 LogHelper.InfoCrm("ConfirmOrCancelGiftCoupon", request, "");
                 string resXml;
                 //调用CRM
-                bool flag = DoConfirmOrCancelGiftCoupon(ref msg, request, loginData, out resXml);
+                bool isSucc = DoConfirmOrCancelGiftCoupon(ref msg, request, loginData, out resXml);
                 LogHelper.InfoCrm("ConfirmOrCancelGiftCoupon", resXml, "");
                 //处理返回报文信息
-                if (flag)
+                if (isSucc)
                 {
                     // One relogin and resend on session timeout. Because the resend repeats a
                     // confirm or reverse step, it is sent with the same transId.
@@ -348,8 +348,8 @@ namespace CrmService.CrmTrans
                                 return false;
                         }
 
-                        flag = DoConfirmOrCancelGiftCoupon(ref msg, request, loginData, out resXml);
-                        if (!flag)
+                        isSucc = DoConfirmOrCancelGiftCoupon(ref msg, request, loginData, out resXml);
+                        if (!isSucc)
                             return false;
                     }
                     XmlDocument xmlDoc = new XmlDocument();
@@ -452,10 +452,10 @@ namespace CrmService.CrmTrans
                 LogHelper.InfoCrm("CentToCoupon", request, "");
                 string resXml;
                 //调用CRM
-                bool flag = DoCentToCoupon(ref msg, request, loginData, out resXml);
+                bool isSucc = DoCentToCoupon(ref msg, request, loginData, out resXml);
                 LogHelper.InfoCrm("CentToCoupon", resXml, "");
                 //处理返回报文信息
-                if (flag)
+                if (isSucc)
                 {
                     // One relogin and resend on session timeout, as in the coupon methods.
                     if (CheckIsSessionTimeout(resXml))
@@ -471,8 +471,8 @@ namespace CrmService.CrmTrans
                                 return false;
                         }
 
-                        flag = DoCentToCoupon(ref msg, request, loginData, out resXml);
-                        if (!flag)
+                        isSucc = DoCentToCoupon(ref msg, request, loginData, out resXml);
+                        if (!isSucc)
                             return false;
                     }
                     XmlDocument xmlDoc = new XmlDocument();
@@ -574,11 +574,11 @@ namespace CrmService.CrmTrans
                 }
                 string resXml;
                 //调用CRM查询储值卡
-                bool flag = DoQueryGiftCard(ref msg, req.req_data, req.total_amount, loginData, out resXml);
-                if (flag)
+                bool isSucc = DoQueryGiftCard(ref msg, req.req_data, req.total_amount, loginData, out resXml);
+                if (isSucc)
                 {
                     //是否需要重新登录
-                    if (flag && CheckIsSessionTimeout(resXml))
+                    if (isSucc && CheckIsSessionTimeout(resXml))
                     {
                         if (ApiConfig.AppSettings["CRMMode"] == "HTTP")
                         {
@@ -590,7 +590,7 @@ namespace CrmService.CrmTrans
                             if (!GetSessionId_IP(sktno, out loginData, out msg, false))
                                 return false;
                         }
-                        flag = DoQueryGiftCard(ref msg, req.req_data, req.total_amount, loginData, out resXml);
+                        isSucc = DoQueryGiftCard(ref msg, req.req_data, req.total_amount, loginData, out resXml);
                     }
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.LoadXml(resXml);

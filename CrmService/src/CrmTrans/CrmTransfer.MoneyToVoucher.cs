@@ -56,12 +56,12 @@ namespace CrmService.CrmTrans
                         return false;
                 }
 
-                bool res1 = DoQueryMoneyToBuyVoucher(ref msg, type, track_data, old_sktno, old_jlbh, sktno, loginData, out resXml);
+                bool isSucc = DoQueryMoneyToBuyVoucher(ref msg, type, track_data, old_sktno, old_jlbh, sktno, loginData, out resXml);
                 // A successful call can still carry a session-timeout reply. In that case a new
                 // session is fetched and the request is sent once more; there is no second retry.
-                if (res1) //再次判断会话过期，如果过期则重试
+                if (isSucc) //再次判断会话过期，如果过期则重试
                 {
-                    if (res1 && CheckIsSessionTimeout(resXml))
+                    if (isSucc && CheckIsSessionTimeout(resXml))
                     {
                         if (ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                         {
@@ -76,7 +76,7 @@ namespace CrmService.CrmTrans
                             if (!GetSessionId_IP(sktno, out loginData, out msg, false))
                                 return false;
                         }
-                        res1 = DoQueryMoneyToBuyVoucher(ref msg, type, track_data, old_sktno, old_jlbh, sktno, loginData, out resXml);
+                        isSucc = DoQueryMoneyToBuyVoucher(ref msg, type, track_data, old_sktno, old_jlbh, sktno, loginData, out resXml);
                     }
                 }
                 // The reply is parsed whenever the session lookups succeed. A reply without a
@@ -238,10 +238,10 @@ namespace CrmService.CrmTrans
                         return false;
                 }
 
-                bool res1 = DoPrepareCancelMoneyToVoucher(ref msg, req, sktno, loginData, out resXml);
-                if (res1) //再次判断会话过期，如果过期则重试
+                bool isSucc = DoPrepareCancelMoneyToVoucher(ref msg, req, sktno, loginData, out resXml);
+                if (isSucc) //再次判断会话过期，如果过期则重试
                 {
-                    if (res1 && CheckIsSessionTimeout(resXml))
+                    if (isSucc && CheckIsSessionTimeout(resXml))
                     {
                         if (ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                         {
@@ -253,7 +253,7 @@ namespace CrmService.CrmTrans
                             if (!GetSessionId_IP(sktno, out loginData, out msg, false))
                                 return false;
                         }
-                        res1 = DoPrepareCancelMoneyToVoucher(ref msg, req, sktno, loginData, out resXml);
+                        isSucc = DoPrepareCancelMoneyToVoucher(ref msg, req, sktno, loginData, out resXml);
                     }
                 }
 
@@ -414,11 +414,11 @@ namespace CrmService.CrmTrans
                         return false;
                 }
                 string resXml;
-                bool res1 = DoCommitCancelMoneyToVoucher(ref msg, step, transId, transMoney, loginData, out resXml);
+                bool isSucc = DoCommitCancelMoneyToVoucher(ref msg, step, transId, transMoney, loginData, out resXml);
 
-                if (res1) //再次判断会话过期，如果过期则重试
+                if (isSucc) //再次判断会话过期，如果过期则重试
                 {
-                    if (res1 && CheckIsSessionTimeout(resXml))
+                    if (isSucc && CheckIsSessionTimeout(resXml))
                     {
                         if (ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                         {
@@ -430,7 +430,7 @@ namespace CrmService.CrmTrans
                             if (!GetSessionId_IP(sktno, out loginData, out msg, false))
                                 return false;
                         }
-                        res1 = DoCommitCancelMoneyToVoucher(ref msg, step, transId, transMoney, loginData, out resXml);
+                        isSucc = DoCommitCancelMoneyToVoucher(ref msg, step, transId, transMoney, loginData, out resXml);
                     }
                 }
                 XmlDocument xdres = new XmlDocument();
@@ -565,14 +565,14 @@ namespace CrmService.CrmTrans
                     if (!GetSessionId_IP(sktno, out loginData, out msg, true))
                         return false;
                 }
-                bool res1 = DoGetDiscountCoupon(ref msg, voucherCode, flag, billArticles, loginData,
+                bool isSucc = DoGetDiscountCoupon(ref msg, voucherCode, flag, billArticles, loginData,
                     out resXml);
                 // In this method and the ones below, the reply is parsed only when the first call
                 // succeeded. A transport failure on the first attempt returns false, and msg holds
                 // the error.
-                if (res1) //再次判断会话过期，如果过期则重试
+                if (isSucc) //再次判断会话过期，如果过期则重试
                 {
-                    if (res1 && CheckIsSessionTimeout(resXml))
+                    if (isSucc && CheckIsSessionTimeout(resXml))
                     {
                         if (ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
                         {
@@ -584,7 +584,7 @@ namespace CrmService.CrmTrans
                             if (!GetSessionId_IP(sktno, out loginData, out msg, false))
                                 return false;
                         }
-                        res1 = DoGetDiscountCoupon(ref msg, voucherCode, flag, billArticles, loginData,
+                        isSucc = DoGetDiscountCoupon(ref msg, voucherCode, flag, billArticles, loginData,
                             out resXml);
                     }
                     XmlDocument xdres = new XmlDocument();
