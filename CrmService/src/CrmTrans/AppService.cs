@@ -233,39 +233,39 @@ namespace CrmService.CrmTrans
             // path.
             if (ConfigurationManager.AppSettings["CRMMode"] == "HTTP")
             {
-                string retXml_3 = "";
-                byte[] byTemp_3 = System.Text.Encoding.Default.GetBytes(strXml);
-                int nLen = byTemp_3.Length;
+                string retXml = "";
+                byte[] xmlBytes = System.Text.Encoding.Default.GetBytes(strXml);
+                int nLen = xmlBytes.Length;
                 // The frame is flag + 4-char app code + 8-digit body length + body; for example, a
                 // 120-byte body gives "BFCRMXML" + appCode + "00000120" + xml.
                 strXml = CRMDataFlag + appCode + string.Format("{0:D8}", nLen) + strXml;
-                if (Trans(url,strXml, "", ref retXml_3))
+                if (Trans(url,strXml, "", ref retXml))
                 {
-                    if (retXml_3.Length > 16)
+                    if (retXml.Length > 16)
                     {
                         // Drops the first 16 characters of the reply, the length of the flag plus
                         // an 8-char length field; a reply of 16 characters or fewer is returned
                         // whole.
-                        retXml_3 = retXml_3.Substring(16);
+                        retXml = retXml.Substring(16);
                     }
                 }
-                return retXml_3;
+                return retXml;
 
             }
             else
             {
-                string retXml_2 = "";
+                string retXml = "";
                 // url must be "host:port"; the port is the text after the last colon, and a
                 // missing colon or a non-numeric port throws.
                 string IP = url.Substring(0, url.LastIndexOf(":"));
                 int Port = Int32.Parse(url.Substring(url.LastIndexOf(":") + 1, url.Length - IP.Length - 1));
                
                 CommonService.LogHelper.Info( "IP:" + IP + " 端口号：" + Port + " 发送:" + strXml,  "");
-                retXml_2 = submitToServer( strXml, IP, Port, true);
-                CommonService.LogHelper.Info( "接收：" + retXml_2,  "");
+                retXml = submitToServer( strXml, IP, Port, true);
+                CommonService.LogHelper.Info( "接收：" + retXml,  "");
 
 
-                return retXml_2;
+                return retXml;
             }
         }
 
