@@ -71,7 +71,6 @@ namespace CrmService.CrmTrans
                 }
                 WebRequest req = WebRequest.Create(new Uri(url));
                 StreamReader reader;
-                string str;
 
                 #region get请求参数
                 if (isGet)
@@ -103,8 +102,7 @@ namespace CrmService.CrmTrans
                 // The body is sent as GBK and the reply is read as GBK, so both sides must use
                 // that encoding.
                 reader = new StreamReader(req.GetResponse().GetResponseStream(), Encoding.GetEncoding("gbk"));
-                str = reader.ReadToEnd().Trim();
-                response = str;
+                response = reader.ReadToEnd().Trim();
                 CommonService.LogHelper.InfoCrm(url + " 接收:", response, "");
                 CommonService.LogHelper.Info("crm接收", url, response, "");
                 #endregion
@@ -126,7 +124,6 @@ namespace CrmService.CrmTrans
                     }
                     WebRequest req = WebRequest.Create(new Uri(url));
                     StreamReader reader;
-                    string str;
 
                     #region get请求参数
                     if (isGet)
@@ -154,8 +151,7 @@ namespace CrmService.CrmTrans
 
                     #region 获取返回数据
                     reader = new StreamReader(req.GetResponse().GetResponseStream(), Encoding.GetEncoding("gbk"));
-                    str = reader.ReadToEnd().Trim();
-                    response = str;
+                    response = reader.ReadToEnd().Trim();
                     CommonService.LogHelper.InfoCrm(url + " 接收:", response, "");
                     CommonService.LogHelper.Info("crm接收", url, response, "");
                     #endregion
@@ -186,7 +182,6 @@ namespace CrmService.CrmTrans
                 }
                 WebRequest req = WebRequest.Create(new Uri(url));
                 StreamReader reader;
-                string str;
 
                 #region get请求参数
                 if (isGet)
@@ -214,8 +209,7 @@ namespace CrmService.CrmTrans
 
                 #region 获取返回数据
                 reader = new StreamReader(req.GetResponse().GetResponseStream(), Encoding.GetEncoding("gbk"));
-                str = reader.ReadToEnd().Trim();
-                response = str;
+                response = reader.ReadToEnd().Trim();
                 #endregion
 
                 return true;
