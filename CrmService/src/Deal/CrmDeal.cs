@@ -791,13 +791,13 @@ namespace CrmService.Deal
         /// 储值卡支付交易方法
         /// </summary>
         /// <returns></returns>
-        public static bool CashCardCouponOrCodeCouponTraceToCrm(SaveSaleCrmData req, out MsgInfo message, out int cashCardTransId, out int couponTransId, out int codeCouponTrandsId)
+        public static bool CashCardCouponOrCodeCouponTraceToCrm(SaveSaleCrmData req, out MsgInfo message, out int cashCardTransId, out int couponTransId, out int codeCouponTransId)
         {
             LogHelper.Debug("储值卡、优惠券、编码券交易请求");
 
             cashCardTransId = -1;
             couponTransId = -1;
-            codeCouponTrandsId = -1;
+            codeCouponTransId = -1;
             message = new MsgInfo();
 
             CrmService.Data.MoneyCardData data = new CrmService.Data.MoneyCardData();
@@ -862,7 +862,7 @@ namespace CrmService.Deal
             if (data.CashCards.Count > 0 || data.CouponPayments.Count > 0 || data.CodedCouponPayments.Count > 0)
             {
                 string msg = string.Empty;
-                bool flag = SaveMoneyCashCardPaymentAndCouponPayment(data, out cashCardTransId, out couponTransId, out codeCouponTrandsId, out msg);
+                bool flag = SaveMoneyCashCardPaymentAndCouponPayment(data, out cashCardTransId, out couponTransId, out codeCouponTransId, out msg);
 
                 LogHelper.Debug("调用方法【SaveMoneyCashCardPaymentAndCouponPayment】返回flag = " + flag + " 提示信息：" + msg);
                 if (!flag)
@@ -879,12 +879,12 @@ namespace CrmService.Deal
         /// pending reversal records of each type present are reversed, so a half-finished earlier
         /// attempt is undone before new money moves. If any reversal fails, nothing is traded.
         /// </summary>
-        private static bool SaveMoneyCashCardPaymentAndCouponPayment(CrmService.Data.MoneyCardData data, out int cashCardTransId, out int couponTrandsId, out int codeCouponTrandsId, out string msg)
+        private static bool SaveMoneyCashCardPaymentAndCouponPayment(CrmService.Data.MoneyCardData data, out int cashCardTransId, out int couponTransId, out int codeCouponTransId, out string msg)
         {
             msg = string.Empty;
             cashCardTransId = -1;
-            couponTrandsId = -1;
-            codeCouponTrandsId = -1;
+            couponTransId = -1;
+            codeCouponTransId = -1;
             int cashCardFlag = -1;
             int couponFlag = -1;
             int codeCouponFlag = 0;
@@ -931,12 +931,12 @@ namespace CrmService.Deal
 
 
                 //CRM优惠券交易
-                couponFlag = CrmCouponTrace(data, ref couponTrandsId, ref msg);
+                couponFlag = CrmCouponTrace(data, ref couponTransId, ref msg);
                 LogHelper.Debug("CRM优惠券交易返回标志：" + couponFlag);
 
 
                 //CRM编码券交易
-                codeCouponFlag = CrmCodeCouponTrace(data, ref codeCouponTrandsId, ref msg);
+                codeCouponFlag = CrmCodeCouponTrace(data, ref codeCouponTransId, ref msg);
 
                 // Each helper returns 0 for success or "nothing to do" and 1 for failure.
                 if (cashCardFlag == 0 && couponFlag == 0 && codeCouponFlag == 0)
@@ -961,7 +961,7 @@ namespace CrmService.Deal
         /// Pays by coded coupon with the same pre-submit / record / confirm steps. Confirmation
         /// goes through ConfirmTransCouponPayment, the same call the coupon trade uses.
         /// </summary>
-        private static int CrmCodeCouponTrace(CrmService.Data.MoneyCardData data, ref int codeCouponTrandsId, ref string msg)
+        private static int CrmCodeCouponTrace(CrmService.Data.MoneyCardData data, ref int codeCouponTransId, ref string msg)
         {
             int codeCouponFlag;
             //***V23***Sx4028666d 编码券交易
@@ -984,17 +984,17 @@ namespace CrmService.Deal
 
 
                 #region 编码券交易并处理交易备注
-                codeCouponFlag = CrmService.CrmTrans.CrmTransfer.PrepareTransCodedCouponPayment(out msg, out codeCouponTrandsId, data.ServerBillId, data.CodedCouponPayments.ToArray(), data.PosId) ? 0 : 1;
+                codeCouponFlag = CrmService.CrmTrans.CrmTransfer.PrepareTransCodedCouponPayment(out msg, out codeCouponTransId, data.ServerBillId, data.CodedCouponPayments.ToArray(), data.PosId) ? 0 : 1;
 
                 LogHelper.Info("编码券预提交返回标志codeCouponFlag：" + (codeCouponFlag == 0));
 
                 if (codeCouponFlag == 0)
                 {
                     //预提交成功写冲正表
-                    if (!WriteCancelFile(data.PosId, Convert.ToInt32(CrmCancelType.CodeCoupon), data.BillId, codeCouponTrandsId, codedCouponTotalMoney, out msg))
+                    if (!WriteCancelFile(data.PosId, Convert.ToInt32(CrmCancelType.CodeCoupon), data.BillId, codeCouponTransId, codedCouponTotalMoney, out msg))
                     {
 
-                        Cancel(data.PosId, Convert.ToInt32(CrmCancelType.CodeCoupon), codeCouponTrandsId, data.ServerBillId, codedCouponTotalMoney, data.BillId, out msg);
+                        Cancel(data.PosId, Convert.ToInt32(CrmCancelType.CodeCoupon), codeCouponTransId, data.ServerBillId, codedCouponTotalMoney, data.BillId, out msg);
 
                         LogHelper.Info("编码券预提交成功写CRMJYBZ失败！");
                         codeCouponFlag = 1;
@@ -1002,12 +1002,12 @@ namespace CrmService.Deal
                     else
                     {
 
-                        int confirmCodeCouponFlag = CrmService.CrmTrans.CrmTransfer.ConfirmTransCouponPayment(out msg, codeCouponTrandsId, data.ServerBillId, codedCouponTotalMoney, data.PosId) ? 0 : 1;
+                        int confirmCodeCouponFlag = CrmService.CrmTrans.CrmTransfer.ConfirmTransCouponPayment(out msg, codeCouponTransId, data.ServerBillId, codedCouponTotalMoney, data.PosId) ? 0 : 1;
 
                         LogHelper.Info("编码券确认扣款返回标志confirmCodeCouponFlag = " + (confirmCodeCouponFlag == 0));
                         if (confirmCodeCouponFlag != 0)
                         {
-                            Cancel(data.PosId, Convert.ToInt32(CrmCancelType.CodeCoupon), codeCouponTrandsId, data.ServerBillId, codedCouponTotalMoney, data.BillId, out msg);
+                            Cancel(data.PosId, Convert.ToInt32(CrmCancelType.CodeCoupon), codeCouponTransId, data.ServerBillId, codedCouponTotalMoney, data.BillId, out msg);
                             msg = "CRM编码券确认扣款失败！";
                             codeCouponFlag = 1;
                         }
@@ -1039,7 +1039,7 @@ namespace CrmService.Deal
         /// Pays by coupon with the same pre-submit / record / confirm steps as the card trade. Back
         /// bills are skipped and reported as success, so coupons are never traded on a return here.
         /// </summary>
-        private static int CrmCouponTrace(CrmService.Data.MoneyCardData data, ref int couponTrandsId, ref string msg)
+        private static int CrmCouponTrace(CrmService.Data.MoneyCardData data, ref int couponTransId, ref string msg)
         {
             int couponFlag;
             if (data.CouponPayments.Count > 0)
@@ -1066,7 +1066,7 @@ namespace CrmService.Deal
                 #region 优惠券交易并处理交易备注
 
                 // backMoney returned by CRM is not used.
-                couponFlag = CrmService.CrmTrans.CrmTransfer.PrepareTransCouponPayment(out msg, out couponTrandsId, out double backMoney, data.ServerBillId, data.CouponPayments.ToArray(), data.PosId) ? 0 : 1;
+                couponFlag = CrmService.CrmTrans.CrmTransfer.PrepareTransCouponPayment(out msg, out couponTransId, out double backMoney, data.ServerBillId, data.CouponPayments.ToArray(), data.PosId) ? 0 : 1;
 
                 LogHelper.Debug("优惠券预提交返回标志couponFlag：" + (couponFlag == 0));
 
@@ -1074,16 +1074,16 @@ namespace CrmService.Deal
                 {
 
                     //预提交成功写冲正表
-                    if (!WriteCancelFile(data.PosId, Convert.ToInt32(CrmCancelType.Coupon), data.BillId, couponTrandsId, couponTotalMoney, out msg))
+                    if (!WriteCancelFile(data.PosId, Convert.ToInt32(CrmCancelType.Coupon), data.BillId, couponTransId, couponTotalMoney, out msg))
                     {
 
-                        Cancel(data.PosId, Convert.ToInt32(CrmCancelType.Coupon), couponTrandsId, data.ServerBillId, couponTotalMoney, data.BillId, out msg);
+                        Cancel(data.PosId, Convert.ToInt32(CrmCancelType.Coupon), couponTransId, data.ServerBillId, couponTotalMoney, data.BillId, out msg);
                         LogHelper.Debug("优惠券预提交成功写CRMJYBZ失败！");
                         couponFlag = 1;
                     }
                     else
                     {
-                        int couponConfirmFlag = CrmTransfer.ConfirmTransCouponPayment(out msg, couponTrandsId, data.ServerBillId, couponTotalMoney, data.PosId) ? 0 : 1;
+                        int couponConfirmFlag = CrmTransfer.ConfirmTransCouponPayment(out msg, couponTransId, data.ServerBillId, couponTotalMoney, data.PosId) ? 0 : 1;
 
 
                         LogHelper.Debug("优惠券确认扣钱返回的标志couponConfirmFlag:" + (couponConfirmFlag == 0));
@@ -1091,7 +1091,7 @@ namespace CrmService.Deal
                         if (couponConfirmFlag != 0)
                         {
 
-                            Cancel(data.PosId, (int)CrmCancelType.Coupon, couponTrandsId, data.ServerBillId, couponTotalMoney, data.BillId, out msg);
+                            Cancel(data.PosId, (int)CrmCancelType.Coupon, couponTransId, data.ServerBillId, couponTotalMoney, data.BillId, out msg);
                             msg = "CRM优惠券确认款失败！";
                             couponFlag = 1;
                         }
