@@ -1514,10 +1514,10 @@ namespace CrmService.Deal
 
                 // A result of 0, meaning no row updated, still goes on to the read. Only -1, a
                 // database exception, stops here.
-                int updateStatusFag = UpdateStatus(null, sktno, type, jlbh, 2, out msg);
+                int updatedCount = UpdateStatus(null, sktno, type, jlbh, 2, out msg);
 
 
-                if (updateStatusFag != -1)
+                if (updatedCount != -1)
                 {
                     bool readTransFlag = ReadTrans(sktno, type, out billId, out transId, out money, out msg);
 
@@ -1578,10 +1578,10 @@ namespace CrmService.Deal
                 if (readTransFlag)
                 {
 
-                    int updateStatusFag = UpdateStatus(null, sktno, type, billId, 2, out msg);
+                    int updatedCount = UpdateStatus(null, sktno, type, billId, 2, out msg);
                     // If the status update throws (-1), the reversal is skipped and true is still
                     // returned.
-                    if (updateStatusFag != -1)
+                    if (updatedCount != -1)
                     {
                         LogHelper.Debug(" 存在冲正记录！  readTransFlag:" + readTransFlag);
                         if (!Cancel(sktno, type, transId, transId, money, billId, out msg))
