@@ -329,7 +329,7 @@ namespace CrmService.CrmTrans
 
             // The null check always succeeds here, because the guard above has already returned
             // when vellavanInfo is null.
-            if ((object)vellavanInfo != null)
+            if (vellavanInfo != null)
             {
                 if (vellavanInfo.permit_freetax == 1)
                 {
@@ -526,7 +526,7 @@ namespace CrmService.CrmTrans
             // what value means "none".
             root.AppendChild(XmlUtils.AppendChildNode(xmlDoc, "bill_id_old", oldJlbh.ToString()));//HTTP非必传
 
-            if ((object)vellavanInfo != null)
+            if (vellavanInfo != null)
             {
                 if (vellavanInfo.permit_freetax == 1)
                 {
