@@ -1364,10 +1364,10 @@ namespace CrmService.Deal
                 if (!flag)
                 {
                     msg = "PrepareCheckOutRSaleBill接口返回为false,原因为：" + msg;
-                    CheckCRMJYBZIsExist(req.Sktno, 0, req.BillId, out title);//预提交失败，检查是否有储值卡冲正记录。如果有冲正报文，重新进行交易
-                    CheckCRMJYBZIsExist(req.Sktno, 1, req.BillId, out title);//预提交失败，检查有没有优惠券冲正记录。
-                    CheckCRMJYBZIsExist(req.Sktno, 5, req.BillId, out title);//预提交失败 检查退货冲正报文
-                    CheckCRMJYBZIsExist(req.Sktno, 8, req.BillId, out title);//预提交失败，检查是否有编码券冲正记录。如果有冲正报文，重新进行交易
+                    CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.CardCash, req.BillId, out title);//预提交失败，检查是否有储值卡冲正记录。如果有冲正报文，重新进行交易
+                    CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.Coupon, req.BillId, out title);//预提交失败，检查有没有优惠券冲正记录。
+                    CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.ReturnTrace, req.BillId, out title);//预提交失败 检查退货冲正报文
+                    CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.CodeCoupon, req.BillId, out title);//预提交失败，检查是否有编码券冲正记录。如果有冲正报文，重新进行交易
                     return false;
                 }
                 else
@@ -1413,9 +1413,9 @@ namespace CrmService.Deal
                 msg = "执行PrepareCheckOutRSaleBill出错:" + ex.Message;
                 // This is the same reversal sweep as the failure branch, in a different order. It
                 // runs when the response handling throws.
-                CheckCRMJYBZIsExist(req.Sktno, 0, req.BillId, out title);//预提交失败，检查是否有储值卡冲正记录。如果有冲正报文，重新进行交易
-                CheckCRMJYBZIsExist(req.Sktno, 5, req.BillId, out title);//预提交失败 检查退货冲正报文
-                CheckCRMJYBZIsExist(req.Sktno, 1, req.BillId, out title);//预提交失败，检查有没有优惠券冲正记录。
+                CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.CardCash, req.BillId, out title);//预提交失败，检查是否有储值卡冲正记录。如果有冲正报文，重新进行交易
+                CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.ReturnTrace, req.BillId, out title);//预提交失败 检查退货冲正报文
+                CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.Coupon, req.BillId, out title);//预提交失败，检查有没有优惠券冲正记录。
                 CheckCRMJYBZIsExist(req.Sktno, (int)CrmCancelType.CodeCoupon, req.BillId, out title);//预提交失败，检查是否有编码券冲正记录。如果有冲正报文，重新进行交易
 
                 return false;
