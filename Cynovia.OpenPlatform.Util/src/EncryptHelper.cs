@@ -28,11 +28,11 @@ namespace Cynovia.OpenPlatform.Util
             {
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(EncryptString);
                 byte[] keys = new byte[8];
-                byte[] Iv = ASCIIEncoding.ASCII.GetBytes(key);
+                byte[] keyBytes = ASCIIEncoding.ASCII.GetBytes(key);
                 for (int i = 0; i < 8; i++)
                 {
-                    if (Iv.Length > i)
-                        keys[i] = Iv[i];
+                    if (keyBytes.Length > i)
+                        keys[i] = keyBytes[i];
                     else
                         keys[i] = 0x00;
                 }
@@ -77,11 +77,11 @@ namespace Cynovia.OpenPlatform.Util
             using (DESCryptoServiceProvider dES = new DESCryptoServiceProvider())
             {
                 byte[] keys = new byte[8];
-                byte[] Iv = ASCIIEncoding.ASCII.GetBytes(key);
+                byte[] keyBytes = ASCIIEncoding.ASCII.GetBytes(key);
                 for (int i = 0; i < 8; i++)
                 {
-                    if (Iv.Length > i)
-                        keys[i] = Iv[i];
+                    if (keyBytes.Length > i)
+                        keys[i] = keyBytes[i];
                     else
                         keys[i] = 0x00;
                 }
