@@ -425,8 +425,8 @@ namespace CrmService.Query
             string original_result = string.Empty;
             responseData = new R_QueryVipCouponCount();
             List<Coupon> coupon = null;
-            List<Coupon> coupon1 = null; //代金券
-            List<Coupon> coupon2 = null; //现金券
+            List<Coupon> invalid_couponList = null;
+            List<Coupon> used_couponList = null;
             int vipId = 0;
             double validCent = 0.0;
             string vipCode = "";
@@ -438,7 +438,7 @@ namespace CrmService.Query
             }
             // The three coupon groups come back separately and are merged into one couponList.
             // Each keeps only four fields.
-            isSuccess = CrmTransfer.GetVipCouponCount(out original_result, out vipId, out vipCode, out validCent, out coupon, out coupon1, out coupon2, param.condType, param.condValue, param.sktno);
+            isSuccess = CrmTransfer.GetVipCouponCount(out original_result, out vipId, out vipCode, out validCent, out coupon, out invalid_couponList, out used_couponList, param.condType, param.condValue, param.sktno);
 
             if (isSuccess)
             {
@@ -457,27 +457,27 @@ namespace CrmService.Query
                         responseData.couponList.Add(item);
                     }
                 }//代金券
-                if (coupon1 != null)
+                if (invalid_couponList != null)
                 {
-                    for (int i = 0; i < coupon1.Count(); i++)
+                    for (int i = 0; i < invalid_couponList.Count(); i++)
                     {
                         Coupon item = new Coupon();
-                        item.couponTypeName = coupon1[i].couponTypeName;
-                        item.couponType = coupon1[i].couponType;
-                        item.balance = coupon1[i].balance;
-                        item.validDate = coupon1[i].validDate;
+                        item.couponTypeName = invalid_couponList[i].couponTypeName;
+                        item.couponType = invalid_couponList[i].couponType;
+                        item.balance = invalid_couponList[i].balance;
+                        item.validDate = invalid_couponList[i].validDate;
                         responseData.couponList.Add(item);
                     }
                 }
-                if (coupon2 != null)
+                if (used_couponList != null)
                 {
-                    for (int i = 0; i < coupon2.Count(); i++)
+                    for (int i = 0; i < used_couponList.Count(); i++)
                     {
                         Coupon item = new Coupon();
-                        item.couponTypeName = coupon2[i].couponTypeName;
-                        item.couponType = coupon2[i].couponType;
-                        item.balance = coupon2[i].balance;
-                        item.validDate = coupon2[i].validDate;
+                        item.couponTypeName = used_couponList[i].couponTypeName;
+                        item.couponType = used_couponList[i].couponType;
+                        item.balance = used_couponList[i].balance;
+                        item.validDate = used_couponList[i].validDate;
                         responseData.couponList.Add(item);
                     }
                 }
