@@ -414,11 +414,11 @@ namespace CrmService.CrmTrans
                 LogHelper.InfoCrm("ConfirmTransCashCardPayment", resXml);
                 XmlDocument xml = new XmlDocument();
                 xml.LoadXml(resXml);
-                XmlNode root2 = xml.DocumentElement;
-                string success = root2.Attributes["success"].Value;
+                XmlNode rootNode = xml.DocumentElement;
+                string success = rootNode.Attributes["success"].Value;
                 if (success == "N")
                 {
-                    msg = root2.GetChildNodeValue("message");
+                    msg = rootNode.GetChildNodeValue("message");
                     return false;
                 }
                 return true;

@@ -556,12 +556,12 @@ namespace CrmService.CrmTrans
                     decMoney = XmlUtils.GetChildNodeValueDouble(root, "dec_sum");
 
                     List<RSaleBillArticleDecMoney> decList = new List<RSaleBillArticleDecMoney>();
-                    XmlNode xNode2 = root.SelectSingleNode("/bfcrm_resp/article_dec_list");
+                    XmlNode articleDecListNode = root.SelectSingleNode("/bfcrm_resp/article_dec_list");
                     // A reply without article_dec_list yields an empty array, not null, unlike the
                     // coupon lists above.
-                    if (xNode2 != null)
+                    if (articleDecListNode != null)
                     {
-                        foreach (XmlNode xCNode in xNode2.ChildNodes)
+                        foreach (XmlNode xCNode in articleDecListNode.ChildNodes)
                         {
                             RSaleBillArticleDecMoney rData = new RSaleBillArticleDecMoney();
 

@@ -915,13 +915,13 @@ namespace CrmService.CrmTrans
                     msg = XmlUtils.GetChildNodeValue(rootNode, "message");
                     return false;
                 }
-                // A success reply must contain server_transaction_id. If it is absent, node2 is
+                // A success reply must contain server_transaction_id. If it is absent, xnTransId is
                 // null and the method reports a relay failure. cent is never filled from the reply
                 // and stays 0.
-                XmlNode node2 = rootNode.SelectSingleNode("/bfcrm_resp/server_transaction_id");
+                XmlNode xnTransId = rootNode.SelectSingleNode("/bfcrm_resp/server_transaction_id");
                 // transId is written only after success has been checked. On any failure it keeps
                 // the 0 set at entry.
-                transId = int.Parse(node2.InnerText);
+                transId = int.Parse(xnTransId.InnerText);
                 #endregion
                 return true;
             }

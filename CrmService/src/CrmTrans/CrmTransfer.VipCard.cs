@@ -682,15 +682,15 @@ namespace CrmService.CrmTrans
             inXmlRoot.AppendChild(CommonService.Utils.Common.XmlUtils.AppendChildNode(inXmlDoc, "ryid", cZKSaveMoneyReq.ryid));
             // pay_list is always written. It is empty when payList has no items, and a null
             // payList throws in the foreach before anything is sent.
-            XmlElement inXmlRow_1 = inXmlDoc.CreateElement("pay_list");
-            inXmlRoot.AppendChild(inXmlRow_1);
+            XmlElement payListElement = inXmlDoc.CreateElement("pay_list");
+            inXmlRoot.AppendChild(payListElement);
             foreach (CrmService.Data.Payitem coupon_detailitem in cZKSaveMoneyReq.payList)
             {
                 XmlElement inrow = inXmlDoc.CreateElement("pay");
                 // Each pay row carries its own inx attribute from the item. The order of the rows
                 // follows payList.
                 inrow.SetAttribute("inx", coupon_detailitem.inx); ;
-                inXmlRow_1.AppendChild(inrow);
+                payListElement.AppendChild(inrow);
                 inrow.AppendChild(CommonService.Utils.Common.XmlUtils.AppendChildNode(inXmlDoc, "type", coupon_detailitem.code));
                 inrow.AppendChild(CommonService.Utils.Common.XmlUtils.AppendChildNode(inXmlDoc, "name", coupon_detailitem.name));
                 inrow.AppendChild(CommonService.Utils.Common.XmlUtils.AppendChildNode(inXmlDoc, "amount", coupon_detailitem.amount));
