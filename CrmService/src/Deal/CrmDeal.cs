@@ -1904,7 +1904,7 @@ namespace CrmService.Deal
         {
             msg = string.Empty;
             StringBuilder sbSql = new StringBuilder();
-            int flag = -1;
+            int affectedRows = -1;
             int moneyInt = CommonUtils.RoundMoney(money * 100);
             string jlbhs = jlbh + "";
             try
@@ -1943,9 +1943,9 @@ namespace CrmService.Deal
                     };
                 }
 
-                flag = DbHelper.InsertOrUpdateSqlWithTran(sbSql.ToString(), param);
-                LogHelper.Debug("插入交易备注返回结果：" + flag);
-                if (flag != 1)
+                affectedRows = DbHelper.InsertOrUpdateSqlWithTran(sbSql.ToString(), param);
+                LogHelper.Debug("插入交易备注返回结果：" + affectedRows);
+                if (affectedRows != 1)
                 {
                     msg = "保存冲正记录失败！";
                     return false;
@@ -1978,7 +1978,7 @@ namespace CrmService.Deal
             msg=null;
             IDataProvider _dataProvider = DbHelper.PosProvider();//创建数据库操作对象
             StringBuilder sbSql = new StringBuilder();
-            int flag = -1;
+            int affectedRows = -1;
             if (string.IsNullOrEmpty(req.sj))
             {
                 req.sj = DateTime.Now.ToString();
@@ -2009,8 +2009,8 @@ namespace CrmService.Deal
                         SJ = req.sj,
                         STATUS = status
                     };
-                    flag = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
-                    if (flag != 1)
+                    affectedRows = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
+                    if (affectedRows != 1)
                     {
                         msg = ErrorMsg.E2001("插入EXCHANGEGIFT_CRM失败");
                         DbHelper.RollBackTransaction(_dataProvider);//回滚事务
@@ -2040,7 +2040,7 @@ namespace CrmService.Deal
             msg = null;
             IDataProvider _dataProvider = DbHelper.PosProvider();//创建数据库操作对象
             StringBuilder sbSql = new StringBuilder();
-            int flag = -1;
+            int affectedRows = -1;
 
             try
             {
@@ -2061,8 +2061,8 @@ namespace CrmService.Deal
                     YE = res.ye,
                     MDDM = req.mddm,
                 };
-                flag = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
-                if (flag != 1)
+                affectedRows = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
+                if (affectedRows != 1)
                 {
                     msg = ErrorMsg.E2001("插入CZKSaveMoney失败");
                     DbHelper.RollBackTransaction(_dataProvider);//回滚事务
@@ -2083,8 +2083,8 @@ namespace CrmService.Deal
                         FDBH = req.store_code,
                         MDDM = req.mddm,
                     };
-                    flag = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
-                    if (flag != 1)
+                    affectedRows = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
+                    if (affectedRows != 1)
                     {
                         msg = ErrorMsg.E2001("插入CZKSaveMoney_PAYMENT失败");
                         DbHelper.RollBackTransaction(_dataProvider);//回滚事务
@@ -2115,7 +2115,7 @@ namespace CrmService.Deal
             msg = null;
             IDataProvider _dataProvider = DbHelper.PosProvider();//创建数据库操作对象
             StringBuilder sbSql = new StringBuilder();
-            int flag = -1;
+            int affectedRows = -1;
 
             try
             {
@@ -2135,8 +2135,8 @@ namespace CrmService.Deal
                     MEMBERID_TO = req.memberid_to,
                     JE = res.je,
                 };
-                flag = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
-                if (flag != 1)
+                affectedRows = DbHelper.InsertOrUpdateSql(_dataProvider, sbSql.ToString(), param);
+                if (affectedRows != 1)
                 {
                     msg = ErrorMsg.E2001("插入CZKDump失败1");
                     DbHelper.RollBackTransaction(_dataProvider);//回滚事务
@@ -2170,7 +2170,7 @@ namespace CrmService.Deal
         {
             msg = null;
             StringBuilder sbSql = new StringBuilder();
-            int flag = -1;
+            int affectedRows = -1;
             try
             {
                 object param = new object();
@@ -2189,8 +2189,8 @@ namespace CrmService.Deal
                     CRM_BILL_ID = crmbillid,
                     TYPE = type,
                 };
-                flag = DbHelper.InsertOrUpdateSqlWithTran(sbSql.ToString(), param);
-                if (flag < 1)
+                affectedRows = DbHelper.InsertOrUpdateSqlWithTran(sbSql.ToString(), param);
+                if (affectedRows < 1)
                 {
                     msg = ErrorMsg.E2001("更新EXCHANGEGIFT_CRM失败");
                     return false;//失败
