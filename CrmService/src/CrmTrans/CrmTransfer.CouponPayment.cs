@@ -905,9 +905,9 @@ namespace CrmService.CrmTrans
                 LogHelper.InfoCrm("PrepareTransCouponPayment", resXml);
                 #endregion
                 #region 解析返回数据
-                System.Xml.XmlDocument doc1 = new System.Xml.XmlDocument();
-                doc1.LoadXml(resXml);
-                XmlNode rootNode = doc1.DocumentElement;
+                System.Xml.XmlDocument docRes = new System.Xml.XmlDocument();
+                docRes.LoadXml(resXml);
+                XmlNode rootNode = docRes.DocumentElement;
                 string str_success = rootNode.Attributes["success"].Value;
 
                 if (str_success == "N")
@@ -1006,9 +1006,9 @@ namespace CrmService.CrmTrans
                 LogHelper.InfoCrm("ConfirmTransCouponPayment", resXml);
                 #endregion
                 #region 解析返回数据
-                System.Xml.XmlDocument doc1 = new System.Xml.XmlDocument();
-                doc1.LoadXml(resXml);
-                XmlNode rootNode = doc1.DocumentElement;
+                System.Xml.XmlDocument docRes = new System.Xml.XmlDocument();
+                docRes.LoadXml(resXml);
+                XmlNode rootNode = docRes.DocumentElement;
                 string str_success = rootNode.Attributes["success"].Value;
 
                 if (str_success == "N")
