@@ -51,8 +51,8 @@ namespace OrderService.Order
 
             try
             {
-                bool getTicktInx = false;
-                int ticktInx1 = 0;
+                bool noItemYet = false;
+                int maxTicktInx = 0;
                 int crmInx = -1;
                 if (String.IsNullOrEmpty(paramInfo.goodsGuid))
                 {
@@ -77,12 +77,12 @@ namespace OrderService.Order
                         // mode 0); the index lookup below is then skipped and INX stays 0.
                         if (!String.IsNullOrEmpty(dt.Rows[0]["TCKT_INX"].ToString()))
                         {
-                            ticktInx1 = DbUtils.GetInt(dt.Rows[0]["TCKT_INX"]);
-                            getTicktInx = false;
+                            maxTicktInx = DbUtils.GetInt(dt.Rows[0]["TCKT_INX"]);
+                            noItemYet = false;
                         }
                         else
                         {
-                            getTicktInx = true;
+                            noItemYet = true;
                         }
                         crmInx = DbUtils.GetInt(dt.Rows[0]["CRMINX"]);
                     }
@@ -90,7 +90,7 @@ namespace OrderService.Order
                     string inx = "0";
                     string iTicktInx = "0";
                     int yyy = 0;
-                    if (!getTicktInx)
+                    if (!noItemYet)
                     {
                         sbSql.Length = 0;
                         sbSql.AppendLine(" select C.INX,C.TCKT_INX,C.YYY from ORDER_ITEM C WHERE C.ORDERNO= :ORDERNO ");
@@ -127,7 +127,7 @@ namespace OrderService.Order
                         {
                             // No row in the scope: a new ticket index one above the order maximum
                             // is used.
-                            iTicktInx = (ticktInx1 + 1).ToString();
+                            iTicktInx = (maxTicktInx + 1).ToString();
                         }
 
                     }
