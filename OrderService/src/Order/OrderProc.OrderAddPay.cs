@@ -216,15 +216,15 @@ namespace OrderService.Order
                     {
                         foreach (var item in item2.DJDPayInfoList)
                         {
-                            bool bb = false;
+                            bool djdhListed = false;
                             foreach (var k in item2.djdInfoList)
                             {
                                 if (k.djdh == item.DJDH)
                                 {
-                                    bb = true;
+                                    djdhListed = true;
                                 }
                             }
-                            if (!bb)
+                            if (!djdhListed)
                             {
                                 DJDInfo1 dJDInfo1 = new DJDInfo1()
                                 {
@@ -353,18 +353,18 @@ namespace OrderService.Order
                                 {
                                     foreach (var item2 in item.DJDPayInfoList)
                                     {
-                                        bool aa = false;
+                                        bool merged = false;
                                         foreach (var tt in ticketPayItems)
                                         {
                                             if (tt.PayCode == item2.PayCode)
                                             {
-                                                aa = true;
+                                                merged = true;
                                                 tt.PayAmount += item2.PayAmount;
                                                 tt.OverflowAmount += item2.OverflowAmount;
                                             }
                                         }
 
-                                        if (!aa)
+                                        if (!merged)
                                         {
                                             ticketPayItems.Add(item2);
                                         }
@@ -408,19 +408,19 @@ namespace OrderService.Order
                                 lstPay = new List<TicketPayItem>();
                                 foreach (var item in ts)
                                 {
-                                    bool aa = false;
+                                    bool merged = false;
                                     foreach (var tt in lstPay)
                                     {
                                         if (tt.PayCode == item.PayCode)
                                         {
-                                            aa = true;
+                                            merged = true;
                                             tt.PayAmount += item.PayAmount;
                                             tt.OverflowAmount += item.OverflowAmount;
                                             tt.PayAmount_original += item.PayAmount_original;
                                         }
                                     }
 
-                                    if (!aa)
+                                    if (!merged)
                                     {
                                         lstPay.Add(item);
                                     }
