@@ -51,7 +51,7 @@ namespace OrderService.Order
                 if ((DateTime.Now - ticketInfo.TJSJ).TotalMinutes > 15)
                 {
 
-                    bool aa = OrderCommProc.DoCancelOrderInventoryLock(ticketInfo, out msgInfo);
+                    OrderCommProc.DoCancelOrderInventoryLock(ticketInfo, out msgInfo);
                     msgInfo = ErrorMsg.E2001("", "此订单支付超时！请重新交易！", "");
                     return false;
                 }

@@ -155,8 +155,7 @@ namespace OrderService.Order
 
         private static int GetJLBH_BHZT(string storeId)
         {
-            int value = 0;
-            return value;
+            return 0;
         }
 
         /// <summary>
