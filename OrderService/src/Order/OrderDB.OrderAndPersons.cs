@@ -260,11 +260,11 @@ namespace OrderService.Order
 
                 // Every order function writes a JZRQ column. For function 4 the value comes from
                 // the :PREJZRQ placeholder, which is bound to the same date as :JZRQ.
-                if (!(ticketInfo.OrderFunction == 4))
+                if (!(ticketInfo.OrderFunction == (int)OrderFunction.Presale))
                 {
                     strSql.Append(",JZRQ");
                 }
-                else if (ticketInfo.OrderFunction == 4)
+                else if (ticketInfo.OrderFunction == (int)OrderFunction.Presale)
                 {
                     //退货真实交易日期
                     if (!string.IsNullOrEmpty(ticketInfo.Oldjzrq))
@@ -306,11 +306,11 @@ namespace OrderService.Order
 
                 strSql.Append(",:JSSJ");
 
-                if (!(ticketInfo.OrderFunction == 4))
+                if (!(ticketInfo.OrderFunction == (int)OrderFunction.Presale))
                 {
                     strSql.Append(",:JZRQ");
                 }
-                else if (ticketInfo.OrderFunction == 4)
+                else if (ticketInfo.OrderFunction == (int)OrderFunction.Presale)
                 {
                     //退货真实交易日期
                     if (!string.IsNullOrEmpty(ticketInfo.Oldjzrq))

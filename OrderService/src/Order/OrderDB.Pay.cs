@@ -306,11 +306,11 @@ namespace OrderService.Order
                     strSql.Append(",JSSJ =" + DbUtils.GetSYSDATE("SYSDATE"));
                 }
                 // When OrderFunction is 4 and jssj is true, JZRQ is left unchanged.
-                if (ticketInfo.OrderFunction != 4)
+                if (ticketInfo.OrderFunction != (int)OrderFunction.Presale)
                 {
                     strSql.Append(",JZRQ =:JZRQ");
                 }
-                else if (ticketInfo.OrderFunction == 4 && !jssj)
+                else if (ticketInfo.OrderFunction == (int)OrderFunction.Presale && !jssj)
                 {
                     if (!string.IsNullOrEmpty(ticketInfo.Oldjzrq))
                     {

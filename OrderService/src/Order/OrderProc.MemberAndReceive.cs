@@ -288,7 +288,7 @@ namespace OrderService.Order {
             originalList.AddRange(paramInfo.originalOrderLists);
             // The order is switched to a receiving order and saved only the first time. On later
             // calls OrderFunction is already 8.
-            if (ticketInfo.OrderFunction != 8) {
+            if (ticketInfo.OrderFunction != (int)OrderFunction.Receive) {
                 if (ticketInfo.VellavanNo != paramInfo.sktno && !string.IsNullOrEmpty(paramInfo.sktno)) {
                     ticketInfo.VellavanNo = paramInfo.sktno;
                     // A record number belongs to a counter, so moving the order to another counter

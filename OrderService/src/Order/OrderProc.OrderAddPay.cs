@@ -69,7 +69,7 @@ namespace OrderService.Order
             List<OriginalOrderList> originalOrderList = null;
             // For order function 8 every source order listed for this one is checked first. If any
             // is already at status 6, the whole payment is refused.
-            if (ticketInfo.OrderFunction == 8)
+            if (ticketInfo.OrderFunction == (int)OrderFunction.Receive)
             {
                 originalOrderList = OrderDB.GetReceiveOrderList(int.Parse(paramInfo.storeCode), paramInfo.orderNo, out msgInfo, -1);
                 if (originalOrderList != null)
@@ -374,7 +374,7 @@ namespace OrderService.Order
 
                         }
                         string isLs = "0";
-                        if (ticketInfo.OrderFunction == 4)
+                        if (ticketInfo.OrderFunction == (int)OrderFunction.Presale)
                         {
                             isLs = "1";
                         }
@@ -399,7 +399,7 @@ namespace OrderService.Order
                         var nocrm = ConfigurationManager.AppSettings["NOCRM"];
                         // CRM is skipped when NOCRM is "Y", for order function 7, and when
                         // CrmOnline is 1.
-                        if ((string.IsNullOrEmpty(nocrm) || nocrm.ToUpper() != "Y") && ticketInfo.OrderFunction != 7 && ticketInfo.CrmOnline != 1)
+                        if ((string.IsNullOrEmpty(nocrm) || nocrm.ToUpper() != "Y") && ticketInfo.OrderFunction != (int)OrderFunction.NOCRMSale && ticketInfo.CrmOnline != 1)
                         {
                             List<TicketPayItem> lstPay = null;
                             if (ticketInfo.PayList != null)

@@ -284,7 +284,7 @@ namespace OrderService.Order
                             }
                         }
                         string isRefund = "0";
-                        if (order.OrderFunction == 4)
+                        if (order.OrderFunction == (int)OrderFunction.Presale)
                         {
                             isRefund = "1";
                         }
@@ -300,7 +300,7 @@ namespace OrderService.Order
                 else
                 {
                     string nocrm = ConfigurationManager.AppSettings["NOCRM"];
-                    if ((string.IsNullOrEmpty(nocrm) || nocrm.ToUpper() != "Y") && order.OrderFunction != 7)
+                    if ((string.IsNullOrEmpty(nocrm) || nocrm.ToUpper() != "Y") && order.OrderFunction != (int)OrderFunction.NOCRMSale)
                     {
                         if (order.PayList != null)
                         {

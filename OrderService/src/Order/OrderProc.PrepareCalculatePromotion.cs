@@ -163,7 +163,7 @@ namespace OrderService.Order
                             string isPreSale = "0";//0,下单；1预销
                             // OrderFunction 4 is sent to the platform as a presale ("1"). Every
                             // other order goes as a normal order ("0").
-                            if (ticket.OrderFunction == 4)
+                            if (ticket.OrderFunction == (int)OrderFunction.Presale)
                             {
                                 isPreSale = "1";
                             }

@@ -596,7 +596,7 @@ namespace OrderService.Order
 
                             //执行会员优惠
                             string noCrm = ConfigurationManager.AppSettings["NOCRM"];
-                            if ((string.IsNullOrEmpty(noCrm) || noCrm.ToUpper() != "Y") && order.OrderFunction != 7)
+                            if ((string.IsNullOrEmpty(noCrm) || noCrm.ToUpper() != "Y") && order.OrderFunction != (int)OrderFunction.NOCRMSale)
                             {
                                 PromotionService.Proc.VipDiscount.Proc.ProcessVipProc.ProcessVip(int.Parse(paramInfo.storeCode), paramInfo.sktno, member, discCalculateGoodsList);
                             }
@@ -610,7 +610,7 @@ namespace OrderService.Order
 
                         string salestatus = "0";
 
-                        if (order.OrderFunction == 4)
+                        if (order.OrderFunction == (int)OrderFunction.Presale)
                         {
                             salestatus = "1";
                         }
