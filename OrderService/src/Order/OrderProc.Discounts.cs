@@ -244,7 +244,7 @@ namespace OrderService.Order
                     // needDiscount is set directly to the requested amount, so the single-use and
                     // cumulative card checks use the full amount.
                     needDiscount = lyDiscount;
-                    int discount2 = 0;
+                    int allocatedDiscount = 0;
                     // The amount is shared out in proportion to each line's sale money. The last
                     // line takes the remainder, so rounding never makes the sum differ from the
                     // requested amount. Example: 100 over lines of 300, 300 and 400 (total 1000)
@@ -258,12 +258,12 @@ namespace OrderService.Order
                             if ((!string.IsNullOrEmpty(paramInfo.specialDiscountType) &&
                                  paramInfo.specialDiscountType == "1"))
                             {
-                                g.FrontDiscount_TS = lyDiscount - discount2;
+                                g.FrontDiscount_TS = lyDiscount - allocatedDiscount;
                                 g.DiscountType = (int)OrderJDLX.ZT_FrontDiscount_NewToOld;
                             }
                             else
                             {
-                                g.FrontDiscount = lyDiscount - discount2;
+                                g.FrontDiscount = lyDiscount - allocatedDiscount;
                                 g.DiscountType = (int)OrderJDLX.FrontDiscount;
                             }
                         }
@@ -277,13 +277,13 @@ namespace OrderService.Order
                             {
                                 g.FrontDiscount_TS = CommonUtils.RoundMoney(bl * lyDiscount);
                                 g.DiscountType = (int)OrderJDLX.ZT_FrontDiscount_NewToOld;
-                                discount2 += g.FrontDiscount_TS;
+                                allocatedDiscount += g.FrontDiscount_TS;
                             }
                             else
                             {
                                 g.FrontDiscount = CommonUtils.RoundMoney(bl * lyDiscount);
                                 g.DiscountType = (int)OrderJDLX.FrontDiscount;
-                                discount2 += g.FrontDiscount;
+                                allocatedDiscount += g.FrontDiscount;
                             }
                         }
 
