@@ -83,9 +83,9 @@ namespace OrderService.Order
                 {
                     skfsCode = payList[i].PayCode.ToString();
                     arrSkfsTkjeControl = skfsControlTkjeList.Split(';');
-                    foreach (string kk in arrSkfsTkjeControl)
+                    foreach (string controlledCode in arrSkfsTkjeControl)
                     {
-                        if (skfsCode.Equals(kk))
+                        if (skfsCode.Equals(controlledCode))
                         {
                             //根据交易的订单号、原订单号、总次数为该笔交易明细记录一行
                             sqlBuilder.Length = 0;
