@@ -42,7 +42,7 @@ namespace OrderService.Order
             StringBuilder sb = new StringBuilder();
             object paramter = new object();
             bool result = false;
-            bool bk = false;
+            bool foundInVellavanTable = false;
             try
             {
                 sb.Length = 0;
@@ -70,9 +70,9 @@ namespace OrderService.Order
                     dt = DbHelper.SelectAll(sb.ToString(), paramter);
                     if (dt != null && dt.Rows.Count > 0)
                     {
-                        // bk records that the order was found in the VELLAVAN-prefixed table, so the
+                        // foundInVellavanTable records that the order was found in the VELLAVAN-prefixed table, so the
                         // item lookup below reads the matching item table.
-                        bk = true;
+                        foundInVellavanTable = true;
                         result = true;
                     }
                     else
@@ -93,7 +93,7 @@ namespace OrderService.Order
                     sb.Length = 0;
 
                     sb.Append("select tckt_inx ");
-                    if (bk)
+                    if (foundInVellavanTable)
                         sb.Append(" from sktorder_item");
                     else
                         sb.Append(" from order_item");
