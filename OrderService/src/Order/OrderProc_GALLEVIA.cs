@@ -398,9 +398,9 @@ namespace OrderService.Order
                 //客户编号转化为LONG类型
                 long cust_no = long.Parse(Get_Pos_NO);
                 //获取密钥
-                int u5 = int.Parse(parm.Appkey);
+                int appKey = int.Parse(parm.Appkey);
                 //加密规则：交易流水号和密钥异或运算，结果转换为字符串
-                string VerifyCode = (cust_no ^ u5).ToString();
+                string VerifyCode = (cust_no ^ appKey).ToString();
                 //拼接URL
                 fp = parm.Url + "?PosID=" + sktno + "&ListNo=" + jlbh + "&VerifyCode=" + VerifyCode;
             }
