@@ -25,18 +25,18 @@ namespace OrderService.Order
     {
         public static double GetGoodsSaleCount(int storeId, List<Goods> goodsList, int spid, int deptid)
         {
-            double dd = 0;
+            double saleCount = 0;
             if (goodsList == null)
-                return dd;
+                return saleCount;
 
             foreach (Goods gs in goodsList)
             {
                 if (gs.Id == spid && gs.DeptId== deptid)
                 {
-                    dd += gs.SaleCount;
+                    saleCount += gs.SaleCount;
                 }
             }
-            return dd;
+            return saleCount;
         }
 
         #region 查询ORDER_CART表商品的数量
