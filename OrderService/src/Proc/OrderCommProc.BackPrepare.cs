@@ -399,15 +399,15 @@ namespace OrderService.Proc
                 orderInfo.Oldjzrq = orderInfo.Oldjzrq.Replace(".", "-");
                 orderInfo.Oldjzrq = orderInfo.Oldjzrq.Replace("/", "-");
                 string yj_jzrq = orderInfo.Oldjzrq;
-                string nrFalg1 = "";
+                string overdueFlag = "";
                 // If the original accounting date is already past, today's date is used instead
                 // and flag "1" is passed along with the original date.
                 if (Convert.ToDateTime(orderInfo.Oldjzrq) < DateTime.Now.Date)
                 {
                     yj_jzrq = DateTime.Now.ToString("yyyy-MM-dd");
-                    nrFalg1 = "1";
+                    overdueFlag = "1";
                 }
-                if (!OrderDB.UpdataORDER_JZRQ_ForPreSale(creatOrderOut.orderNo, yj_jzrq, out msgInfo, orderInfo.Oldjzrq, nrFalg1))
+                if (!OrderDB.UpdataORDER_JZRQ_ForPreSale(creatOrderOut.orderNo, yj_jzrq, out msgInfo, orderInfo.Oldjzrq, overdueFlag))
                 {
                     return false;
                 } 

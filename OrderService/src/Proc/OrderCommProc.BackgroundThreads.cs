@@ -260,10 +260,10 @@ namespace OrderService.Proc
                     return false;
                 }
 
-                List<OriginalOrderList> List2 = null;
+                List<OriginalOrderList> originalOrderLists = null;
                 // Original orders received into this order are loaded so they can be posted
                 // together with it.
-                List2 = OrderDB.GetReceiveOrderList(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out msgInfo);
+                originalOrderLists = OrderDB.GetReceiveOrderList(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out msgInfo);
                 ticketInfo.GoodsList = OrderDB.GetOrderGoodsList(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out msgInfo, 0);
                 if (ticketInfo.GoodsList == null || !(ticketInfo.GoodsList.Count > 0))
                 {
@@ -282,7 +282,7 @@ namespace OrderService.Proc
                     msgInfo = ErrorMsg.E2001("订单无收款方式分摊到商品");
                     return false;
                 }
-                bFind = DOPostJDOrdertoZT(List2, ticketInfo, out msgInfo);
+                bFind = DOPostJDOrdertoZT(originalOrderLists, ticketInfo, out msgInfo);
                 if (!bFind)
                 {
                     return false;

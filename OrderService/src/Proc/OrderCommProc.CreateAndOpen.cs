@@ -248,10 +248,10 @@ namespace OrderService.Proc
                         storeCode = paramInfo.storeCode
                     };
 
-                    var configchedk = BaseService.Common.ConfigProc.GetConfig(paramInfo.storeCode, out msgInfo, (int)ConfigHardCode.YYYDYHYKLJC);
-                    if (configchedk != null)
+                    var configCheck = BaseService.Common.ConfigProc.GetConfig(paramInfo.storeCode, out msgInfo, (int)ConfigHardCode.YYYDYHYKLJC);
+                    if (configCheck != null)
                     {
-                        if (configchedk[0].value == "1")
+                        if (configCheck[0].value == "1")
                         {
                             QMIInfo.condType = (int)VipInputType.card;
                         }
@@ -526,17 +526,17 @@ namespace OrderService.Proc
 
                 ticketInfo.ParentOrderno = paramInfo.parentOrderno;
 
-                var tmpZee = OrderProc.PreparePaymoney(ticketInfo, null, null, out msgInfo, out List<PreSaleDateItem> ysDateList, out List<R_PromationGoods> newList, out List<R_PromationGoods> oldCloneList,
+                var prepared = OrderProc.PreparePaymoney(ticketInfo, null, null, out msgInfo, out List<PreSaleDateItem> ysDateList, out List<R_PromationGoods> newList, out List<R_PromationGoods> oldCloneList,
                                                         1, "", CSBS, null, "", paramInfo.xshth);
 
-                if (!tmpZee)
+                if (!prepared)
                 {
                     return false;
                 }
                 #endregion
 
                 #region 保存顾客信息（来自京东配送）
-                if (ticketInfo.DeliveryList != null && tmpZee)
+                if (ticketInfo.DeliveryList != null && prepared)
                 {
                     try
                     {
@@ -759,8 +759,8 @@ namespace OrderService.Proc
 
             if (query && reg.List != null && reg.List.Count > 0)
             {
-                var tmpd = GetJDGoodStock(reg, out resd, out msgInfo);
-                if (!(tmpd && resd != null && resd.list != null) || resd.list.Count == 0)
+                var stockFound = GetJDGoodStock(reg, out resd, out msgInfo);
+                if (!(stockFound && resd != null && resd.list != null) || resd.list.Count == 0)
                 {
                     return false;
                 }

@@ -217,52 +217,52 @@ namespace OrderService.Proc
                 // Status 2 is set only in memory here. It is written to the database inside the
                 // transaction below, together with the order lines.
                 orderInfo.Status = 2;
-                var top10 = CommonService.Utils.Db.DbHelper.PosProvider();
+                var dp = CommonService.Utils.Db.DbHelper.PosProvider();
                 try
                 {
                     // The order update, the delivery rows and the pay record all go through the
                     // same provider in one transaction. Any false result or exception rolls all of
                     // them back.
-                    CommonService.Utils.Db.DbHelper.BeginTransaction(top10);
-                    var ok = Order.OrderDB.UpDateOrderAndOrderItem(top10, orderInfo, out msgInfo, false);
+                    CommonService.Utils.Db.DbHelper.BeginTransaction(dp);
+                    var ok = Order.OrderDB.UpDateOrderAndOrderItem(dp, orderInfo, out msgInfo, false);
                     if (orderInfo.DeliveryList != null && orderInfo.DeliveryList.Count > 0 && ok)
                     {
                         // Delivery rows are deleted and then written again. Once the delete or
                         // any save fails, ok stays false and the transaction is rolled back.
-                        ok = Order.OrderDB.DelPOS_ORDER_DELIVERY(top10, Int32.Parse(orderInfo.StoreCode), orderInfo.OrderNo, out msgInfo);
+                        ok = Order.OrderDB.DelPOS_ORDER_DELIVERY(dp, Int32.Parse(orderInfo.StoreCode), orderInfo.OrderNo, out msgInfo);
                         foreach (var m_DELIVERYITEM in orderInfo.DeliveryList)
                         {
-                            ok = ok && Order.OrderDB.SavePOS_ORDER_DELIVERY(top10, Int32.Parse(orderInfo.StoreCode), orderInfo.OrderNo, m_DELIVERYITEM, out msgInfo);
+                            ok = ok && Order.OrderDB.SavePOS_ORDER_DELIVERY(dp, Int32.Parse(orderInfo.StoreCode), orderInfo.OrderNo, m_DELIVERYITEM, out msgInfo);
                         }
 
                     }
 
                     if (ok)
                     {
-                        ok = Order.OrderDB.SaveORDER_PAY_MD(top10, orderInfo.OrderNo, orderInfo.VellavanNo, orderInfo.Jlbh, orderInfo.TotalDecPreferential, out msgInfo);
+                        ok = Order.OrderDB.SaveORDER_PAY_MD(dp, orderInfo.OrderNo, orderInfo.VellavanNo, orderInfo.Jlbh, orderInfo.TotalDecPreferential, out msgInfo);
                     }
 
                     if (ok == false)
                     {
-                        CommonService.Utils.Db.DbHelper.RollBackTransaction(top10);
+                        CommonService.Utils.Db.DbHelper.RollBackTransaction(dp);
                         return false;
                     }
                     else
                     {
-                        CommonService.Utils.Db.DbHelper.CommitTransaction(top10);
+                        CommonService.Utils.Db.DbHelper.CommitTransaction(dp);
                     }
                 }
                 catch (Exception ex)
                 {
-                    CommonService.Utils.Db.DbHelper.RollBackTransaction(top10);
+                    CommonService.Utils.Db.DbHelper.RollBackTransaction(dp);
                     LogHelper.Error("QueryGroupBuyInfo", ex);
                     return false;
                 }
                 // This runs after the commit, so its result and msgInfo no longer affect what was
                 // saved. The result is copied through a JSON round trip into the response type.
-                var qqq111 = OrderPrepareAssign(orderInfo, null, null, null, out msgInfo);
+                var prepareInfo = OrderPrepareAssign(orderInfo, null, null, null, out msgInfo);
 
-                result = CommonService.Utils.Common.JsonHelper.FromJson<Data.OrderCommReqAndRes.R_QueryGroupBuyInfo>(CommonService.Utils.Common.JsonHelper.ToJson(qqq111));
+                result = CommonService.Utils.Common.JsonHelper.FromJson<Data.OrderCommReqAndRes.R_QueryGroupBuyInfo>(CommonService.Utils.Common.JsonHelper.ToJson(prepareInfo));
             }
             catch (Exception ex)
             {

@@ -48,8 +48,8 @@ namespace OrderService.Proc
             // This fetches the next order waiting to be re-sent. A null result with no message
             // means nothing is pending, which counts as success. A null result with a message is a
             // read failure.
-            var tiket = Order.OrderDB.GetPostOrderInfoOffline(out msgInfo);
-            if (tiket==null)
+            var ticketInfo = Order.OrderDB.GetPostOrderInfoOffline(out msgInfo);
+            if (ticketInfo==null)
             {
                 if (msgInfo!=null)
                 {
@@ -65,20 +65,20 @@ namespace OrderService.Proc
             #endregion 
             // The store code and order number are captured before the order is re-read. The
             // finally block still needs them when the reload at the next step returns null and
-            // tiket is overwritten.
-            int offlineStoreCode = int.Parse(tiket.StoreCode);
-            string offlineOrderNo = tiket.OrderNo;
+            // ticketInfo is overwritten.
+            int offlineStoreCode = int.Parse(ticketInfo.StoreCode);
+            string offlineOrderNo = ticketInfo.OrderNo;
             try
             {
                 // This marks the stored order with status 2 before anything is sent. The finally
                 // block then always replaces that mark with 1 or 0.
-                Order.OrderDB.UpdatePos_TJSC(int.Parse(tiket.StoreCode), tiket.OrderNo, 2, "",out msgInfo);
+                Order.OrderDB.UpdatePos_TJSC(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, 2, "",out msgInfo);
 
 
                 //重新读取订单数据
-                tiket = Order.OrderDB.GetOrderInfoAll(int.Parse(tiket.StoreCode), tiket.OrderNo, tiket.Ddly.ToString(), out msgInfo);
+                ticketInfo = Order.OrderDB.GetOrderInfoAll(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, ticketInfo.Ddly.ToString(), out msgInfo);
 
-                if (tiket==null)
+                if (ticketInfo==null)
                 {
                     if (msgInfo==null)
                     {
@@ -94,7 +94,7 @@ namespace OrderService.Proc
                 baseParamInfo.timestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 baseParamInfo.format = "json";
                 baseParamInfo.version = "1.0";//意义不大，版本在地址上
-                baseParamInfo.Params_json = tiket;
+                baseParamInfo.Params_json = ticketInfo;
                 baseParamInfo.companyCode = "";
 
                 //产生签名

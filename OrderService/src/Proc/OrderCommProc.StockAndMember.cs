@@ -275,7 +275,7 @@ namespace OrderService.Proc
                 // comes from OrderProc.AddOrderMember.
                 if (paramInfo.isCreate == "1")
                 {
-                    var creaa = new CommonService.CrmData.OpenMemberCardReq()
+                    var openVipCardReq = new CommonService.CrmData.OpenMemberCardReq()
                     {
                         ptlx = 0,
                         mobile = paramInfo.cardNo,
@@ -286,7 +286,7 @@ namespace OrderService.Proc
                         name = paramInfo.memberName
                     };
                     vipcard = new CommonService.CrmData.VipCard();
-                    if (!CrmService.Query.CrmQuery.OpenVipCard(creaa, ref vipcard, ref msgInfo))
+                    if (!CrmService.Query.CrmQuery.OpenVipCard(openVipCardReq, ref vipcard, ref msgInfo))
                     {
                         // msgInfo is read after a failed OpenVipCard, so it must be non-null at
                         // that point. Otherwise this line throws, and the catch below reports the
@@ -439,11 +439,11 @@ namespace OrderService.Proc
                 // GoodsList is null here, the resulting exception is handled by the catch.
                 foreach (CommonService.PubData.Goods goodsR in ticketInfo.GoodsList)
                 {
-                    var gR = GoodsAssign(goodsR);
+                    var orderGoods = GoodsAssign(goodsR);
 
                     if (null != memberInfo)
                     {
-                        memberInfo.goodsList.Add(gR);
+                        memberInfo.goodsList.Add(orderGoods);
                     }
                 }
             }
