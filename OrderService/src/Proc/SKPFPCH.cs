@@ -291,19 +291,19 @@ namespace OrderService.Proc
                     }
                 }
 
-                int temp1 = 0;
+                int goodsIndex = 0;
                 //根据每种商品的开票标准，重新计算每种商品的单价
                 foreach (PosVo.R_PosGoodsItemInfo goods in ticketInfo2.goodsList)
                 {
-                    // This loop walks the list by index alongside the foreach, so temp1 must stay
+                    // This loop walks the list by index alongside the foreach, so goodsIndex must stay
                     // in step with the enumeration order. The unit price is the invoiced amount
                     // per unit, rounded to 8 decimal places.
-                    double price = Math.Round(ticketInfo2.goodsList[temp1].je / ticketInfo2.goodsList[temp1].count, 8);
+                    double price = Math.Round(ticketInfo2.goodsList[goodsIndex].je / ticketInfo2.goodsList[goodsIndex].count, 8);
                     goods.thPrice = price;
-                    goods.taxfreeamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[temp1].je - ticketInfo2.goodsList[temp1].se);
-                    goods.tax = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[temp1].se);
-                    goods.taxamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[temp1].je);
-                    temp1++;
+                    goods.taxfreeamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[goodsIndex].je - ticketInfo2.goodsList[goodsIndex].se);
+                    goods.tax = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[goodsIndex].se);
+                    goods.taxamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[goodsIndex].je);
+                    goodsIndex++;
                 }
 
                 //开票结果
