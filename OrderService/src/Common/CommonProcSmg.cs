@@ -798,7 +798,7 @@ namespace OrderService.Common
             PayBaseInfo payBaseInfo = null;
             //1：支付通道1
             //0：总部
-            int payme = 0;
+            int payChannel = 0;
 
             StringBuilder strSql = new StringBuilder();
 
@@ -814,7 +814,7 @@ namespace OrderService.Common
                 DataTable dt = DbHelper.SelectAll(strSql.ToString(), prams);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    payme = DbUtils.GetInt(dt.Rows[0]["CUR_VAL"]);
+                    payChannel = DbUtils.GetInt(dt.Rows[0]["CUR_VAL"]);
                 }
 
 
@@ -825,10 +825,10 @@ namespace OrderService.Common
 
                 #region 支付通道1
 
-                // payme is read from BFCONFIG record 1. 1, 0 and 2 each pick a fixed block of
+                // payChannel is read from BFCONFIG record 1. 1, 0 and 2 each pick a fixed block of
                 // settings. Any other value leaves items empty, and PayBaseInfo then carries only
                 // the URLs below.
-                if (payme == 1)
+                if (payChannel == 1)
                 {
                     //**********************不加入SortedDictionary**********************
                     //商户号
@@ -884,7 +884,7 @@ namespace OrderService.Common
 
                 #region 总部
 
-                if (payme == 0)
+                if (payChannel == 0)
                 {
                     //**********************不加入SortedDictionary**********************
                     //商户号
@@ -940,7 +940,7 @@ namespace OrderService.Common
 
                 #region 支付通道2
 
-                if (payme == 2)
+                if (payChannel == 2)
                 {
                     //**********************不加入SortedDictionary**********************
                     //商户号
@@ -1051,7 +1051,7 @@ namespace OrderService.Common
             PayBaseInfo payBaseInfo = null;
             //1：支付通道1
             //0：总部
-            int payme = 0;
+            int payChannel = 0;
             List<PayBaseFkfsItem> items = null;
 
 
@@ -1121,7 +1121,7 @@ namespace OrderService.Common
                             // A row named PayChannels is not kept as a parameter. Its value
                             // selects which block of fixed values is appended below. int.Parse
                             // throws on a non-numeric value, and the catch then returns null.
-                            payme = int.Parse(item.value);
+                            payChannel = int.Parse(item.value);
                         }
                         else {
                             items.Add(item);
@@ -1147,7 +1147,7 @@ namespace OrderService.Common
             PayBaseFkfsItem item1 = null;
             // The values below are appended to whatever rows came from B2C_FKFSITEM. When the
             // query fails or returns no rows, null is returned before this point.
-            if (payme == 1)
+            if (payChannel == 1)
             {
 
                 item1 = new PayBaseFkfsItem();
@@ -1211,7 +1211,7 @@ namespace OrderService.Common
                     items.Add(item1);
                 }
             }
-            if (payme == 0)
+            if (payChannel == 0)
             {
                 //**********************不加入SortedDictionary**********************
                 //商户号
@@ -1248,7 +1248,7 @@ namespace OrderService.Common
                 item1.appbj = "1";
                 items.Add(item1);
             }
-            if (payme == 2)
+            if (payChannel == 2)
             {
                 //**********************不加入SortedDictionary**********************
                 //商户号
