@@ -149,7 +149,7 @@ namespace OrderService.Common
             }
 
             //构建参数
-            CYInterface_Request parma2 = new CYInterface_Request()
+            CYInterface_Request request = new CYInterface_Request()
             {
                 Jlbh = parma.orderNo,
                 Sktno = parma.sktno,
@@ -191,16 +191,16 @@ namespace OrderService.Common
                     return false;
             }
 
-            parma2.Data = p;
+            request.Data = p;
 
             //写报文
-            string newData = JsonHelper.ToJson(parma2);
+            string newData = JsonHelper.ToJson(request);
 
             object result = null;
 
             //调接口
             if (!CYInterface_ZHX.Proc.PosProc.General(
-                        JsonHelper.ToJson(parma2),
+                        JsonHelper.ToJson(request),
                         out result,
                         out msgInfo))
             {
@@ -258,7 +258,7 @@ namespace OrderService.Common
             #region 构建参数
             // Defaults for the first query: public-service trade type, interface "4", train mode.
             // The branches below overwrite them as needed.
-            var parma2 = new CYInterface_Request()
+            var request = new CYInterface_Request()
             {
                 Jlbh = parma.orderNo,
                 Sktno = parma.sktno,
@@ -285,7 +285,7 @@ namespace OrderService.Common
 
             };
 
-            parma2.Data = p;
+            request.Data = p;
             #endregion
 
 
@@ -301,15 +301,15 @@ namespace OrderService.Common
                 // this single call, so no train or ferry query is made.
                 if (parma.queryMHKY)
                 {
-                    parma2.TradeType = "MHKY_OfflineNew";
-                    parma2.InterfaceId = "5";
+                    request.TradeType = "MHKY_OfflineNew";
+                    request.InterfaceId = "5";
                     p.leaveType = "flt";
                     parma.leaveType = 0;
                     jkType = "1";
                 }
 
                 #region 写报文——火车
-                string newData = JsonHelper.ToJson(parma2);
+                string newData = JsonHelper.ToJson(request);
                 //调接口
                 object result = null;
 
@@ -317,7 +317,7 @@ namespace OrderService.Common
                 // is treated like "no trip of this mode", and msgInfo is overwritten by each later
                 // call.
                 CYInterface_ZHX.Proc.PosProc.General(
-                          JsonHelper.ToJson(parma2),
+                          JsonHelper.ToJson(request),
                           out result,
                           out msgInfo);
 
@@ -386,13 +386,13 @@ namespace OrderService.Common
                 #endregion
 
                 #region 尝试查海运
-                // p is shared with parma2.Data, so changing p.leaveType here changes the payload
+                // p is shared with request.Data, so changing p.leaveType here changes the payload
                 // serialised in the next call. The TradeType and InterfaceId from the train query
                 // are reused.
                 p.leaveType = "ferry";
                 parma.leaveType = 2;
                 CYInterface_ZHX.Proc.PosProc.General(
-                      JsonHelper.ToJson(parma2),
+                      JsonHelper.ToJson(request),
                       out result,
                       out msgInfo);
 
@@ -433,9 +433,9 @@ namespace OrderService.Common
 
                         // InterfaceId is reset to "4" because queryMHKY may have set it to "5"
                         // earlier, and this query must use the original flight interface.
-                        parma2.InterfaceId = "4";//默认为4
+                        request.InterfaceId = "4";//默认为4
                         CYInterface_ZHX.Proc.PosProc.General(
-                             JsonHelper.ToJson(parma2),
+                             JsonHelper.ToJson(request),
                              out result,
                              out msgInfo);
 
@@ -470,12 +470,12 @@ namespace OrderService.Common
                     // branch does not run in the negative-mode path.
                     if(orderIdentityInfo.tripInfoList == null || orderIdentityInfo.tripInfoList.Count == 0)
                     {
-                        parma2.TradeType = "MHKY_OfflineNew";
-                        parma2.InterfaceId = "5";
+                        request.TradeType = "MHKY_OfflineNew";
+                        request.InterfaceId = "5";
                         p.leaveType = "flt";
                         parma.leaveType = 0;
                         CYInterface_ZHX.Proc.PosProc.General(
-                             JsonHelper.ToJson(parma2),
+                             JsonHelper.ToJson(request),
                              out result,
                              out msgInfo);
 
@@ -521,8 +521,8 @@ namespace OrderService.Common
                 // interface "5". Otherwise leaveType must be 0, 1 or 2.
                 if (parma.queryMHKY)
                 {
-                    parma2.TradeType = "MHKY_OfflineNew";
-                    parma2.InterfaceId = "5";
+                    request.TradeType = "MHKY_OfflineNew";
+                    request.InterfaceId = "5";
                     p.leaveType = "flt";
                     parma.leaveType = 0;
                     jkType = "1";
@@ -549,11 +549,11 @@ namespace OrderService.Common
                 #endregion
 
                 #region 写报文
-                string newData = JsonHelper.ToJson(parma2);
+                string newData = JsonHelper.ToJson(request);
                 //调接口
                 object result = null;
                 if (!CYInterface_ZHX.Proc.PosProc.General(
-                            JsonHelper.ToJson(parma2),
+                            JsonHelper.ToJson(request),
                             out result,
                             out msgInfo))
                 {
@@ -687,7 +687,7 @@ namespace OrderService.Common
             }
 
             //构建参数
-            CYInterface_Request parma2 = new CYInterface_Request()
+            CYInterface_Request request = new CYInterface_Request()
             {
                 Jlbh = parma.orderNo,
                 Sktno = parma.sktno,
@@ -749,15 +749,15 @@ namespace OrderService.Common
             }
 
 
-            parma2.Data = p;
+            request.Data = p;
 
             //写报文
-            string newData = JsonHelper.ToJson(parma2);
+            string newData = JsonHelper.ToJson(request);
 
             object result = null;
 
             if (!CYInterface_ZHX.Proc.PosProc.General(
-                        JsonHelper.ToJson(parma2),
+                        JsonHelper.ToJson(request),
                         out result,
                         out msgInfo))
             {
@@ -821,7 +821,7 @@ namespace OrderService.Common
             try
             {
                 //构建参数
-                CYInterface_Request parma2 = new CYInterface_Request()
+                CYInterface_Request request = new CYInterface_Request()
                 {
                     Jlbh = paramInfo.orderNo,
                     Sktno = paramInfo.sktno,
@@ -831,14 +831,14 @@ namespace OrderService.Common
                 };
 
                 // The caller's request object is sent unchanged as the business data.
-                parma2.Data = paramInfo;
+                request.Data = paramInfo;
 
                 //写报文
-                string newData = JsonHelper.ToJson(parma2);
+                string newData = JsonHelper.ToJson(request);
 
                 object result = null;
                 if (!CYInterface_ZHX.Proc.PosProc.General(
-                            JsonHelper.ToJson(parma2),
+                            JsonHelper.ToJson(request),
                             out result,
                             out msgInfo))
                 {
