@@ -2003,18 +2003,18 @@ namespace OrderService.Proc
                 string format = "yyyyMMddHHmmss";//自定义格式。
                 string dt = DateTime.Now.ToString(format, cinfo);
 
-                string code = "";
-                string sktno1 = "";
-                string str = "";
-                string code1 = "";
-                sktno1 = ticketInfo.VellavanNo;
-                code = sktno1.PadLeft(6, '0');
+                string paddedSktno = "";
+                string sktno = "";
+                string orderNumber = "";
+                string paddedStoreCode = "";
+                sktno = ticketInfo.VellavanNo;
+                paddedSktno = sktno.PadLeft(6, '0');
 
-                code1 = paramInfo.storeCode.PadLeft(3, '0');
-                if (code1.Length > 3)
-                    code1 = code1.Substring(code1.Length - 3, 3);
+                paddedStoreCode = paramInfo.storeCode.PadLeft(3, '0');
+                if (paddedStoreCode.Length > 3)
+                    paddedStoreCode = paddedStoreCode.Substring(paddedStoreCode.Length - 3, 3);
 
-                str = dt + code1 + code + ticketInfo.Jlbh;
+                orderNumber = dt + paddedStoreCode + paddedSktno + ticketInfo.Jlbh;
 
 
                 PayInfo payInfo = new PayInfo
@@ -2024,7 +2024,7 @@ namespace OrderService.Proc
                     Ip = paramInfo.clientip,
                     Je = CommonUtils.StringToMoney(paramInfo.amount),
                     OrderTime = DateTime.Now,
-                    OrderNumber = str,
+                    OrderNumber = orderNumber,
                     SpName = "微信扫码购"
                 };
                 if (paramInfo.ddly == "12")
@@ -2084,7 +2084,7 @@ namespace OrderService.Proc
                         return result;
                     }
                     result = true;
-                    if (OrderProc_DB_SMG.UpdateSMG_FKFS(paramInfo.storeCode, paramInfo.paycode, paramInfo.paytype, "0", paramInfo.orderNum, nonce_str, cbi.CupReserved, sktno1, ticketInfo.Jlbh, payInfo, ""))
+                    if (OrderProc_DB_SMG.UpdateSMG_FKFS(paramInfo.storeCode, paramInfo.paycode, paramInfo.paytype, "0", paramInfo.orderNum, nonce_str, cbi.CupReserved, sktno, ticketInfo.Jlbh, payInfo, ""))
                     {
                         resultInfo = new Data.SMG_DataReqAndRes.R_PaymentParamInfo()
                         {
@@ -2124,7 +2124,7 @@ namespace OrderService.Proc
                     alipayInfo.agentId = PID;
                     alipayInfo.appAuthToken = TOKEN;
                     alipayInfo.seller = SUBPID;
-                    alipayInfo.outTradeNo = str;
+                    alipayInfo.outTradeNo = orderNumber;
                     alipayInfo.totalAmount = paramInfo.amount;
                     alipayInfo.fdbh = paramInfo.storeCode;
 
@@ -2132,7 +2132,7 @@ namespace OrderService.Proc
 
                     if (result)
                     {
-                        if (OrderProc_DB_SMG.UpdateSMG_FKFS(paramInfo.storeCode, paramInfo.paycode, paramInfo.paytype, "0", paramInfo.orderNum, "", "", sktno1, ticketInfo.Jlbh, payInfo, response.TradeNo))
+                        if (OrderProc_DB_SMG.UpdateSMG_FKFS(paramInfo.storeCode, paramInfo.paycode, paramInfo.paytype, "0", paramInfo.orderNum, "", "", sktno, ticketInfo.Jlbh, payInfo, response.TradeNo))
                         {
                             resultInfo = new Data.SMG_DataReqAndRes.R_PaymentParamInfo()
                             {
@@ -2393,18 +2393,18 @@ namespace OrderService.Proc
                 string format = "yyyyMMddHHmmss";//自定义格式。
                 string dt = DateTime.Now.ToString(format, cinfo);
 
-                string code = "";
-                string code1 = "";
-                string str = "";
+                string paddedSktno = "";
+                string paddedStoreCode = "";
+                string orderNumber = "";
                 string sktno=ticketInfo.VellavanNo ;
 
-                code1 = paramInfo.storeCode;
-                code = sktno.PadLeft(6, '0');
-                code1 = code1.PadLeft(3, '0');
-                if (code1.Length > 3)
-                    code1 = code1.Substring(code1.Length - 3, 3);
+                paddedStoreCode = paramInfo.storeCode;
+                paddedSktno = sktno.PadLeft(6, '0');
+                paddedStoreCode = paddedStoreCode.PadLeft(3, '0');
+                if (paddedStoreCode.Length > 3)
+                    paddedStoreCode = paddedStoreCode.Substring(paddedStoreCode.Length - 3, 3);
 
-                str = dt + code1 + code + ticketInfo.Jlbh;
+                orderNumber = dt + paddedStoreCode + paddedSktno + ticketInfo.Jlbh;
 
 
                 PayInfo payInfo = new PayInfo
@@ -2414,7 +2414,7 @@ namespace OrderService.Proc
                     Ip = paramInfo.clientip,
                     Je = CommonUtils.StringToMoney(paramInfo.amount),
                     OrderTime = DateTime.Now,
-                    OrderNumber = str,
+                    OrderNumber = orderNumber,
                     SpName = "微信扫码购"
                 };
                 string nonce_str = "";
