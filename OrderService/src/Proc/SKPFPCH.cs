@@ -21,9 +21,9 @@ namespace OrderService.Proc
         {
             bool flag = true;
             msgInfo = null;
-            OrderService.Data.R_PosOrderInfo ticketInfo2 = new OrderService.Data.R_PosOrderInfo();
-            ticketInfo2.goodsList = new List<PosVo.R_PosGoodsItemInfo>();
-            ticketInfo2.payList = new List<PosVo.R_PosOrderPayItemInfo>();
+            OrderService.Data.R_PosOrderInfo originalTicketInfo = new OrderService.Data.R_PosOrderInfo();
+            originalTicketInfo.goodsList = new List<PosVo.R_PosGoodsItemInfo>();
+            originalTicketInfo.payList = new List<PosVo.R_PosOrderPayItemInfo>();
 
             try
             {
@@ -95,7 +95,7 @@ namespace OrderService.Proc
                     // totalMoney is seeded from the header amount and then increased by each item
                     // amount in the loop below. It is overwritten with invoiceAmount before it is
                     // used, so only the later value matters.
-                    ticketInfo2.totalMoney = totalAmount;
+                    originalTicketInfo.totalMoney = totalAmount;
                 }
                 else
                 {
@@ -129,7 +129,7 @@ namespace OrderService.Proc
                         goodsItem.price = CommonService.Utils.Db.DbUtils.GetMoney(dtBilling.Rows[i]["LSDJ"]);
                         goodsItem.amount = CommonService.Utils.Db.DbUtils.GetMoney(dtBilling.Rows[i]["XSJE"]);
                         goodsItem.discount = CommonService.Utils.Db.DbUtils.GetMoney(dtBilling.Rows[i]["ZKJE"]);
-                        ticketInfo2.totalMoney += goodsItem.amount;
+                        originalTicketInfo.totalMoney += goodsItem.amount;
                         s.Length = 0;
                         s.Append(" select THSL from QTTHSL");
                         s.Append(" where SKTNO= :SKTNO AND JLBH = :JLBH AND TCKT_INX = :TCKT_INX AND INX = :INX AND SP_ID = :SP_ID ");
@@ -178,7 +178,7 @@ namespace OrderService.Proc
                             goodsItem.ythcount = 0;
                         }
 
-                        ticketInfo2.goodsList.Add(goodsItem);
+                        originalTicketInfo.goodsList.Add(goodsItem);
                     }
                 }
                 else
@@ -216,7 +216,7 @@ namespace OrderService.Proc
                         payItem.kpbj = CommonService.Utils.Db.DbUtils.GetInt(dtPay.Rows[i]["KPBJ"]);
                         payItem.yhqid = CommonService.Utils.Db.DbUtils.GetInt(dtPay.Rows[i]["YHQID"]);
                         payItem.totalMoney = payItem.money + payItem.extraMoney;
-                        ticketInfo2.payList.Add(payItem);
+                        originalTicketInfo.payList.Add(payItem);
                     }
                 }
                 else
@@ -226,7 +226,7 @@ namespace OrderService.Proc
                 }
 
                 int KPBJ = 0; int NOKPBJ = 0;
-                foreach (PosVo.R_PosOrderPayItemInfo payItem in ticketInfo2.payList)
+                foreach (PosVo.R_PosOrderPayItemInfo payItem in originalTicketInfo.payList)
                 {
                     if (payItem.kpbj == 1)
                     {
@@ -242,7 +242,7 @@ namespace OrderService.Proc
 
                 //计算商品的总金额
                 int amount = 0;
-                foreach (PosVo.R_PosGoodsItemInfo goods in ticketInfo2.goodsList)
+                foreach (PosVo.R_PosGoodsItemInfo goods in originalTicketInfo.goodsList)
                 {
                     amount += goods.amount;
                 }
@@ -254,7 +254,7 @@ namespace OrderService.Proc
                 }
 
                 int invoiceAmount = KPBJ;
-                ticketInfo2.totalMoney = invoiceAmount;
+                originalTicketInfo.totalMoney = invoiceAmount;
 
                 //待开票金额和商品原价总金额比例
                 double amountRate = 0;
@@ -264,10 +264,10 @@ namespace OrderService.Proc
 
                 int temp = 0; //每种商品已开票累计金额
                 //重新计算每种商品开票标准（价税合计）
-                for (int i = 0; i < ticketInfo2.goodsList.Count; i++)
+                for (int i = 0; i < originalTicketInfo.goodsList.Count; i++)
                 {
-                    PosVo.R_PosGoodsItemInfo goods = ticketInfo2.goodsList[i];
-                    if (i == ticketInfo2.goodsList.Count - 1)
+                    PosVo.R_PosGoodsItemInfo goods = originalTicketInfo.goodsList[i];
+                    if (i == originalTicketInfo.goodsList.Count - 1)
                     {
                         // The last item takes the remainder instead of a rounded share, so the
                         // item amounts always add up exactly to invoiceAmount. For example, 1000
@@ -280,29 +280,29 @@ namespace OrderService.Proc
                         // Tax is backed out of a tax-inclusive amount: se = je * rate / (1 +
                         // rate). For example, je 11300 at rate 0.13 gives 1300.
                         goods.se = CommonService.Utils.Common.CommonUtils.RoundMoney(goods.je * goods.xxsl / (1 + goods.xxsl));
-                        ticketInfo2.taxtotal = ticketInfo2.taxtotal + goods.se;
+                        originalTicketInfo.taxtotal = originalTicketInfo.taxtotal + goods.se;
                     }
                     else
                     {
                         goods.je = CommonService.Utils.Common.CommonUtils.RoundMoney(goods.amount * amountRate);
                         temp += goods.je;
                         goods.se = CommonService.Utils.Common.CommonUtils.RoundMoney(goods.je * goods.xxsl / (1 + goods.xxsl));
-                        ticketInfo2.taxtotal = ticketInfo2.taxtotal + goods.se;
+                        originalTicketInfo.taxtotal = originalTicketInfo.taxtotal + goods.se;
                     }
                 }
 
                 int goodsIndex = 0;
                 //根据每种商品的开票标准，重新计算每种商品的单价
-                foreach (PosVo.R_PosGoodsItemInfo goods in ticketInfo2.goodsList)
+                foreach (PosVo.R_PosGoodsItemInfo goods in originalTicketInfo.goodsList)
                 {
                     // This loop walks the list by index alongside the foreach, so goodsIndex must stay
                     // in step with the enumeration order. The unit price is the invoiced amount
                     // per unit, rounded to 8 decimal places.
-                    double price = Math.Round(ticketInfo2.goodsList[goodsIndex].je / ticketInfo2.goodsList[goodsIndex].count, 8);
+                    double price = Math.Round(originalTicketInfo.goodsList[goodsIndex].je / originalTicketInfo.goodsList[goodsIndex].count, 8);
                     goods.thPrice = price;
-                    goods.taxfreeamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[goodsIndex].je - ticketInfo2.goodsList[goodsIndex].se);
-                    goods.tax = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[goodsIndex].se);
-                    goods.taxamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(ticketInfo2.goodsList[goodsIndex].je);
+                    goods.taxfreeamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(originalTicketInfo.goodsList[goodsIndex].je - originalTicketInfo.goodsList[goodsIndex].se);
+                    goods.tax = CommonService.Utils.Common.CommonUtils.MoneyToDouble(originalTicketInfo.goodsList[goodsIndex].se);
+                    goods.taxamt = CommonService.Utils.Common.CommonUtils.MoneyToDouble(originalTicketInfo.goodsList[goodsIndex].je);
                     goodsIndex++;
                 }
 
@@ -353,7 +353,7 @@ namespace OrderService.Proc
                         SKTNO_TH = ticketInfo.cashierNo,
                         JLBH_TH = (int)ticketInfo.flowNo,
                         KPRQ = DateTime.Now,
-                        HSJE = ticketInfo2.totalMoney,
+                        HSJE = originalTicketInfo.totalMoney,
                         SKTNO = ticketInfo.cashierNoOld,
                         JLBH = (int)ticketInfo.flowNoOld,
                         JYJE = totalAmount,
@@ -428,7 +428,7 @@ namespace OrderService.Proc
                     }
                 }
 
-                foreach (PosVo.R_PosGoodsItemInfo ticketgoods in ticketInfo2.goodsList)
+                foreach (PosVo.R_PosGoodsItemInfo ticketgoods in originalTicketInfo.goodsList)
                 {
                     foreach (PosVo.R_PosGoodsItemInfo goods in ticketInfo.goodsList)
                     {
