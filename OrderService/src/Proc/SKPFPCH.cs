@@ -270,11 +270,10 @@ namespace OrderService.Proc
                     if (i == originalTicketInfo.goodsList.Count - 1)
                     {
                         // The last item takes the remainder instead of a rounded share, so the
-                        // item amounts always add up exactly to invoiceAmount. For example, 1000
-                        // split over items of 300, 300 and 400 with rate 1/3 gives 100, 100 and
-                        // then 800 minus 200 left for the last... that is, 1000 minus 200 equals
-                        // 800 is not the case; the last item gets invoiceAmount minus the running
-                        // total of the earlier rounded shares.
+                        // item amounts always add up exactly to invoiceAmount: the last item gets
+                        // invoiceAmount minus the running total of the earlier rounded shares. For
+                        // example, 100 over items of 300, 300 and 400 (rate 0.1) gives 30, 30 and
+                        // then 100 minus 60, that is 40.
                         temp = invoiceAmount - temp;
                         goods.je = temp;
                         // Tax is backed out of a tax-inclusive amount: se = je * rate / (1 +
