@@ -392,7 +392,7 @@ namespace OrderService.Proc
             #endregion
             #region 预售单退货
             //如果是预售订单，修改预售商付款金额
-            if (orderInfo.OrderFunction == 4)
+            if (orderInfo.OrderFunction == (int)OrderFunction.Presale)
             {
                 // The pre-sale accounting date may be stored with '.' or '/' separators. It is
                 // normalised to '-' so Convert.ToDateTime parses it consistently.

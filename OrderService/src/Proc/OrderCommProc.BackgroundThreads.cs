@@ -440,7 +440,7 @@ namespace OrderService.Proc
                     else
                     {
                         //如果订单功能是定金单，则不回流
-                        if (ticketInfo.OrderFunction == 1)
+                        if (ticketInfo.OrderFunction == (int)OrderFunction.DJD)
                         {
                             continue;
                         }
@@ -489,7 +489,7 @@ namespace OrderService.Proc
                     else
                     {
                         //如果订单功能是定金单 则 回流
-                        if (ticketInfo.OrderFunction != 1)
+                        if (ticketInfo.OrderFunction != (int)OrderFunction.DJD)
                         {
                             LogHelper.Info("订单回流接口：非定金单的订单不回流：[" + ticketInfo.OrderNo + "],订单功能：" + ticketInfo.OrderFunction);
                             TaxOrderDB.UpDatePos_DDHL(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, "", 1, "订单功能不需要回流：" + ticketInfo.OrderFunction, out msgInfo);
@@ -513,7 +513,7 @@ namespace OrderService.Proc
                     else
                     {
                         //如果订单功能订金单则回流
-                        if (ticketInfo.OrderFunction != 1)
+                        if (ticketInfo.OrderFunction != (int)OrderFunction.DJD)
                         {
                             continue;
                         }

@@ -51,7 +51,7 @@ namespace OrderService.Proc
                     return false;
                 }
             }
-            if (paramInfo.orderFunction == 1)//定金单特殊处理
+            if (paramInfo.orderFunction == (int)OrderFunction.DJD)//定金单特殊处理
             {
                 if (string.IsNullOrEmpty(paramInfo.phone))
                 {
@@ -95,7 +95,7 @@ namespace OrderService.Proc
                     orderInfo.OrderFunction = paramInfo.orderFunction;
                 }
                 //定金单订单特殊处理
-                if (orderInfo.OrderFunction == 1)
+                if (orderInfo.OrderFunction == (int)OrderFunction.DJD)
                 {
                     //订金单电话信息
                     orderInfo.Phone = paramInfo.phone;
