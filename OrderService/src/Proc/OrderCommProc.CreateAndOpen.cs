@@ -216,9 +216,9 @@ namespace OrderService.Proc
                     ChangeMoney = 0
                 };
 
-                VELLAVAN vellavanInfoTmp;
-                BaseService.Common.VELLAVANProc.GetVELLAVANInfo(ticketInfo.VellavanNo, ticketInfo.StoreCode, out vellavanInfoTmp, out msgInfo);
-                if (vellavanInfoTmp == null)
+                VELLAVAN vellavanInfo;
+                BaseService.Common.VELLAVANProc.GetVELLAVANInfo(ticketInfo.VellavanNo, ticketInfo.StoreCode, out vellavanInfo, out msgInfo);
+                if (vellavanInfo == null)
                 {
                     msgInfo = CommonService.PubData.ErrorMsg.E2001("没有查到款台配置");
                     return false;
@@ -435,8 +435,8 @@ namespace OrderService.Proc
                             if (string.IsNullOrEmpty(paramInfo.xshth))
                             {
                                 #region 配置参数
-                                bool checkCSricesult = GoodsProc.CheckGoodsBMOrCSMCDM(int.Parse(paramInfo.storeCode), goods, deptId, shopId, vellavanInfoTmp, out msgInfo);
-                                if (!checkCSricesult)
+                                bool checkCSResult = GoodsProc.CheckGoodsBMOrCSMCDM(int.Parse(paramInfo.storeCode), goods, deptId, shopId, vellavanInfo, out msgInfo);
+                                if (!checkCSResult)
                                 {
                                     return false;
                                 }
@@ -519,7 +519,7 @@ namespace OrderService.Proc
 
                 #region 订单操作进入
                 string CSBS = "";
-                if (vellavanInfoTmp.projectCode != ((int)ProjectCode.yz).ToString() && vellavanInfoTmp.projectCode != ((int)ProjectCode.zt).ToString())
+                if (vellavanInfo.projectCode != ((int)ProjectCode.yz).ToString() && vellavanInfo.projectCode != ((int)ProjectCode.zt).ToString())
                 {
                     CSBS = "1";
                 }
