@@ -1390,8 +1390,7 @@ namespace OrderService.Common
             {
                 // Convert.ChangeType uses the current culture, so a decimal or date string depends
                 // on the server's culture settings.
-                var val = System.Convert.ChangeType(value, t);
-                return val;
+                return System.Convert.ChangeType(value, t);
             }
         }
         #endregion

@@ -674,8 +674,7 @@ namespace OrderService.Common
             AlipayTradeCreateRequest request = new AlipayTradeCreateRequest();
             request.BizContent = biz_content;
             var parameters = request.GetParameters();
-            AlipayTradeCreateResponse response = client.Execute(request, null, appAuthToken);
-            return response;
+            return client.Execute(request, null, appAuthToken);
         }
 
         /// <summary>
@@ -778,8 +777,7 @@ namespace OrderService.Common
             AlipayTradeQueryRequest request = new AlipayTradeQueryRequest();
             request.BizContent = biz_content;
             var parameters = request.GetParameters();
-            AlipayTradeQueryResponse response = client.Execute(request);
-            return response;
+            return client.Execute(request);
         }
 
         /// <summary>

@@ -729,8 +729,7 @@ namespace OrderService.Proc
                 {
                     return false;
                 }
-                var bRet = TaxOrderProc.Order_KAB_Sale_ZD(ticketInfo, out msgInfo);
-                return bRet;
+                return TaxOrderProc.Order_KAB_Sale_ZD(ticketInfo, out msgInfo);
             }
             catch (Exception)
             {
@@ -762,8 +761,7 @@ namespace OrderService.Proc
                 {
                     return false;
                 }
-                var bRet = TaxOrderProc.Order_KAB_Cancel_ZD(ticketInfo, out msgInfo);
-                return bRet;
+                return TaxOrderProc.Order_KAB_Cancel_ZD(ticketInfo, out msgInfo);
             }
             catch (Exception)
             {

@@ -786,8 +786,7 @@ namespace OrderService.Proc
                     query.Append(value).Append(",");
                 }
             }
-            string pargms = query.ToString().Substring(0, query.Length - 1);
-            return pargms;
+            return query.ToString().Substring(0, query.Length - 1);
         }
 
         /// <summary>
