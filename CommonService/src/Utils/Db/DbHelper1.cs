@@ -28,7 +28,7 @@ namespace CommonService.Utils.Db
             user = USER;
             pwd = PWD;
             providerName = ProviderName;
-            return BaseClass2.GetDataprovider(dns, user, pwd, providerName);
+            return ServerProviderFactory.GetDataprovider(dns, user, pwd, providerName);
         }
 
         /// <summary>

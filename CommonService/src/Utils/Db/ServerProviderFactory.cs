@@ -6,7 +6,7 @@ using BaseUtilsNew;
 
 namespace CommonService.Utils.Db
 {
-    public class BaseClass2
+    public class ServerProviderFactory
     {
        /// <summary>
        /// Decrypts the stored password and then builds the provider. If decryption throws, the
