@@ -10,7 +10,7 @@ namespace CommonService.Utils.Db
     /// Keeps the last connection settings in static fields, so every call after PosProvider uses
     /// whichever server was set most recently, across all threads.
     /// </summary>
-    public class DbHelper1
+    public class ServerDbHelper
     {
         public static string dns = "";
         public static string user = "";
@@ -107,7 +107,7 @@ namespace CommonService.Utils.Db
             try
             {
                 _provider.BeginTransaction();
-                retCount = DbHelper1.InsertOrUpdateSql(_provider, sql, arg);
+                retCount = ServerDbHelper.InsertOrUpdateSql(_provider, sql, arg);
                 _provider.CommitTransaction();
             }
             catch (Exception E)
@@ -125,7 +125,7 @@ namespace CommonService.Utils.Db
             try
             {
                 _provider.BeginTransaction();
-                retCount = DbHelper1.InsertOrUpdateSql(_provider, sql, arg, writeLog);
+                retCount = ServerDbHelper.InsertOrUpdateSql(_provider, sql, arg, writeLog);
                 _provider.CommitTransaction();
             }
             catch (Exception E)
@@ -148,7 +148,7 @@ namespace CommonService.Utils.Db
             try
             {
                 _provider.BeginTransaction();
-                retCount = DbHelper1.DeleteSql(_provider, sql, arg);
+                retCount = ServerDbHelper.DeleteSql(_provider, sql, arg);
                 _provider.CommitTransaction();
             }
             catch (Exception E)
