@@ -55,7 +55,7 @@ namespace CommonService.Utils.Db
            }
            else
            {
-               string ss = ConfigurationManager.AppSettings["POOL"];
+               string pool = ConfigurationManager.AppSettings["POOL"];
                string charset = ConfigurationManager.AppSettings["CHARSET"];
                if(string.IsNullOrEmpty(charset))
                {
@@ -66,13 +66,13 @@ namespace CommonService.Utils.Db
                // The DSN is expected as "host,port,database". Fewer than three parts throws
                // IndexOutOfRangeException.
                string[] strs = DSNstr.Split(new char[] { ',' });
-               string h = strs[0];
-               string p = strs[1];
-               string d = strs[2];
-               connstr += ("Data Source="+h+";Port="+p+";Database="+d+";User Id="+USER+";Password="+PWD+";charset='"+charset+"';");
+               string host = strs[0];
+               string port = strs[1];
+               string database = strs[2];
+               connstr += ("Data Source="+host+";Port="+port+";Database="+database+";User Id="+USER+";Password="+PWD+";charset='"+charset+"';");
                // The POOL setting is appended verbatim after the charset part, so it should hold
                // further key=value pairs.
-               connstr = connstr + ss;
+               connstr = connstr + pool;
            }
 
 
