@@ -1146,8 +1146,7 @@ namespace CommonService.Utils.Db
             // throws NullReferenceException.
             ConstructorInfo ci = type.GetConstructor(new Type[] { typeof(String) });
             object[] args = new object[] { connstr };
-            IDataProvider dp = (IDataProvider)ci.Invoke(args);
-            return dp;
+            return (IDataProvider)ci.Invoke(args);
         }
         
         //分支的初始化新数据库链接
@@ -1212,8 +1211,7 @@ namespace CommonService.Utils.Db
             // As in InitProvider, the resolved type needs a single-string constructor.
             ConstructorInfo ci = type.GetConstructor(new Type[] { typeof(String) });
             object[] args = new object[] { connstr };
-            IDataProvider dp = (IDataProvider)ci.Invoke(args);
-            return dp;
+            return (IDataProvider)ci.Invoke(args);
         }
     }
 

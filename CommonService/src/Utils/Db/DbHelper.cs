@@ -185,54 +185,41 @@ namespace CommonService.Utils.Db
         }
         public static DataTable SelectAll(string sql)
         {
-            string sqlU = sql;
             IDataProvider objProvider = PosProvider();
-            return objProvider.ExecuteTable(sqlU);
+            return objProvider.ExecuteTable(sql);
         }
         public static IDataParameter[] ExecuteProcedure(IDataProvider _provider, string proName, string ParamStr)
         {
-            IDataParameter[] ss = _provider.ExecuteProcedure(proName, ParamStr);
-
-            return ss;
+            return _provider.ExecuteProcedure(proName, ParamStr);
         }
         public static object ExecuteProcedure(IDataProvider _provider, string proName, ProcxsjlReq ParamStr)
         {
-            object ss = _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq), ParamStr);
-
-            return ss;
+            return _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq), ParamStr);
         }
         public static object ExecuteProcedure(IDataProvider _provider, string proName, ProcxsjlReq1 ParamStr)
         {
-            object ss = _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq1), ParamStr);
-
-            return ss;
+            return _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq1), ParamStr);
         }
         public static object ExecuteProcedure(IDataProvider _provider, string proName, ProcxsjlReq2 ParamStr)
         {
-            object ss = _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq2), ParamStr);
-
-            return ss;
+            return _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq2), ParamStr);
         }
         public static object ExecuteProcedure(IDataProvider _provider, string proName, ProcxsjlReq3 ParamStr)
         {
             // Passes typeof(ProcxsjlReq3) so parameters are described by the argument's own type.
-            object ss = _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq3), ParamStr);
-
-            return ss;
+            return _provider.ExecuteProcedure(proName, typeof(ProcxsjlReq3), ParamStr);
         }
 
         public static object ExecuteProcedure(string proName, BHZT_Req ParamStr)
         {
             IDataProvider _provider = PosProvider();
-            object ss = _provider.ExecuteProcedure(proName, typeof(BHZT_Req), ParamStr);
-            return ss;
+            return _provider.ExecuteProcedure(proName, typeof(BHZT_Req), ParamStr);
         }
 
         public static object ExecuteProcedure(string proName, object ParamStr)
         {
             IDataProvider _provider = PosProvider();
-            object ss = _provider.ExecuteProcedure(proName, typeof(object), ParamStr);
-            return ss;
+            return _provider.ExecuteProcedure(proName, typeof(object), ParamStr);
         }
         public static DataTable SelectAll(string sql, object arg)
         {

@@ -125,8 +125,7 @@ namespace CommonService.Utils.Db
             // throw.
             if (data == null || string.IsNullOrEmpty(data.ToString()))
                 return DateTime.MinValue;
-            DateTime temp = Convert.ToDateTime(data.ToString());
-            return temp;
+            return Convert.ToDateTime(data.ToString());
         }
         
         /// <summary>

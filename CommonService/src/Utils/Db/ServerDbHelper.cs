@@ -37,15 +37,12 @@ namespace CommonService.Utils.Db
         /// </summary>
         public static DataTable SelectAll(string sql)
         {
-            string sqlU = sql;
             IDataProvider objProvider = PosProvider(dns,user,pwd,providerName);
-            return objProvider.ExecuteTable(sqlU);
+            return objProvider.ExecuteTable(sql);
         }
         public static IDataParameter[] ExecuteProcedure(IDataProvider _provider, string proName, string ParamStr)
         {
-            IDataParameter[] ss = _provider.ExecuteProcedure(proName, ParamStr);
-
-            return ss;
+            return _provider.ExecuteProcedure(proName, ParamStr);
         }
         public static DataTable SelectAll(string sql, object arg)
         {

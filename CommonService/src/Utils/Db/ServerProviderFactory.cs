@@ -24,8 +24,7 @@ namespace CommonService.Utils.Db
                 catch { }
             }
 
-            IDataProvider dp = InitProvider(dsn, user, pwd, providerName);
-            return dp;
+            return InitProvider(dsn, user, pwd, providerName);
 
         }
     
