@@ -1085,15 +1085,15 @@ namespace CommonService.Utils.Db
             // SERVER is expected as "host,port,db". "dbhost,1521,orcl" yields "orcl". With no
             // comma, iPort1 is -1, iPort2 is 0, and the whole setting is used.
             string strDatabase = strServer.Substring(iPort2, strServer.Length - iPort2);
-            string iDataProvider = ConfigurationManager.AppSettings["USER"]; //user
-            string strUserID = ConfigurationManager.AppSettings["PWD"]; //pwd
+            string user = ConfigurationManager.AppSettings["USER"]; //user
+            string pwd = ConfigurationManager.AppSettings["PWD"]; //pwd
             string providerName = ConfigurationManager.AppSettings["providerName"];
 
             if (providerName.ToLower().Contains("oracle"))
             {
                 // Only Oracle produces a string. Any other providerName returns an empty string.
-                connstr = "Data Source=" + strDatabase + ";User ID=" + iDataProvider + ";Password=" +
-                          strUserID + ";Min Pool Size=1; Max Pool Size=100;";
+                connstr = "Data Source=" + strDatabase + ";User ID=" + user + ";Password=" +
+                          pwd + ";Min Pool Size=1; Max Pool Size=100;";
             }
             return connstr;
         }
