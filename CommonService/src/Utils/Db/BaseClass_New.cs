@@ -924,7 +924,7 @@ namespace CommonService.Utils.Db
         private static string GetSybaseConnstr(string DSNstr, string user, string pwd)
         {
             string POOL = ConfigurationManager.AppSettings["POOL"];
-            string mysqlDBConnString = "Data Source=";
+            string connstr = "Data Source=";
 
             string[] dataresources = DSNstr.Split(';');
 
@@ -935,7 +935,7 @@ namespace CommonService.Utils.Db
             {
                 if (DSNstr.IndexOf(",") <= 0) //没有指定端口号
                 {
-                    mysqlDBConnString += DSNstr + "; ";
+                    connstr += DSNstr + "; ";
                 }
                 else
                 {
@@ -944,7 +944,7 @@ namespace CommonService.Utils.Db
                     string port = strarr[1];
                     string dbname = strarr[2];
 
-                    mysqlDBConnString += drivename + ";Port= " + port + ";Database=" + dbname;
+                    connstr += drivename + ";Port= " + port + ";Database=" + dbname;
                 }
             }
             else //多节点
@@ -957,17 +957,17 @@ namespace CommonService.Utils.Db
                     string[] strarr = dataresources[i].Split(',');
                     if (strarr.Length <= 1)
                     {
-                        mysqlDBConnString = mysqlDBConnString ?? "";
+                        connstr = connstr ?? "";
                     }
                     else
                     {
                         string drivename = strarr[0];
                         string port = strarr[1];
-                        mysqlDBConnString += drivename + ";Port= " + port;
+                        connstr += drivename + ";Port= " + port;
                         if (strarr.Length == 3)
                         {
                             dbname = strarr[2];
-                           mysqlDBConnString += ";Database=" + dbname ;
+                           connstr += ";Database=" + dbname ;
                         }
 
                     }
@@ -976,18 +976,18 @@ namespace CommonService.Utils.Db
 
          
 
-            mysqlDBConnString += ";UID=" + user + ";PWD=" + pwd + ";";
+            connstr += ";UID=" + user + ";PWD=" + pwd + ";";
             // Sybase strings always end with charset cp850. POOL is read but not appended.
-            mysqlDBConnString += "charset=cp850;";
+            connstr += "charset=cp850;";
 
-            return mysqlDBConnString;
+            return connstr;
         }
 
         private static string GetSqlLiteConnstr(string DSNstr, string user, string pwd)
         {
             string POOL = ConfigurationManager.AppSettings["POOL"];
           
-            string mysqlDBConnString = "Data Source=";
+            string connstr = "Data Source=";
             string[] dataresources = DSNstr.Split(';');
 
             // Same dsn parsing as Sybase: a single "host" or "host,port,db", or ';'-separated
@@ -996,7 +996,7 @@ namespace CommonService.Utils.Db
             {
                 if (DSNstr.IndexOf(",") <= 0) //没有指定端口号
                 {
-                    mysqlDBConnString += DSNstr + "; ";
+                    connstr += DSNstr + "; ";
                 }
                 else
                 {
@@ -1005,7 +1005,7 @@ namespace CommonService.Utils.Db
                     string port = strarr[1];
                     string dbname = strarr[2];
 
-                    mysqlDBConnString += drivename + ";Port= " + port + ";Database=" + dbname;
+                    connstr += drivename + ";Port= " + port + ";Database=" + dbname;
                 }
             }
             else //多节点
@@ -1016,17 +1016,17 @@ namespace CommonService.Utils.Db
                     string[] strarr = dataresources[i].Split(',');
                     if (strarr.Length <= 1)
                     {
-                        mysqlDBConnString = mysqlDBConnString ?? "";
+                        connstr = connstr ?? "";
                     }
                     else
                     {
                         string drivename = strarr[0];
                         string port = strarr[1];
-                        mysqlDBConnString += drivename + ";Port= " + port;
+                        connstr += drivename + ";Port= " + port;
                         if (strarr.Length == 3)
                         {
                             dbname = strarr[2];
-                            mysqlDBConnString += ";Database=" + dbname;
+                            connstr += ";Database=" + dbname;
                         }
 
                     }
@@ -1037,9 +1037,9 @@ namespace CommonService.Utils.Db
         
             // POOL is appended as-is after the final ';', so it must itself be key=value pairs, or
             // empty.
-            mysqlDBConnString += ";UID=" + user + ";PWD=" + pwd + ";" + POOL;
+            connstr += ";UID=" + user + ";PWD=" + pwd + ";" + POOL;
 
-            return mysqlDBConnString;
+            return connstr;
 
         }
 
