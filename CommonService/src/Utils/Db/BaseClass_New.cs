@@ -940,11 +940,11 @@ namespace CommonService.Utils.Db
                 else
                 {
                     string[] strarr = DSNstr.Split(',');
-                    string drivename = strarr[0];
+                    string host = strarr[0];
                     string port = strarr[1];
                     string dbname = strarr[2];
 
-                    connstr += drivename + ";Port= " + port + ";Database=" + dbname;
+                    connstr += host + ";Port= " + port + ";Database=" + dbname;
                 }
             }
             else //多节点
@@ -961,9 +961,9 @@ namespace CommonService.Utils.Db
                     }
                     else
                     {
-                        string drivename = strarr[0];
+                        string host = strarr[0];
                         string port = strarr[1];
-                        connstr += drivename + ";Port= " + port;
+                        connstr += host + ";Port= " + port;
                         if (strarr.Length == 3)
                         {
                             dbname = strarr[2];
@@ -1001,11 +1001,11 @@ namespace CommonService.Utils.Db
                 else
                 {
                     string[] strarr = DSNstr.Split(',');
-                    string drivename = strarr[0];
+                    string host = strarr[0];
                     string port = strarr[1];
                     string dbname = strarr[2];
 
-                    connstr += drivename + ";Port= " + port + ";Database=" + dbname;
+                    connstr += host + ";Port= " + port + ";Database=" + dbname;
                 }
             }
             else //多节点
@@ -1020,9 +1020,9 @@ namespace CommonService.Utils.Db
                     }
                     else
                     {
-                        string drivename = strarr[0];
+                        string host = strarr[0];
                         string port = strarr[1];
-                        connstr += drivename + ";Port= " + port;
+                        connstr += host + ";Port= " + port;
                         if (strarr.Length == 3)
                         {
                             dbname = strarr[2];
@@ -1054,14 +1054,14 @@ namespace CommonService.Utils.Db
             // "dbhost,5432,pos,Pooling=true" gives
             // Server=dbhost;Port=5432;...;Pooling=true;SearchPath='pos';
             string[] strarr = DSNstr.Split(',');
-            string drivename = strarr[0];
+            string host = strarr[0];
             string port = strarr[1];
             string dbname = strarr[2];
             string POOL = strarr[3];
 
 
           
-            connstr = connstr + "Server=" + drivename + ";Port=" + port + ";User Id=" + USER + ";Password=" + PWD +
+            connstr = connstr + "Server=" + host + ";Port=" + port + ";User Id=" + USER + ";Password=" + PWD +
                       ";" + POOL + ";SearchPath='" + dbname + "';";
 
               
@@ -1180,10 +1180,10 @@ namespace CommonService.Utils.Db
                     charset = "utf8";
                 }
                 string[] strarr = DSNstr.Split(',');
-                string drivename = strarr[0];
+                string host = strarr[0];
                 string port = strarr[1];
                 string dbname = strarr[2];
-                connstr = connstr + "Data Source=" + drivename + ";Port=" + port + ";Database=" + dbname +
+                connstr = connstr + "Data Source=" + host + ";Port=" + port + ";Database=" + dbname +
                           ";User Id=" + USER + ";Password=" +
                           PWD + ";SSL Mode=None;charset='" + charset + "';";
                 // POOL follows the closing ';' directly, so it must be empty or key=value pairs.
@@ -1199,10 +1199,10 @@ namespace CommonService.Utils.Db
                 }
                 connstr = "";
                 string[] strarr = DSNstr.Split(',');
-                string drivename = strarr[0];
+                string host = strarr[0];
                 string port = strarr[1];
                 string dbname = strarr[2];
-                connstr = connstr + "Data Source=" + drivename + ";Port=" + port + ";Database=" + dbname +
+                connstr = connstr + "Data Source=" + host + ";Port=" + port + ";Database=" + dbname +
                           ";User Id=" + USER + ";Password=" +
                           PWD + ";charset='" + charset + "';";
                 connstr += POOL;
