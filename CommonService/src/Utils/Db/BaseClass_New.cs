@@ -169,8 +169,6 @@ namespace CommonService.Utils.Db
                     pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
                     dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
                     _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
-                    // dt holds VAL when it is a byte array, otherwise null.
-                    var dt = dt1.Rows[0]["VAL"] as byte[];
                     try
                     {
                         // If decryption fails, pwd keeps the text form of VAL read above.
@@ -233,7 +231,6 @@ namespace CommonService.Utils.Db
                     pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
                     dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
                     _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
-                    var dt = dt1.Rows[0]["VAL"] as byte[];
                     try
                     {
                          pwd = _dc.DecFromByte((byte[])dt1.Rows[0]["VAL"]);
