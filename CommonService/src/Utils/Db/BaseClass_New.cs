@@ -162,17 +162,17 @@ namespace CommonService.Utils.Db
                 sqlstr.Append("select MC,VAL,DB_TYPE,CONN_STR from SYSTEMINFO");
                 sqlstr.Append(" where ID=:ID  ");
                 pars = new { ID = 500 };
-                DataTable dt1 = provider.ExecuteTable(sqlstr.ToString(), pars);
-                if (dt1 != null && dt1.Rows.Count > 0)
+                DataTable systemInfo = provider.ExecuteTable(sqlstr.ToString(), pars);
+                if (systemInfo != null && systemInfo.Rows.Count > 0)
                 {
-                    user = DbUtils.GetString(dt1.Rows[0]["MC"]);
-                    pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
-                    dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
-                    _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
+                    user = DbUtils.GetString(systemInfo.Rows[0]["MC"]);
+                    pwd = DbUtils.GetString(systemInfo.Rows[0]["VAL"]);
+                    dsn = DbUtils.GetString(systemInfo.Rows[0]["CONN_STR"]);
+                    _dbType = DbUtils.GetInt(systemInfo.Rows[0]["DB_TYPE"]);
                     try
                     {
                         // If decryption fails, pwd keeps the text form of VAL read above.
-                        pwd = _dc.DecFromByte((byte[])dt1.Rows[0]["VAL"]);
+                        pwd = _dc.DecFromByte((byte[])systemInfo.Rows[0]["VAL"]);
                     }
                     catch
                     { }
@@ -224,16 +224,16 @@ namespace CommonService.Utils.Db
                 sqlstr.Append("select MC,VAL,DB_TYPE,CONN_STR from SYSTEMINFO");
                 sqlstr.Append(" where ID=:ID  ");
                 pars = new { ID = 500 };
-                DataTable dt1 = provider.ExecuteTable(sqlstr.ToString(), pars);
-                if (dt1 != null && dt1.Rows.Count > 0)
+                DataTable systemInfo = provider.ExecuteTable(sqlstr.ToString(), pars);
+                if (systemInfo != null && systemInfo.Rows.Count > 0)
                 {
-                    user = DbUtils.GetString(dt1.Rows[0]["MC"]);
-                    pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
-                    dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
-                    _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
+                    user = DbUtils.GetString(systemInfo.Rows[0]["MC"]);
+                    pwd = DbUtils.GetString(systemInfo.Rows[0]["VAL"]);
+                    dsn = DbUtils.GetString(systemInfo.Rows[0]["CONN_STR"]);
+                    _dbType = DbUtils.GetInt(systemInfo.Rows[0]["DB_TYPE"]);
                     try
                     {
-                         pwd = _dc.DecFromByte((byte[])dt1.Rows[0]["VAL"]);
+                         pwd = _dc.DecFromByte((byte[])systemInfo.Rows[0]["VAL"]);
                     }
                     catch
                     { }
@@ -385,16 +385,16 @@ namespace CommonService.Utils.Db
                     sqlstr.Append(" where ID=:ID  ");
                     Object pars = new Object();
                     pars = new { ID = 500 };
-                    DataTable dt1 = dp1.ExecuteTable(sqlstr.ToString(), pars);
-                    if (dt1 != null && dt1.Rows.Count > 0)
+                    DataTable systemInfo = dp1.ExecuteTable(sqlstr.ToString(), pars);
+                    if (systemInfo != null && systemInfo.Rows.Count > 0)
                     {
-                        user = DbUtils.GetString(dt1.Rows[0]["MC"]);
-                        pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
-                        dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
-                        _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
+                        user = DbUtils.GetString(systemInfo.Rows[0]["MC"]);
+                        pwd = DbUtils.GetString(systemInfo.Rows[0]["VAL"]);
+                        dsn = DbUtils.GetString(systemInfo.Rows[0]["CONN_STR"]);
+                        _dbType = DbUtils.GetInt(systemInfo.Rows[0]["DB_TYPE"]);
                         try
                         {
-                            pwd = _dc.DecFromByte((byte[])dt1.Rows[0]["VAL"]);
+                            pwd = _dc.DecFromByte((byte[])systemInfo.Rows[0]["VAL"]);
                         }
                         catch
                         { }
@@ -501,15 +501,15 @@ namespace CommonService.Utils.Db
                     Object pars = new Object();
                     // ID is sent as a string, such as "500007", for the :ID parameter.
                     pars = new { ID = sysid };
-                    DataTable dt1 = dp1.ExecuteTable(sqlstr.ToString(), pars);
-                    if (dt1 != null && dt1.Rows.Count > 0)
+                    DataTable systemInfo = dp1.ExecuteTable(sqlstr.ToString(), pars);
+                    if (systemInfo != null && systemInfo.Rows.Count > 0)
                     {
-                        user = DbUtils.GetString(dt1.Rows[0]["MC"]);
-                        pwd = DbUtils.GetString(dt1.Rows[0]["VAL"]);
-                        dsn = DbUtils.GetString(dt1.Rows[0]["CONN_STR"]);
-                        _dbType = DbUtils.GetInt(dt1.Rows[0]["DB_TYPE"]);
+                        user = DbUtils.GetString(systemInfo.Rows[0]["MC"]);
+                        pwd = DbUtils.GetString(systemInfo.Rows[0]["VAL"]);
+                        dsn = DbUtils.GetString(systemInfo.Rows[0]["CONN_STR"]);
+                        _dbType = DbUtils.GetInt(systemInfo.Rows[0]["DB_TYPE"]);
                         try
-                        { pwd = _dc.DecFromByte((byte[])dt1.Rows[0]["VAL"]); }
+                        { pwd = _dc.DecFromByte((byte[])systemInfo.Rows[0]["VAL"]); }
                         catch
                         { }
 
@@ -661,21 +661,21 @@ namespace CommonService.Utils.Db
                     sqlstr.Append(" where ID LIKE '500%'");
                     Object pars = new Object();
                     pars = new { ID = sysid };
-                    DataTable dt1 = dp1.ExecuteTable(sqlstr.ToString(), pars);
-                    if (dt1 != null && dt1.Rows.Count > 0)
+                    DataTable systemInfo = dp1.ExecuteTable(sqlstr.ToString(), pars);
+                    if (systemInfo != null && systemInfo.Rows.Count > 0)
                     {
-                        for (int i = 0; i < dt1.Rows.Count; i++)
+                        for (int i = 0; i < systemInfo.Rows.Count; i++)
                         {
-                            user = DbUtils.GetString(dt1.Rows[i]["MC"]);
-                            pwd = DbUtils.GetString(dt1.Rows[i]["VAL"]);
-                            dsn = DbUtils.GetString(dt1.Rows[i]["CONN_STR"]);
-                            _dbType = DbUtils.GetInt(dt1.Rows[i]["DB_TYPE"]);
+                            user = DbUtils.GetString(systemInfo.Rows[i]["MC"]);
+                            pwd = DbUtils.GetString(systemInfo.Rows[i]["VAL"]);
+                            dsn = DbUtils.GetString(systemInfo.Rows[i]["CONN_STR"]);
+                            _dbType = DbUtils.GetInt(systemInfo.Rows[i]["DB_TYPE"]);
                             // ID must convert to an int to act as a dictionary key. If two rows
                             // give the same ID, the remove-then-add below lets the later row
                             // replace the earlier one instead of throwing.
-                            store_id = DbUtils.GetInt(dt1.Rows[i]["ID"]);
+                            store_id = DbUtils.GetInt(systemInfo.Rows[i]["ID"]);
                             try
-                            { pwd = _dc.DecFromByte((byte[])dt1.Rows[i]["VAL"]); }
+                            { pwd = _dc.DecFromByte((byte[])systemInfo.Rows[i]["VAL"]); }
                             catch
                             { }
 
