@@ -1324,26 +1324,26 @@ namespace DataProvider
             Type type = typeof(T);
             object objInstance = null;
             PropertyInfo prop;
-            foreach (DataRow dr1 in dt.Rows)
+            foreach (DataRow dr in dt.Rows)
             {
                 objInstance = type.Assembly.CreateInstance(type.FullName);
                 foreach (DataColumn dc in dt.Columns)
                 {
                     prop = type.GetProperty(dc.ColumnName);
                     if (prop == null) continue;
-                    if (!dr1.IsNull(dc))
+                    if (!dr.IsNull(dc))
                     {
                         if (prop.PropertyType == typeof(decimal))
                         {
-                            prop.SetValue(objInstance, Convert.ToDecimal(dr1[dc.ColumnName]), null);
+                            prop.SetValue(objInstance, Convert.ToDecimal(dr[dc.ColumnName]), null);
                         }
                         else if (prop.PropertyType == typeof(int))
                         {
-                            prop.SetValue(objInstance, Convert.ToInt32(dr1[dc.ColumnName]), null);
+                            prop.SetValue(objInstance, Convert.ToInt32(dr[dc.ColumnName]), null);
                         }
                         else
                         {
-                            prop.SetValue(objInstance, dr1[dc.ColumnName].ToString(), null);
+                            prop.SetValue(objInstance, dr[dc.ColumnName].ToString(), null);
                         }
                     }
                     else if (prop.PropertyType == typeof(string))
@@ -1360,26 +1360,26 @@ namespace DataProvider
             ArrayList list = new ArrayList();
             object objInstance = null;
             PropertyInfo prop;
-            foreach (DataRow dr1 in dt.Rows)
+            foreach (DataRow dr in dt.Rows)
             {
                 objInstance = type.Assembly.CreateInstance(type.FullName);
                 foreach (DataColumn dc in dt.Columns)
                 {
                     prop = type.GetProperty(dc.ColumnName, BindingFlags.Public | BindingFlags.IgnoreCase | BindingFlags.Instance);
                     if (prop == null) continue;
-                    if (!dr1.IsNull(dc))
+                    if (!dr.IsNull(dc))
                     {
                         if (prop.PropertyType == typeof(decimal))
                         {
-                            prop.SetValue(objInstance, Convert.ToDecimal(dr1[dc.ColumnName]), null);
+                            prop.SetValue(objInstance, Convert.ToDecimal(dr[dc.ColumnName]), null);
                         }
                         else if (prop.PropertyType == typeof(int))
                         {
-                            prop.SetValue(objInstance, Convert.ToInt32(dr1[dc.ColumnName]), null);
+                            prop.SetValue(objInstance, Convert.ToInt32(dr[dc.ColumnName]), null);
                         }
                         else
                         {
-                            prop.SetValue(objInstance, dr1[dc.ColumnName].ToString(), null);
+                            prop.SetValue(objInstance, dr[dc.ColumnName].ToString(), null);
                         }
                     }
                     else if (prop.PropertyType == typeof(string))
