@@ -495,7 +495,7 @@ namespace DataProvider
                 }
 
                 //获取实例
-                objResult = (object)ret.Assembly.CreateInstance(ret.FullName);
+                objResult = ret.Assembly.CreateInstance(ret.FullName);
 
 
                 for (int i = 0; i < count; i++)
@@ -555,7 +555,7 @@ namespace DataProvider
         private object ConvertResultToProcedureObject(Type ret, ArrayList resultList)
         {
             //获取实例
-            object objResult = (object)ret.Assembly.CreateInstance(ret.FullName);
+            object objResult = ret.Assembly.CreateInstance(ret.FullName);
             IDbDataParameter item;
             //赋值
             PropertyInfo pInfo = null;

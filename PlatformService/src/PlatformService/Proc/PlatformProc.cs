@@ -701,7 +701,7 @@ namespace PlatformService.Proc
             }
             // outArea is always a new object by this point, so the result is always cached. That
             // includes a tree with no items.
-            if ((outArea as object) != null)
+            if (outArea != null)
                 CacheProc.AddCache("AreaList",24*60, outArea,cacheKey);
             return outArea;
         }
