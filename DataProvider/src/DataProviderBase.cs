@@ -1494,17 +1494,17 @@ namespace DataProvider
                 {
                 return sql;
                 }
-            string ss = string.Empty;
+            string sortCriteria = string.Empty;
             foreach (string s in sort.Fields)
                 {
-                if (!string.IsNullOrEmpty(ss))
-                    ss += ",";
-                ss += s;
+                if (!string.IsNullOrEmpty(sortCriteria))
+                    sortCriteria += ",";
+                sortCriteria += s;
                 }
-            ss = ss.ToUpper();
-            string bs = (sort == null || sort.IsAsc) ? "ASC" : "DESC";
+            sortCriteria = sortCriteria.ToUpper();
+            string direction = (sort == null || sort.IsAsc) ? "ASC" : "DESC";
             return string.Format("SELECT * FROM ( {0} ) ORDER BY {1} {2}",
-                                        sql, ss, bs);
+                                        sql, sortCriteria, direction);
             }
         /// <summary>
         /// 将DataReader转换成对象组
