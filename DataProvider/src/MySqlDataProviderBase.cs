@@ -1164,9 +1164,9 @@ namespace DataProvider
             try
             {
                 OpenConnection();                                          //连接数据库。
-                string sss = AppendPagingSQL(pageSize, pageIndex, sql, sort);      //制作分页SQL
+                string pagingSql = AppendPagingSQL(pageSize, pageIndex, sql, sort);      //制作分页SQL
                 CommandBehavior cb = CommandBehavior.Default;              //打开游标
-                cmd = BindToCommand(sss, arg, null);                                 //绑定SQL
+                cmd = BindToCommand(pagingSql, arg, null);                                 //绑定SQL
                 cmd.Transaction = _transaction;
                 IDataReader reader = cmd.ExecuteReader(cb);                //执行SQL
                 result = ConvertDataReaderToDataTable(reader);             //将SQL执行结果绑定DateTable后返回
