@@ -219,7 +219,7 @@ namespace CommonService.Utils.Common
             // Only WebException is caught, so other exceptions reach the caller.
             try
             {
-                StringBuilder arr = new StringBuilder();
+                StringBuilder encodedParams = new StringBuilder();
                 if (url.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                 {
                     ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidationResult);//验证证书
@@ -243,25 +243,25 @@ namespace CommonService.Utils.Common
                     {
                         if (index > 0)
                         {
-                            arr.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
+                            encodedParams.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         else
                         {
-                            arr.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
+                            encodedParams.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         index++;
                     }
 
                     // When paramsMap is null or empty, no body is written and the POST is sent
                     // without one.
-                    byte[] byteData = System.Text.Encoding.UTF8.GetBytes(arr.ToString());
+                    byte[] byteData = System.Text.Encoding.UTF8.GetBytes(encodedParams.ToString());
                     using (Stream stream = request.GetRequestStream())
                     {
                         stream.Write(byteData, 0, byteData.Length);
                     }
                 }
 
-                LogHelper.InfoInterface("接口发送 ", "[" + url + "]数据:" + arr.ToString());
+                LogHelper.InfoInterface("接口发送 ", "[" + url + "]数据:" + encodedParams.ToString());
 
                 HttpWebResponse wr = (HttpWebResponse)request.GetResponse();//在这里对接收到的页面内容进行处理
 
@@ -295,7 +295,7 @@ namespace CommonService.Utils.Common
         {
             try
             {
-                StringBuilder arr = new StringBuilder();
+                StringBuilder encodedParams = new StringBuilder();
                 //封装参数
                 if (paramsMap != null && paramsMap.Count != 0)
                 {
@@ -304,17 +304,17 @@ namespace CommonService.Utils.Common
                     {
                         if (index > 0)
                         {
-                            arr.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
+                            encodedParams.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         else
                         {
-                            arr.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
+                            encodedParams.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                         }
                         index++;
                     }
                 }
-                LogHelper.InfoInterface("接口发送 ", "[" + url + "]数据:" + arr.ToString());
-                var client = new RestSharp.RestClient(url + "?"+arr.ToString());
+                LogHelper.InfoInterface("接口发送 ", "[" + url + "]数据:" + encodedParams.ToString());
+                var client = new RestSharp.RestClient(url + "?"+encodedParams.ToString());
                 // A timeout of -1 means the RestSharp client waits indefinitely.
                 client.Timeout = -1; 
                 var request = new RestSharp.RestRequest(RestSharp.Method.GET);
