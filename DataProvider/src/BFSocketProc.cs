@@ -68,10 +68,10 @@ namespace DataProvider
                                 verify.Insert(verify.Count, (byte)0);
                             }
 
-                            byte[] verifyHex = verify.ToArray();
+                            byte[] frame = verify.ToArray();
 
                             //开始发送
-                            int byteNum =client.Send(verifyHex);
+                            int byteNum =client.Send(frame);
 
                             //关闭
                             client.Shutdown(SocketShutdown.Both);
