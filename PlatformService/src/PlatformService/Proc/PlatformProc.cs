@@ -893,12 +893,12 @@ namespace PlatformService.Proc
 
             try
             {
-                int storelen = 0;
+                int storeNumber = 0;
                 if (!string.IsNullOrEmpty(paramInfo.storeCode))
                 {
                     // storeCode must be numeric when present. A non-numeric value throws here and
                     // is reported through the catch as E1002, before any login is tried.
-                    storelen = int.Parse(paramInfo.storeCode);
+                    storeNumber = int.Parse(paramInfo.storeCode);
 
                 }
                 LoginReq ReqInfo = new LoginReq();
@@ -919,14 +919,14 @@ namespace PlatformService.Proc
                     msgInfo = ErrorMsg.E2002("ChangePassWord",  "没有找到人员", "");
                     return false;
                 }
-                ChangePasswordReq changepasswordRed = new ChangePasswordReq();
-                changepasswordRed.oldPwd = paramInfo.old_password;
-                changepasswordRed.newPwd = paramInfo.password;
+                ChangePasswordReq changePasswordReq = new ChangePasswordReq();
+                changePasswordReq.oldPwd = paramInfo.old_password;
+                changePasswordReq.newPwd = paramInfo.password;
                 PlatformResultInfo resInfo = new PlatformResultInfo();
                 // ChangePassword returns null when the platform gives no result or its call
                 // throws. resInfo.RetCode then throws, and the error is reported through the catch
                 // below.
-                resInfo = ChangePassword(paramInfo.storeCode, changepasswordRed, loginRes.Token);
+                resInfo = ChangePassword(paramInfo.storeCode, changePasswordReq, loginRes.Token);
                 // Only RetCode is checked here. SubRetCode is not consulted for the password
                 // change.
                 if (resInfo.RetCode == "0")
