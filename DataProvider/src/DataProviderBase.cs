@@ -1262,8 +1262,7 @@ namespace DataProvider
                 }
             Regex insertRegEx = new Regex(REX_SQL_INSERT);
             strTemp = insertRegEx.Replace(strTemp, ")");
-            string retStr = strTemp.ToString();
-            return retStr;
+            return strTemp.ToString();
             }
         /// <summary>
         /// 属性是否是空

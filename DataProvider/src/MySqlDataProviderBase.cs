@@ -257,8 +257,7 @@ namespace DataProvider
             }
             Regex re = new Regex(REX_SQL_INSERT);
             String2Do = re.Replace(String2Do, ")");
-            string sqlString = String2Do.ToString();
-            return sqlString;
+            return String2Do.ToString();
         }
 
         /// <summary>

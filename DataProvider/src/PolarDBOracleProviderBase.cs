@@ -220,9 +220,7 @@ namespace DataProvider
 
             selectSQL = r.Replace(selectSQL, ")");//消除多余逗号
 
-            string sqlText = selectSQL.ToString();
-
-            return sqlText;
+            return selectSQL.ToString();
         }
 
         /// <summary>

@@ -247,8 +247,7 @@ namespace DataProvider
 
             _sql = rInsert.Replace(_sql, ")");
 
-            string ret = _sql.ToString();
-            return ret;
+            return _sql.ToString();
         }
 
 		/// <summary>

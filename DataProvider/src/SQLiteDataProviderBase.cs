@@ -211,8 +211,7 @@ namespace DataProvider
 			Regex rgx = new Regex(REX_SQL_INSERT);
 			upSQL = rgx.Replace(upSQL, ")");
 
-			string rtnSQL = upSQL.ToString();
-			return rtnSQL;
+			return upSQL.ToString();
 		}
 
 		//判断属性是否为空
