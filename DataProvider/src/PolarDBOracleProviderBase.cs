@@ -1138,25 +1138,25 @@ namespace DataProvider
                 th_cmd = CreateCommand();
                 th_cmd.CommandText = proName;
                 th_cmd.Connection = Connection;
-                string[] pl1 = ParamStr.Split(new char[] { ';' });
+                string[] paramDefs = ParamStr.Split(new char[] { ';' });
                 if (ParamStr != null && ParamStr.Length > 0)
                 {
-                    for (int k = 0; k < pl1.Length; k++)
+                    for (int k = 0; k < paramDefs.Length; k++)
                     {
-                        string[] pl2 = pl1[k].Split(new char[] { ',' });
-                        object objValue = pl2[2];
+                        string[] paramParts = paramDefs[k].Split(new char[] { ',' });
+                        object objValue = paramParts[2];
                         DbType enDbType = DbType.String;
-                        switch (pl2[1].ToUpper())
+                        switch (paramParts[1].ToUpper())
                         {
                             case "NUMBER":
                                 enDbType = DbType.Decimal;
-                                if (pl2[2] == "")
+                                if (paramParts[2] == "")
                                 {
                                     objValue = 0;
                                 }
                                 else
                                 {
-                                    objValue = decimal.Parse(pl2[2]);
+                                    objValue = decimal.Parse(paramParts[2]);
                                 }
                                 break;
                             case "STRING":
@@ -1164,10 +1164,10 @@ namespace DataProvider
                                 break;
                             case "DATE":
                                 enDbType = DbType.DateTime;
-                                if (pl2[2] == "" || objValue == null || string.IsNullOrEmpty(objValue.ToString()))
+                                if (paramParts[2] == "" || objValue == null || string.IsNullOrEmpty(objValue.ToString()))
                                     objValue = DateTime.Today;
                                 else
-                                    objValue = DateTime.Parse(pl2[2]);
+                                    objValue = DateTime.Parse(paramParts[2]);
                                 break;
                             default:
                                 enDbType = DbType.String;
@@ -1175,10 +1175,10 @@ namespace DataProvider
                         }
 
                         if (objValue == DBNull.Value)
-                            th = CreateDataParameter(pl2[0], enDbType, objValue);
+                            th = CreateDataParameter(paramParts[0], enDbType, objValue);
                         else
-                            th = CreateDataParameter(pl2[0], objValue);
-                        if (pl2[3].ToUpper() == "IN")
+                            th = CreateDataParameter(paramParts[0], objValue);
+                        if (paramParts[3].ToUpper() == "IN")
                             th.Direction = ParameterDirection.Input;
                         else
                         {

@@ -1132,63 +1132,63 @@ namespace DataProvider
                 comm = CreateCommand();
                 comm.Connection = Connection;
                 String s = "call " + proName + "(";
-                string[] setsA;
-                setsA = ParamStr != null ? ParamStr.Split(';') : new string[0];
+                string[] paramDefs;
+                paramDefs = ParamStr != null ? ParamStr.Split(';') : new string[0];
                 if (ParamStr != null && ParamStr.Length > 0)
                 {
-                    for (int j = 0; j < setsA.Length; j++)
+                    for (int j = 0; j < paramDefs.Length; j++)
                     {
-                        string[] setsB = setsA[j].Split(',');
+                        string[] paramParts = paramDefs[j].Split(',');
 
-                        Object txPm = setsB[2];
+                        Object txPm = paramParts[2];
                         IDbDataParameter cmdParam;
                         DbType paramDbType;
 
-                        switch (setsB[1].ToUpper())
+                        switch (paramParts[1].ToUpper())
                         {
                             case "NUMBER":
                                 paramDbType = DbType.Decimal;
-                                if (setsB[2] == "")
+                                if (paramParts[2] == "")
                                 {
                                     txPm = 0;
                                 }
                                 else
                                 {
-                                    txPm = decimal.Parse(setsB[2]);
+                                    txPm = decimal.Parse(paramParts[2]);
                                 }
                                 break;
                             case "STRING":
                                 paramDbType = DbType.String;
-                                txPm = setsB[2];
+                                txPm = paramParts[2];
                                 break;
                             case "DATE":
                                 paramDbType = DbType.DateTime;
-                                if (setsB[2] == "" || txPm == null || string.IsNullOrEmpty(txPm.ToString()))
+                                if (paramParts[2] == "" || txPm == null || string.IsNullOrEmpty(txPm.ToString()))
                                 {
                                     txPm = DateTime.Today;
                                 }
                                 else
                                 {
-                                    txPm = DateTime.Parse(setsB[2]);
+                                    txPm = DateTime.Parse(paramParts[2]);
                                 }
                                 break;
                             default:
                                 paramDbType = DbType.String;
-                                txPm = setsB[2];
+                                txPm = paramParts[2];
                                 break;
                         }
                         if (txPm == DBNull.Value)
                         {
-                            cmdParam = CreateDataParameter(setsB[0], (Enum)paramDbType, txPm);
+                            cmdParam = CreateDataParameter(paramParts[0], (Enum)paramDbType, txPm);
                         }
                         else
                         {
-                            cmdParam = CreateDataParameter(setsB[0], txPm);
+                            cmdParam = CreateDataParameter(paramParts[0], txPm);
                         }
 
                         if (s.IndexOf(":") > 0) s = s + ",";
-                        s = s + ":" + setsB[0];
-                        if ((setsB[3].ToUpper() == "IN"))
+                        s = s + ":" + paramParts[0];
+                        if ((paramParts[3].ToUpper() == "IN"))
                         {
                             cmdParam.Direction = System.Data.ParameterDirection.Input;
                         }
