@@ -170,20 +170,20 @@ namespace PaymentService.PaymentProc
         /// <returns></returns>
         public bool Commit(P_Payment_Consume payitem, out MsgInfo msgInfo, out int transId)
         {
-            int CRMResult = 0;
-            int errcode = 0;
+            int couponTransId = 0;
+            int codeCouponTransId = 0;
             int iCrmbillid = 0;
-            int crmresult = 0;
+            int cashCardTransId = 0;
             transId = 0;
             msgInfo = null;
             SaveSaleCrmData saveSale = new SaveSaleCrmData();
             saveSale.Sktno = payitem.sktno;
 
-            string outmsg;
-            int inmsg;
+            string sktno;
+            int jlbh;
             // This lookup is repeated only to get the CRM bill ID. Its success flag is not
             // checked, so a failed lookup leaves iCrmbillid at 0.
-            CommonProc.GetOrderBaseInfo(0, payitem.orderno, out outmsg, out inmsg, out iCrmbillid, out msgInfo);
+            CommonProc.GetOrderBaseInfo(0, payitem.orderno, out sktno, out jlbh, out iCrmbillid, out msgInfo);
 
             saveSale.CrmBillId = iCrmbillid;
             saveSale.Jlbh = Convert.ToInt32(payitem.jlbh);
@@ -207,11 +207,11 @@ namespace PaymentService.PaymentProc
                 LogHelper.Debug("BMQ金额为：" + payitem.bmqCard[i].amount);
                 saveSale.CodeCouponList.Add(codecouponitem);
             }
-            bool bo_flag = CrmDeal.CashCardCouponOrCodeCouponTraceToCrm(saveSale, out msgInfo, out crmresult, out CRMResult, out errcode);
+            bool bo_flag = CrmDeal.CashCardCouponOrCodeCouponTraceToCrm(saveSale, out msgInfo, out cashCardTransId, out couponTransId, out codeCouponTransId);
 
             if (bo_flag)
             {
-                transId = CRMResult;
+                transId = couponTransId;
             }
             else
             {

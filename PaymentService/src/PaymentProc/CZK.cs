@@ -262,9 +262,9 @@ namespace PaymentService.PaymentProc
         /// </summary>
         public bool Commit(P_Payment_Consume payitem, out MsgInfo msgInfo, out int transId)
         {
-            int orderGuid = 0;
+            int couponTransId = 0;
             
-            int ctransId = 0;
+            int cashCardTransId = 0;
             int transNo = 0;
             transId = 0;
             msgInfo = null;
@@ -303,12 +303,12 @@ namespace PaymentService.PaymentProc
                 saveSaleCrmData.CashCardList.Add(cashCard);
             }
 
-            bool result = CrmService.Deal.CrmDeal.CashCardCouponOrCodeCouponTraceToCrm(saveSaleCrmData, out msgInfo, out ctransId, out orderGuid, out transNo);
+            bool result = CrmService.Deal.CrmDeal.CashCardCouponOrCodeCouponTraceToCrm(saveSaleCrmData, out msgInfo, out cashCardTransId, out couponTransId, out transNo);
             if (result)
             {
                 // transId stays 0 on failure; only a successful posting hands back the loyalty
                 // transaction id.
-                transId = ctransId;
+                transId = cashCardTransId;
             }
             else
             {

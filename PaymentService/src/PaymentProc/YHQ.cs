@@ -211,9 +211,9 @@ namespace PaymentService.PaymentProc
         /// </summary>
         public bool Commit(P_Payment_Consume payitem, out MsgInfo msgInfo,out int transId)
         {
-            int ret = 0;
+            int cashCardTransId = 0;
             bool bRtn = false;
-            int transid = 0;
+            int couponTransId = 0;
             int crmInnerBillId = 0;
             transId = 0;
             msgInfo = null; 
@@ -222,10 +222,10 @@ namespace PaymentService.PaymentProc
               CrmService.Data.SaveSaleCrmData saleData = new CrmService.Data.SaveSaleCrmData();
 
             saleData.Sktno = payitem.sktno; 
-            string orderdate = null;int statue=0;
+            string sktno = null;int jlbh=0;
             // The loyalty bill id read here is sent with the sale; a later out parameter of the
             // loyalty call overwrites the local copy, but nothing after that uses it.
-            CommonService.CommonProc.CommonProc.GetOrderBaseInfo(0, payitem.orderno, out orderdate, out statue, out crmInnerBillId, out msgInfo);
+            CommonService.CommonProc.CommonProc.GetOrderBaseInfo(0, payitem.orderno, out sktno, out jlbh, out crmInnerBillId, out msgInfo);
             saleData.CrmBillId = crmInnerBillId;
             saleData.Jlbh =  Convert.ToInt32(payitem.jlbh);
             // Sale type 0 is a normal sale; any other value, not just one fixed code, is sent as a
@@ -252,10 +252,10 @@ namespace PaymentService.PaymentProc
             }
             // Only on success is the transaction number copied to transId; on failure transId
             // stays 0 and msgInfo carries the error from the loyalty call.
-            bRtn = CrmService.Deal.CrmDeal.CashCardCouponOrCodeCouponTraceToCrm(saleData,  out msgInfo, out ret, out transid, out crmInnerBillId);
+            bRtn = CrmService.Deal.CrmDeal.CashCardCouponOrCodeCouponTraceToCrm(saleData,  out msgInfo, out cashCardTransId, out couponTransId, out crmInnerBillId);
             if (bRtn)
             {
-                transId = transid;
+                transId = couponTransId;
             }
             else
             {
