@@ -255,12 +255,12 @@ namespace PaymentService.PaymentProc
         /// <summary>
         /// 哈席系统优惠金额部分处理
         /// </summary>
-        public bool SaveGood_Pay_YHJE(string saleType, string storeId, string orderNo, string sktno, long jlbh, List<OtherYHJEData> res, out MsgInfo msg)
+        public bool SaveGood_Pay_YHJE(string saleType, string storeId, string orderNo, string sktno, long jlbh, List<OtherYHJEData> otherPayList, out MsgInfo msg)
         {
             msg = null;
             int iRes = -1;
 
-            if (res == null)
+            if (otherPayList == null)
                 return false;
 
             StringBuilder sbSql = new StringBuilder();
@@ -272,7 +272,7 @@ namespace PaymentService.PaymentProc
             {
                 // All deletes run before any insert, so two items with the same payment code do
                 // not delete each other's new rows.
-                foreach (var item in res)
+                foreach (var item in otherPayList)
                 {
                     //覆盖 将表里面的哈希卡优惠信息清空
                     sbSql.Length = 0;
@@ -297,7 +297,7 @@ namespace PaymentService.PaymentProc
                     // A delete count of zero is normal for an order with no earlier rows.
                     iRes = DbHelper.DeleteSql(db, sbSql.ToString(), param);
                 }
-                foreach (var item in res)
+                foreach (var item in otherPayList)
                 {
                     // For any sale type other than empty or "0", the amount is stored as negative
                     // whatever its sign: "12.50" and "-12.50" both become "-12.50". The item is
