@@ -102,33 +102,33 @@ namespace PaymentService
             // A type 2 request must carry a non-empty czkCard list, and a type 1 request a
             // non-empty yhkCard list. The null check comes first so that reading Count cannot
             // throw.
-            if (reqData.type == 2 && reqData.czkCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_02 && reqData.czkCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "czk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 2 && reqData.czkCard.Count == 0)
+            if (reqData.type == (int)enumPaymentMode.type_02 && reqData.czkCard.Count == 0)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "czk数据缺失", "");
                 return false;
             }
             // Type 4 passes if either coupon list has at least one entry.
-            if (reqData.type == 4 && reqData.yhqCard == null && reqData.bmqCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_04 && reqData.yhqCard == null && reqData.bmqCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhq数据缺失", "");
                 return false;
             }
-            if (reqData.type == 4 && (reqData.yhqCard == null || reqData.yhqCard.Count == 0) && (reqData.bmqCard == null || reqData.bmqCard.Count == 0))
+            if (reqData.type == (int)enumPaymentMode.type_04 && (reqData.yhqCard == null || reqData.yhqCard.Count == 0) && (reqData.bmqCard == null || reqData.bmqCard.Count == 0))
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhq数据缺失", "");
                 return false;
             }
-            if (reqData.type == 1 && reqData.yhkCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_01 && reqData.yhkCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 1 && reqData.yhkCard.Count == 0)
+            if (reqData.type == (int)enumPaymentMode.type_01 && reqData.yhkCard.Count == 0)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhk数据缺失", "");
                 return false;
@@ -224,32 +224,32 @@ namespace PaymentService
                 msgInfo = ErrorMsg.E2001("保存付款", "guid数据缺失", "");
                 return false;
             }
-            if (reqData.type == 2 && reqData.czkCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_02 && reqData.czkCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "czk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 2 && reqData.czkCard.Count == 0)
+            if (reqData.type == (int)enumPaymentMode.type_02 && reqData.czkCard.Count == 0)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "czk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 4 && reqData.yhqCard == null && reqData.bmqCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_04 && reqData.yhqCard == null && reqData.bmqCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhq数据缺失", "");
                 return false;
             }
-            if (reqData.type == 4 && (reqData.yhqCard == null || reqData.yhqCard.Count == 0) && (reqData.bmqCard == null || reqData.bmqCard.Count == 0))
+            if (reqData.type == (int)enumPaymentMode.type_04 && (reqData.yhqCard == null || reqData.yhqCard.Count == 0) && (reqData.bmqCard == null || reqData.bmqCard.Count == 0))
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhq数据缺失", "");
                 return false;
             }
-            if (reqData.type == 1 && reqData.yhkCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_01 && reqData.yhkCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 1 && reqData.yhkCard.Count == 0)
+            if (reqData.type == (int)enumPaymentMode.type_01 && reqData.yhkCard.Count == 0)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhk数据缺失", "");
                 return false;
@@ -278,7 +278,7 @@ namespace PaymentService
             try
             {
                 //一票通付款预保存
-                if (reqData.type == 1)
+                if (reqData.type == (int)enumPaymentMode.type_01)
                 {
                     PaymentProc.YHK yhk = new PaymentProc.YHK();
                     bo_return = yhk.PreSave(reqData, out msgInfo);
@@ -327,7 +327,7 @@ namespace PaymentService
                 }
 
                 //一次预付款这里返回了
-                if (reqData.type == 1)
+                if (reqData.type == (int)enumPaymentMode.type_01)
                 {
                     return true;
                 }
@@ -354,7 +354,7 @@ namespace PaymentService
                 {
                     bo_return = true;
                 }
-                else if (reqData.type == 1)
+                else if (reqData.type == (int)enumPaymentMode.type_01)
                 {
                     bo_return = true;
                 }
@@ -390,7 +390,7 @@ namespace PaymentService
                     {
                         bo_return = true;
                     }
-                    else if (reqData.type == 1)
+                    else if (reqData.type == (int)enumPaymentMode.type_01)
                     {
                         bo_return = true;
                     }
@@ -455,32 +455,32 @@ namespace PaymentService
                 msgInfo = ErrorMsg.E2001("保存付款", "guid数据缺失", "");
                 return false;
             }
-            if (reqData.type == 2 && reqData.czkCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_02 && reqData.czkCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "czk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 2 && reqData.czkCard.Count == 0)
+            if (reqData.type == (int)enumPaymentMode.type_02 && reqData.czkCard.Count == 0)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "czk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 4 && reqData.yhqCard == null && reqData.bmqCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_04 && reqData.yhqCard == null && reqData.bmqCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhq&bmq数据缺失", "");
                 return false;
             }
-            if (reqData.type == 4 && (reqData.yhqCard == null || reqData.yhqCard.Count == 0) && (reqData.bmqCard == null || reqData.bmqCard.Count == 0))
+            if (reqData.type == (int)enumPaymentMode.type_04 && (reqData.yhqCard == null || reqData.yhqCard.Count == 0) && (reqData.bmqCard == null || reqData.bmqCard.Count == 0))
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhq&bmq数据缺失", "");
                 return false;
             }
-            if (reqData.type == 1 && reqData.yhkCard == null)
+            if (reqData.type == (int)enumPaymentMode.type_01 && reqData.yhkCard == null)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhk数据缺失", "");
                 return false;
             }
-            if (reqData.type == 1 && reqData.yhkCard.Count == 0)
+            if (reqData.type == (int)enumPaymentMode.type_01 && reqData.yhkCard.Count == 0)
             {
                 msgInfo = ErrorMsg.E2001("保存付款", "yhk数据缺失", "");
                 return false;
@@ -654,7 +654,7 @@ namespace PaymentService
             {
 
                 //一票通，不做取消交易
-                if (reqData.type == 1)
+                if (reqData.type == (int)enumPaymentMode.type_01)
                 {
                     return true;
                 }
@@ -749,7 +749,7 @@ namespace PaymentService
 
             try
             {
-                if (reqData.type == 1)
+                if (reqData.type == (int)enumPaymentMode.type_01)
                 {
                     PaymentProc.YHK yhk = new PaymentProc.YHK();
                     bo_return = yhk.Query(reqData, out resData, out msgInfo);
