@@ -147,9 +147,9 @@ namespace PaymentLib.China
                         <input type='submit' value='OK'/>
                         </form>  ";
 
-            string str2 = HttpPost("http://payment-test.chinapay.com/QueryWeb/processQuery.jsp", form);
+            string retstr = HttpPost("http://payment-test.chinapay.com/QueryWeb/processQuery.jsp", form);
 
-            backinfo = MakeSchCall(str2);
+            backinfo = MakeSchCall(retstr);
 
             return backinfo;
         }
@@ -196,9 +196,9 @@ namespace PaymentLib.China
                         </form>
                     </body>";
 
-            string str1 = new StreamReader(GetResponse(baseinfo.Schuri, submitstr, BaseEncoding).GetResponseStream(), BaseEncoding).ReadToEnd();
+            string retstr = new StreamReader(GetResponse(baseinfo.Schuri, submitstr, BaseEncoding).GetResponseStream(), BaseEncoding).ReadToEnd();
 
-            reback = MakeRefundCall(str1);
+            reback = MakeRefundCall(retstr);
             return reback;
         }
 

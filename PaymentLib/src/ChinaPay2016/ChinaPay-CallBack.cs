@@ -19,8 +19,8 @@ namespace PaymentLib.ChinaPay2016
             {
                 string parameter = context.Request.Form.Keys[i].ToString();
                 string val = context.Request.Form[i].ToString();
-                string val1 = HttpUtility.UrlDecode(HttpUtility.UrlDecode(val, Encoding.UTF8), Encoding.UTF8); //解02工具返回的UTF８码　
-                hs.Add(parameter, val1);
+                string decodedValue = HttpUtility.UrlDecode(HttpUtility.UrlDecode(val, Encoding.UTF8), Encoding.UTF8); //解02工具返回的UTF８码　
+                hs.Add(parameter, decodedValue);
                 sb.Append(parameter + "=" + val + "&");
             }
 

@@ -67,12 +67,12 @@ namespace PaymentLib.ChinaPay2016
             StringBuilder HTMLDATA = new StringBuilder();
 
             int i = 0;
-            string val2 = "";
+            string encodedValue = "";
             foreach (System.Collections.DictionaryEntry de in hs)
             {
                 if (i != 0) HTMLDATA.Append("&");
-                val2 = HttpUtility.UrlEncode(de.Value.ToString(), System.Text.Encoding.UTF8);
-                HTMLDATA.Append(de.Key + "=" + val2);
+                encodedValue = HttpUtility.UrlEncode(de.Value.ToString(), System.Text.Encoding.UTF8);
+                HTMLDATA.Append(de.Key + "=" + encodedValue);
                 i++;
             }
             string retstr = "";
@@ -99,15 +99,15 @@ namespace PaymentLib.ChinaPay2016
             if (GetValueFormStrs(retstr, "respCode") == "0000")
             {
                 Hashtable hashTables = new Hashtable();
-                string[] stylestr = retstr.Split('&');
-                string str1 = "";
-                string str2 = "";
-                for (int i = 0; i < stylestr.Length; i++)
+                string[] fieldPairs = retstr.Split('&');
+                string fieldName = "";
+                string fieldValue = "";
+                for (int i = 0; i < fieldPairs.Length; i++)
                 {
-                    int n = stylestr[i].IndexOf('=');
-                    str1 = stylestr[i].Substring(0, n);
-                    str2 = stylestr[i].Substring(n + 1);
-                    hashTables.Add(str1, str2);
+                    int n = fieldPairs[i].IndexOf('=');
+                    fieldName = fieldPairs[i].Substring(0, n);
+                    fieldValue = fieldPairs[i].Substring(n + 1);
+                    hashTables.Add(fieldName, fieldValue);
                 } //endfor
 
                 string orderid = GetValueFormStrs(retstr, "MerOrderNo");
