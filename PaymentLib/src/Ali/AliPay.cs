@@ -278,16 +278,16 @@ namespace PaymentLib.Ali
                         // The detail is split as trade number ^ amount ^ result. "X^10.00^SUCCESS"
                         // gives Qid "X" and OrderAmount 1000. With fewer than three parts, this
                         // throws.
-                        string[] xx = info.Msg.Split('^');
-                        info.OrderAmount = Convert.ToInt32(Convert.ToDecimal(xx[1]) * 100);
-                        info.Qid = xx[0];
+                        string[] detailParts = info.Msg.Split('^');
+                        info.OrderAmount = Convert.ToInt32(Convert.ToDecimal(detailParts[1]) * 100);
+                        info.Qid = detailParts[0];
                         // The first 8 characters of batch_no are dropped, so an 11-character
                         // batch_no keeps its last 3.
                         if (info.OrderNumber.Length > 8)
                         {
                             info.OrderNumber = info.OrderNumber.Substring(8);
                         }
-                        if (xx[2].ToUpper() != "SUCCESS") info.Type = SuccessType.Fail;
+                        if (detailParts[2].ToUpper() != "SUCCESS") info.Type = SuccessType.Fail;
                     }
                 }
                 else

@@ -431,8 +431,8 @@ namespace PaymentLib.CCB
         {
             // Matching is a case-insensitive prefix test, so a key such as "POS" also matches
             // "POSID=...". The first match wins, and null is returned when nothing matches.
-            string[] ss = str.Split('&');
-            foreach (string s in ss)
+            string[] pairs = str.Split('&');
+            foreach (string s in pairs)
             {
                 if (s.ToLower().StartsWith(key.ToLower()))
                 {

@@ -292,14 +292,14 @@ namespace PaymentLib.CMB
             }
 
             string RetData = retstr.Substring(index + 12);
-            string[] rr = getDecryptDataStr(RetData).Split('|');
-            if (rr[rr.Length - 1] == "00")
+            string[] fields = getDecryptDataStr(RetData).Split('|');
+            if (fields[fields.Length - 1] == "00")
             {
 
 
-                respInfo.Msg = rr[2];
+                respInfo.Msg = fields[2];
                 respInfo.Type = SuccessType.Success;
-                respInfo.OrderNumber = rr[3];
+                respInfo.OrderNumber = fields[3];
             }
             else
             {
@@ -353,17 +353,17 @@ namespace PaymentLib.CMB
             CallBackInfo respInfo = new CallBackInfo(); ;
             retstr = retstr.Replace("<html>", "").Replace("<body>", "").Replace("<div>", "").Replace("</div>", "").Replace("</body>", "").Replace("</html>", "");
             retstr = getDecryptDataStr(retstr);
-            string[] rr = retstr.Split('|');
-            if (rr.Length < 4)
+            string[] fields = retstr.Split('|');
+            if (fields.Length < 4)
             {
                 respInfo.Type = SuccessType.Error;
                 respInfo.Msg = "fail";
                 return respInfo;
             }
-            string OrderNumber = rr[0];
-            string pirce = rr[1];
-            string result = rr[2];
-            string reserved = rr[3];
+            string OrderNumber = fields[0];
+            string pirce = fields[1];
+            string result = fields[2];
+            string reserved = fields[3];
             if (result == "1")
             {
                 respInfo.OrderNumber = OrderNumber;

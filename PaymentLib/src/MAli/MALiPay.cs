@@ -87,8 +87,8 @@ namespace PaymentLib.MAli {
             sParaTempToken.Add("req_data", req_data1);
 
             //建立请求
-            string s = string.IsNullOrEmpty(baseinfo.AliPayRequestType) ? "post" : baseinfo.AliPayRequestType;
-            string html_text = Submit.BuildRequest(GATEWAY_NEW, sParaTempToken, s, "确认");
+            string strMethod = string.IsNullOrEmpty(baseinfo.AliPayRequestType) ? "post" : baseinfo.AliPayRequestType;
+            string html_text = Submit.BuildRequest(GATEWAY_NEW, sParaTempToken, strMethod, "确认");
             #endregion
             return html_text;
         }

@@ -86,11 +86,11 @@ namespace PaymentLib.Union
             union_Dic["cardExpire"] = info.CardExpire;
             SrvResponse result = new BackPaySrv(union_Dic).Request();
             CallBackInfo cb = new CallBackInfo();
-            string v = result.ResponseCode;
+            string responseCode = result.ResponseCode;
             cb.Type = SuccessType.Success;
             cb.CupReserved = result.HasField("cupReserved") ? result.Fields["cupReserved"] : "";
             cb.Qid = result.HasField("qid") ? result.Fields["qid"] : "";
-            if (v == "00")
+            if (responseCode == "00")
             {
                 cb.Type = SuccessType.Success;
             }
@@ -114,7 +114,7 @@ namespace PaymentLib.Union
             union_Dic["transType"] = Union_transType.Refund;
             SrvResponse result = new BackPaySrv(union_Dic).Request();
             CallBackInfo cb = new CallBackInfo();
-            string v = result.ResponseCode;
+            string responseCode = result.ResponseCode;
             cb.Type = SuccessType.Success;
             cb.CupReserved = result.HasField("cupReserved") ? result.Fields["cupReserved"] : "";
             cb.Qid = result.HasField("qid") ? result.Fields["qid"] : "";
@@ -123,7 +123,7 @@ namespace PaymentLib.Union
             cb.OrderCurrency = (result.HasField("orderCurrency") && result.Fields["orderCurrency"] == "156" ? CurrencyType.人民 : CurrencyType.美元);
             cb.OrderNumber = result.HasField("orderNumber") ? result.Fields["orderNumber"] : "";
 
-            if (v == "00")
+            if (responseCode == "00")
             {
                 cb.Type = SuccessType.Success;
             }
@@ -180,7 +180,7 @@ namespace PaymentLib.Union
           { "orderTime", info.OrderTime.ToString("yyyyMMddHHmmss") },
           { "merReserved", info.MerReserved } })).Request();
             CallBackInfo cb = new CallBackInfo();
-            string v = queryResult.HasField("queryResult") ? queryResult.Fields["queryResult"] : "";
+            string queryState = queryResult.HasField("queryResult") ? queryResult.Fields["queryResult"] : "";
             cb.Type = SuccessType.Success;
             cb.CupReserved = queryResult.HasField("cupReserved") ? queryResult.Fields["cupReserved"] : "";
             cb.Qid = queryResult.HasField("qid") ? queryResult.Fields["qid"] : "";
@@ -192,21 +192,21 @@ namespace PaymentLib.Union
             cupRservedString里返回实际支付状态
             3 – 无查询对象 无查询对象
              */
-            if (v == "0")
+            if (queryState == "0")
             {
                 cb.Type = SuccessType.Success;
                 cb.OrderAmount = getje(queryResult.Fields["cupReserved"]);
                 cb.RespTime = DateTime.ParseExact(queryResult.Fields["respTime"], "yyyyMMddHHmmss", CultureInfo.CurrentCulture);
             }
-            else if (v == "1")
+            else if (queryState == "1")
             {
                 cb.Type = SuccessType.Fail;
             }
-            else if (v == "2")
+            else if (queryState == "2")
             {
                 cb.Type = SuccessType.Wait;
             }
-            else if (v == "3")
+            else if (queryState == "3")
             {
                 cb.Type = SuccessType.NotFound;
             }
