@@ -90,8 +90,8 @@ namespace PaymentLib.ALiPay2
             else
             {
                 // Shorter timeouts are sent as whole minutes, e.g. 30.7 minutes becomes "30m".
-                int T = (int)timeout.TotalMinutes;
-                timeoutExpress = T.ToString() + "m";
+                int minutes = (int)timeout.TotalMinutes;
+                timeoutExpress = minutes.ToString() + "m";
                 // From 60 minutes up, whole hours are sent in hours, e.g. 25 hours becomes
                 // "25h"; other values such as 90 minutes stay in minutes.
                 if ((int)timeout.TotalMinutes >= 60 && (int)timeout.TotalMinutes % 60 == 0)
@@ -208,8 +208,8 @@ namespace PaymentLib.ALiPay2
                     }
                     else if (notify_type == "batch_refund_notify")//退款完成通知
                     {
-                        string tmpSN = isGetRequest ? context.Request.QueryString["success_num"] : context.Request.Form["success_num"];
-                        cbi.Type = tmpSN == "1" ? SuccessType.Success : SuccessType.Fail;
+                        string successNum = isGetRequest ? context.Request.QueryString["success_num"] : context.Request.Form["success_num"];
+                        cbi.Type = successNum == "1" ? SuccessType.Success : SuccessType.Fail;
                         DateTime rtime = new DateTime();
                         if (DateTime.TryParse(isGetRequest ? context.Request.QueryString["notify_time"] : context.Request.Form["notify_time"], out rtime))
                         {
@@ -223,9 +223,9 @@ namespace PaymentLib.ALiPay2
                         // The first three '^'-separated fields are used: [0] becomes Qid, [1] is
                         // the amount in yuan, and [2] is the result text. Fewer than three fields
                         // throws.
-                        string[] tmparray = cbi.Msg.Split('^');
-                        cbi.OrderAmount = Convert.ToInt32(Convert.ToDecimal(tmparray[1]) * 100);
-                        cbi.Qid = tmparray[0];
+                        string[] detailParts = cbi.Msg.Split('^');
+                        cbi.OrderAmount = Convert.ToInt32(Convert.ToDecimal(detailParts[1]) * 100);
+                        cbi.Qid = detailParts[0];
                         if (cbi.OrderNumber.Length > 8)
                         {
                             // The first eight characters of batch_no are dropped, e.g.
@@ -234,7 +234,7 @@ namespace PaymentLib.ALiPay2
                         }
                         // A success count of "1" is still marked Fail unless the detail result
                         // reads SUCCESS, compared case-insensitively.
-                        if (tmparray[2].ToUpper() != "SUCCESS")
+                        if (detailParts[2].ToUpper() != "SUCCESS")
                         {
                             cbi.Type = SuccessType.Fail;
                         }
@@ -377,12 +377,12 @@ namespace PaymentLib.ALiPay2
             {
                 JObject returnInfo = JObject.Parse(jsonresult);
                 //筛选"alipay_trade_refund_response"的内容
-                JToken responseStr;
+                JToken responseNode;
                 // The payload sits under a top-level key named after the method. A body without
                 // that key counts as Error.
-                bool isTrue = returnInfo.TryGetValue("alipay_trade_refund_response", out responseStr);
+                bool found = returnInfo.TryGetValue("alipay_trade_refund_response", out responseNode);
                 //判断alipay_trade_refund_response是否为空
-                if (!isTrue || responseStr == null)
+                if (!found || responseNode == null)
                 {
                     //退款失败，请联系客服
                     cbi.Type = SuccessType.Error;
@@ -393,10 +393,10 @@ namespace PaymentLib.ALiPay2
                 else
                 {
                     //10000代表成功
-                    string code = responseStr.Value<string>("code");
-                    string msg = responseStr.Value<string>("msg");
-                    string sub_code = responseStr.Value<string>("sub_code");
-                    string sub_msg = responseStr.Value<string>("sub_msg");
+                    string code = responseNode.Value<string>("code");
+                    string msg = responseNode.Value<string>("msg");
+                    string sub_code = responseNode.Value<string>("sub_code");
+                    string sub_msg = responseNode.Value<string>("sub_msg");
 
                     if (code == "10000")
                     {
@@ -410,10 +410,10 @@ namespace PaymentLib.ALiPay2
                         //交易退款时间
                         string gmt_refund_pay = string.Empty;
 
-                        trade_no = responseStr.Value<string>("trade_no");//对应于标准对账文件的“源支付平台流水”项
-                        out_trade_no = responseStr.Value<string>("out_trade_no");
-                        refund_fee = responseStr.Value<string>("refund_fee");
-                        gmt_refund_pay = responseStr.Value<string>("gmt_refund_pay");
+                        trade_no = responseNode.Value<string>("trade_no");//对应于标准对账文件的“源支付平台流水”项
+                        out_trade_no = responseNode.Value<string>("out_trade_no");
+                        refund_fee = responseNode.Value<string>("refund_fee");
+                        gmt_refund_pay = responseNode.Value<string>("gmt_refund_pay");
 
                         if (string.IsNullOrEmpty(trade_no) || string.IsNullOrEmpty(out_trade_no) || string.IsNullOrEmpty(refund_fee) || string.IsNullOrEmpty(gmt_refund_pay) || !decimal.TryParse(refund_fee, out refundfee))
                         {
@@ -493,10 +493,10 @@ namespace PaymentLib.ALiPay2
             {
                 JObject returnInfo = JObject.Parse(jsonresult);
                 //筛选"alipay_trade_fastpay_refund_query_response"的内容
-                JToken responseStr;
-                bool isTrue = returnInfo.TryGetValue("alipay_trade_fastpay_refund_query_response", out responseStr);
+                JToken responseNode;
+                bool found = returnInfo.TryGetValue("alipay_trade_fastpay_refund_query_response", out responseNode);
                 //判断alipay_trade_fastpay_refund_query_response是否为空
-                if (!isTrue || responseStr == null)
+                if (!found || responseNode == null)
                 {
                     cbi.Type = SuccessType.Error;
                     cbi.Msg = ErrorMsg.E1005(BankType.AliPay2) + "#退款查询结果解析";
@@ -506,10 +506,10 @@ namespace PaymentLib.ALiPay2
                 else
                 {
                     //10000代表成功
-                    string code = responseStr.Value<string>("code");
-                    string msg = responseStr.Value<string>("msg");
-                    string sub_code = responseStr.Value<string>("sub_code");
-                    string sub_msg = responseStr.Value<string>("sub_msg");
+                    string code = responseNode.Value<string>("code");
+                    string msg = responseNode.Value<string>("msg");
+                    string sub_code = responseNode.Value<string>("sub_code");
+                    string sub_msg = responseNode.Value<string>("sub_msg");
 
                     if (code == "10000")
                     {
@@ -522,9 +522,9 @@ namespace PaymentLib.ALiPay2
                         //退款金额
                         decimal refundfee;
 
-                        trade_no = responseStr.Value<string>("trade_no");//对应于标准对账文件的“源支付平台流水”项
-                        out_trade_no = responseStr.Value<string>("out_trade_no");
-                        refund_amount = responseStr.Value<string>("refund_amount");
+                        trade_no = responseNode.Value<string>("trade_no");//对应于标准对账文件的“源支付平台流水”项
+                        out_trade_no = responseNode.Value<string>("out_trade_no");
+                        refund_amount = responseNode.Value<string>("refund_amount");
 
                         if (string.IsNullOrEmpty(trade_no) || string.IsNullOrEmpty(out_trade_no) || string.IsNullOrEmpty(refund_amount)  || !decimal.TryParse(refund_amount, out refundfee))
                         {
@@ -571,8 +571,8 @@ namespace PaymentLib.ALiPay2
         {
 
             Dictionary<string, string> sPara = new Dictionary<string, string>();
-            string str_fail = successFlag ? "success" : "fail";
-            HttpContext.Current.Response.Write(str_fail);
+            string reply = successFlag ? "success" : "fail";
+            HttpContext.Current.Response.Write(reply);
         }
         /// <summary>
         /// 支付宝获取通知信息
