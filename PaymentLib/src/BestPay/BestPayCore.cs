@@ -386,7 +386,6 @@ namespace PaymentLib.BestPay
         /// </summary>
         public string GetCreateBestPayOrderMac(CreateOrderParamInfo paraminfo, string key)
         {
-            string str = string.Empty;
             StringBuilder tempbuilder = new StringBuilder();
             tempbuilder.Append("MERCHANTID=" + paraminfo.MERCHANTID);
             tempbuilder.Append("&ORDERSEQ=" + paraminfo.ORDERSEQ);
@@ -406,7 +405,6 @@ namespace PaymentLib.BestPay
         /// </summary>
         public string GetPayBestPayOrderSign(PayOrderParamInfo paramInfo, string key)
         {
-            string str = string.Empty;
             StringBuilder tempbuilder = new StringBuilder();
             tempbuilder.Append("SERVICE=" + paramInfo.SERVICE);
             tempbuilder.Append("&MERCHANTID=" + paramInfo.MERCHANTID);
@@ -434,7 +432,6 @@ namespace PaymentLib.BestPay
         /// </summary>
         public string GetSreachOrderMac(SearchOrderPayParamInfo paramInfo, string key)
         {
-            string str = string.Empty;
             StringBuilder tempbuilder = new StringBuilder();
             tempbuilder.Append("MERCHANTID=" + paramInfo.merchantId);
             tempbuilder.Append("&ORDERNO=" + paramInfo.orderNo);
@@ -493,7 +490,6 @@ namespace PaymentLib.BestPay
         /// </summary>
         public string GetCreateRefundOrderMac(RefundOrderParamInfo paramInfo, string dataKey)
         {
-            string str = string.Empty;
             StringBuilder tempbuilder = new StringBuilder();
             tempbuilder.Append("MERCHANTID=" + paramInfo.merchantId);
             tempbuilder.Append("&MERCHANTPWD=" + paramInfo.merchantPwd);
@@ -516,7 +512,6 @@ namespace PaymentLib.BestPay
         {
             // Used to check a refund callback; the caller compares the result with the sign in
             // that callback.
-            string str = string.Empty;
 
             StringBuilder tempbuilder = new StringBuilder();
             tempbuilder.Append("MERCHANTCODE=" + paramInfo.merchantCode);

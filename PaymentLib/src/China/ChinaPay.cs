@@ -32,7 +32,7 @@ namespace PaymentLib.China
 
             string Chkvalue = netpay.signData(baseinfo.Merid, baseinfo.Merid + info.Orderid + TransAmt + Curyid + TransDate + "0001"+info.Priv);
 
-            string b = @"
+            return @"
                     <body onload=""javascript:document.getElementById('chinapay').submit();"">
                         <form id=""chinapay"" action=""" + HttpUtility.HtmlAttributeEncode(baseinfo.Payuri) + @""" METHOD=POST> 
                             <input type=hidden name=""MerId"" value=""" + HttpUtility.HtmlAttributeEncode(baseinfo.Merid) + @"""/> 
@@ -49,7 +49,6 @@ namespace PaymentLib.China
                             <input type=hidden name=""ChkValue"" value=""" + HttpUtility.HtmlAttributeEncode(Chkvalue) + @"""> 
                         </form>
                     </body>";
-            return b;
         } 
         #endregion
 

@@ -25,8 +25,7 @@ namespace PaymentLib.MCCB
         private string getSign(string pstr, string signkey, string encode = "UTF-8")
         {
             string unsignstr = pstr + "&" + MD5EncryptPlus(signkey, encode);
-            string res = MD5EncryptPlus(unsignstr, encode);
-            return res;
+            return MD5EncryptPlus(unsignstr, encode);
         }
 
         private string MD5EncryptPlus(string strSource, string encode)
