@@ -87,7 +87,7 @@ namespace PaymentLib
         /// <summary>
         /// 取字典中的值，没有时为空串
         /// </summary>
-        protected string GetDicKey(IDictionary<string, string> dic, string key)
+        protected string GetDicValue(IDictionary<string, string> dic, string key)
         {
             string value;
             return dic.TryGetValue(key, out value) && value != null ? value : "";

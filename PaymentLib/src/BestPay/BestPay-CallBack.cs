@@ -55,8 +55,8 @@ namespace PaymentLib.BestPay
                     int iam = 0;
                 if (dic.Keys.Contains("resultCode"))
                 {
-                    string OrderID = GetDicKey(dic, "orderSeq");
-                    if (decimal.TryParse(GetDicKey(dic, "orderAmt"), out am))
+                    string OrderID = GetDicValue(dic, "orderSeq");
+                    if (decimal.TryParse(GetDicValue(dic, "orderAmt"), out am))
                     {
                         am =am * 100;
                         iam = int.Parse(am.ToString("F2").Split('.')[0]);
@@ -73,24 +73,24 @@ namespace PaymentLib.BestPay
                 }
                 else { 
                     OrderPayAsyncResultInfo info = new OrderPayAsyncResultInfo();
-                    info.UPTRANSEQ = GetDicKey(dic, "UPTRANSEQ");
-                    info.MERCHANTID = GetDicKey(dic, "MERCHANTID");
-                    info.TRANDATE = GetDicKey(dic, "TRANDATE");
-                    info.RETNCODE = GetDicKey(dic, "RETNCODE");
-                    info.RETNINFO = GetDicKey(dic, "RETNINFO");
-                    info.ORDERREQTRANSEQ = GetDicKey(dic, "ORDERREQTRANSEQ");
-                    info.ORDERSEQ = GetDicKey(dic, "ORDERSEQ");
-                    info.ORDERAMOUNT = GetDicKey(dic, "ORDERAMOUNT");
-                    info.PRODUCTAMOUNT = GetDicKey(dic, "PRODUCTAMOUNT");
-                    info.ATTACHAMOUNT = GetDicKey(dic, "ATTACHAMOUNT");
-                    info.CURTYPE = GetDicKey(dic, "CURTYPE");
-                    info.ENCODETYPE = GetDicKey(dic, "ENCODETYPE");
-                    info.BANKID = GetDicKey(dic, "BANKID");
-                    info.ATTACH = GetDicKey(dic, "ATTACH");
-                    info.UPREQTRANSEQ = GetDicKey(dic, "UPREQTRANSEQ");
-                    info.UPBANKTRANSEQ = GetDicKey(dic, "UPBANKTRANSEQ");
-                    info.PRODUCTNO = GetDicKey(dic, "PRODUCTNO");
-                    info.SIGN = GetDicKey(dic, "SIGN");
+                    info.UPTRANSEQ = GetDicValue(dic, "UPTRANSEQ");
+                    info.MERCHANTID = GetDicValue(dic, "MERCHANTID");
+                    info.TRANDATE = GetDicValue(dic, "TRANDATE");
+                    info.RETNCODE = GetDicValue(dic, "RETNCODE");
+                    info.RETNINFO = GetDicValue(dic, "RETNINFO");
+                    info.ORDERREQTRANSEQ = GetDicValue(dic, "ORDERREQTRANSEQ");
+                    info.ORDERSEQ = GetDicValue(dic, "ORDERSEQ");
+                    info.ORDERAMOUNT = GetDicValue(dic, "ORDERAMOUNT");
+                    info.PRODUCTAMOUNT = GetDicValue(dic, "PRODUCTAMOUNT");
+                    info.ATTACHAMOUNT = GetDicValue(dic, "ATTACHAMOUNT");
+                    info.CURTYPE = GetDicValue(dic, "CURTYPE");
+                    info.ENCODETYPE = GetDicValue(dic, "ENCODETYPE");
+                    info.BANKID = GetDicValue(dic, "BANKID");
+                    info.ATTACH = GetDicValue(dic, "ATTACH");
+                    info.UPREQTRANSEQ = GetDicValue(dic, "UPREQTRANSEQ");
+                    info.UPBANKTRANSEQ = GetDicValue(dic, "UPBANKTRANSEQ");
+                    info.PRODUCTNO = GetDicValue(dic, "PRODUCTNO");
+                    info.SIGN = GetDicValue(dic, "SIGN");
                     if (this.manager.VerifyPayResultData(info))
                     {
                         if (info.RETNCODE == "0000")

@@ -42,7 +42,7 @@ namespace PaymentLib.Wx
             dic["sign"] = CommonUtil.GetSign(dic, baseinfo.Sign);
             string xml = PostXml(baseinfo.FrontPayUri, dic);
             WxPay_Qrcode_Return ret = FromXml<WxPay_Qrcode_Return>(xml);
-            cbi.OrderNumber = GetDicKey(dic, "out_trade_no");
+            cbi.OrderNumber = GetDicValue(dic, "out_trade_no");
             if (ret.return_code != "SUCCESS")
             {
                 cbi.Type = SuccessType.Error;
@@ -190,7 +190,7 @@ namespace PaymentLib.Wx
 
         private string Pram(string name)
         {
-            return baseinfo.AppPram == null ? "" : GetDicKey(baseinfo.AppPram, name);
+            return baseinfo.AppPram == null ? "" : GetDicValue(baseinfo.AppPram, name);
         }
 
         private string PostXml(string url, IDictionary<string, string> dic)
