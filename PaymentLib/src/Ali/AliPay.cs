@@ -311,35 +311,35 @@ namespace PaymentLib.Ali
         /// </summary>
         void AddDIc(ref SortedDictionary<string, string> pram, Object o)
         {
-            foreach (PropertyInfo h in o.GetType().GetProperties())
+            foreach (PropertyInfo property in o.GetType().GetProperties())
             {
-                object vname = h.GetValue(o, null);
-                string ubname = h.Name;
-                if (vname != null && !string.IsNullOrEmpty(vname.ToString()))
+                object value = property.GetValue(o, null);
+                string name = property.Name;
+                if (value != null && !string.IsNullOrEmpty(value.ToString()))
                 {
                     // A value of "0" is skipped for quantity and price.
-                    if (!((ubname.ToLower() == "quantity" || ubname.ToLower() == "price") && vname.ToString() == "0"))
+                    if (!((name.ToLower() == "quantity" || name.ToLower() == "price") && value.ToString() == "0"))
                     {
-                        if (vname.GetType() == typeof(string) || vname.GetType() == typeof(float) || vname.GetType() == typeof(double))
+                        if (value.GetType() == typeof(string) || value.GetType() == typeof(float) || value.GetType() == typeof(double))
                         {
                             // Input_charset is sent as "_input_charset", with the leading
                             // underscore.
-                            if (ubname.ToLower() == "input_charset")
+                            if (name.ToLower() == "input_charset")
                             {
-                                pram.Add("_input_charset", vname.ToString());
+                                pram.Add("_input_charset", value.ToString());
                             }
                             else
                             {
-                                pram.Add(ubname.ToLower(), vname.ToString());
+                                pram.Add(name.ToLower(), value.ToString());
                             }
                         }
-                        if (vname.GetType() == typeof(decimal))
+                        if (value.GetType() == typeof(decimal))
                         {
-                            pram.Add(ubname.ToLower(), vname.ToString());
+                            pram.Add(name.ToLower(), value.ToString());
                         }
-                        if (vname.GetType() == typeof(bool))
+                        if (value.GetType() == typeof(bool))
                         {
-                            pram.Add(ubname.ToLower(), (bool)vname ? "Y" : "N");
+                            pram.Add(name.ToLower(), (bool)value ? "Y" : "N");
                         }
                     }
                 }

@@ -41,18 +41,18 @@ namespace PaymentLib.CCB
             // query string that goes in the form action.
             string puburl = "";
             //建立请求
-            string info1 = "MERCHANTID=" + baseInfo.MERCHANTID + "&POSID=" + baseInfo.POSID + "&BRANCHID=" + baseInfo.BRANCHID + "&ORDERID=" + info.Orderid
+            string basecmd = "MERCHANTID=" + baseInfo.MERCHANTID + "&POSID=" + baseInfo.POSID + "&BRANCHID=" + baseInfo.BRANCHID + "&ORDERID=" + info.Orderid
                 + "&PAYMENT=" + (decimal)info.Je / 100.00m + "&CURCODE=" + baseInfo.CURCODE + "&TXCODE=" + baseInfo.TXCODE +
                 "&REMARK1=" + baseInfo.REMARK1 + "&REMARK2=" + baseInfo.REMARK2;
             // The MAC is hashed over pubcmd, but the address the browser sees is built from
             // orgcmd, which leaves out PUB.
             string MAC = "";
             string pubcmd = "";
-            string orgcmd = info1;
+            string orgcmd = basecmd;
 
-            pubcmd = info1;
-            // Only TYPE "3" extends orgcmd. For every other value orgcmd stays info1, and the MAC
-            // covers info1 alone.
+            pubcmd = basecmd;
+            // Only TYPE "3" extends orgcmd. For every other value orgcmd stays basecmd, and the MAC
+            // covers basecmd alone.
             switch (baseInfo.TYPE)
             {
                 case "0":
@@ -62,18 +62,18 @@ namespace PaymentLib.CCB
                 case "3":
                     // The bank checks the MAC against this exact text, so the field order and the
                     // PUB value must match what the bank expects byte for byte.
-                    pubcmd = info1 + "&TYPE=1" + "&PUB=" + baseInfo.PUB + "&GATEWAY=" + baseInfo.GATEWAY + "&CLIENTIP=" + baseInfo.CLIENTIP
+                    pubcmd = basecmd + "&TYPE=1" + "&PUB=" + baseInfo.PUB + "&GATEWAY=" + baseInfo.GATEWAY + "&CLIENTIP=" + baseInfo.CLIENTIP
                         + "&REGINFO=" + baseInfo.REGINFO + "&PROINFO=" + baseInfo.PROINFO + "&REFERER=" + baseInfo.REFERER;//生成MAC校验码的源字符串
                     // This is the same as pubcmd without PUB, so PUB takes part in the MAC but is
                     // never sent.
-                    orgcmd = info1 + "&TYPE=1" + "&GATEWAY=" + baseInfo.GATEWAY + "&CLIENTIP=" + baseInfo.CLIENTIP
+                    orgcmd = basecmd + "&TYPE=1" + "&GATEWAY=" + baseInfo.GATEWAY + "&CLIENTIP=" + baseInfo.CLIENTIP
                         + "&REGINFO=" + baseInfo.REGINFO + "&PROINFO=" + baseInfo.PROINFO + "&REFERER=" + baseInfo.REFERER;//实际到客户端的地址字符串
 
                     break;
                 default:
                     break;
             }
-            // The amount inside info1 is Je divided by 100 as a decimal, so Je 12345 is sent as
+            // The amount inside basecmd is Je divided by 100 as a decimal, so Je 12345 is sent as
             // PAYMENT=123.45 and the MAC is computed over that text.
             MAC = Hex_MD5(pubcmd);        //生成MAC校验码
             puburl = baseInfo.URL + "?" + orgcmd + "&MAC=" + MAC;
