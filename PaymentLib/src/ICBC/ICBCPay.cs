@@ -34,10 +34,10 @@ namespace PaymentLib.ICBC
         public string ICBC_Pay(ICBCPayInfo info)
         {
             // The payment XML goes into the form raw; GetBW does the signing and Base64 encoding.
-            string str= MakeXml(info);
+            string xml= MakeXml(info);
             // This interface name must match the interfaceName element MakeXml writes, as the bank
             // reads both.
-            return GetBW(str,"ICBC_PERBANK_B2C");
+            return GetBW(xml,"ICBC_PERBANK_B2C");
         }
         /// <summary>
         /// 工行银行网关退款
@@ -48,9 +48,9 @@ namespace PaymentLib.ICBC
         {
             CallBackInfo callbackinfo=new CallBackInfo();
             // The refund XML must be signed by the signing service before it can go in reqData.
-            string str=MakeXml(info);
+            string xml=MakeXml(info);
             //获取签名后的可直接发送的xml
-            string signstr = getsign(str);
+            string signstr = getsign(xml);
             //退款请求单发送地址
             string UseURI = this.baseinfo.NCuri + "/servlet/ICBCCMPAPIReqServlet?" +
                 "userID=" + this.baseinfo.Id +
