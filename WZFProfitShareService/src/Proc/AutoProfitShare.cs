@@ -27,10 +27,10 @@ namespace WZFProfitShareService.Proc
 
                 autoService.BackgroundThreadOrder_PROFITSHARE_XSJL(ref rsvMsg);
             }
-            catch (Exception parameterException)
+            catch (Exception ex)
             {
-                rmsg = parameterException.Message;
-                LogHelper.Error("订单回流！", parameterException);
+                rmsg = ex.Message;
+                LogHelper.Error("订单回流！", ex);
                 return false;
             }
             return true;
@@ -50,10 +50,10 @@ namespace WZFProfitShareService.Proc
 
                 autoService.BackgroundThreadOrder_ProfitShareQuery(ref rsvMsg);
             }
-            catch (Exception parameterException)
+            catch (Exception ex)
             {
-                rmsg = parameterException.Message;
-                LogHelper.Error("订单回流！", parameterException);
+                rmsg = ex.Message;
+                LogHelper.Error("订单回流！", ex);
                 return false;
             }
             return true;
@@ -72,10 +72,10 @@ namespace WZFProfitShareService.Proc
 
                 autoService.BackgroundThreadOrder_ProfitSharingReturn(ref rsvMsg);
             }
-            catch (Exception parameterException)
+            catch (Exception ex)
             {
-                rmsg = parameterException.Message;
-                LogHelper.Error("订单回流！", parameterException);
+                rmsg = ex.Message;
+                LogHelper.Error("订单回流！", ex);
                 return false;
             }
             return true;
