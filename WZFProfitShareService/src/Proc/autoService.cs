@@ -34,7 +34,7 @@ namespace WZFProfitShareService.Proc
                 CommonService.LogHelper.Info($"微信支付宝自动分账接口");
 
                 //1、查询数据
-                List<ProfitShareInfo> dataInfo = profitSharingDB.GetOrderPaymentInfo111(out msgInfo);
+                List<ProfitShareInfo> dataInfo = profitSharingDB.GetOrderPaymentInfo(out msgInfo);
                 // A null list means the load failed or found nothing, and the batch returns false.
                 // An empty list runs the loop zero times and returns true.
                 if (dataInfo == null)

@@ -18,7 +18,7 @@ namespace WZFProfitShareService.Proc
         /// <summary>
         /// 获取需要分账交易（当天未分账的销售）
         /// </summary>
-        public static List<ProfitShareInfo> GetOrderPaymentInfo111(out MsgInfo msgInfo)
+        public static List<ProfitShareInfo> GetOrderPaymentInfo(out MsgInfo msgInfo)
         {
             return profitSharingDBXSJL.GetOrderPaymentInfo(0, out msgInfo);
         }
