@@ -29,11 +29,11 @@ namespace PosProcLibrary.Proc
         public static int PosPay_o2o_PrivoLix_MELNOFEN(PosO2ORequest request, out PosO2OResponse response)
         {
             int num = -1;
-            string posId = "[石基_PRIVOLIX_MELNOFEN]";
-            string receiverId = request.Req_Work.PosId;
+            string functionName = "[石基_PRIVOLIX_MELNOFEN]";
+            string posId = request.Req_Work.PosId;
             // This logs to request.Req_Base.LogPath as passed in. Each operation then replaces
             // LogPath with the logPath app setting, so later log lines can go to another place.
-            CommonUtils.WriteVELLAVANLog(1, receiverId, request.Req_Base.LogPath, posId + "<2.1>开始处理: 操作类型:" + request.Req_Work.AppType.ToUpper());
+            CommonUtils.WriteVELLAVANLog(1, posId, request.Req_Base.LogPath, functionName + "<2.1>开始处理: 操作类型:" + request.Req_Work.AppType.ToUpper());
             switch (request.Req_Work.AppType.ToUpper())
             {
                 case "SALE":
@@ -63,9 +63,9 @@ namespace PosProcLibrary.Proc
             // LogPath is always replaced with the configured value, whatever the caller passed in.
             request.Req_Base.LogPath = ConfigurationManager.AppSettings["logPath"];
             CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Sale", "PrivoLix_MELNOFEN Sale", str);
-            string posId = "[石基_PRIVOLIX_MELNOFEN]<消费>";
-            string receiverId = request.Req_Work.PosId;
-            CommonUtils.WriteVELLAVANLog(1, receiverId, request.Req_Base.LogPath, posId + "<2.2>处理参数:" + str);
+            string functionName = "[石基_PRIVOLIX_MELNOFEN]<消费>";
+            string posId = request.Req_Work.PosId;
+            CommonUtils.WriteVELLAVANLog(1, posId, request.Req_Base.LogPath, functionName + "<2.2>处理参数:" + str);
             Stopwatch watch = new Stopwatch();
             watch.Start();
             int num = DoPosPay_o2o_PrivoLix_MELNOFEN_Sale(request, out response);
@@ -86,8 +86,8 @@ namespace PosProcLibrary.Proc
         private static int DoPosPay_o2o_PrivoLix_MELNOFEN_Sale(PosO2ORequest request, out PosO2OResponse response)
         {
             response = new PosO2OResponse();
-            string posId = "[石基_PRIVOLIX_MELNOFEN]<消费>";
-            string receiverId = request.Req_Work.PosId;
+            string functionName = "[石基_PRIVOLIX_MELNOFEN]<消费>";
+            string posId = request.Req_Work.PosId;
             string logPath = request.Req_Base.LogPath;
             try
             {
@@ -96,19 +96,19 @@ namespace PosProcLibrary.Proc
                 if (string.IsNullOrEmpty(request.Req_Work.Channel))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的支付渠道类型";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (request.Req_Work.Channel.Equals("27") && string.IsNullOrEmpty(request.Req_Work.Terminal_Params))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的收单机构编码";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (string.IsNullOrEmpty(request.Req_Work.ReceiptNo))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的交易号[JLBH]";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 string commodity_payload = "";
@@ -117,7 +117,7 @@ namespace PosProcLibrary.Proc
                 string commodity = "";
                 //商品明细
                 string attach = request.Req_Work.Attach;
-                CommonUtils.WriteVELLAVANLog(1, receiverId, logPath, posId + "<2.3.1> 【传入商品明细】 [ " + attach + " ]");
+                CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.1> 【传入商品明细】 [ " + attach + " ]");
                 CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Sale", "PrivoLix_MELNOFEN Sale", attach);
                 // With no item details, lengthCommodity and commodity stay empty. lengthPayload
                 // then pads from an empty string to "000000".
@@ -126,7 +126,7 @@ namespace PosProcLibrary.Proc
                     List<RespDataWozf> lsRespGood = new List<RespDataWozf>();
                     lsRespGood = PbUtil.Deserialize<List<RespDataWozf>>(attach);
                     CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Sale", "PrivoLix_MELNOFEN Sale", "商品:" + lsRespGood.Count.ToString());
-                    CommonUtils.WriteVELLAVANLog(1, receiverId, logPath, posId + "<2.3.3> [ 商品计数:" + lsRespGood.Count.ToString() + " ]");
+                    CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.3> [ 商品计数:" + lsRespGood.Count.ToString() + " ]");
                     // The item header is the record width 180 followed by a three-digit count.
                     // Example: 2 items gives "180002". Counts over 999 produce four digits and
                     // push every later column right.
@@ -183,7 +183,7 @@ namespace PosProcLibrary.Proc
                     + " 商品明细长度= " + lengthCommodity
                     + " 商品明细= " + commodity_payload;
 
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.5> 发送报文: [" + text + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text + " ]");
 
                 // Field widths in the request: 15 for shop, operator, POS and receipt, 64 for the
                 // order number, 30 for the buyer code, 12 for the amount, 8 for the channel and 54
@@ -192,7 +192,7 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // Only the local copy of PosId is padded, so later log lines still use the
                 // unpadded request.Req_Work.PosId.
-                receiverId = request.Req_Work.PosId.PadRight(15, ' ');
+                posId = request.Req_Work.PosId.PadRight(15, ' ');
                 request.Req_Work.ReceiptNo = request.Req_Work.ReceiptNo.PadRight(15, ' ');
                 request.Req_Work.OutTradeNo = request.Req_Work.OutTradeNo.PadRight(64, ' ');
                 request.Req_Work.BuyerCode = request.Req_Work.BuyerCode.PadRight(30, ' ');
@@ -201,16 +201,16 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.Terminal_Params = request.Req_Work.Terminal_Params.PadRight(54, ' ');
                 // The timestamp is taken again here, so it can differ from the logged one if the
                 // clock crosses a second in between.
-                string text3 = lengthPayload + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + receiverId
+                string text3 = lengthPayload + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                     + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo + request.Req_Work.BuyerCode + request.Req_Work.TotalFee
                     + DateTime.Now.ToString("yyyyMMddHHmmss") + request.Req_Work.Desc + request.Req_Work.Channel + request.Req_Work.Terminal_Params + commodity_payload;
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
                 string text4 = "";
 
                 text4 = Core.submitToServer(request.ReqPrivolixBase, text3, request.Req_Base.LogPath, true);
 
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text4);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
                 // A null or empty reply is a failure. This path sets TradeState, not ReturnMsg, so
                 // the wrapper logs an empty message for it.
                 if (text4 == null || text4.Equals(""))
@@ -243,7 +243,7 @@ namespace PosProcLibrary.Proc
                 new_Pay_Data.rspMessage = SubComment(text4, 38 - idx, 300, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.8> 接收privolix报文: [接收数据:Code:" + new_Pay_Data.rspCode + ",status:" + new_Pay_Data.status + ",msg:" + new_Pay_Data.rspMessage);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.8> 接收privolix报文: [接收数据:Code:" + new_Pay_Data.rspCode + ",status:" + new_Pay_Data.status + ",msg:" + new_Pay_Data.rspMessage);
                 // The body is read only when rspCode is SUCCESS. On failure the reply may be just
                 // the header, and reading further would throw on the short string.
                 if (!"SUCCESS".Equals(new_Pay_Data.rspCode))
@@ -379,40 +379,40 @@ namespace PosProcLibrary.Proc
         private static int DoPosPay_o2o_PrivoLix_MELNOFEN_saleQuery(PosO2ORequest request, out PosO2OResponse response)
         {
             response = new PosO2OResponse();
-            string posId = "[石基_PRIVOLIX_MELNOFEN]<消费查询>";
+            string functionName = "[石基_PRIVOLIX_MELNOFEN]<消费查询>";
             string logPath = request.Req_Base.LogPath;
-            string receiverId = request.Req_Work.PosId;
+            string posId = request.Req_Work.PosId;
             try
             {
                 if (string.IsNullOrEmpty(request.Req_Work.Channel))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的支付渠道类型";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (request.Req_Work.Channel.Equals("27") && string.IsNullOrEmpty(request.Req_Work.Terminal_Params))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的收单机构编码";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (string.IsNullOrEmpty(request.Req_Work.ReceiptNo))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的交易号[JLBH]";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (string.IsNullOrEmpty(request.Req_Work.OutTradeNo_Old))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的原商户订单号]";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 request.Req_Work.AppType = "02";
                 request.Req_Work.AppCode = "33";
                 string text2 = "000142 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 原支付时间=" + request.Req_Work.OrderTime_Old;
                 CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", text2);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.5> 发送报文: [" + text2 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text2 + " ]");
                 request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // Unlike sale and refund, this pads request.Req_Work.PosId itself, so the caller's
@@ -424,10 +424,10 @@ namespace PosProcLibrary.Proc
                 // (yyyyMMddHHmmss), or the message length changes.
                 string text3 = "000142" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + request.Req_Work.PosId + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old;
                 string text4 = "";
-                CommonUtils.WriteVELLAVANLog(1, receiverId, logPath, posId + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
                 text4 = Core.submitToServer(request.ReqPrivolixBase, text3, request.Req_Base.LogPath, true);
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text4);
-                CommonUtils.WriteVELLAVANLog(1, receiverId, logPath, posId + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
                 if (text4 == null || text4.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
@@ -449,7 +449,7 @@ namespace PosProcLibrary.Proc
                 new_Pay_Data.rspMessage = SubComment(text4, 38 - idx, 300, out iCh).Replace(" ", "");
                 idx = idx + iCh;
                 
-                CommonUtils.WriteVELLAVANLog(0, receiverId, request.Req_Base.LogPath, " [V1.0 时间:2019.03.08_01] 接收数据:Code:" + new_Pay_Data.rspCode + ",status:" + new_Pay_Data.status + ",msg:" + new_Pay_Data.rspMessage);
+                CommonUtils.WriteVELLAVANLog(0, posId, request.Req_Base.LogPath, " [V1.0 时间:2019.03.08_01] 接收数据:Code:" + new_Pay_Data.rspCode + ",status:" + new_Pay_Data.status + ",msg:" + new_Pay_Data.rspMessage);
                 if (!"SUCCESS".Equals(new_Pay_Data.rspCode))
                 {
                     response.ReturnMsg = new_Pay_Data.rspMessage;
@@ -578,27 +578,27 @@ namespace PosProcLibrary.Proc
         private static int DoPosPay_o2o_PrivoLix_MELNOFEN_Refund(PosO2ORequest request, out PosO2OResponse response)
         {
             response = new PosO2OResponse();
-            string receiverId = request.Req_Work.PosId;
-            string posId = "[石基_PRIVOLIX_MELNOFEN]<退款>";
+            string posId = request.Req_Work.PosId;
+            string functionName = "[石基_PRIVOLIX_MELNOFEN]<退款>";
             string logPath = request.Req_Base.LogPath;
             try
             {
                 if (string.IsNullOrEmpty(request.Req_Work.Terminal_Params))
                 {
                     response.ReturnMsg = "privolix银石云端支付<退款>：请传入正确的收单机构编码";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (string.IsNullOrEmpty(request.Req_Work.Channel))
                 {
                     response.ReturnMsg = "privolix银石云端支付<退款>：请传入正确的支付渠道类型";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (string.IsNullOrEmpty(request.Req_Work.ReceiptNo))
                 {
                     response.ReturnMsg = "privolix银石云端支付<退款>：请传入正确的交易号[JLBH]";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 request.Req_Work.AppType = "03";
@@ -610,13 +610,13 @@ namespace PosProcLibrary.Proc
                     + request.Req_Work.OutTradeNo + "原商户订单号=" + request.Req_Work.OutTradeNo_Old + "原支付时间=" + request.Req_Work.OrderTime_Old + "原交易金额=" + request.Req_Work.TotalFee_Old + "退款金额=" + request.Req_Work.TotalFee
                     + "退款时间=" + str3 + " 支付渠道类型=" + request.Req_Work.Channel.ToString() + " 收单机构编码=" + request.Req_Work.Terminal_Params;
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "发送报文: " + text5);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.5> 发送报文: [" + text5 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text5 + " ]");
                 // Refund field widths: 15 for shop, operator, POS and receipt, 64 for the refund
                 // number and the original order number, 14 for the original time, 12 for each
                 // amount, and 8 for the channel and the acquirer code.
                 request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
-                receiverId = request.Req_Work.PosId.PadRight(15, ' ');
+                posId = request.Req_Work.PosId.PadRight(15, ' ');
                 request.Req_Work.ReceiptNo = request.Req_Work.ReceiptNo.PadRight(15, ' ');
                 request.Req_Work.OutTradeNo = request.Req_Work.OutTradeNo.PadRight(64, ' ');
                 request.Req_Work.OutTradeNo_Old = request.Req_Work.OutTradeNo_Old.PadRight(64, ' ');
@@ -625,14 +625,14 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.TotalFee = request.Req_Work.TotalFee.PadRight(12, ' ');
                 request.Req_Work.Channel = request.Req_Work.Channel.PadRight(8, ' ');
                 request.Req_Work.Terminal_Params = request.Req_Work.Terminal_Params.PadRight(8, ' ');
-                string text6 = "000260" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + receiverId
+                string text6 = "000260" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                     + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old + request.Req_Work.TotalFee_Old + request.Req_Work.TotalFee 
                     + str3 + request.Req_Work.Channel + request.Req_Work.Terminal_Params;
                 string text7 = "";
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.6> 发送privolix报文: [" + text6 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text6 + " ]");
                 text7 = Core.submitToServer(request.ReqPrivolixBase, text6, request.Req_Base.LogPath, true);
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text7);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.7> 接收privolix报文: [" + text7 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text7 + " ]");
                 if (text7 == null || text7.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
@@ -774,30 +774,30 @@ namespace PosProcLibrary.Proc
         private static int DoPosPay_o2o_PrivoLix_MELNOFEN_refundQuery(PosO2ORequest request, out PosO2OResponse response)
         {
             response = new PosO2OResponse();
-            string posId = "[石基_PRIVOLIX_MELNOFEN]<退款查询>";
+            string functionName = "[石基_PRIVOLIX_MELNOFEN]<退款查询>";
             string logPath = request.Req_Base.LogPath;
-            string receiverId = request.Req_Work.PosId;
+            string posId = request.Req_Work.PosId;
             try
             {
                 request.Req_Work.AppType = "04";
                 request.Req_Work.AppCode = "33";
                 string text2 = "000206 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 商户退款请求单号=" + request.Req_Work.OutTradeNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 退款时间=" + request.Req_Work.OrderTime_Old;
                 CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", text2);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.5> 发送报文: [" + text2 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text2 + " ]");
                 request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // The padded POS id is a local copy; request.Req_Work.PosId is left unpadded.
-                receiverId = request.Req_Work.PosId.PadRight(15, ' ');
+                posId = request.Req_Work.PosId.PadRight(15, ' ');
                 request.Req_Work.ReceiptNo = request.Req_Work.ReceiptNo.PadRight(15, ' ');
                 request.Req_Work.OutTradeNo = request.Req_Work.OutTradeNo.PadRight(64, ' ');
                 request.Req_Work.OutTradeNo_Old = request.Req_Work.OutTradeNo_Old.PadRight(64, ' ');
-                string text3 = "000206" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + receiverId
+                string text3 = "000206" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                     + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old;
                 string text4 = "";
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
                 text4 = Core.submitToServer(request.ReqPrivolixBase, text3, request.Req_Base.LogPath, true);
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text4);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
                 if (text4 == null || text4.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
@@ -934,27 +934,27 @@ namespace PosProcLibrary.Proc
         private static int DoPosPay_o2o_PrivoLix_MELNOFEN_Cancel(PosO2ORequest request, out PosO2OResponse response)
         {
             response = new PosO2OResponse();
-            string receiverId = request.Req_Work.PosId;
-            string posId = "[石基_PRIVOLIX_MELNOFEN]<撤销>";
+            string posId = request.Req_Work.PosId;
+            string functionName = "[石基_PRIVOLIX_MELNOFEN]<撤销>";
             string logPath = request.Req_Base.LogPath;
             try
             {
                 if (string.IsNullOrEmpty(request.Req_Work.Terminal_Params))
                 {
                     response.ReturnMsg = "privolix银石云端支付<撤销>：请传入正确的收单机构编码";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (string.IsNullOrEmpty(request.Req_Work.Channel))
                 {
                     response.ReturnMsg = "privolix银石云端支付<撤销>：请传入正确的支付渠道类型";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 if (string.IsNullOrEmpty(request.Req_Work.ReceiptNo))
                 {
                     response.ReturnMsg = "privolix银石云端支付：请传入正确的交易号[JLBH]";
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, posId + "<2.3.0> 错误:" + response.ReturnMsg);
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, functionName + "<2.3.0> 错误:" + response.ReturnMsg);
                     return -1;
                 }
                 request.Req_Work.AppType = "05";
@@ -965,10 +965,10 @@ namespace PosProcLibrary.Proc
                 string text3 = "000158 交易代码=" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + "门店代码=" + request.Req_Work.ShopId + " 操作员" + request.Req_Work.PersonId + "pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo 
                     + "原商户订单号=" + request.Req_Work.OutTradeNo_Old + "原支付时间=" + request.Req_Work.OrderTime_Old + " 支付渠道类型=" + request.Req_Work.Channel.ToString() + " 收单机构编码=" + request.Req_Work.Terminal_Params;
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "发送报文: " + text3);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.5> 发送报文: [" + text3 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text3 + " ]");
                 request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
-                receiverId = request.Req_Work.PosId.PadRight(15, ' ');
+                posId = request.Req_Work.PosId.PadRight(15, ' ');
                 request.Req_Work.ReceiptNo = request.Req_Work.ReceiptNo.PadRight(15, ' ');
                 // OutTradeNo_Old and OrderTime_Old are padded without a null check, so a missing
                 // original order throws and the cancel returns -1.
@@ -976,14 +976,14 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.OrderTime_Old = request.Req_Work.OrderTime_Old.PadRight(14, ' ');
                 request.Req_Work.Channel = request.Req_Work.Channel.PadRight(8, ' ');
                 request.Req_Work.Terminal_Params = request.Req_Work.Terminal_Params.PadRight(8, ' ');
-                string text4 = "000158" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + receiverId
+                string text4 = "000158" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                    + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old
                    + request.Req_Work.Channel + request.Req_Work.Terminal_Params;
                 string text5 = "";
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.6> 发送privolix报文: [" + text4 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text4 + " ]");
                 text5 = Core.submitToServer(request.ReqPrivolixBase,    text4, request.Req_Base.LogPath, true);
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text5);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, posId + "<2.3.7> 接收privolix报文: [" + text5 + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text5 + " ]");
                 if (text5 == null || text5.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
