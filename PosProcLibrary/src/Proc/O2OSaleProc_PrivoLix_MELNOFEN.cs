@@ -167,7 +167,7 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.BuyerCode = "";
                 // This readable copy is for the log only; the wire message is built from the
                 // padded fields below.
-                string text = lengthPayload + " 交易代码=" + request.Req_Work.AppType
+                string sendLog = lengthPayload + " 交易代码=" + request.Req_Work.AppType
                     + " 支付类型=" + request.Req_Work.AppCode
                     + " 门店编号=" + request.Req_Work.ShopId
                     + " 操作员号=" + request.Req_Work.PersonId
@@ -183,7 +183,7 @@ namespace PosProcLibrary.Proc
                     + " 商品明细长度= " + lengthCommodity
                     + " 商品明细= " + commodity_payload;
 
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text + " ]");
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
 
                 // Field widths in the request: 15 for shop, operator, POS and receipt, 64 for the
                 // order number, 30 for the buyer code, 12 for the amount, 8 for the channel and 54
@@ -201,19 +201,19 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.Terminal_Params = request.Req_Work.Terminal_Params.PadRight(54, ' ');
                 // The timestamp is taken again here, so it can differ from the logged one if the
                 // clock crosses a second in between.
-                string text3 = lengthPayload + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
+                string dataIn = lengthPayload + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                     + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo + request.Req_Work.BuyerCode + request.Req_Work.TotalFee
                     + DateTime.Now.ToString("yyyyMMddHHmmss") + request.Req_Work.Desc + request.Req_Work.Channel + request.Req_Work.Terminal_Params + commodity_payload;
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
-                string text4 = "";
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + dataIn + " ]");
+                string replyData = "";
 
-                text4 = Core.submitToServer(request.ReqPrivolixBase, text3, request.Req_Base.LogPath, true);
+                replyData = Core.submitToServer(request.ReqPrivolixBase, dataIn, request.Req_Base.LogPath, true);
 
-                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text4);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
+                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + replyData);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + replyData + " ]");
                 // A null or empty reply is a failure. This path sets TradeState, not ReturnMsg, so
                 // the wrapper logs an empty message for it.
-                if (text4 == null || text4.Equals(""))
+                if (replyData == null || replyData.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
                     response.TradeState = "返回数据为空";
@@ -226,21 +226,21 @@ namespace PosProcLibrary.Proc
                 int iCh = 0;                             //汉字累计
                 // The six-digit length prefix is only parsed, never compared. A non-numeric prefix
                 // throws here, and the catch block reports it as an exception with -1.
-                int.Parse(SubComment(text4, 0, 6, out iCh).Replace(" ", ""));
+                int.Parse(SubComment(replyData, 0, 6, out iCh).Replace(" ", ""));
                 // The header fields sit at fixed columns: 0–5 length, 6–21 rspCode, 22–37 status,
                 // and 38–337 rspMessage. Each later offset subtracts idx, the running count of
                 // double-width chars already read. Without that, every field after a Chinese
                 // message would start too far to the right. Example: a message with 4 Chinese
                 // chars makes orderTime start at char 334, not 338.
-                new_Pay_Data.rspCode = SubComment(text4, 6 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.rspCode = SubComment(replyData, 6 - idx, 16, out iCh).Replace(" ", "");
                 // idx must grow after every read, in this order. Skipping one update shifts every
                 // later field left or right by that field's double-width count.
                 idx = idx + iCh;
-                new_Pay_Data.status = SubComment(text4, 22 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.status = SubComment(replyData, 22 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
                 // Replace strips every space, not only the padding. Messages and names that
                 // contain inner spaces therefore come back run together.
-                new_Pay_Data.rspMessage = SubComment(text4, 38 - idx, 300, out iCh).Replace(" ", "");
+                new_Pay_Data.rspMessage = SubComment(replyData, 38 - idx, 300, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.8> 接收privolix报文: [接收数据:Code:" + new_Pay_Data.rspCode + ",status:" + new_Pay_Data.status + ",msg:" + new_Pay_Data.rspMessage);
@@ -253,60 +253,60 @@ namespace PosProcLibrary.Proc
                     return -1;
                 }
                 ///// 返回的内容
-                new_Pay_Data.orderTime = SubComment(text4, 338 - idx, 14, out iCh).Replace(" ", "");
+                new_Pay_Data.orderTime = SubComment(replyData, 338 - idx, 14, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.orderId = SubComment(text4, 352 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.orderId = SubComment(replyData, 352 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.tradeNo = SubComment(text4, 416 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.tradeNo = SubComment(replyData, 416 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
                 // TryParse leaves the amount at 0 when the field is blank or not an integer, so a
                 // missing amount shows up as zero and does not fail the sale.
-                int.TryParse(SubComment(text4, 480 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
+                int.TryParse(SubComment(replyData, 480 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
                 idx = idx + iCh;
-                int.TryParse(SubComment(text4, 492 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount);
+                int.TryParse(SubComment(replyData, 492 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount);
                 idx = idx + iCh;
-                int.TryParse(SubComment(text4, 504 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount_QT);
+                int.TryParse(SubComment(replyData, 504 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount_QT);
                 idx = idx + iCh;
-                new_Pay_Data.merchantName = SubComment(text4, 516 - idx, 32, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantName = SubComment(replyData, 516 - idx, 32, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.merchantId = SubComment(text4, 548 - idx, 40, out iCh).Replace(" ", "");
-                string payType = SubComment(text4, 588 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantId = SubComment(replyData, 548 - idx, 40, out iCh).Replace(" ", "");
+                string payType = SubComment(replyData, 588 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
-                string integerTotal_account = SubComment(text4, 652 - idx, 12, out iCh).Replace(" ", "");
+                string integerTotal_account = SubComment(replyData, 652 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string integerTotal_jifen = SubComment(text4, 664 - idx, 12, out iCh).Replace(" ", "");
+                string integerTotal_jifen = SubComment(replyData, 664 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string actualPaydAmount = SubComment(text4, 676 - idx, 40, out iCh).Replace(" ", "");
+                string actualPaydAmount = SubComment(replyData, 676 - idx, 40, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string paySubResult = SubComment(text4, 716 - idx, 6, out iCh).Replace(" ", "");
+                string paySubResult = SubComment(replyData, 716 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string reserve = SubComment(text4, 722 - idx, 6, out iCh).Replace(" ", "");
+                string reserve = SubComment(replyData, 722 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 //银石特有返回参数
                 melnofenPayList melnofenPayList = new melnofenPayList();
                 melnofenPayList.jzje = integerTotal_account;
                 melnofenPayList.qdjfje = integerTotal_jifen;
-                melnofenPayList.accountNo = SubComment(text4, 728 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.accountNo = SubComment(replyData, 728 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.id = SubComment(text4, 792 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.id = SubComment(replyData, 792 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardNo = SubComment(text4, 856 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.cardNo = SubComment(replyData, 856 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.authCode = SubComment(text4, 920 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.authCode = SubComment(replyData, 920 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.batchNo = SubComment(text4, 984 - idx, 6, out iCh).Replace(" ", "");
+                melnofenPayList.batchNo = SubComment(replyData, 984 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.serialNo = SubComment(text4, 990 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.serialNo = SubComment(replyData, 990 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardType = SubComment(text4, 1010 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.cardType = SubComment(replyData, 1010 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueBank = SubComment(text4, 1030 - idx, 100, out iCh).Replace(" ", "");
+                melnofenPayList.issueBank = SubComment(replyData, 1030 - idx, 100, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueNo = SubComment(text4, 1130 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.issueNo = SubComment(replyData, 1130 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.refNo = SubComment(text4, 1150 - idx, 30, out iCh).Replace(" ", "");
+                melnofenPayList.refNo = SubComment(replyData, 1150 - idx, 30, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 string dataOut = "";
@@ -410,9 +410,9 @@ namespace PosProcLibrary.Proc
                 }
                 request.Req_Work.AppType = "02";
                 request.Req_Work.AppCode = "33";
-                string text2 = "000142 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 原支付时间=" + request.Req_Work.OrderTime_Old;
-                CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", text2);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text2 + " ]");
+                string sendLog = "000142 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 原支付时间=" + request.Req_Work.OrderTime_Old;
+                CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", sendLog);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
                 request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // Unlike sale and refund, this pads request.Req_Work.PosId itself, so the caller's
@@ -422,13 +422,13 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.OutTradeNo_Old = request.Req_Work.OutTradeNo_Old.PadRight(64, ' ');
                 // OrderTime_Old is appended without padding. It must already be exactly 14 chars
                 // (yyyyMMddHHmmss), or the message length changes.
-                string text3 = "000142" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + request.Req_Work.PosId + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old;
-                string text4 = "";
-                CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
-                text4 = Core.submitToServer(request.ReqPrivolixBase, text3, request.Req_Base.LogPath, true);
-                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text4);
-                CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
-                if (text4 == null || text4.Equals(""))
+                string dataIn = "000142" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + request.Req_Work.PosId + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old;
+                string replyData = "";
+                CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + dataIn + " ]");
+                replyData = Core.submitToServer(request.ReqPrivolixBase, dataIn, request.Req_Base.LogPath, true);
+                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + replyData);
+                CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + replyData + " ]");
+                if (replyData == null || replyData.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
                     response.ReturnMsg = "返回数据为空";
@@ -441,12 +441,12 @@ namespace PosProcLibrary.Proc
                 int iCh = 0;                             //汉字累计
                 // As in the sale, the length prefix must be numeric or the query ends in the
                 // exception path.
-                int.Parse(SubComment(text4, 0, 6, out iCh).Replace(" ", ""));
-                new_Pay_Data.rspCode = SubComment(text4, 6 - idx, 16, out iCh).Replace(" ", "");
+                int.Parse(SubComment(replyData, 0, 6, out iCh).Replace(" ", ""));
+                new_Pay_Data.rspCode = SubComment(replyData, 6 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.status = SubComment(text4, 22 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.status = SubComment(replyData, 22 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.rspMessage = SubComment(text4, 38 - idx, 300, out iCh).Replace(" ", "");
+                new_Pay_Data.rspMessage = SubComment(replyData, 38 - idx, 300, out iCh).Replace(" ", "");
                 idx = idx + iCh;
                 
                 CommonUtils.WriteVELLAVANLog(0, posId, request.Req_Base.LogPath, " [V1.0 时间:2019.03.08_01] 接收数据:Code:" + new_Pay_Data.rspCode + ",status:" + new_Pay_Data.status + ",msg:" + new_Pay_Data.rspMessage);
@@ -457,57 +457,57 @@ namespace PosProcLibrary.Proc
                     return -1;
                 }
                 ///// 返回的内容
-                new_Pay_Data.orderTime = SubComment(text4, 338 - idx, 14, out iCh).Replace(" ", "");
+                new_Pay_Data.orderTime = SubComment(replyData, 338 - idx, 14, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.orderId = SubComment(text4, 352 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.orderId = SubComment(replyData, 352 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.tradeNo = SubComment(text4, 416 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.tradeNo = SubComment(replyData, 416 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                int.TryParse(SubComment(text4, 480 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
+                int.TryParse(SubComment(replyData, 480 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
                 idx = idx + iCh;
-                int.TryParse(SubComment(text4, 492 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount);
+                int.TryParse(SubComment(replyData, 492 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount);
                 idx = idx + iCh;
-                int.TryParse(SubComment(text4, 504 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount_QT);
+                int.TryParse(SubComment(replyData, 504 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.preferentialAmount_QT);
                 idx = idx + iCh;
-                new_Pay_Data.merchantName = SubComment(text4, 516 - idx, 32, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantName = SubComment(replyData, 516 - idx, 32, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.merchantId = SubComment(text4, 548 - idx, 40, out iCh).Replace(" ", "");
-                string payType = SubComment(text4, 588 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantId = SubComment(replyData, 548 - idx, 40, out iCh).Replace(" ", "");
+                string payType = SubComment(replyData, 588 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
-                string integerTotal_account = SubComment(text4, 652 - idx, 12, out iCh).Replace(" ", "");
+                string integerTotal_account = SubComment(replyData, 652 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string integerTotal_jifen = SubComment(text4, 664 - idx, 12, out iCh).Replace(" ", "");
+                string integerTotal_jifen = SubComment(replyData, 664 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string actualPaydAmount = SubComment(text4, 676 - idx, 40, out iCh).Replace(" ", "");
+                string actualPaydAmount = SubComment(replyData, 676 - idx, 40, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string paySubResult = SubComment(text4, 716 - idx, 6, out iCh).Replace(" ", "");
+                string paySubResult = SubComment(replyData, 716 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string reserve = SubComment(text4, 722 - idx, 6, out iCh).Replace(" ", "");
+                string reserve = SubComment(replyData, 722 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 melnofenPayList melnofenPayList = new melnofenPayList();
                 melnofenPayList.jzje = integerTotal_account;
                 melnofenPayList.qdjfje = integerTotal_jifen;
-                melnofenPayList.accountNo = SubComment(text4, 728 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.accountNo = SubComment(replyData, 728 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.id = SubComment(text4, 792 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.id = SubComment(replyData, 792 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardNo = SubComment(text4, 856 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.cardNo = SubComment(replyData, 856 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.authCode = SubComment(text4, 920 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.authCode = SubComment(replyData, 920 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.batchNo = SubComment(text4, 984 - idx, 6, out iCh).Replace(" ", "");
+                melnofenPayList.batchNo = SubComment(replyData, 984 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.serialNo = SubComment(text4, 990 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.serialNo = SubComment(replyData, 990 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardType = SubComment(text4, 1010 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.cardType = SubComment(replyData, 1010 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueBank = SubComment(text4, 1030 - idx, 100, out iCh).Replace(" ", "");
+                melnofenPayList.issueBank = SubComment(replyData, 1030 - idx, 100, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueNo = SubComment(text4, 1130 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.issueNo = SubComment(replyData, 1130 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.refNo = SubComment(text4, 1150 - idx, 30, out iCh).Replace(" ", "");
+                melnofenPayList.refNo = SubComment(replyData, 1150 - idx, 30, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 string dataOut = "";
@@ -605,12 +605,12 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.AppCode = "33";
                 // The same timestamp goes into the message and into response.OrderTime, so the
                 // caller gets the refund time that was actually sent.
-                string str3 = DateTime.Now.ToString("yyyyMMddHHmmss");
-                string text5 = "000260 交易代码=" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + "门店代码=" + request.Req_Work.ShopId + " 操作员" + request.Req_Work.PersonId + "pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + "商户退货请求单号="
+                string refundTime = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string sendLog = "000260 交易代码=" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + "门店代码=" + request.Req_Work.ShopId + " 操作员" + request.Req_Work.PersonId + "pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + "商户退货请求单号="
                     + request.Req_Work.OutTradeNo + "原商户订单号=" + request.Req_Work.OutTradeNo_Old + "原支付时间=" + request.Req_Work.OrderTime_Old + "原交易金额=" + request.Req_Work.TotalFee_Old + "退款金额=" + request.Req_Work.TotalFee
-                    + "退款时间=" + str3 + " 支付渠道类型=" + request.Req_Work.Channel.ToString() + " 收单机构编码=" + request.Req_Work.Terminal_Params;
-                CommonUtils.WriteInputString(request.Req_Base.LogPath, "发送报文: " + text5);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text5 + " ]");
+                    + "退款时间=" + refundTime + " 支付渠道类型=" + request.Req_Work.Channel.ToString() + " 收单机构编码=" + request.Req_Work.Terminal_Params;
+                CommonUtils.WriteInputString(request.Req_Base.LogPath, "发送报文: " + sendLog);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
                 // Refund field widths: 15 for shop, operator, POS and receipt, 64 for the refund
                 // number and the original order number, 14 for the original time, 12 for each
                 // amount, and 8 for the channel and the acquirer code.
@@ -625,15 +625,15 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.TotalFee = request.Req_Work.TotalFee.PadRight(12, ' ');
                 request.Req_Work.Channel = request.Req_Work.Channel.PadRight(8, ' ');
                 request.Req_Work.Terminal_Params = request.Req_Work.Terminal_Params.PadRight(8, ' ');
-                string text6 = "000260" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
+                string dataIn = "000260" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                     + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old + request.Req_Work.TotalFee_Old + request.Req_Work.TotalFee 
-                    + str3 + request.Req_Work.Channel + request.Req_Work.Terminal_Params;
-                string text7 = "";
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text6 + " ]");
-                text7 = Core.submitToServer(request.ReqPrivolixBase, text6, request.Req_Base.LogPath, true);
-                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text7);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text7 + " ]");
-                if (text7 == null || text7.Equals(""))
+                    + refundTime + request.Req_Work.Channel + request.Req_Work.Terminal_Params;
+                string replyData = "";
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + dataIn + " ]");
+                replyData = Core.submitToServer(request.ReqPrivolixBase, dataIn, request.Req_Base.LogPath, true);
+                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + replyData);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + replyData + " ]");
+                if (replyData == null || replyData.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
                     response.ReturnMsg = "返回数据为空";
@@ -646,11 +646,11 @@ namespace PosProcLibrary.Proc
                 int iCh = 0;                             //汉字累计
                 // The refund reply length prefix is not parsed, so a non-numeric prefix is
                 // accepted here.
-                new_Pay_Data.rspCode = SubComment(text7, 6 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.rspCode = SubComment(replyData, 6 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.status = SubComment(text7, 22 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.status = SubComment(replyData, 22 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.rspMessage = SubComment(text7, 38 - idx, 300, out iCh).Replace(" ", "");
+                new_Pay_Data.rspMessage = SubComment(replyData, 38 - idx, 300, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 CommonUtils.WriteVELLAVANLog(0, request.Req_Work.PosId, request.Req_Base.LogPath, " [V1.0 时间:2019.03.08_01] 接收数据:Code:" + new_Pay_Data.rspCode + "status:" + new_Pay_Data.status + "msg:" + new_Pay_Data.rspMessage);
@@ -665,26 +665,26 @@ namespace PosProcLibrary.Proc
                 // The refund body layout differs from the sale body: tradeNo 338, orderId 402,
                 // amount 466, merchantName 478, merchantId 510, payType 550 (24 columns), then
                 // three 12-column amounts at 574, 586 and 598 and a 10-column field at 610.
-                new_Pay_Data.tradeNo = SubComment(text7, 338 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.tradeNo = SubComment(replyData, 338 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.orderId = SubComment(text7, 402 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.orderId = SubComment(replyData, 402 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                int.TryParse(SubComment(text7, 466 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
+                int.TryParse(SubComment(replyData, 466 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
                 idx = idx + iCh;
-                new_Pay_Data.merchantName = SubComment(text7, 478 - idx, 32, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantName = SubComment(replyData, 478 - idx, 32, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.merchantId = SubComment(text7, 510 - idx, 40, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantId = SubComment(replyData, 510 - idx, 40, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.payType = SubComment(text7, 550 - idx, 24, out iCh).Replace(" ", "");
+                new_Pay_Data.payType = SubComment(replyData, 550 - idx, 24, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
-                string merchant_num = SubComment(text7, 574 - idx, 12, out iCh).Replace(" ", "");
+                string merchant_num = SubComment(replyData, 574 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string integerTotal_jifen = SubComment(text7, 586 - idx, 12, out iCh).Replace(" ", "");
+                string integerTotal_jifen = SubComment(replyData, 586 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string actualPaydAmount = SubComment(text7, 598 - idx, 12, out iCh).Replace(" ", "");
+                string actualPaydAmount = SubComment(replyData, 598 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string paySubResult = SubComment(text7, 610 - idx, 10, out iCh).Replace(" ", "");
+                string paySubResult = SubComment(replyData, 610 - idx, 10, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 melnofenPayList melnofenPayList = new melnofenPayList();
@@ -695,25 +695,25 @@ namespace PosProcLibrary.Proc
                 melnofenPayList.preferentialRefundAmount_channel = actualPaydAmount;
                 // The extra fields start at column 620, 108 columns before the sale layout, with
                 // the same widths as in the sale.
-                melnofenPayList.accountNo = SubComment(text7, 620 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.accountNo = SubComment(replyData, 620 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.id = SubComment(text7, 684 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.id = SubComment(replyData, 684 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardNo = SubComment(text7, 748 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.cardNo = SubComment(replyData, 748 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.authCode = SubComment(text7, 812 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.authCode = SubComment(replyData, 812 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.batchNo = SubComment(text7, 876 - idx, 6, out iCh).Replace(" ", "");
+                melnofenPayList.batchNo = SubComment(replyData, 876 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.serialNo = SubComment(text7, 882 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.serialNo = SubComment(replyData, 882 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardType = SubComment(text7, 902 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.cardType = SubComment(replyData, 902 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueBank = SubComment(text7, 922 - idx, 100, out iCh).Replace(" ", "");
+                melnofenPayList.issueBank = SubComment(replyData, 922 - idx, 100, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueNo = SubComment(text7, 1022 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.issueNo = SubComment(replyData, 1022 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.refNo = SubComment(text7, 1042 - idx, 30, out iCh).Replace(" ", "");
+                melnofenPayList.refNo = SubComment(replyData, 1042 - idx, 30, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 string dataOut = "";
@@ -731,7 +731,7 @@ namespace PosProcLibrary.Proc
                 response.TradeState = new_Pay_Data.status;
                 response.ReturnMsg = new_Pay_Data.rspMessage;
                 response.ActTotalFee = new_Pay_Data.payAmount;
-                response.OrderTime = str3;
+                response.OrderTime = refundTime;
                 response.QrString = PbUtil.Serialize(melnofenPayList);
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "PrivoLix 返回paylistdata: " + response.QrString);
                 if (new_Pay_Data.status == "SUCCESS") return 0;
@@ -781,9 +781,9 @@ namespace PosProcLibrary.Proc
             {
                 request.Req_Work.AppType = "04";
                 request.Req_Work.AppCode = "33";
-                string text2 = "000206 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 商户退款请求单号=" + request.Req_Work.OutTradeNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 退款时间=" + request.Req_Work.OrderTime_Old;
-                CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", text2);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text2 + " ]");
+                string sendLog = "000206 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 商户退款请求单号=" + request.Req_Work.OutTradeNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 退款时间=" + request.Req_Work.OrderTime_Old;
+                CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", sendLog);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
                 request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // The padded POS id is a local copy; request.Req_Work.PosId is left unpadded.
@@ -791,14 +791,14 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.ReceiptNo = request.Req_Work.ReceiptNo.PadRight(15, ' ');
                 request.Req_Work.OutTradeNo = request.Req_Work.OutTradeNo.PadRight(64, ' ');
                 request.Req_Work.OutTradeNo_Old = request.Req_Work.OutTradeNo_Old.PadRight(64, ' ');
-                string text3 = "000206" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
+                string dataIn = "000206" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                     + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old;
-                string text4 = "";
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text3 + " ]");
-                text4 = Core.submitToServer(request.ReqPrivolixBase, text3, request.Req_Base.LogPath, true);
-                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text4);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text4 + " ]");
-                if (text4 == null || text4.Equals(""))
+                string replyData = "";
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + dataIn + " ]");
+                replyData = Core.submitToServer(request.ReqPrivolixBase, dataIn, request.Req_Base.LogPath, true);
+                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + replyData);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + replyData + " ]");
+                if (replyData == null || replyData.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
                     response.ReturnMsg = "返回数据为空";
@@ -810,11 +810,11 @@ namespace PosProcLibrary.Proc
                 // 头部请求应答信息
                 int iCh = 0;                             //汉字累计
                 // The length prefix is not parsed in the refund query.
-                new_Pay_Data.rspCode = SubComment(text4, 6 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.rspCode = SubComment(replyData, 6 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.status = SubComment(text4, 22 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.status = SubComment(replyData, 22 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.rspMessage = SubComment(text4, 38 - idx, 300, out iCh).Replace(" ", "");
+                new_Pay_Data.rspMessage = SubComment(replyData, 38 - idx, 300, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 CommonUtils.WriteVELLAVANLog(0, request.Req_Work.PosId, request.Req_Base.LogPath, " [V1.0 时间:2019.03.08_01] 接收数据:Code:" + new_Pay_Data.rspCode + ",status:" + new_Pay_Data.status + ",msg:" + new_Pay_Data.rspMessage);
@@ -825,51 +825,51 @@ namespace PosProcLibrary.Proc
                     return -1;
                 }
                 // Same columns as the refund reply, starting at column 338.
-                new_Pay_Data.tradeNo = SubComment(text4, 338 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.tradeNo = SubComment(replyData, 338 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.orderId = SubComment(text4, 402 - idx, 64, out iCh).Replace(" ", "");
+                new_Pay_Data.orderId = SubComment(replyData, 402 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                int.TryParse(SubComment(text4, 466 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
+                int.TryParse(SubComment(replyData, 466 - idx, 12, out iCh).Replace(" ", ""), out new_Pay_Data.payAmount);
                 idx = idx + iCh;
-                new_Pay_Data.merchantName = SubComment(text4, 478 - idx, 32, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantName = SubComment(replyData, 478 - idx, 32, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.merchantId = SubComment(text4, 510 - idx, 40, out iCh).Replace(" ", "");
+                new_Pay_Data.merchantId = SubComment(replyData, 510 - idx, 40, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.payType = SubComment(text4, 550 - idx, 24, out iCh).Replace(" ", "");
+                new_Pay_Data.payType = SubComment(replyData, 550 - idx, 24, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
-                string merchant_num = SubComment(text4, 574 - idx, 12, out iCh).Replace(" ", "");
+                string merchant_num = SubComment(replyData, 574 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string integerTotal_jifen = SubComment(text4, 586 - idx, 12, out iCh).Replace(" ", "");
+                string integerTotal_jifen = SubComment(replyData, 586 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string actualPaydAmount = SubComment(text4, 598 - idx, 12, out iCh).Replace(" ", "");
+                string actualPaydAmount = SubComment(replyData, 598 - idx, 12, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                string paySubResult = SubComment(text4, 610 - idx, 10, out iCh).Replace(" ", "");
+                string paySubResult = SubComment(replyData, 610 - idx, 10, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 melnofenPayList melnofenPayList = new melnofenPayList();
                 melnofenPayList.actualRefundAmount = merchant_num;
                 melnofenPayList.preferentialRefundAmount_shop = integerTotal_jifen;
                 melnofenPayList.preferentialRefundAmount_channel = actualPaydAmount;
-                melnofenPayList.accountNo = SubComment(text4, 620 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.accountNo = SubComment(replyData, 620 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.id = SubComment(text4, 684 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.id = SubComment(replyData, 684 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardNo = SubComment(text4, 748 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.cardNo = SubComment(replyData, 748 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.authCode = SubComment(text4, 812 - idx, 64, out iCh).Replace(" ", "");
+                melnofenPayList.authCode = SubComment(replyData, 812 - idx, 64, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.batchNo = SubComment(text4, 876 - idx, 6, out iCh).Replace(" ", "");
+                melnofenPayList.batchNo = SubComment(replyData, 876 - idx, 6, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.serialNo = SubComment(text4, 882 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.serialNo = SubComment(replyData, 882 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.cardType = SubComment(text4, 902 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.cardType = SubComment(replyData, 902 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueBank = SubComment(text4, 922 - idx, 100, out iCh).Replace(" ", "");
+                melnofenPayList.issueBank = SubComment(replyData, 922 - idx, 100, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.issueNo = SubComment(text4, 1022 - idx, 20, out iCh).Replace(" ", "");
+                melnofenPayList.issueNo = SubComment(replyData, 1022 - idx, 20, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                melnofenPayList.refNo = SubComment(text4, 1042 - idx, 30, out iCh).Replace(" ", "");
+                melnofenPayList.refNo = SubComment(replyData, 1042 - idx, 30, out iCh).Replace(" ", "");
                 idx = idx + iCh;
 
                 string dataOut = "";
@@ -962,10 +962,10 @@ namespace PosProcLibrary.Proc
                 // This timestamp appears only in nothing sent; the cancel message carries the
                 // original payment time, not the current time.
                 string now = DateTime.Now.ToString("yyyyMMddHHmmss");
-                string text3 = "000158 交易代码=" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + "门店代码=" + request.Req_Work.ShopId + " 操作员" + request.Req_Work.PersonId + "pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo 
+                string sendLog = "000158 交易代码=" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + "门店代码=" + request.Req_Work.ShopId + " 操作员" + request.Req_Work.PersonId + "pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo 
                     + "原商户订单号=" + request.Req_Work.OutTradeNo_Old + "原支付时间=" + request.Req_Work.OrderTime_Old + " 支付渠道类型=" + request.Req_Work.Channel.ToString() + " 收单机构编码=" + request.Req_Work.Terminal_Params;
-                CommonUtils.WriteInputString(request.Req_Base.LogPath, "发送报文: " + text3);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + text3 + " ]");
+                CommonUtils.WriteInputString(request.Req_Base.LogPath, "发送报文: " + sendLog);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
                 request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 posId = request.Req_Work.PosId.PadRight(15, ' ');
@@ -976,15 +976,15 @@ namespace PosProcLibrary.Proc
                 request.Req_Work.OrderTime_Old = request.Req_Work.OrderTime_Old.PadRight(14, ' ');
                 request.Req_Work.Channel = request.Req_Work.Channel.PadRight(8, ' ');
                 request.Req_Work.Terminal_Params = request.Req_Work.Terminal_Params.PadRight(8, ' ');
-                string text4 = "000158" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
+                string dataIn = "000158" + request.Req_Work.AppType + request.Req_Work.AppCode + request.Req_Work.ShopId + request.Req_Work.PersonId + posId
                    + request.Req_Work.ReceiptNo + request.Req_Work.OutTradeNo_Old + request.Req_Work.OrderTime_Old
                    + request.Req_Work.Channel + request.Req_Work.Terminal_Params;
-                string text5 = "";
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + text4 + " ]");
-                text5 = Core.submitToServer(request.ReqPrivolixBase,    text4, request.Req_Base.LogPath, true);
-                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + text5);
-                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + text5 + " ]");
-                if (text5 == null || text5.Equals(""))
+                string replyData = "";
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.6> 发送privolix报文: [" + dataIn + " ]");
+                replyData = Core.submitToServer(request.ReqPrivolixBase,    dataIn, request.Req_Base.LogPath, true);
+                CommonUtils.WriteInputString(request.Req_Base.LogPath, "DataOut: " + replyData);
+                CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.7> 接收privolix报文: [" + replyData + " ]");
+                if (replyData == null || replyData.Equals(""))
                 {
                     CommonUtils.WriteInputString(request.Req_Base.LogPath, "返回数据为空");
                     response.ReturnMsg = "返回数据为空";
@@ -996,11 +996,11 @@ namespace PosProcLibrary.Proc
                 int iCh = 0;                             //汉字累计
                 // The cancel reply is parsed only up to the 300-column message. There are no body
                 // fields.
-                new_Pay_Data.rspCode = SubComment(text5, 6 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.rspCode = SubComment(replyData, 6 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.status = SubComment(text5, 22 - idx, 16, out iCh).Replace(" ", "");
+                new_Pay_Data.status = SubComment(replyData, 22 - idx, 16, out iCh).Replace(" ", "");
                 idx = idx + iCh;
-                new_Pay_Data.rspMessage = SubComment(text5, 38 - idx, 300, out iCh).Replace(" ", "");
+                new_Pay_Data.rspMessage = SubComment(replyData, 38 - idx, 300, out iCh).Replace(" ", "");
                 idx = idx + iCh;
                 CommonUtils.WriteVELLAVANLog(0, request.Req_Work.PosId, request.Req_Base.LogPath, " [V1.0 时间:2019.03.08_01] 接收数据:Code:" + new_Pay_Data.rspCode + "status:" + new_Pay_Data.status + "msg:" + new_Pay_Data.rspMessage);
                 if (!"SUCCESS".Equals(new_Pay_Data.rspCode))
