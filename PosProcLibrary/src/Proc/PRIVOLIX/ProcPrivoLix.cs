@@ -131,14 +131,11 @@ namespace PosProcLibrary.Proc.PRIVOLIX {
 
 				}
 
-                string TotalFee_test = str_sp;
-                TotalFee_test = "";
-                TotalFee_test = str_sp;
-                if (!String.IsNullOrEmpty(TotalFee_test))
+                if (!String.IsNullOrEmpty(str_sp))
                 {
                
                     List<ReqGoodsData> requestGoodsList = new List<ReqGoodsData>();
-                    requestGoodsList = PbUtil.Deserialize<List<ReqGoodsData>>(TotalFee_test);
+                    requestGoodsList = PbUtil.Deserialize<List<ReqGoodsData>>(str_sp);
                     List<RespDataWozf> respDataWoZhiFuList = new List<RespDataWozf>();
                     foreach (ReqGoodsData good in requestGoodsList)
                     {
