@@ -145,8 +145,8 @@ namespace PosProcLibrary.Proc.PRIVOLIX {
                         respDataWoZhiFu.spname=good.goods_name;//商品名称
                         respDataWoZhiFu.splmmc = "线下商品";
 
-                        double d6 = 0.0;
-                        double.TryParse(good.price, out d6);
+                        double price = 0.0;
+                        double.TryParse(good.price, out price);
 						if(!isGoodsDetail)
 						{
 							respDataWoZhiFu.lsdj=good.price;//零售单价
@@ -155,7 +155,7 @@ namespace PosProcLibrary.Proc.PRIVOLIX {
 						{
 							// Example: a price of "1250" in goods_detail input becomes "12.5". A
 							// price that does not parse counts as 0.
-							respDataWoZhiFu.lsdj = (d6/100).ToString();
+							respDataWoZhiFu.lsdj = (price/100).ToString();
 						}
                         respDataWoZhiFu.obligate="";//预留字段
                         respDataWoZhiFu.quantity=good.quantity;
