@@ -585,11 +585,11 @@ namespace PosProcLibrary.Proc
 
             #region <2.1.3>---按客户端传入商品名明细
             string strDescByClient = "";
-            string test2 = request.Req_Work.Attach;
+            string attach = request.Req_Work.Attach;
 
-            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.2> desc [" + test2 + "]");
-            test2 = CommonUtils.StandString(test2);
-            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.3> desc [" + test2 + "]");
+            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.2> desc [" + attach + "]");
+            attach = CommonUtils.StandString(attach);
+            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.3> desc [" + attach + "]");
 
             strDescByClient = ConfigurationManager.AppSettings[CommonUtils.CONFIG_DESCASGOODDETAIL];
             CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.2>系统配置【商品描述由客户端传入】: [" + strDescByClient + "]");
@@ -598,7 +598,7 @@ namespace PosProcLibrary.Proc
 
             strDescByClient = CommonUtils.StandBool(strDescByClient);
             CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.3.1.1> [2018.05.25] 整理后的系统配置【商品描述由客户端传入】: [" + strDescByClient + "]");
-            if (string.IsNullOrEmpty(test2))
+            if (string.IsNullOrEmpty(attach))
             {
                 strDescByClient = "N";
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.3.2> [2018.05.25] 如果客户端传入的商品明细为空,要修改方式: [" + strDescByClient + "]");
@@ -644,8 +644,8 @@ namespace PosProcLibrary.Proc
                 else
                 {
                     //第二版按商品明细传
-                    xmlSb.Append("\"goods_detail\":" + JsonValue(test2) + ",");
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.5.2> 按客户端传入处理 [" + strDescByClient + "] 传入[ " + test2+" ]");
+                    xmlSb.Append("\"goods_detail\":" + JsonValue(attach) + ",");
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.5.2> 按客户端传入处理 [" + strDescByClient + "] 传入[ " + attach+" ]");
                 }
                 xmlSb.Append("\"operator_id\":\"" + JsonText(request.Req_Work.PersonId) + "\",");
                 if (bDisCount && !storeId_offline.Equals(""))
@@ -1045,16 +1045,16 @@ namespace PosProcLibrary.Proc
 
             #region <2.1.3>---按客户端传入商品名明细
             CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.1>");
-            string test2 = request.Req_Work.Attach;
-            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.2> desc [" + test2 + "]");
-            test2 = CommonUtils.StandString(test2);
-            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.3> desc [" + test2 + "]");
+            string attach = request.Req_Work.Attach;
+            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.2> desc [" + attach + "]");
+            attach = CommonUtils.StandString(attach);
+            CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.1.3> desc [" + attach + "]");
 
             strDescByClient = ConfigurationManager.AppSettings[CommonUtils.CONFIG_DESCASGOODDETAIL];
             CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.2>系统配置【商品描述由客户端传入】: [" + strDescByClient + "]");
             strDescByClient = CommonUtils.StandBool(strDescByClient);
             CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.3.1> [2018.05.25] 整理后的系统配置【商品描述由客户端传入】: [" + strDescByClient + "]");
-            if (string.IsNullOrEmpty(test2))
+            if (string.IsNullOrEmpty(attach))
             {
                 strDescByClient = "N";
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.3.2.1> [2018.05.25] 如果客户端传入的商品明细为空,要修改方式: [" + strDescByClient + "]");
@@ -1154,8 +1154,8 @@ namespace PosProcLibrary.Proc
                 else
                 {
                     //第二版按商品明细传
-                    xmlSb.Append("\"goods_detail\":" + JsonValue(test2) + ",");
-                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.5.2> 按客户端传入处理 [" + strDescByClient + "] 传入[ " + test2+" ]");
+                    xmlSb.Append("\"goods_detail\":" + JsonValue(attach) + ",");
+                    CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.1.3.5.2> 按客户端传入处理 [" + strDescByClient + "] 传入[ " + attach+" ]");
                 }
 
 
@@ -1542,14 +1542,14 @@ namespace PosProcLibrary.Proc
                 #region <2.6>-提交客户端
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "] 公[" + _alipay_public_key + "] 私[***]");
 
-                bool test3 = true;
+                bool keyFromFile = true;
                 IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
                     version, sign_type, _alipay_public_key,
                     input_charset, 
-                    test3);
+                    keyFromFile);
                 AlipayTradeQueryResponse response1 = Query(client, xmlSb.ToString());
                 
                 if (response1 == null)
@@ -1874,14 +1874,14 @@ namespace PosProcLibrary.Proc
                 #region <2.6>-提交客户端
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "] 公[" + _alipay_public_key + "] 私[***]");
 
-                bool test3 = true;
+                bool keyFromFile = true;
                 IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
                     version, sign_type, _alipay_public_key,
                     input_charset, 
-                    test3);
+                    keyFromFile);
                 AlipayTradeRefundResponse response1 = Refund(client, xmlSb.ToString());
 
                 if (response1 == null)
@@ -2148,14 +2148,14 @@ namespace PosProcLibrary.Proc
                 #region <2.6>-提交客户端
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, request.Req_Base.LogPath, desc + "<2.6>输入数据:Mch_Id[" + request.Req_Base.Mch_Id + "] ver[" + version + "] 公[" + _alipay_public_key + "] 私[***]");
 
-                bool test3 = true;
+                bool keyFromFile = true;
                 IAopClient client = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
                     version, sign_type, _alipay_public_key,
                     input_charset, 
-                    test3);
+                    keyFromFile);
                 AlipayTradeCancelResponse response1 = Cancel(client, xmlSb.ToString());
 
                 if (response1 == null)
@@ -2439,14 +2439,14 @@ namespace PosProcLibrary.Proc
                 #endregion
 
                 #region 下载交易报表
-                bool test3 = true;
+                bool keyFromFile = true;
                 DefaultAopClient cs = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
                     version, sign_type, _alipay_public_key,
                     input_charset,
-                    test3);
+                    keyFromFile);
                 AlipayDataDataserviceBillDownloadurlQueryRequest orderRequest =
                             new AlipayDataDataserviceBillDownloadurlQueryRequest();
                 orderRequest.BizContent = xmlSb.ToString();
@@ -2582,14 +2582,14 @@ namespace PosProcLibrary.Proc
                 #endregion
 
                 #region 下载交易报表
-                bool test3 = true;
+                bool keyFromFile = true;
                 DefaultAopClient cs = new DefaultAopClient(gateway_url,
                     request.Req_Base.Mch_Id,
                     _merchant_private_key,
                     "",
                     version, sign_type, _alipay_public_key,
                     input_charset, 
-                    test3);
+                    keyFromFile);
                 AlipayDataDataserviceBillDownloadurlQueryRequest orderRequest =
                             new AlipayDataDataserviceBillDownloadurlQueryRequest();
                 orderRequest.BizContent = xmlSb.ToString();
