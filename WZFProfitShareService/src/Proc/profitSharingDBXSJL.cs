@@ -23,7 +23,7 @@ namespace WZFProfitShareService.Proc
         public static List<ProfitShareInfo> GetOrderPaymentInfo(int queryLx, out MsgInfo msgInfo)
         {
             msgInfo = null;
-            List<ProfitShareInfo> Emps = null;
+            List<ProfitShareInfo> orders = null;
             StringBuilder sbSql = new StringBuilder();
             try
             {
@@ -63,7 +63,7 @@ namespace WZFProfitShareService.Proc
                 if (drResult != null && drResult.Rows.Count > 0)
                 {
                     LogHelper.Info("微信支付宝自动分账接口查到了", "");
-                    Emps = new List<ProfitShareInfo>();
+                    orders = new List<ProfitShareInfo>();
                     for (int i = 0; i < drResult.Rows.Count; i++)
                     {
                         ProfitShareInfo order = new ProfitShareInfo();
@@ -82,7 +82,7 @@ namespace WZFProfitShareService.Proc
                             // For example, till 12 and record 345 give "000012000345". The same
                             // sale always yields the same value.
                             order.out_order_no = order.posid.ToString().PadLeft(6, '0') + order.listno.ToString().PadLeft(6, '0');
-                            DataTable hfr = null;
+                            DataTable receiverDef = null;
                             sbSql.Length = 0;
                             sbSql.Append("  SELECT F.WXH,F.NAME,F.RELATION,F.FZBL,F.SXFBL FROM WXFZDEF F ");
                             sbSql.Append("  WHERE  F.STATUS = 1");
@@ -90,15 +90,15 @@ namespace WZFProfitShareService.Proc
                             // exactly one receiver however many rows are active. The query does
                             // not depend on the sale, so it returns the same rows on every pass of
                             // the loop.
-                            hfr = DbHelper.SelectAll(sbSql.ToString(), Params);
-                            if (hfr != null && hfr.Rows.Count > 0)
+                            receiverDef = DbHelper.SelectAll(sbSql.ToString(), Params);
+                            if (receiverDef != null && receiverDef.Rows.Count > 0)
                             {
                                 List<ReceiverInfo_profitShare> list = new List<ReceiverInfo_profitShare>();
                                 ReceiverInfo_profitShare receiver = new ReceiverInfo_profitShare();
-                                receiver.trans_in_type = DbUtils.GetString(hfr.Rows[0]["RELATION"]);
-                                receiver.trans_in = DbUtils.GetString(hfr.Rows[0]["WXH"]);
-                                order.FZBL= DbUtils.GetInt(hfr.Rows[0]["FZBL"]);
-                                order.SXFBL = DbUtils.GetDouble(hfr.Rows[0]["SXFBL"]);
+                                receiver.trans_in_type = DbUtils.GetString(receiverDef.Rows[0]["RELATION"]);
+                                receiver.trans_in = DbUtils.GetString(receiverDef.Rows[0]["WXH"]);
+                                order.FZBL= DbUtils.GetInt(receiverDef.Rows[0]["FZBL"]);
+                                order.SXFBL = DbUtils.GetDouble(receiverDef.Rows[0]["SXFBL"]);
                                 order.ACCOUNT = receiver.trans_in;
                                 // FZBL is used as a whole-number percent (the 0.01 factor) and
                                 // SXFBL as a fraction taken off before the split. Example: amount
@@ -114,15 +114,15 @@ namespace WZFProfitShareService.Proc
                                 receiver.amount = order.FZJE;
                                 receiver.description = "单笔分账";
 
-                                string dj = JsonHelper.ToJson(receiver);
-                                LogHelper.Info("取到的数据：" + dj, "");
+                                string receiverJson = JsonHelper.ToJson(receiver);
+                                LogHelper.Info("取到的数据：" + receiverJson, "");
 
                                 list.Add(receiver);
                                 order.receivers = JsonHelper.ToJson(list).Replace("\r\n", "");
                                 LogHelper.Info(" parm.receivers：" + order.receivers, "");
                             }
                         }
-                        Emps.Add(order);
+                        orders.Add(order);
                     }
                 }
                 else
@@ -137,9 +137,9 @@ namespace WZFProfitShareService.Proc
                 // On error the method returns whatever it has built so far, which is null or a
                 // part-filled list, and msgInfo is set. Callers should check msgInfo, not just the
                 // list.
-                return Emps;
+                return orders;
             }
-            return Emps;
+            return orders;
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace WZFProfitShareService.Proc
         public static List<ProfitShareInfo> GetOrderPaymentInfo_ProfitSharingReturn(out MsgInfo msgInfo)
         {
             msgInfo = null;
-            List<ProfitShareInfo> Emps = null;
+            List<ProfitShareInfo> orders = null;
             StringBuilder sbSql = new StringBuilder();
             try
             {
@@ -169,7 +169,7 @@ namespace WZFProfitShareService.Proc
                 if (drResult != null && drResult.Rows.Count > 0)
                 {
                     LogHelper.Info("微信支付宝自动分账回退接口查到了", "");
-                    Emps = new List<ProfitShareInfo>();
+                    orders = new List<ProfitShareInfo>();
                     for (int i = 0; i < drResult.Rows.Count; i++)
                     {
 
@@ -257,7 +257,7 @@ namespace WZFProfitShareService.Proc
                         {
                             continue;
                         }
-                        Emps.Add(order);
+                        orders.Add(order);
                         #endregion
                     }
                 }
@@ -270,9 +270,9 @@ namespace WZFProfitShareService.Proc
             {
                 LogHelper.Error("微信支付宝自动分账回退接口：异常了", "", ex.ToString());
                 msgInfo = ErrorMsg.E1002("GetOrderPaymentInfo_ProfitSharingReturn", "", ex, TipsMsg.GetTipInfo("20041"));
-                return Emps;
+                return orders;
             }
-            return Emps;
+            return orders;
         }
 
 
