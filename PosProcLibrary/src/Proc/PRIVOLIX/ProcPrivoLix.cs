@@ -122,11 +122,11 @@ namespace PosProcLibrary.Proc.PRIVOLIX {
 					}
 					// Only the text from the first '[' to the first ']' is kept. Input without '['
 					// makes Substring throw.
-					int num = str_sp.IndexOf("[");
-					String str_1 = str_sp.Substring(num);
+					int openIndex = str_sp.IndexOf("[");
+					String fromOpen = str_sp.Substring(openIndex);
 
-					int num2 = str_1.IndexOf("]");
-					str_sp=str_1.Substring(0,num2+1);//获得纯粹的商品json字符串
+					int closeIndex = fromOpen.IndexOf("]");
+					str_sp=fromOpen.Substring(0,closeIndex+1);//获得纯粹的商品json字符串
 
 
 				}
