@@ -959,7 +959,7 @@ namespace PosProcLibrary.Proc
                 }
                 request.Req_Work.AppType = "05";
                 request.Req_Work.AppCode = "33";
-                // This timestamp appears only in nothing sent; the cancel message carries the
+                // This timestamp is never used or sent; the cancel message carries the
                 // original payment time, not the current time.
                 string now = DateTime.Now.ToString("yyyyMMddHHmmss");
                 string sendLog = "000158 交易代码=" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + "门店代码=" + request.Req_Work.ShopId + " 操作员" + request.Req_Work.PersonId + "pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo 
