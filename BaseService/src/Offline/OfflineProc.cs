@@ -490,52 +490,52 @@ namespace BaseService.Offline
                     {
                         continue;
                     }
-                    string str1 = "";
-                    string str2 = "";
-                    string str3 = "";
-                    string str4 = "";
+                    string updateSql = "";
+                    string insertSql = "";
+                    string valuesSql = "";
+                    string whereSql = "";
 
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        str1 = "UPDATE " + item.tblName + " SET";
-                        str2 = "INSERT INTO " + item.tblName + " (";
-                        str3 = " )VALUES(";
-                        str4 = " WHERE";
+                        updateSql = "UPDATE " + item.tblName + " SET";
+                        insertSql = "INSERT INTO " + item.tblName + " (";
+                        valuesSql = " )VALUES(";
+                        whereSql = " WHERE";
                         foreach (DataColumn dc in dt.Columns)
                         {
-                            str1 = str1 + @" " + dc.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + ",";
-                            str2 = str2 + " " + dc.ColumnName + ",";
-                            str3 = str3 + dt.Rows[i][dc.ColumnName].ToString() + ",";
+                            updateSql = updateSql + @" " + dc.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + ",";
+                            insertSql = insertSql + " " + dc.ColumnName + ",";
+                            valuesSql = valuesSql + dt.Rows[i][dc.ColumnName].ToString() + ",";
 
                             foreach (DataColumn dcKey in dt.PrimaryKey)
                             {
                                 if (dcKey.ColumnName == dc.ColumnName)
                                 {
-                                    str4 = str4 + @" " + dcKey.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + " AND";
+                                    whereSql = whereSql + @" " + dcKey.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + " AND";
                                 }
                             }
-                            if (str4.Length > 4)
+                            if (whereSql.Length > 4)
                             {
-                                str4 = str4.Substring(0, str4.Length - 3);
+                                whereSql = whereSql.Substring(0, whereSql.Length - 3);
                             }
                             else
                             {
-                                str4 = "";
+                                whereSql = "";
                             }
 
                         }
 
-                        str1 = str1.Substring(0, str1.Length - 1);//join
-                        str3 += ")";
+                        updateSql = updateSql.Substring(0, updateSql.Length - 1);//join
+                        valuesSql += ")";
                     }
 
 
 
-                    int resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str1, "", false);
+                    int resultValue = DbHelper.InsertOrUpdateSql(tranProvider, updateSql, "", false);
                     if (resultValue != 1)
                     {
-                        resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str3, "", false);
+                        resultValue = DbHelper.InsertOrUpdateSql(tranProvider, valuesSql, "", false);
                         if (resultValue != 1)
                         {
                             return false;
@@ -596,24 +596,24 @@ namespace BaseService.Offline
                 foreach (DataTable dt in ds.Tables)
                 {
                     int maxTime = 0;
-                    string str1 = "";
-                    string str2 = "";
-                    string str3 = "";
-                    string str4 = "";
+                    string updateSql = "";
+                    string insertSql = "";
+                    string valuesSql = "";
+                    string whereSql = "";
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         Object obj = new Object();
-                        str1 = "UPDATE " + dt.TableName.ToUpper() + " SET";
-                        str2 = "INSERT INTO " + dt.TableName.ToUpper() + " (";
-                        str3 = " )VALUES(";
-                        str4 = " WHERE";
+                        updateSql = "UPDATE " + dt.TableName.ToUpper() + " SET";
+                        insertSql = "INSERT INTO " + dt.TableName.ToUpper() + " (";
+                        valuesSql = " )VALUES(";
+                        whereSql = " WHERE";
                         foreach (DataColumn dc in dt.Columns)
                         {
                             if (!String.IsNullOrEmpty(dt.Rows[i][dc.ColumnName].ToString()))
                             {
-                                str1 = str1 + @" " + dc.ColumnName + "=";
-                                str2 = str2 + " " + dc.ColumnName + ",";
+                                updateSql = updateSql + @" " + dc.ColumnName + "=";
+                                insertSql = insertSql + " " + dc.ColumnName + ",";
                                 string pass = "";
                                 if (dt.TableName.ToUpper() == "XTCZY" && dc.ColumnName.ToUpper().IndexOf("PASSWORD") > 0)
                                 {
@@ -630,27 +630,27 @@ namespace BaseService.Offline
                                 }
                                 if (dc.DataType == typeof(String))
                                 {
-                                    str3 = str3 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
-                                    str1 = str1 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
+                                    valuesSql = valuesSql + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
+                                    updateSql = updateSql + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
                                 }
                                 else if (dc.DataType == typeof(DateTime))
                                 {
-                                    str3 = str3 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
-                                    str1 = str1 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
+                                    valuesSql = valuesSql + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
+                                    updateSql = updateSql + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
                                 }
                                 else
                                 {
                                     if (!string.IsNullOrEmpty(pass))
                                     {
-                                        str3 = str3 + CommonUtils.StringToSql(pass) + ",";
-                                        str1 = str1 + CommonUtils.StringToSql(pass) + ",";
+                                        valuesSql = valuesSql + CommonUtils.StringToSql(pass) + ",";
+                                        updateSql = updateSql + CommonUtils.StringToSql(pass) + ",";
                                     }
                                     else
                                     {
                                         if (!string.IsNullOrEmpty(dt.Rows[i][dc.ColumnName].ToString()))
                                         {
-                                            str3 = str3 + dt.Rows[i][dc.ColumnName].ToString() + ",";
-                                            str1 = str1 + dt.Rows[i][dc.ColumnName].ToString() + ",";
+                                            valuesSql = valuesSql + dt.Rows[i][dc.ColumnName].ToString() + ",";
+                                            updateSql = updateSql + dt.Rows[i][dc.ColumnName].ToString() + ",";
                                         }
                                     }
                                 }
@@ -661,15 +661,15 @@ namespace BaseService.Offline
                                     {
                                         if (dc.DataType == typeof(String))
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + " AND";
+                                            whereSql = whereSql + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + " AND";
                                         }
                                         else if (dc.DataType == typeof(DateTime))
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + " AND";
+                                            whereSql = whereSql + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + " AND";
                                         }
                                         else
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + " AND";
+                                            whereSql = whereSql + @" " + dcKey.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + " AND";
                                         }
                                     }
                                 }
@@ -682,34 +682,34 @@ namespace BaseService.Offline
                             }
                         }
 
-                        if (str4.Length > 6)
+                        if (whereSql.Length > 6)
                         {
-                            str4 = str4.Substring(0, str4.Length - 3);
+                            whereSql = whereSql.Substring(0, whereSql.Length - 3);
                         }
                         else
                         {
-                            str4 = "";
+                            whereSql = "";
                         }
-                        str1 = str1.Substring(0, str1.Length - 1) + " " + str4;//join
-                        str2 = str2.Substring(0, str2.Length - 1);//join
-                        str3 = str3.Substring(0, str3.Length - 1) + ")";//join
+                        updateSql = updateSql.Substring(0, updateSql.Length - 1) + " " + whereSql;//join
+                        insertSql = insertSql.Substring(0, insertSql.Length - 1);//join
+                        valuesSql = valuesSql.Substring(0, valuesSql.Length - 1) + ")";//join
 
-                        int resultValue = str4.Length > 0 ? DbHelper.InsertOrUpdateSql(tranProvider, str1, null, 0) : 0;
+                        int resultValue = whereSql.Length > 0 ? DbHelper.InsertOrUpdateSql(tranProvider, updateSql, null, 0) : 0;
                         if (resultValue <= 0)
                         {
-                            resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str2 + str3, null, 0);
+                            resultValue = DbHelper.InsertOrUpdateSql(tranProvider, insertSql + valuesSql, null, 0);
                             if (resultValue != 1)
                             {
                                 return false;
                             }
                         }
                     }
-                    string str5 = "UPDATE POSDATADEF SET TM=" + maxTime + " WHERE TBLMC=" + CommonUtils.StringToSql(dt.TableName);
-                    string str6 = "INSERT INTO POSDATADEF (TBLMC,TM)VALUES(" + CommonUtils.StringToSql(dt.TableName) + "," + maxTime + ")";
-                    int resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, str5, null, false);
+                    string updateDefSql = "UPDATE POSDATADEF SET TM=" + maxTime + " WHERE TBLMC=" + CommonUtils.StringToSql(dt.TableName);
+                    string insertDefSql = "INSERT INTO POSDATADEF (TBLMC,TM)VALUES(" + CommonUtils.StringToSql(dt.TableName) + "," + maxTime + ")";
+                    int resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, updateDefSql, null, false);
                     if (resultValue1 <= 0)
                     {
-                        resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, str6, null, false);
+                        resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, insertDefSql, null, false);
                         if (resultValue1 != 1)
                         {
                             LogHelper.Error("DownloadOfflineData", "POSDATADEF更新失败", "");
@@ -772,18 +772,18 @@ namespace BaseService.Offline
                     DbHelper.BeginTransaction(tranProvider);
                     int maxTime = 0;
                     int maxSync = 0;
-                    string str1 = "";
-                    string str2 = "";
-                    string str3 = "";
-                    string str4 = "";
+                    string updateSql = "";
+                    string insertSql = "";
+                    string valuesSql = "";
+                    string whereSql = "";
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         Object obj = new Object();
-                        str1 = "UPDATE " + dt.TableName.ToUpper() + " SET";
-                        str2 = "INSERT INTO " + dt.TableName.ToUpper() + " (";
-                        str3 = " )VALUES(";
-                        str4 = " WHERE";
+                        updateSql = "UPDATE " + dt.TableName.ToUpper() + " SET";
+                        insertSql = "INSERT INTO " + dt.TableName.ToUpper() + " (";
+                        valuesSql = " )VALUES(";
+                        whereSql = " WHERE";
                         foreach (DataColumn dc in dt.Columns)
                         {
                             if (!String.IsNullOrEmpty(dt.Rows[i][dc.ColumnName].ToString()))
@@ -792,8 +792,8 @@ namespace BaseService.Offline
                                 {
                                     continue;
                                 }
-                                str1 = str1 + @" " + dc.ColumnName + "=";
-                                str2 = str2 + " " + dc.ColumnName + ",";
+                                updateSql = updateSql + @" " + dc.ColumnName + "=";
+                                insertSql = insertSql + " " + dc.ColumnName + ",";
                                 string pass = "";
                                 if (dt.TableName.ToUpper() == "XTCZY" && dc.ColumnName.ToUpper().IndexOf("PASSWORD") > 0)
                                 {
@@ -811,27 +811,27 @@ namespace BaseService.Offline
                                 }
                                 if (dc.DataType == typeof(String))
                                 {
-                                    str3 = str3 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
-                                    str1 = str1 + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
+                                    valuesSql = valuesSql + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
+                                    updateSql = updateSql + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString().Replace("'", "")) + ",";
                                 }
                                 else if (dc.DataType == typeof(DateTime))
                                 {
-                                    str3 = str3 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
-                                    str1 = str1 + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
+                                    valuesSql = valuesSql + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
+                                    updateSql = updateSql + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + ",";
                                 }
                                 else
                                 {
                                     if (!string.IsNullOrEmpty(pass))
                                     {
-                                        str3 = str3 + CommonUtils.StringToSql(pass) + ",";
-                                        str1 = str1 + CommonUtils.StringToSql(pass) + ",";
+                                        valuesSql = valuesSql + CommonUtils.StringToSql(pass) + ",";
+                                        updateSql = updateSql + CommonUtils.StringToSql(pass) + ",";
                                     }
                                     else
                                     {
                                         if (!string.IsNullOrEmpty(dt.Rows[i][dc.ColumnName].ToString()))
                                         {
-                                            str3 = str3 + dt.Rows[i][dc.ColumnName].ToString() + ",";
-                                            str1 = str1 + dt.Rows[i][dc.ColumnName].ToString() + ",";
+                                            valuesSql = valuesSql + dt.Rows[i][dc.ColumnName].ToString() + ",";
+                                            updateSql = updateSql + dt.Rows[i][dc.ColumnName].ToString() + ",";
                                         }
                                     }
                                 }
@@ -842,15 +842,15 @@ namespace BaseService.Offline
                                     {
                                         if (dc.DataType == typeof(String))
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + " AND";
+                                            whereSql = whereSql + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(dt.Rows[i][dc.ColumnName].ToString()) + " AND";
                                         }
                                         else if (dc.DataType == typeof(DateTime))
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + " AND";
+                                            whereSql = whereSql + @" " + dcKey.ColumnName + "=" + CommonUtils.StringToSql(((DateTime)dt.Rows[i][dc.ColumnName]).ToString("yyyy/MM/dd HH:mm:ss")) + " AND";
                                         }
                                         else
                                         {
-                                            str4 = str4 + @" " + dcKey.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + " AND";
+                                            whereSql = whereSql + @" " + dcKey.ColumnName + "=" + dt.Rows[i][dc.ColumnName].ToString() + " AND";
                                         }
                                     }
                                 }
@@ -878,22 +878,22 @@ namespace BaseService.Offline
                                 }
                             }
                         }
-                        if (str4.Length > 6)
+                        if (whereSql.Length > 6)
                         {
-                            str4 = str4.Substring(0, str4.Length - 3);
+                            whereSql = whereSql.Substring(0, whereSql.Length - 3);
                         }
                         else
                         {
-                            str4 = "";
+                            whereSql = "";
                         }
-                        str1 = str1.Substring(0, str1.Length - 1) + " " + str4;//join
-                        str2 = str2.Substring(0, str2.Length - 1);//join
-                        str3 = str3.Substring(0, str3.Length - 1) + ")";//join
+                        updateSql = updateSql.Substring(0, updateSql.Length - 1) + " " + whereSql;//join
+                        insertSql = insertSql.Substring(0, insertSql.Length - 1);//join
+                        valuesSql = valuesSql.Substring(0, valuesSql.Length - 1) + ")";//join
 
-                        int resultValue = str4.Length > 0 ? DbHelper.InsertOrUpdateSql(tranProvider, str1, null, 0) : 0;
+                        int resultValue = whereSql.Length > 0 ? DbHelper.InsertOrUpdateSql(tranProvider, updateSql, null, 0) : 0;
                         if (resultValue <= 0)
                         {
-                            resultValue = DbHelper.InsertOrUpdateSql(tranProvider, str2 + str3, null, 0);
+                            resultValue = DbHelper.InsertOrUpdateSql(tranProvider, insertSql + valuesSql, null, 0);
                             if (resultValue != 1)
                             {
                                 DbHelper.RollBackTransaction(tranProvider);
@@ -901,22 +901,22 @@ namespace BaseService.Offline
                             }
                         }
                     }
-                    string str5 = "";
-                    string str6 = "";
+                    string updateDefSql = "";
+                    string insertDefSql = "";
                     if (maxSync > 0)
                     {
-                        str5 = "UPDATE POSDATADEF SET MAXSYNC=" + maxSync + " WHERE TBLMC=" + CommonUtils.StringToSql(dt.TableName);
-                        str6 = "INSERT INTO POSDATADEF (TBLMC,MAXSYNC)VALUES(" + CommonUtils.StringToSql(dt.TableName) + "," + maxSync + ")";
+                        updateDefSql = "UPDATE POSDATADEF SET MAXSYNC=" + maxSync + " WHERE TBLMC=" + CommonUtils.StringToSql(dt.TableName);
+                        insertDefSql = "INSERT INTO POSDATADEF (TBLMC,MAXSYNC)VALUES(" + CommonUtils.StringToSql(dt.TableName) + "," + maxSync + ")";
                     }
                     else
                     {
-                        str5 = "UPDATE POSDATADEF SET MAXTM=" + maxTime + " WHERE TBLMC=" + CommonUtils.StringToSql(dt.TableName);
-                        str6 = "INSERT INTO POSDATADEF (TBLMC,MAXTM)VALUES(" + CommonUtils.StringToSql(dt.TableName) + "," + maxTime + ")";
+                        updateDefSql = "UPDATE POSDATADEF SET MAXTM=" + maxTime + " WHERE TBLMC=" + CommonUtils.StringToSql(dt.TableName);
+                        insertDefSql = "INSERT INTO POSDATADEF (TBLMC,MAXTM)VALUES(" + CommonUtils.StringToSql(dt.TableName) + "," + maxTime + ")";
                     }
-                    int resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, str5, null, false);
+                    int resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, updateDefSql, null, false);
                     if (resultValue1 <= 0)
                     {
-                        resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, str6, null, false);
+                        resultValue1 = DbHelper.InsertOrUpdateSql(tranProvider, insertDefSql, null, false);
                         if (resultValue1 != 1)
                         {
                             LogHelper.Error("DownloadOfflineData", "POSDATADEF更新失败", "");
