@@ -258,19 +258,19 @@ namespace BaseService.Report
             // ignored, and a table is attached only when a result object came back.
             if (BaseService.Common.VELLAVANProc.GetProjectCode(paramInfo.sktno, "105") == ProjectCode.DALLETIA.ToString())
             {
-                object objPPP;
+                object objPosbbrbxpt;
                 Report_DALLETIA_posbbrbxpt(paramInfo.sktno, paramInfo.storeCode, paramInfo.personId, paramInfo.bj, paramInfo.jzrq, paramInfo.ddly, paramInfo.personCode, paramInfo.orderFunction,
-                                               out objPPP, out msgInfo);
-                if (objPPP != null)
+                                               out objPosbbrbxpt, out msgInfo);
+                if (objPosbbrbxpt != null)
                 {
-                    resultInfo.posbbrbxpt = objPPP;
+                    resultInfo.posbbrbxpt = objPosbbrbxpt;
                 }
-                object objPPP2;
+                object objPosbbrbnr;
                 Report_DALLETIA_posbbrbnr(paramInfo.sktno, paramInfo.storeCode, paramInfo.personId, paramInfo.bj, paramInfo.jzrq, paramInfo.ddly, paramInfo.personCode, paramInfo.orderFunction,
-                                                      out objPPP2, out msgInfo);
-                if (objPPP2 != null)
+                                                      out objPosbbrbnr, out msgInfo);
+                if (objPosbbrbnr != null)
                 {
-                    resultInfo.posbbrbnr = objPPP2;
+                    resultInfo.posbbrbnr = objPosbbrbnr;
                 }
             }
 
