@@ -28,7 +28,7 @@ namespace BrivoRio.Controllers.POS
             CommonService.PubData.ResultInfo<Object> resultObj = new CommonService.PubData.ResultInfo<Object>();
             CommonService.PubData.MsgInfo errorInfo = null;
 
-            object result1 = null;
+            object resultData = null;
 
             bool audRet = false;
             try
@@ -42,7 +42,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // When this throws, audRet stays false and the failure branch below sets
                         // Code to -1, replacing the 2002 set in the catch.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetTicket2(paramInfo, out  result1, out  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetTicket2(paramInfo, out  resultData, out  errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -72,7 +72,7 @@ namespace BrivoRio.Controllers.POS
                 else {
                     resultObj.Code = "0";
                     // Data and Msg 成功 are set only on success.
-                    resultObj.Data = result1;
+                    resultObj.Data = resultData;
                     resultObj.Data = MakeResponseData(resultObj.Data);
                     resultObj.Msg = "成功"; 
                 }
@@ -109,7 +109,7 @@ namespace BrivoRio.Controllers.POS
             CommonService.PubData.ResultInfo<Object> resultObj = new CommonService.PubData.ResultInfo<Object>();
             CommonService.PubData.MsgInfo errorInfo = null;
 
-            object result1 = null;
+            object resultData = null;
 
             bool audRet = false;
             try
@@ -122,7 +122,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // If this throws, the 2002 code is later replaced by -1 in the failure
                         // branch.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SetContact(paramInfo, out  result1, out  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SetContact(paramInfo, out  resultData, out  errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -149,7 +149,7 @@ namespace BrivoRio.Controllers.POS
                 }
                 else {
                     resultObj.Code = "0";
-                    resultObj.Data = result1;
+                    resultObj.Data = resultData;
                     resultObj.Data = MakeResponseData(resultObj.Data);
                     resultObj.Msg = "成功"; 
                 }
@@ -183,7 +183,7 @@ namespace BrivoRio.Controllers.POS
             CommonService.PubData.ResultInfo<Object> resultObj = new CommonService.PubData.ResultInfo<Object>();
             CommonService.PubData.MsgInfo errorInfo = null;
 
-            object result1 = null;
+            object resultData = null;
 
             bool audRet = false;
             try
@@ -195,7 +195,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // This call takes the parameters as a JSON string, not as an object like
                         // the other actions, so paramInfo is serialized again first.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SaveWXCard(CommonService.Utils.Common.JsonHelper.ToJson(paramInfo), out  result1, out errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.SaveWXCard(CommonService.Utils.Common.JsonHelper.ToJson(paramInfo), out  resultData, out errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -222,7 +222,7 @@ namespace BrivoRio.Controllers.POS
                 }
                 else {
                     resultObj.Code = "0";
-                    resultObj.Data = result1;
+                    resultObj.Data = resultData;
                     resultObj.Data = MakeResponseData(resultObj.Data);
                     resultObj.Msg = "成功"; 
                 }
@@ -256,7 +256,7 @@ namespace BrivoRio.Controllers.POS
             CommonService.PubData.ResultInfo<Object> resultObj = new CommonService.PubData.ResultInfo<Object>();
             CommonService.PubData.MsgInfo errorInfo = null;
 
-            object result1 = null;
+            object resultData = null;
 
             bool audRet = false;
             try
@@ -269,7 +269,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // If this throws, audRet stays false, so the response ends with -1 and
                         // either errorInfo.msg or the 2002 message.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthurl(paramInfo, out  result1, out  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthurl(paramInfo, out  resultData, out  errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -294,7 +294,7 @@ namespace BrivoRio.Controllers.POS
                 }
                 else {
                     resultObj.Code = "0";
-                    resultObj.Data = result1;
+                    resultObj.Data = resultData;
                     // Data is shaped only when the call succeeded.
                     resultObj.Data = MakeResponseData(resultObj.Data);
                     resultObj.Msg = "成功"; 
@@ -329,7 +329,7 @@ namespace BrivoRio.Controllers.POS
             CommonService.PubData.ResultInfo<Object> resultObj = new CommonService.PubData.ResultInfo<Object>();
             CommonService.PubData.MsgInfo errorInfo = null;
 
-            object result1 = null;
+            object resultData = null;
 
             bool audRet = false;
             try
@@ -342,7 +342,7 @@ namespace BrivoRio.Controllers.POS
                     {
                         // This has the same failure handling as the other wallet actions: an
                         // exception here still ends with Code -1.
-                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthData(paramInfo, out  result1, out  errorInfo);
+                        audRet = ThirdPartyInterface.SaveToWeChatCards.SaveToWeChatCardsProc.GetAuthData(paramInfo, out  resultData, out  errorInfo);
                     }
                     catch (Exception ex)
                     {
@@ -368,7 +368,7 @@ namespace BrivoRio.Controllers.POS
                 }
                 else {
                     resultObj.Code = "0";
-                    resultObj.Data = result1;
+                    resultObj.Data = resultData;
                     resultObj.Data = MakeResponseData(resultObj.Data);
                     resultObj.Msg = "成功"; 
                 }
