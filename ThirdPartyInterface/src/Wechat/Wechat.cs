@@ -1454,29 +1454,29 @@ namespace ThirdPartyInterface.Wechat
             // The statement text is one flat list of fields separated by backticks, after commas
             // have been turned into spaces. Element 0 is the header line, and every record after
             // it takes exactly as many elements as the header has space-separated names. At least
-            // three elements are required, because str1[1] and str1[2] are read for the log below.
+            // three elements are required, because fields[1] and fields[2] are read for the log below.
             // With fewer, an IndexOutOfRangeException escapes to the caller's catch block.
-            string[] str1 = str.Split('`');
+            string[] fields = str.Split('`');
             // The column count of every record comes from the header. For example, a header of 24
             // names means record one is elements 1..24 and record two is elements 25..48. A header
             // name that itself contains a space or comma shifts every later field by one.
-            string[] tran_Col = str1[0].Split(' ');
+            string[] tran_Col = fields[0].Split(' ');
             string col = "";
             bool blExcp = true;
-            // This is the index in str1 of the first field of the current record. It starts at 1
+            // This is the index in fields of the first field of the current record. It starts at 1
             // to skip the header and grows by tran_Col.Length after each record.
             int iStartIdx = 1;
             int i = 0, Idx = 0, Idx1 = 0;
 
-            int iNum = str1.Length;
-            LogHelper.Info(pro + "<1.1.2> 准备处理的字符串长Length:" + iNum + " 字符串计数count:" + System.Linq.Enumerable.Count(str1) + " 去空格后的长:" + System.Linq.Enumerable.Count(str), "");
-            string[] col1 = str1[0].Split(' ');
-            string[] col2 = str1[1].Split(' ');
-            string[] col3 = str1[2].Split(' ');
-            string[] col4 = str1[iNum - 2].Split(' ');
-            string[] col5 = str1[iNum - 1].Split(' ');
-            LogHelper.Info(pro + "<1.1.3> 序号0[" + str1[0] + "] 长" + col1.Length + " 序号1:" + str1[1] + "] 长" + col2.Length + " 序号2:" + str1[2] + "] 长" + col3.Length +
-                "  最后二项:" + str1[iNum - 2] + "] 长" + col4.Length + "  最后一项:" + str1[iNum - 1] + "] 长" + col5.Length + " ", "");
+            int iNum = fields.Length;
+            LogHelper.Info(pro + "<1.1.2> 准备处理的字符串长Length:" + iNum + " 字符串计数count:" + System.Linq.Enumerable.Count(fields) + " 去空格后的长:" + System.Linq.Enumerable.Count(str), "");
+            string[] col1 = fields[0].Split(' ');
+            string[] col2 = fields[1].Split(' ');
+            string[] col3 = fields[2].Split(' ');
+            string[] col4 = fields[iNum - 2].Split(' ');
+            string[] col5 = fields[iNum - 1].Split(' ');
+            LogHelper.Info(pro + "<1.1.3> 序号0[" + fields[0] + "] 长" + col1.Length + " 序号1:" + fields[1] + "] 长" + col2.Length + " 序号2:" + fields[2] + "] 长" + col3.Length +
+                "  最后二项:" + fields[iNum - 2] + "] 长" + col4.Length + "  最后一项:" + fields[iNum - 1] + "] 长" + col5.Length + " ", "");
             // The loop counter k only counts how many records have been attempted. The fields are
             // located through iStartIdx, and k is pushed forward to match at the bottom of the
             // loop.
@@ -1489,14 +1489,14 @@ namespace ThirdPartyInterface.Wechat
                 wxTranInfo = new WXDetail();
                 for (i = 0; i < tran_Col.Length; i++)
                 {
-                    Idx = str1.Length;
+                    Idx = fields.Length;
                     Idx1 = i + iStartIdx;
-                    // When the record would run past the end of str1, it is marked incomplete and
+                    // When the record would run past the end of fields, it is marked incomplete and
                     // abandoned. The trailing summary lines of the statement normally end parsing
                     // this way, so a record that is cut short is never added.
                     if (Idx > Idx1)
-                        if (str1[i + iStartIdx] != null)
-                            col = str1[i + iStartIdx];
+                        if (fields[i + iStartIdx] != null)
+                            col = fields[i + iStartIdx];
                         else
                         {
                             col = "";
@@ -1567,7 +1567,7 @@ namespace ThirdPartyInterface.Wechat
                 if (System.Linq.Enumerable.Count(wxTranList) >= 1044)
                 {
                     LogHelper.Info(pro + "<1.2.3.2> 现在的条数是1044 要开始检查了 :" + System.Linq.Enumerable.Count(wxTranList) +
-                        " 最后二项:" + str1[iNum - 2] + "]  最后一项:" + str1[iNum - 1] + "] ", "");
+                        " 最后二项:" + fields[iNum - 2] + "]  最后一项:" + fields[iNum - 1] + "] ", "");
                 }
                 // Together with the loop's k++, this advances k by one full record. For example,
                 // with 24 columns, k goes 0, 24, 48, and so on. The loop then ends once k passes
