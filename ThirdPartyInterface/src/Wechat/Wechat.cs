@@ -1449,8 +1449,7 @@ namespace ThirdPartyInterface.Wechat
 
             string pro = "处理字符串";
             LogHelper.Info(pro + "<1.1.1> 输入字符串的长度:" + System.Linq.Enumerable.Count(sour), "");
-            string rplstr = sour;
-            string str = rplstr.Replace(",", " ");
+            string str = sour.Replace(",", " ");
             // The statement text is one flat list of fields separated by backticks, after commas
             // have been turned into spaces. Element 0 is the header line, and every record after
             // it takes exactly as many elements as the header has space-separated names. At least
