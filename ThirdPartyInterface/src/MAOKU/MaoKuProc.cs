@@ -1594,8 +1594,7 @@ namespace ThirdPartyInterface.MAOKU
             // be byte-for-byte the JSON string that is posted.
             string sign = "{publicKey:" + publicKey + ",timeStamp:" + TimeStamp + ",data:" + data + ",privateKey:" + privateKey + "}";
             // The 16-character middle slice of the MD5 hash is the value sent in the Sign header.
-            string result = MD5EncryptTo16(sign);
-            return result;
+            return MD5EncryptTo16(sign);
         }
         #endregion
 
