@@ -1500,7 +1500,7 @@ namespace GoodsService.Bussiness
             object obj = new object();
             
             string projectCode = VELLAVANProc.GetProjectCode("", "105");
-            bool crapBmflag = false;
+            bool bmdmPrefixMatched = false;
             try
             {
                 // A positive shopId checks counter membership by shop; Project_Sys also requires
@@ -1561,7 +1561,7 @@ namespace GoodsService.Bussiness
                                     // For BOBS, a prefix match on deptCode replaces the exact
                                     // department id. The flag stops the exact BMDM test below from
                                     // narrowing it again.
-                                    crapBmflag = true;
+                                    bmdmPrefixMatched = true;
                                 }
                                 else{
                                     sbSql.Append(" and W.DEPTID=:DEPTID");
@@ -1574,7 +1574,7 @@ namespace GoodsService.Bussiness
                     }
                     // Outside the bar and BOBS-prefix cases, a given deptCode must match exactly,
                     // in addition to any department id.
-                    if (!string.IsNullOrEmpty(deptCode) && bar_bj != 1 && !crapBmflag)
+                    if (!string.IsNullOrEmpty(deptCode) && bar_bj != 1 && !bmdmPrefixMatched)
                     {
                         sbSql.Append(" and B.BMDM=:BMDM");
                     }
