@@ -647,7 +647,7 @@ namespace BrivoRio.Controllers.POS
                 {
                     return info;
                 }
-                bool doing_n = false;
+                bool inProgressElsewhere = false;
                 var data = CheckAndSaveData.SelectRequest(paramInfo.requestId, 1);
                 if (data != null && data.Count > 1)
                 {
@@ -660,10 +660,10 @@ namespace BrivoRio.Controllers.POS
                                 //已处理                                                                
                                 return d.info;
                             }
-                            doing_n = true;
+                            inProgressElsewhere = true;
                         }
                     }
-                    if (doing_n)
+                    if (inProgressElsewhere)
                     {
                         //正在处理 返回处理中
                         info = new ResultInfo<object>();
