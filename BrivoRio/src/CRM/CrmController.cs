@@ -1332,15 +1332,15 @@ namespace BrivoRio.Controllers.CRM
                             p_ExchangeGift.person_id = request.cashierCode;
                             p_ExchangeGift.sj = request.accountDate;
                             p_ExchangeGift.giftList = new List<GiftItem>();
-                            foreach (GiftCoupon tmp in request.couponList)
+                            foreach (GiftCoupon coupon in request.couponList)
                             {
-                                GiftItem tmpgift = new GiftItem();
+                                GiftItem giftItem = new GiftItem();
                                 // The coupon code fills both gift_number and gift_id. inx keeps
                                 // the coupon's position from the request.
-                                tmpgift.gift_number = tmp.code;
-                                tmpgift.gift_id = tmp.code;
-                                tmpgift.inx = tmp.inx.ToString();
-                                p_ExchangeGift.giftList.Add(tmpgift);
+                                giftItem.gift_number = coupon.code;
+                                giftItem.gift_id = coupon.code;
+                                giftItem.inx = coupon.inx.ToString();
+                                p_ExchangeGift.giftList.Add(giftItem);
                             }
 
                             R_ExchangeGift r_ExchangeGift = new R_ExchangeGift();
