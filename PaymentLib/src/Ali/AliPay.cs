@@ -113,8 +113,8 @@ namespace PaymentLib.Ali
             string data = info.Detail_data.Qid_old + "^" + info.Detail_data.Je.ToString() + "^" + info.Detail_data.Msg;
             dic.Add("detail_data", data);
             dic.Add("notify_url", info.Notify_url);
-            // The seller id goes out under the name seller_user_id. Line 92 removes the name
-            // AddDIc produced.
+            // The seller id goes out under the name seller_user_id. The dic.Remove("seller_id") below removes the
+            // name that AddDIc produced.
             dic.Add("seller_user_id", baseinfo.Seller_id);
             dic.Remove("schuri");
             dic.Remove("seller_id");
