@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.IO;
 using System.Reflection;
 using System.Web;
 using BaseService.Common;
@@ -96,6 +97,42 @@ namespace BackEnd.Tests
             finally
             {
                 RemoveCashier(db, personId);
+            }
+        }
+
+        /// <summary>Runs GetSKFSInfo in an application domain whose configuration is the site's with DBVERSION set.</summary>
+        public class PayCodeLookup : MarshalByRefObject
+        {
+            public string Name(int payCode)
+            {
+                KeepAppConfig();
+                MsgInfo msg;
+                TicketPayItem item = SkfsProc.GetSKFSInfo(1, payCode, false, out msg);
+                return item == null ? "null: " + (msg == null ? "" : msg.msg) : item.PayName;
+            }
+        }
+
+        [Fact]
+        public void PayMethodIsFoundBelowDatabaseVersion105()
+        {
+            IDataProvider db = DataProviderTests.Provider();
+            int code = new Random().Next(100000, int.MaxValue);
+            string site = File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            string config = Path.Combine(Path.GetTempPath(), "skfs_" + code + ".config");
+            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(site, "key=\"DBVERSION\" value=\"[^\"]*\"", "key=\"DBVERSION\" value=\"1.04\""));
+            AppDomain domain = AppDomain.CreateDomain("skfs", null,
+                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            db.ExecuteNonQuery("INSERT INTO SKFS (CODE, NAME, TYPE, ZLCLFS, XSSX) VALUES (:CODE, '现金', 1, 0, 1)", new { CODE = code });
+            try
+            {
+                var lookup = (PayCodeLookup)domain.CreateInstanceAndUnwrap(typeof(PayCodeLookup).Assembly.FullName, typeof(PayCodeLookup).FullName);
+                Assert.Equal("现金", lookup.Name(code));
+            }
+            finally
+            {
+                db.ExecuteNonQuery("DELETE FROM SKFS WHERE CODE = :CODE", new { CODE = code });
+                AppDomain.Unload(domain);
+                File.Delete(config);
             }
         }
     }

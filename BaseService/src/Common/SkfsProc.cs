@@ -387,17 +387,16 @@ namespace BaseService.Common
             try
             {
                 strb.Append("select B.NAME,B.CODE,B.TYPE,B.BJ_YH,B.YHQID,B.ZLCLFS");
-                strb.Append(",C.ISCODED");
 
                 if (CommonUtils.CheckVersionBig("1.05"))
                 {
+                    strb.Append(",C.ISCODED");
                     strb.Append(",B.HL");
                 }
 
                 strb.Append(" from SKFS B");
 
-                // ISCODED is always selected but the YHQDEF join is only added from 1.05, so alias
-                // C is undefined below that version and the query fails into the catch.
+                // ISCODED and the YHQDEF join it comes from are both added only from 1.05.
                 if (CommonUtils.CheckVersionBig("1.05"))
                 {
                     strb.Append(" left join YHQDEF C on B.YHQID=C.YHQID");
