@@ -74,6 +74,25 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ATransactionHeldPastItsTimeoutFailsAtCommitAndCommitsNothing()
+        {
+            IDataProvider db = Provider();
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS T_PROVIDER_TEST (ID INT PRIMARY KEY, NAME VARCHAR(40))", null);
+            int id = new Random().Next(1, int.MaxValue - 1);
+            db.BeginTransaction(1);
+            db.ExecuteNonQuery("INSERT INTO T_PROVIDER_TEST (ID, NAME) VALUES (:ID, :NAME)", new Row { ID = id, NAME = "甲" });
+            System.Threading.Thread.Sleep(2500);
+            db.ExecuteNonQuery("INSERT INTO T_PROVIDER_TEST (ID, NAME) VALUES (:ID, :NAME)", new Row { ID = id + 1, NAME = "乙" });
+
+            Exception e = Record.Exception(() => db.CommitTransaction());
+
+            DataTable dt = Provider().ExecuteTable("SELECT ID FROM T_PROVIDER_TEST WHERE ID IN (:ID, :NEXT)", new { ID = id, NEXT = id + 1 });
+            Provider().ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID IN (:ID, :NEXT)", new { ID = id, NEXT = id + 1 });
+            Assert.Equal("操作超时", e?.Message);
+            Assert.Equal(0, dt.Rows.Count);
+        }
+
+        [Fact]
         public void PlaceholdersBindPropertiesWhateverTheirCaseAndLongValues()
         {
             IDataProvider db = Provider();

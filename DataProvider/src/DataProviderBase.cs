@@ -927,6 +927,7 @@ namespace DataProvider
         #region Timeout
 
         System.Threading.Timer _TimeOut;
+        bool _timedOut; // 计时器只置超时标记，回滚在调用者线程提交时进行
 
         /// <summary>
         /// 执行超时秒数
@@ -1056,6 +1057,7 @@ namespace DataProvider
             mon.SendMsg_sql("开始事务", 4, starttime, starttime, new object[] { time });
             if (_HasTransaction && !IsTransaction)
             {
+                _timedOut = false;
                 _TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall), null, time * 1000, -1);
                 OpenConnection();
                 _transaction = _connection.BeginTransaction();
@@ -1073,6 +1075,7 @@ namespace DataProvider
             mon.SendMsg_sql("开始事务", 4, starttime, starttime, new object[] { time });
             if (_HasTransaction && !IsTransaction)
             {
+                _timedOut = false;
                 _TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall), null, time * 1000, -1);
                 OpenConnection();
                 _transaction = _connection.BeginTransaction(iso);
@@ -1085,7 +1088,7 @@ namespace DataProvider
             {
                 if (this._TimeOut != null)
                     this._TimeOut.Dispose();
-                this.AbortTransaction();
+                this._timedOut = true;
             }
             catch (Exception ex)
             {
@@ -1104,6 +1107,11 @@ namespace DataProvider
             {
                 if (this._TimeOut != null)
                     this._TimeOut.Dispose();
+                if (this._timedOut)
+                {
+                    this.AbortTransaction();
+                    throw new Exception("操作超时");
+                }
                 if (_transaction != null)
                 {
                     _transaction.Commit();

@@ -1452,6 +1452,7 @@ namespace DataProvider
             mon.SendMsg_sql("开始事务", 4, dt, dt, time);
             if (_HasTransaction && !IsTransaction)
             {
+                _timedOut = false;
                 _TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall), null, time * 1000, -1);
                 this.OpenConnection();
                 _transaction = _connection.BeginTransaction();
@@ -1463,18 +1464,20 @@ namespace DataProvider
             mon.SendMsg_sql("开始事务", 4, dt, dt, time);
             if (_HasTransaction && !IsTransaction)
             {
+                _timedOut = false;
                 _TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall), null, time * 1000, -1);
                 this.OpenConnection();
                 _transaction = _connection.BeginTransaction(iso);
             }
         }
         private System.Threading.Timer _TimeOut = null;
+        private bool _timedOut = false; // 计时器只置超时标记，回滚在调用者线程提交时进行
         private void timercall(object state)
         {
             if (_TimeOut != null) _TimeOut.Dispose();
             try
             {
-                this.AbortTransaction();
+                _timedOut = true;
             }
             catch (Exception e)
             {
@@ -1493,6 +1496,11 @@ namespace DataProvider
             if (_HasTransaction && this.IsTransaction)
             {
                 if (_TimeOut != null) _TimeOut.Dispose();
+                if (_timedOut)
+                {
+                    this.AbortTransaction();
+                    throw new Exception("操作超时");
+                }
                 if (_transaction != null)
                 {
                     _transaction.Commit();

@@ -1621,6 +1621,7 @@ namespace DataProvider
             mon.SendMsg_sql("开始事务", 4, Date1, Date1, time);
             if (_HasTransaction && !IsTransaction) //判断是否已经有一个事务存在
             {
+                _timedOut = false;
                 _TimeOut = new Timer(new TimerCallback(timercall), null, time * 1000, -1);
                 OpenConnection();                   //打开连接
                 _transaction = _connection.BeginTransaction();  //开始本次事务
@@ -1639,6 +1640,7 @@ namespace DataProvider
             mon.SendMsg_sql("开始事务", 4, Date1, Date1, time);
             if (_HasTransaction && !IsTransaction) //判断是否已经有一个事务存在
             {
+                _timedOut = false;
                 _TimeOut = new Timer(new TimerCallback(timercall), null, time * 1000, -1);
                 OpenConnection();                   //打开连接
 
@@ -1647,6 +1649,7 @@ namespace DataProvider
         }
 
         private Timer _TimeOut = null;
+        private bool _timedOut = false; // 计时器只置超时标记，回滚在调用者线程提交时进行
 
         private readonly object _transactionLock = new object();
 
@@ -1657,7 +1660,7 @@ namespace DataProvider
                 lock (_transactionLock)
                 {
                     if (_TimeOut != null) _TimeOut.Dispose();
-                    AbortTransaction();
+                    _timedOut = true;
                 }
                 mon.SendMsg_sql("操作超时", 5, DateTime.Now, DateTime.Now);
             }
@@ -1678,6 +1681,11 @@ namespace DataProvider
                 if (_HasTransaction && IsTransaction)
                 {
                     if (_TimeOut != null) _TimeOut.Dispose();
+                    if (_timedOut)
+                    {
+                        AbortTransaction();
+                        throw new Exception("操作超时");
+                    }
                     if (_transaction != null)
                     {
                         _transaction.Commit();

@@ -60,6 +60,7 @@ namespace DataProvider
         /// 事务超时定时器
         /// </summary>
         private Timer _TimeOut;
+        private bool _timedOut; // 计时器只置超时标记，回滚在调用者线程提交时进行
 
         private int _queriesCnt = 0;
 
@@ -1557,6 +1558,7 @@ namespace DataProvider
 
             if (_HasTransaction && !IsTransaction)
             {
+                _timedOut = false;
                 _TimeOut = new Timer(timercall, null, time * 1000, -1);
                 OpenConnection();
                 _transaction = _connection.BeginTransaction();
@@ -1575,6 +1577,7 @@ namespace DataProvider
 
 			if (_HasTransaction && !IsTransaction)
 			{
+				_timedOut = false;
 				_TimeOut = new Timer(timercall, null, time * 1000, -1);
                 OpenConnection();
 				_transaction = _connection.BeginTransaction(iso);
@@ -1586,7 +1589,7 @@ namespace DataProvider
 			try
 			{
 				if (_TimeOut != null) _TimeOut.Dispose();
-				AbortTransaction();
+				_timedOut = true;
 				throw new Exception("操作超时"); ;
 			}
 			catch (Exception ex)
@@ -1610,6 +1613,11 @@ namespace DataProvider
 				//取消等待定时器
 				if (_TimeOut != null) _TimeOut.Dispose();
 			
+				if (_timedOut)
+				{
+					AbortTransaction();
+					throw new Exception("操作超时");
+				}
 
 				if (_transaction != null)
 				{

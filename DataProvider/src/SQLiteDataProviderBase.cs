@@ -1574,6 +1574,7 @@ namespace DataProvider
 			{
 				if (IsTransaction == false)
 				{
+					_timedOut = false;
 					_TimeOut = new Timer(new TimerCallback(timercall), null, time * 1000, -1);
 					this.OpenConnection();
 					this._transaction = _connection.BeginTransaction();
@@ -1588,6 +1589,7 @@ namespace DataProvider
 			{
 				if (IsTransaction == false)
 				{
+					_timedOut = false;
 					_TimeOut = new Timer(new TimerCallback(timercall), null, time * 1000, -1);
 					this.OpenConnection();
 					this._transaction = _connection.BeginTransaction(iso);
@@ -1600,7 +1602,7 @@ namespace DataProvider
 				_TimeOut.Dispose();
 			try
 			{
-				this.AbortTransaction();
+				_timedOut = true;
 			}
 			catch (Exception ex)
 			{
@@ -1617,6 +1619,11 @@ namespace DataProvider
 				{
 					if (_TimeOut != null)
 						_TimeOut.Dispose();
+					if (_timedOut)
+					{
+						this.AbortTransaction();
+						throw new Exception("操作超时");
+					}
 					if (_transaction != null)
 					{
 						this._transaction.Commit();
@@ -1663,6 +1670,7 @@ namespace DataProvider
 			}
 		}
 		private Timer _TimeOut = null;
+		private bool _timedOut = false; // 计时器只置超时标记，回滚在调用者线程提交时进行
 		#endregion 事务处理
 
 		#region 切断释放资源

@@ -1388,11 +1388,13 @@ namespace DataProvider
             BeginTransaction(this.TimeOutSce);
         }
         System.Threading.Timer _TimeOut;
+        bool _timedOut; // 计时器只置超时标记，回滚在调用者线程提交时进行
         public void BeginTransaction(int time)
         {
             mon.SendMsg_sql("开始事务", 4, System.DateTime.Now, System.DateTime.Now, time);
             if (_HasTransaction && !IsTransaction)
             {
+                _timedOut = false;
                 _TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall), null, time * 1000, -1);
                 OpenConnection();
                 _transaction = _connection.BeginTransaction();
@@ -1404,6 +1406,7 @@ namespace DataProvider
             mon.SendMsg_sql("开始事务", 4, System.DateTime.Now, System.DateTime.Now, time);
             if (_HasTransaction && !IsTransaction)
             {
+                _timedOut = false;
                 _TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall), null, time * 1000, -1);
                 OpenConnection();
                 _transaction = _connection.BeginTransaction(iso);
@@ -1414,7 +1417,7 @@ namespace DataProvider
             if (_TimeOut != null) { _TimeOut.Dispose(); }
             try
             {
-                AbortTransaction();
+                _timedOut = true;
             }
             catch (Exception e)
             {
@@ -1432,6 +1435,11 @@ namespace DataProvider
                 if (_TimeOut != null)
                 {
                     _TimeOut.Dispose();
+                }
+                if (_timedOut)
+                {
+                    AbortTransaction();
+                    throw new Exception("操作超时");
                 }
                 if (_transaction != null)
                 {

@@ -1267,6 +1267,7 @@ namespace DataProvider
 			{	
 				if(!IsTransaction)
 				{
+					_timedOut = false;
 					_TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall),null,time*1000,-1);
 					OpenConnection();
 					_transaction = _connection.BeginTransaction();
@@ -1281,6 +1282,7 @@ namespace DataProvider
             {
 				if(!IsTransaction)
 				{
+					_timedOut = false;
 					_TimeOut = new System.Threading.Timer(new System.Threading.TimerCallback(timercall), null, time * 1000, -1);
 					OpenConnection();
 					_transaction = _connection.BeginTransaction(iso);
@@ -1289,13 +1291,14 @@ namespace DataProvider
 		}
 
 		System.Threading.Timer _TimeOut;
+		bool _timedOut; // 计时器只置超时标记，回滚在调用者线程提交时进行
 		private void timercall(object state)
 		{
 			if(_TimeOut!=null)
 				_TimeOut.Dispose();
 			try
 			{
-				AbortTransaction();
+				_timedOut = true;
 			}
 			catch (Exception e)
 			{
@@ -1314,6 +1317,11 @@ namespace DataProvider
 				{
 					if(_TimeOut!=null)
 						_TimeOut.Dispose();
+					if(_timedOut)
+					{
+						AbortTransaction();
+						throw new Exception("操作超时");
+					}
 					if(_transaction != null)
 					{
 						_transaction.Commit();
