@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CommonService.PubData;
 using DataProvider;
+using Newtonsoft.Json.Linq;
 using OrderService.Data;
 using PromotionService.Proc.CountDiscount.Proc;
 using Xunit;
@@ -98,6 +100,47 @@ namespace BackEnd.Tests
             Assert.Equal(2, split.Count);
             Assert.Equal(67, split[0].Skje);
             Assert.Equal(33, split[1].Skje);
+        }
+
+        [Fact]
+        public void DiscountCouponLeavesACancelledOrderCancelled()
+        {
+            using (var shop = new Shop())
+            {
+                shop.Sql("INSERT INTO RYXX (PERSON_ID, RYDM, PERSON_NAME, DEPTID, SHOPID, WORK_TYPE, STATUS) VALUES (:ID + 1000000000, CONCAT('Y', :ID), '营业员', :ID, :ID, 2, 1)");
+                shop.Sql("INSERT INTO SPSB (SBID, NAME) VALUES (:ID, '商标')");
+                shop.Sql("INSERT INTO SPXX (SP_ID, SPCODE, FDBH, BARCODE, NAME, UNIT, LSDJ, STATUS, SPFL, SB, SHOPID) VALUES (:ID, CONCAT('P', :ID), :ID, CONCAT('P', :ID), '商品一', '个', 10.00, 0, '0101', :ID, :ID)");
+                shop.Sql("INSERT INTO GTSP (DEPTID, SP_ID, SHOPID, GZKCSL, XSSL) VALUES (:ID, :ID, :ID, 100, 0)");
+                Func<string, object, JObject> post = (route, param) =>
+                {
+                    JObject p = JObject.FromObject(new { storeCode = shop.Store, sktno = shop.Till, ddly = "0", ddlx = "0" });
+                    p.Merge(JObject.FromObject(param));
+                    return shop.Post("cyapi/pos/order/" + route, p);
+                };
+                try
+                {
+                    string orderNo = (string)post("create", new { orderFunction = 0, operatorCode = shop.Cashier })["Data"]["orderNo"];
+                    Assert.Equal("0", (string)post("addgoods", new { orderNo, barcode = "P" + shop.Id, personCode = "Y" + shop.Id, count = "1" })["Code"]);
+                    Assert.Equal("0", (string)post("cancel", new { orderNo })["Code"]);
+
+                    // taking a coupon off a cancelled order is refused, and the order stays cancelled (4)
+                    JObject answer = post("usediscountcoupon", new { orderNo, couponCode = "K" + shop.Id, flag = 1, cancelUseCoupon = true });
+                    Assert.NotEqual("0", (string)answer["Code"]);
+                    Assert.EndsWith("此订单已取消，不允许折扣券折扣！", (string)answer["Msg"]);
+                    Assert.Equal(4, Convert.ToInt32(shop.Db.ExecuteTable("SELECT STATUS FROM POS_ORDER WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo }).Rows[0]["STATUS"]));
+                }
+                finally
+                {
+                    foreach (string table in new[] { "ORDER_ITEM", "ORDER_ITEM_DISC", "ORDER_ITEM_DISCCOUPON", "ORDER_PAY", "ORDER_PERSON" })
+                    {
+                        shop.Sql("DELETE FROM " + table + " WHERE ORDERNO IN (SELECT ORDERNO FROM POS_ORDER WHERE SKTNO = :SKTNO)");
+                    }
+                    foreach (string sql in new[] { "DELETE FROM POS_ORDER WHERE SKTNO = :SKTNO", "DELETE FROM RYXX WHERE PERSON_ID = :ID + 1000000000", "DELETE FROM SPSB WHERE SBID = :ID", "DELETE FROM SPXX WHERE FDBH = :ID", "DELETE FROM GTSP WHERE DEPTID = :ID" })
+                    {
+                        shop.Sql(sql);
+                    }
+                }
+            }
         }
     }
 }

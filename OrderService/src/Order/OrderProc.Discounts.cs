@@ -707,8 +707,8 @@ namespace OrderService.Order
         /// <returns></returns>
         public static bool OrderDiscountCoupon(P_OrderDiscountCouponDiscount paramInfo, out DiscountCoupon discountCouponRes, out MsgInfo msgInfo)
         {
-            // Applies or removes a CRM discount coupon, re-prices the order and saves it. Unlike
-            // the cashier discount, cancelled orders are not blocked here.
+            // Applies or removes a CRM discount coupon, re-prices the order and saves it. As for
+            // the cashier discount, completed, paid and cancelled orders are blocked.
             msgInfo = null;
             discountCouponRes = null;
             TicketInfo order = null;
@@ -727,6 +727,11 @@ namespace OrderService.Order
             if (order.Status == 3)
             {
                 msgInfo = ErrorMsg.E2001("此订单已付过款，不允许折扣券折扣！");
+                return false;
+            }
+            if (order.Status == 4)
+            {
+                msgInfo = ErrorMsg.E2001("此订单已取消，不允许折扣券折扣！");
                 return false;
             }
             VELLAVAN vellavan;
