@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using CommonService.PubData;
 using DataProvider;
 using Newtonsoft.Json.Linq;
@@ -140,6 +141,35 @@ namespace BackEnd.Tests
                         shop.Sql(sql);
                     }
                 }
+            }
+        }
+
+        [Fact]
+        public void DocumentNumbersDrawnAtOnceAreAllDifferent()
+        {
+            // 4 callers draw 20 numbers each from one table's counter at the same time
+            string table = "T" + new Random().Next(100000, int.MaxValue);
+            var numbers = new List<string>();
+            DataProviderTests.Provider().ExecuteNonQuery("INSERT INTO BHZT (TBLNAME, REC_NUM) VALUES (:TBLNAME, 0)", new { TBLNAME = table });
+            try
+            {
+                Thread[] threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+                {
+                    for (int i = 0; i < 20; i++)
+                    {
+                        string n = OrderService.Order.OrderProc_GALLEVIA.UpdateBHZT(table);
+                        lock (numbers) numbers.Add(n);
+                    }
+                })).ToArray();
+                foreach (Thread thread in threads) thread.Start();
+                foreach (Thread thread in threads) thread.Join();
+
+                Assert.Equal(80, numbers.Count);
+                Assert.Equal(Enumerable.Range(1, 80).Select(n => n.ToString()), numbers.OrderBy(n => int.Parse(n)));
+            }
+            finally
+            {
+                DataProviderTests.Provider().ExecuteNonQuery("DELETE FROM BHZT WHERE TBLNAME = :TBLNAME", new { TBLNAME = table });
             }
         }
     }

@@ -472,9 +472,8 @@ namespace OrderService.Order
                         return s;
                     }
                 }
-                // The read happens after commit and outside the transaction. If another caller
-                // increments the same counter in between, both callers can read the same value.
-                DbHelper.CommitTransaction(dp);
+                // The read happens inside the transaction, on the same connection, while the
+                // updated row is still locked, so no other caller can read the same value.
                 sb.Length = 0;
                 sb.Append("select REC_NUM from ");
                 if (!string.IsNullOrEmpty(dbuser)) sb.Append(" " + dbuser + ".");
@@ -483,7 +482,8 @@ namespace OrderService.Order
                 {
                     TBLNAME = TblName
                 };
-                DataTable dt = DbHelper.SelectAll(sb.ToString(), whereParams);
+                DataTable dt = dp.ExecuteTable(sb.ToString(), whereParams);
+                DbHelper.CommitTransaction(dp);
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     s = DbUtils.GetString(dt.Rows[0]["REC_NUM"]);
