@@ -19,7 +19,7 @@ namespace OrderService.Order
         /// Checks the till number, then the order number, then the store id. The first missing
         /// value sets msgInfo and stops. Every path shown returns null.
         /// </summary>
-        public static List<CommonService.PubData.Goods> GetTradeCertify(int storeId, string sktno, string orderNo, MsgInfo msgInfo)
+        public static List<CommonService.PubData.Goods> GetTradeCertify(int storeId, string sktno, string orderNo, out MsgInfo msgInfo)
         {
             List<CommonService.PubData.Goods> resultlist = null;
             msgInfo = null;
