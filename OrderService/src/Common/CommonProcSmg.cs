@@ -841,7 +841,7 @@ namespace OrderService.Common
                     //签名
                     item = new PayBaseFkfsItem();
                     item.name = "Sign";
-                    item.value = "YOUR_API_KEY_1";
+                    item.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel1_Sign"];
                     item.appbj = "0";
                     items.Add(item);
                     //********************************************************************
@@ -873,7 +873,7 @@ namespace OrderService.Common
                     //证书密码
                     item = new PayBaseFkfsItem();
                     item.name = "SignCertPwd";
-                    item.value = "YOUR_CERT_PASSWORD_1";
+                    item.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel1_SignCertPwd"];
                     item.appbj = "1";
                     items.Add(item);
 
@@ -897,7 +897,7 @@ namespace OrderService.Common
                     //签名
                     item = new PayBaseFkfsItem();
                     item.name = "Sign";
-                    item.value = "YOUR_API_KEY_0";
+                    item.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel0_Sign"];
                     item.appbj = "0";
                     items.Add(item);
                     //********************************************************************
@@ -929,7 +929,7 @@ namespace OrderService.Common
                     //证书密码
                     item = new PayBaseFkfsItem();
                     item.name = "SignCertPwd";
-                    item.value = "YOUR_CERT_PASSWORD_0";
+                    item.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel0_SignCertPwd"];
                     item.appbj = "1";
                     items.Add(item);
 
@@ -953,7 +953,7 @@ namespace OrderService.Common
                     //签名
                     item = new PayBaseFkfsItem();
                     item.name = "Sign";
-                    item.value = "YOUR_API_KEY_2";
+                    item.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel2_Sign"];
                     item.appbj = "0";
                     items.Add(item);
                     //********************************************************************
@@ -985,7 +985,7 @@ namespace OrderService.Common
                     //证书密码
                     item = new PayBaseFkfsItem();
                     item.name = "SignCertPwd";
-                    item.value = "YOUR_CERT_PASSWORD_2";
+                    item.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel2_SignCertPwd"];
                     item.appbj = "1";
                     items.Add(item);
 
@@ -1043,7 +1043,9 @@ namespace OrderService.Common
 
         /// <summary>
         /// Builds payment settings from B2C_FKFSITEM rows for the payment method or the source's
-        /// configured default, then appends fixed values for the channel chosen by PayChannels.
+        /// configured default, then appends the values of the channel chosen by PayChannels (its
+        /// signing key and certificate password from the site's appSettings PayChannelN_Sign and
+        /// PayChannelN_SignCertPwd).
         /// ddly 13 or 3 is WeChat and 12 or 2 is Alipay, the same mapping as in GetSKFSList.
         /// </summary>
         public static PayBaseInfo GetPayBaseInfo(string skfsCode, string storeId, string ddly)
@@ -1158,7 +1160,7 @@ namespace OrderService.Common
 
                 item1 = new PayBaseFkfsItem();
                 item1.name = "Sign";
-                item1.value = "YOUR_API_KEY_1";
+                item1.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel1_Sign"];
                 item1.appbj = "0";
                 items.Add(item1);
                 if (ddly == 13.ToString() || ddly == 3.ToString()) //微信
@@ -1179,7 +1181,7 @@ namespace OrderService.Common
                     //证书密码
                     item1 = new PayBaseFkfsItem();
                     item1.name = "SignCertPwd";
-                    item1.value = "YOUR_CERT_PASSWORD_1";
+                    item1.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel1_SignCertPwd"];
                     item1.appbj = "1";
                     items.Add(item1);
                 }
@@ -1224,7 +1226,7 @@ namespace OrderService.Common
                 //签名
                 item1 = new PayBaseFkfsItem();
                 item1.name = "Sign";
-                item1.value = "YOUR_API_KEY_0";
+                item1.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel0_Sign"];
                 item1.appbj = "0";
                 items.Add(item1);
                 //********************************************************************
@@ -1244,7 +1246,7 @@ namespace OrderService.Common
                 //证书密码
                 item1 = new PayBaseFkfsItem();
                 item1.name = "SignCertPwd";
-                item1.value = "YOUR_CERT_PASSWORD_0";
+                item1.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel0_SignCertPwd"];
                 item1.appbj = "1";
                 items.Add(item1);
             }
@@ -1261,7 +1263,7 @@ namespace OrderService.Common
                 //签名
                 item1 = new PayBaseFkfsItem();
                 item1.name = "Sign";
-                item1.value = "YOUR_API_KEY_2";
+                item1.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel2_Sign"];
                 item1.appbj = "0";
                 items.Add(item1);
                 //********************************************************************
@@ -1281,7 +1283,7 @@ namespace OrderService.Common
                 //证书密码
                 item1 = new PayBaseFkfsItem();
                 item1.name = "SignCertPwd";
-                item1.value = "YOUR_CERT_PASSWORD_2";
+                item1.value = System.Configuration.ConfigurationManager.AppSettings["PayChannel2_SignCertPwd"];
                 item1.appbj = "1";
                 items.Add(item1);
             }
