@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using DataProvider;
 using WZFProfitShareService.Data.CommReqAndRes;
 using WZFProfitShareService.Proc;
@@ -420,6 +421,34 @@ namespace BackEnd.Tests
                 Assert.Contains("\"jf\":10", row["REQSTR"].ToString());
             }
             finally { RemoveBackflow(shop); }
+        }
+
+        [Fact]
+        public void KabOfflineUploadMarksOnlyTheRowOfTheTypeItResent()
+        {
+            // An order with a pending refund (type 1, resent first: it is the oldest) and its sale marker (type 0, not yet
+            // due); the port authority's test switch TEST_KAB accepts the resend without a return code.
+            string orderNo = "KAB" + jlbh;
+            string request = "{\"StoreId\":\"1\",\"Sktno\":\"9018\",\"OrderNo\":\"" + orderNo + "\",\"TradeType\":\"2\",\"Data\":{\"a\":1}}";
+            db.ExecuteNonQuery("INSERT INTO KAB_OFFLINE (ORDERNO, STATUS, TYPE, JYSJ, INFO, FSCS) VALUES (:ORDERNO, 1, 1, '2000-01-01', :INFO, 0), (:ORDERNO, 0, 0, '2000-01-01', '', 0)",
+                new { ORDERNO = orderNo, INFO = request });
+            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            KeyValueConfigurationElement testKab = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(system)).AppSettings.Settings["TEST_KAB"];
+            string shipped = testKab.Value;
+            testKab.Value = "Y";
+            try
+            {
+                Assert.True(OrderService.Proc.OrderCommProc.BackgroundThreadKAB_Offline());
+                DataTable rows = db.ExecuteTable("SELECT TYPE, STATUS, FSCS FROM KAB_OFFLINE WHERE ORDERNO = :ORDERNO ORDER BY TYPE", new { ORDERNO = orderNo });
+                Assert.Equal("0:0:0", rows.Rows[0]["TYPE"] + ":" + rows.Rows[0]["STATUS"] + ":" + rows.Rows[0]["FSCS"]);
+                Assert.Equal("1:1:1", rows.Rows[1]["TYPE"] + ":" + rows.Rows[1]["STATUS"] + ":" + rows.Rows[1]["FSCS"]);
+            }
+            finally
+            {
+                testKab.Value = shipped;
+                db.ExecuteNonQuery("DELETE FROM KAB_OFFLINE WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
+            }
         }
 
         [Fact]

@@ -389,7 +389,7 @@ namespace OrderService.Common
         /// Each call sets the new status and counts one more send attempt in FSCS. That count
         /// decides which retry query picks the row up next.
         /// </summary>
-        public static bool Update_KAB_OfflineData(string orderNo,int status)
+        public static bool Update_KAB_OfflineData(string orderNo,int status, int type = -1)
         {
             try
             {
@@ -404,10 +404,14 @@ namespace OrderService.Common
                 // "(FSCS+1)where". Any change to this string must keep the column and keyword
                 // apart.
                 strSql.Append("where ORDERNO=:ORDERNO ");
-                // The filter is by ORDERNO only, so every type of row for the order is updated.
-                // The result counts as success only when exactly one row changes, so an order with
-                // rows of two types is logged as an error even though both rows were updated.
-                DbParas = new { ORDERNO = orderNo, STATUS = status};
+                // A type of -1 leaves the type filter off, so every type of row for the order is
+                // updated. Any other value updates only the row of that type. The result counts as
+                // success only when exactly one row changes.
+                if (type != -1)
+                {
+                    strSql.Append(" AND TYPE =:TYPE");
+                }
+                DbParas = new { ORDERNO = orderNo, STATUS = status, TYPE = type};
 
                 int resultCount = DbHelper.InsertOrUpdateSqlWithTran(strSql.ToString(), DbParas);
 

@@ -651,7 +651,7 @@ namespace OrderService.Proc
                     }
                     else
                     {
-                        CommonProcTax.Update_KAB_OfflineData(lists[0].orderNo, 1);
+                        CommonProcTax.Update_KAB_OfflineData(lists[0].orderNo, 1, lists[0].type);
                     }
                 }
             }
@@ -692,7 +692,7 @@ namespace OrderService.Proc
                         }
                         else
                         {
-                            CommonProcTax.Update_KAB_OfflineData(item.orderNo, 1);
+                            CommonProcTax.Update_KAB_OfflineData(item.orderNo, 1, item.type);
                         }
                     }
                 }
