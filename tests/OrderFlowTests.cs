@@ -386,6 +386,15 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void MaokuPostOfAnOrderGivenByKeysThatIsNotFoundEndsAsFinished()
+        {
+            // Only the keys, as the job passes them, of an order that no table holds.
+            var keys = new OrderService.Data.TicketInfo { StoreCode = "1", OrderNo = "NF" + new Random().Next(100000, 999999), VellavanNo = "200001" };
+
+            Assert.True(OrderService.Proc.OrderCommProc.DoPostOrdertoMaoku(keys, out CommonService.PubData.MsgInfo msg));
+        }
+
+        [Fact]
         public void SortNumberIsOnePerTravellerAndFlight()
         {
             using (var till = new Till())

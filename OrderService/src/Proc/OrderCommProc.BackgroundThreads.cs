@@ -25,10 +25,11 @@ namespace OrderService.Proc
             try
             {
                 // GoodsList is null when the caller passed only keys. In that case the header and
-                // goods are reloaded from the database using the caller's StoreCode and Flag.
+                // goods are reloaded from the database using the caller's StoreCode and Flag. An
+                // order that is not found keeps the caller's keys, and its goods stay null.
                 if (ticketInfo.GoodsList == null)
                 {
-                    ticketInfo = OrderDB.GetOrderInfo(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out msgInfo, "", "", ticketInfo.Flag,"","");
+                    ticketInfo = OrderDB.GetOrderInfo(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out msgInfo, "", "", ticketInfo.Flag,"","") ?? ticketInfo;
                     ticketInfo.GoodsList = OrderDB.GetOrderGoodsList(int.Parse(ticketInfo.StoreCode), ticketInfo.OrderNo, out msgInfo, ticketInfo.Flag);
                 }
                 // A missing order or an order without goods returns true. The job treats it as
