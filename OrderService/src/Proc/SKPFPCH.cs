@@ -563,8 +563,13 @@ namespace OrderService.Proc
                     string v_FJH = jlbh + sktno;
                     int result = client.CancelPay(CommonService.Utils.Common.CommonUtils.MoneyToDouble(billAmount * -1), CommonService.Utils.Common.CommonUtils.MoneyToDouble(theBillingNoTaxAmt * -1), CommonService.Utils.Common.CommonUtils.MoneyToDouble(theBillingTaxAmt * -1), SELLER_CONTACT, str,
                         BILLING_NAME, BILLING_MOBILE, v_FJH, BILLING_DATE, SELLER_NAME, SELLER_PHONE, SELLER_ADDRESS, SELLER_TAXCODE, ISPAPER, FPDM, FPHM, goodsArray, ref NO, ref CODE);
-                    // The service result is not checked. Any call that does not throw is reported
-                    // as success.
+                    // A result other than 0 is a refused reversal. It is reported as failure with
+                    // the message and serial number that the service returned.
+                    if (result != 0)
+                    {
+                        msgInfo = ErrorMsg.E2001("CancelPay", CODE, NO);
+                        return false;
+                    }
                     return true;
                 }
                 catch (Exception ex)
