@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Data;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using Xunit;
@@ -61,6 +64,27 @@ namespace BackEnd.Tests
 
             Assert.Equal(5, DbUtils.GetInt(dt.Rows[0]["X"]));
             Assert.InRange(DbUtils.GetDateTime(dt.Rows[0]["T"]), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+        }
+
+        [Fact]
+        public void NumbersDrawnAtTheSameTimeForOneTableAreAllDifferent()
+        {
+            string table = "T" + Guid.NewGuid().ToString("N").Substring(0, 12).ToUpper();
+            DbHelper.InsertOrUpdateSqlWithTran("INSERT INTO BHZT (TBLNAME, REC_NUM, FDBH) VALUES (:A, 0, 7), (:B, 0, NULL)", new { A = table + "S", B = table });
+            try
+            {
+                var drawn = new ConcurrentBag<string>();
+                Parallel.For(0, 200, new ParallelOptions { MaxDegreeOfParallelism = 8 }, i =>
+                    drawn.Add(i % 2 == 0 ? "S" + DbUtils.UpdateBHZT1("7", table + "S") : DbUtils.UpdateBHZT(table)));
+
+                Assert.Equal(200, drawn.Distinct().Count());
+                Assert.Contains("S100", drawn);
+                Assert.Contains("100", drawn);
+            }
+            finally
+            {
+                DbHelper.InsertOrUpdateSqlWithTran("DELETE FROM BHZT WHERE TBLNAME IN (:A, :B)", new { A = table + "S", B = table });
+            }
         }
 
         [Fact]

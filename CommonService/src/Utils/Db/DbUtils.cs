@@ -615,20 +615,20 @@ namespace CommonService.Utils.Db
                     }
                 }
 
-                //提交事务
-                DbHelper.CommitTransaction(dbprovider);
-
-                // The value is read after commit, outside the transaction.
+                // The value is read inside the transaction, while the row lock is still held.
                 sql.Length = 0;
                 sql.Append("select REC_NUM from BHZT where TBLNAME=:TBLNAME AND FDBH=:FDBH ");
 
                 param = new { FDBH = storeId, TBLNAME = TblName };
 
-                var sqlResult = DbHelper.SelectAll(sql.ToString(), param);
+                var sqlResult = dbprovider.ExecuteTable(sql.ToString(), param);
                 if (sqlResult != null && sqlResult.Rows.Count > 0)
                 {
                     recnoResult = GetString(sqlResult.Rows[0]["REC_NUM"]);
                 }
+
+                //提交事务
+                DbHelper.CommitTransaction(dbprovider);
             }
             catch (Exception e)
             {
@@ -648,7 +648,7 @@ namespace CommonService.Utils.Db
         public static string UpdateBHZT(string TblName)
         {
             // The return values differ by path. "0" means the insert affected no rows. "" means an
-            // exception occurred. Otherwise it is the REC_NUM read after commit.
+            // exception occurred. Otherwise it is the REC_NUM read before commit.
             string recnoResult = "0";
             TblName = TblName.ToUpper();
             var dbprovider = DbHelper.PosProvider();
@@ -682,18 +682,18 @@ namespace CommonService.Utils.Db
                     }
                 }
 
-                //提交事务
-                DbHelper.CommitTransaction(dbprovider);
-
                 sql.Length = 0;
                 sql.Append("select REC_NUM from BHZT where TBLNAME=:TBLNAME");
                 param = new { TBLNAME = TblName };
 
-                var sqlResult = DbHelper.SelectAll(sql.ToString(), param);
+                var sqlResult = dbprovider.ExecuteTable(sql.ToString(), param);
                 if (sqlResult != null && sqlResult.Rows.Count > 0)
                 {
                     recnoResult = GetString(sqlResult.Rows[0]["REC_NUM"]);
                 }
+
+                //提交事务
+                DbHelper.CommitTransaction(dbprovider);
                 #endregion
             }
             catch (Exception e)
