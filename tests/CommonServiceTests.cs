@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using CommonService.PubData;
 using CommonService.Utils.Common;
 using CommonService.Utils.Db;
 using Xunit;
@@ -26,6 +27,20 @@ namespace BackEnd.Tests
             Assert.Equal(1235, CommonUtils.StringToMoney("12.345"));
             Assert.Equal(-1235, CommonUtils.StringToMoney("-12.345"));
             Assert.Equal(0, CommonUtils.StringToMoney("12元"));
+        }
+
+        [Fact]
+        public void ClearingTheDiscountsOfAClonedGoodsLineKeepsTheOriginalLinesDiscounts()
+        {
+            var line = new Goods();
+            line.DiscountBillList.Add(new GoodsDiscountBill { DiscountType = (int)DiscountBillBusiType.SalePromotion, DiscountMoney = 150 });
+
+            var split = (Goods)line.Clone();
+            split.ClearDiscount(true);
+
+            Assert.Equal(0, split.BackDiscount);
+            Assert.Equal(150, line.BackDiscount);
+            Assert.Single(line.DiscountBillList);
         }
 
         /// <summary>Runs CheckVersionBig in an application domain whose configuration sets DBVERSION.</summary>

@@ -1592,11 +1592,11 @@ namespace CommonService.PubData {
 		public int HTH { get; set; }
 
 		public object Clone() {
-			// MemberwiseClone makes a shallow copy, so the clone shares DiscountBillList, the
-			// other bill lists and every bill object with the source. Changing a bill's
-			// DiscountMoney on either copy changes it on both. Adding to or removing from the list
-			// through either copy also shows up in the other.
+			// MemberwiseClone makes a shallow copy, so DiscountBillList and its bills are copied
+			// on their own: changing or clearing the clone's discounts leaves the source's alone.
+			// The other bill lists and bill objects are still shared with the source.
 			Goods g = (Goods)this.MemberwiseClone();// Clone Shallow
+			g.DiscountBillList = JsonHelper.FromJson<List<GoodsDiscountBill>>(JsonHelper.ToJson(DiscountBillList));
 			return g;
 		}
 	}
