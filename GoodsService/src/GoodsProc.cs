@@ -208,9 +208,12 @@ namespace GoodsService.Bussiness
                     sbSql.Append(" AND C.STATUS=1");
                     sbSql.Append(" AND A.SKTNO=:SKTNO");
                     sbSql.Append(" AND C.FDBH=:FDBH");
-                    // The GROUP BY does not list the version 1.19 columns or FKCXSBJ, although
-                    // they are selected.
-                    sbSql.Append(" GROUP BY X.NAME,X.SPCODE,X.BARCODE,X.LSDJ,X.SPFL,X.SPGG,X.SP_ID");
+                    // The GROUP BY lists every selected SPXX column, the version 1.19 ones too.
+                    sbSql.Append(" GROUP BY X.NAME,X.SPCODE,X.BARCODE,X.LSDJ,X.SPFL,X.SPGG,X.SP_ID,X.FKCXSBJ");
+                    if (CommonUtils.CheckVersionBig("1.19"))
+                    {
+                        sbSql.Append(",X.LSDJ_MIN,X.HSFS,X.LYKCBJ ");
+                    }
                     sbSql.Append(" HAVING SUM(A.XSSL) > 0");
                 }
                 else
