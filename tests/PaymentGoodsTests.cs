@@ -78,6 +78,25 @@ namespace BackEnd.Tests
             }
         }
 
+        [Fact]
+        public void CategoryGoodsListTakesTheDepartmentIdAndCodeTogether()
+        {
+            using (var shop = new Shop())
+            {
+                string code = SeedGoods(shop);
+                try
+                {
+                    JObject res = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code, deptId = shop.Store, deptCode = "B01" });
+                    Assert.Equal("0", (string)res["Code"]);
+                    Assert.Equal(new[] { "P1", "P2", "P3" }, res["Data"]["goodsList"].Select(t => (string)t["code"]));
+                }
+                finally
+                {
+                    DeleteGoods(shop, code);
+                }
+            }
+        }
+
         /// <summary>Goods found by article number (with its two item names), by pinyin code (with the brand) and, for YOYO, sorted by sales.</summary>
         [Fact]
         public void GoodsFoundByArticleNumberPinyinAndSalesQuantity()

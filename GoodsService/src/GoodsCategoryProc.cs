@@ -380,15 +380,14 @@ namespace GoodsService.Bussiness
                     sb.Length = 0;
                     sb.Append(" select X.NAME,X.SPCODE,X.BARCODE,X.LSDJ,X.SPFL,0 XSSL,'' GOODGUID,''URL,X.SPGG,X.SP_ID ");
                     sb.Append(" & from SPXX X,SPFL L");
-                    // Supplying both deptId and deptCode adds GTSP G twice, giving a duplicate
-                    // alias.
+                    // With both deptId and deptCode, GTSP G is added once, by deptId.
                     if (!string.IsNullOrEmpty(paramInfo.deptId))
                     {
                         sb.Append(",GTSP G");
                     }
                     if (!string.IsNullOrEmpty(paramInfo.deptCode))
                     {
-                        sb.Append(",GTSP G,BM B");
+                        sb.Append(string.IsNullOrEmpty(paramInfo.deptId) ? ",GTSP G,BM B" : ",BM B");
                     }
                     sb.Append(" WHERE X.SPFL = L.SPFL");
                     sb.Append(" AND X.FDBH=:FDBH");
