@@ -35,6 +35,14 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>The setting of the configuration that ConfigurationManager.AppSettings is read from, to switch in-process.</summary>
+        internal static KeyValueConfigurationElement AppSetting(string key)
+        {
+            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(system)).AppSettings.Settings[key];
+        }
+
         /// <summary>A cashier (RYXX + XTCZY) whose stored password is what the password change writes.</summary>
         private static void AddCashier(IDataProvider db, int personId, string rydm, string password, object operStation)
         {

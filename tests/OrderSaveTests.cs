@@ -3,7 +3,6 @@ using System.Configuration;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using CommonService.PubData;
 using Newtonsoft.Json.Linq;
 using OrderService.Proc;
@@ -547,9 +546,7 @@ namespace BackEnd.Tests
             Order("Z-" + Id, 71, 0);
             // ZTCX is a setting of Web.config (the started site's is empty): this prepare runs here with it set to Y in the
             // configuration that ConfigurationManager.AppSettings is read from.
-            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            KeyValueConfigurationElement ztcx = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(system)).AppSettings.Settings["ZTCX"];
+            KeyValueConfigurationElement ztcx = BaseServiceTests.AppSetting("ZTCX");
             string shipped = ztcx.Value;
             R_OrderPrepare prepared;
             MsgInfo msg;

@@ -4,7 +4,6 @@ using System.Configuration;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using DataProvider;
 using WZFProfitShareService.Data.CommReqAndRes;
 using WZFProfitShareService.Proc;
@@ -432,9 +431,7 @@ namespace BackEnd.Tests
             string request = "{\"StoreId\":\"1\",\"Sktno\":\"9018\",\"OrderNo\":\"" + orderNo + "\",\"TradeType\":\"2\",\"Data\":{\"a\":1}}";
             db.ExecuteNonQuery("INSERT INTO KAB_OFFLINE (ORDERNO, STATUS, TYPE, JYSJ, INFO, FSCS) VALUES (:ORDERNO, 1, 1, '2000-01-01', :INFO, 0), (:ORDERNO, 0, 0, '2000-01-01', '', 0)",
                 new { ORDERNO = orderNo, INFO = request });
-            object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            KeyValueConfigurationElement testKab = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(system)).AppSettings.Settings["TEST_KAB"];
+            KeyValueConfigurationElement testKab = BaseServiceTests.AppSetting("TEST_KAB");
             string shipped = testKab.Value;
             testKab.Value = "Y";
             try
