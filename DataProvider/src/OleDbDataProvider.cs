@@ -215,7 +215,7 @@ namespace DataProvider
             {
                 return sql;
             }
-            string result = sql.ToUpper();
+            string result = sql;
             MatchCollection mats = Regex.Matches(result, REX_SQL_EX);
 
             System.Type type = arg.GetType();
@@ -237,13 +237,13 @@ namespace DataProvider
 
                 propertyName = mat.Groups[2].Value;
 
-                p = type.GetProperty(propertyName);
+                p = type.GetProperty(propertyName, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
 
                 if (p == null)
                 {
                     throw new CodingException("找不到SQL定义中名为" + propertyName + "的输入参数", CodingExceptionType.KeyNotFoundException);
                 }
-                switch (mat.Groups[1].Value)
+                switch (mat.Groups[1].Value.ToUpper())
                 {
                     case EX_COMM_NOT_NULL:
                         {
@@ -312,7 +312,7 @@ namespace DataProvider
                     continue;
 
                 //取得参数对象
-                param = type.GetProperty(mn);
+                param = type.GetProperty(mn, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
 
                 //无此参数
                 if (param == null)
