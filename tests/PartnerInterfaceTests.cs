@@ -85,6 +85,31 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>
+        /// 猫酷 V2 退券：券不带 TraceID 时退券明细回写不到行（GUID 为空），退券不算成功，明细仍是待回退（STATUS 2）。
+        /// </summary>
+        [Fact]
+        public void MaokuV2CancelWhoseReturnRowIsNotWrittenFails()
+        {
+            using (var shop = new Shop())
+            {
+                shop.Sql("INSERT INTO MKPT_COUPON (VCODE, COUPONNAME, REDUCEMONEY, CARDNO) VALUES (CONCAT('A', :ID), '15元券', 15, :SKTNO)");
+                try
+                {
+                    JObject res = shop.Post("zalbevo/pos/maoku/processVoucher_V2", new { VCode = "A" + shop.Id, BMDM = "B01", Verification = 1, POSID = shop.Till, TradeSerialNo = "1", OrderNo = "O" + shop.Id, guid = "G" + shop.Id });
+                    Assert.Equal("0", (string)res["Code"]);
+                    res = shop.Post("zalbevo/pos/maoku/cancelVoucher_V2", new { posId = shop.Till, jlbh = "2", ReturnCouponList = new[] { new { VCode = "A" + shop.Id } } });
+                    Assert.Equal("-1", (string)res["Code"]);
+                    Assert.Equal("2", Rows(shop, "SELECT STATUS FROM ORDER_PAYMENT_DETAIL WHERE SKTNO = :SKTNO AND JYTYPE = 1"));
+                }
+                finally
+                {
+                    shop.Sql("DELETE FROM ORDER_PAYMENT_DETAIL WHERE SKTNO = :SKTNO");
+                    shop.Sql("DELETE FROM MKPT_COUPON WHERE CARDNO = :SKTNO");
+                }
+            }
+        }
+
         /// <summary>猫酷销售导入得到平台的 transID，消费通知带上收银机给的交易时间；缺 transID 时是代码自己的提示。</summary>
         [Fact]
         public void MaokuSaleIsImportedAndInformedWithItsTradeTime()

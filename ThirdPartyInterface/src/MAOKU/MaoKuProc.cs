@@ -805,7 +805,8 @@ namespace ThirdPartyInterface.MAOKU
                         if (result <= 0)
                         {
                             DbHelper.RollBackTransaction(provider);
-                            return true;
+                            msgInfo = ErrorMsg.E2001("maoku.Update_Cancel2", "maoku.Update_Cancel2 保存失败！！！", "");
+                            return false;
                         }
                     }
                 }
@@ -870,7 +871,8 @@ namespace ThirdPartyInterface.MAOKU
                         if (result <= 0)
                         {
                             DbHelper.RollBackTransaction(provider);
-                            return true;
+                            msgInfo = ErrorMsg.E2001("maoku.Update_Cancel2", "maoku.Update_Cancel2 保存失败！！！", "");
+                            return false;
                         }
                     }
                 }
