@@ -66,7 +66,7 @@ namespace BackEnd.Tests
                 "DELETE FROM CRMSTUB_SESSION WHERE POS_ID = :SKTNO", "DELETE FROM CRMSTUB_MEMBER WHERE MEMBER_ID = :ID", "DELETE FROM CRMSTUB_COUPON WHERE MEMBER_ID = :ID",
                 "DELETE FROM CRMJYBZ WHERE SKTNO = :SKTNO", "DELETE FROM POS_CRMREDO WHERE SKTNO = :SKTNO",
                 "DELETE FROM POS_INTERFACE WHERE ID = 102 AND FDBH = -1 AND NAME = CONCAT('家电ERP', :ID)", "DELETE FROM JDERP_KC WHERE BMDM = CONCAT('D', :ID)",
-                "DELETE FROM CX_TGD WHERE JLBH = CONCAT('', :ID)", "DELETE FROM CX_YSD WHERE FDBH = :ID", "DELETE FROM CX_SPCX WHERE FDBH = :ID" })
+                "DELETE FROM CX_TGD WHERE JLBH = CONCAT('', :ID)", "DELETE FROM POSPRIVOLIXCFG WHERE ID = :ID", "DELETE FROM POSO2OCFG WHERE SKTNO = :SKTNO", "DELETE FROM CX_YSD WHERE FDBH = :ID", "DELETE FROM CX_SPCX WHERE FDBH = :ID" })
             {
                 Sql(sql);
             }
@@ -403,6 +403,19 @@ namespace BackEnd.Tests
             Assert.Equal("20.00", One("SELECT XSJE FROM XSJL WHERE WBBH = '" + orderNo + "'"));
 
             Refused(Post("fasttransaction", new { fast.storeCode, fast.ddly, fast.sktno, fast.ddlx, fast.operatorCode, goodsPrice = "0", fast.payList }), "金额无效");
+        }
+
+        [Fact]
+        public void AFastTransactionPaidByScanKeepsTheScannedPay()
+        {
+            Crm();
+            Sql("INSERT INTO POSPRIVOLIXCFG (ID, IP, PORT, ERPCODE, IS_CLOUD, IS_TRANSFORMATION) VALUES (:ID, '127.0.0.1', '8096', 'E1', 1, 1)");
+            Sql("INSERT INTO POSO2OCFG (SKTNO, PRIVOLIX_MCHID, ERPCODE) VALUES (:SKTNO, '', 'E1')");
+            JObject ticket = Post("fasttransaction", new { storeCode = Store, ddly = "1", sktno = Till, ddlx = "0", operatorCode = shop.Cashier, operatorId = Id, inputBarcode = "B" + Id,
+                goodsId = Id, personCode = "Y" + Id, personId = Id + 1, count = "2", goodsPrice = "10.00", payList = new[] {
+                    new { pay_mode = 0, pay_type = "12", pay_code = (Id + 1).ToString(), pay_amount = "20.00", pay_name = "银行卡", pay_cardNo = "134567890123456789", outTradeNo = "OT" + Id } } });
+            Ok(ticket);
+            Assert.Equal("20.00", One("SELECT GROUP_CONCAT(SKJE) FROM ORDER_PAY WHERE ORDERNO = '" + (string)ticket["Data"]["orderNo"] + "'"));
         }
 
         [Fact]

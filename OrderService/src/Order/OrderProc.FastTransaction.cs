@@ -245,6 +245,19 @@ namespace OrderService.Order
                                     }
                                     return false;
                                 }
+
+                                TicketPayItem ticketPay = new TicketPayItem
+                                {
+                                    PayCode = int.Parse(pay.pay_code),
+                                    PayAmount = CommonUtils.StringToMoney(pay.pay_amount),
+                                    PayGuid = pay.pay_guid,
+                                    PayName = pay.pay_name
+                                };
+                                if (!(string.IsNullOrEmpty(pay.pay_cardNo) && pay.pay_cardId <= 0 && string.IsNullOrEmpty(pay.pay_lsh) && string.IsNullOrEmpty(pay.pay_ckh) && string.IsNullOrEmpty(pay.pay_pzh) && string.IsNullOrEmpty(pay.outTradeNo) && string.IsNullOrEmpty(pay.transactionId)))
+                                {
+                                    ticketPay.PayInfoList.Add(pay);
+                                }
+                                ticketInfo.PayList.Add(ticketPay);
                             }
                             //2   礼品卡/充值卡支付
                             else if (pay.pay_type == "2")
