@@ -331,6 +331,7 @@ namespace OrderService.Order
                                         paymentConsumeList.Add(payCon);
                                     }
                                 }
+                                czkConsumeList.Clear();
                             }
                         }
                     }
