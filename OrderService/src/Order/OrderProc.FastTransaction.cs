@@ -329,6 +329,7 @@ namespace OrderService.Order
                                         }
 
                                         paymentConsumeList.Add(payCon);
+                                        isPayed = true;
                                     }
                                 }
                                 czkConsumeList.Clear();
@@ -401,6 +402,7 @@ namespace OrderService.Order
                 if (isRTCRM) { flag_save = false; }
                 var savePosOrderResult = OrderCommProc.SavePosOrder_DB(ticketInfo, couponList, out msgInfo, flag_save);
                 if (!savePosOrderResult) { return false; }
+                isPayed = false;//订单已保存，储值卡付款不再取消
 
                 //11.确认单据
                 if (!isRTCRM)
