@@ -97,6 +97,26 @@ namespace BackEnd.Tests
             }
         }
 
+        [Fact]
+        public void BrandsOfACategoryArePagedByPageNumberAndSize()
+        {
+            using (var shop = new Shop())
+            {
+                string code = SeedGoods(shop);
+                try
+                {
+                    JObject page1 = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code, tradeMarkId = "1", pageNo = 1, pageSize = 1 });
+                    JObject page2 = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code, tradeMarkId = "1", pageNo = 2, pageSize = 1 });
+                    Assert.Equal(new[] { "光明", "红富士" }, new[] { Assert.Single(page1["Data"]["tradeMarkList"]), Assert.Single(page2["Data"]["tradeMarkList"]) }
+                        .Select(t => (string)t["tradeMarkName"]).OrderBy(n => n));
+                }
+                finally
+                {
+                    DeleteGoods(shop, code);
+                }
+            }
+        }
+
         /// <summary>Goods found by article number (with its two item names), by pinyin code (with the brand) and, for YOYO, sorted by sales.</summary>
         [Fact]
         public void GoodsFoundByArticleNumberPinyinAndSalesQuantity()

@@ -263,9 +263,7 @@ namespace GoodsService.Bussiness
                 sb.Append(" AND  B.SPFL = X.SPFL");
                 
                 sb.Append(" AND L.SPFL LIKE :SPFL");
-                // Unlike the other queries, the computed row bounds are passed here instead of
-                // pageNo and pageSize.
-                string sql = DbUtils.GetToRN(sb.ToString(), start, end, " order by SPFL ");
+                string sql = DbUtils.GetToRN(sb.ToString(), paramInfo.pageNo, paramInfo.pageSize, " order by SPFL ");
                 param = new { RN1 = start, RN2 = end, SPFL = spfl + "%" };
                 DataTable dt = DbHelper.SelectAll(sql, param);
                 if (dt != null && dt.Rows.Count > 0)
