@@ -144,6 +144,33 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>A till of project Project_CzDFYHC (till group item 99/5) searches by article number with its item names, and by pinyin code with the brand.</summary>
+        [Fact]
+        public void ProjectCzdfyhcTillFindsGoodsWithItemNamesAndBrand()
+        {
+            using (var shop = new Shop())
+            {
+                string code = SeedGoods(shop);
+                shop.Sql("INSERT IGNORE INTO POS_DATA (LX, ID, MC, STATUS) VALUES (99, 5, '项目代码', 1)");
+                shop.Sql("INSERT INTO SKTGROUPITEM (ID, SXLX, SXVAL, CONTENT) VALUES (:ID, 99, 5, 'Project_CzDFYHC')");
+                shop.Sql("INSERT INTO SPSB (SBID, NAME) VALUES (:ID, '都乐')");
+                shop.Sql("UPDATE SPXX SET HH = 'H2', ITEM1NAME = '产地', ITEM2NAME = '等级', SB = :ID WHERE SP_ID = :ID + 1");
+                try
+                {
+                    JToken goods = Assert.Single(shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, sktno = shop.Till, queryType = "2", queryList = new[] { new { queryType = "2", queryData = "H2" } } })["Data"]["goodsList"]);
+                    Assert.Equal("产地 等级", (string)goods["item1name"] + " " + (string)goods["item2name"]);
+                    goods = Assert.Single(shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, sktno = shop.Till, queryList = new[] { new { queryType = "2", queryData = "H2" }, new { queryType = "9", queryData = "XJ" } } })["Data"]["goodsList"]);
+                    Assert.Equal("香蕉 都乐", (string)goods["name"] + " " + (string)goods["sbName"]);
+                }
+                finally
+                {
+                    shop.Sql("DELETE FROM SKTGROUPITEM WHERE ID = :ID");
+                    shop.Sql("DELETE FROM SPSB WHERE SBID = :ID");
+                    DeleteGoods(shop, code);
+                }
+            }
+        }
+
         [Fact]
         public void FoodCategoriesOfTheRestaurantListTheirGoods()
         {

@@ -86,6 +86,22 @@ namespace GoodsService.Bussiness
                 {
                     sb.Append(",X.LSDJ_MIN,X.HSFS,X.LYKCBJ ");
                 }
+                if (paramInfo.queryType == "2")
+                {
+                    sb.Append(",X.item1name,X.item2name");
+                }
+                // A type 9 entry with data selects the goods' brand name as SBNAME, read for each
+                // row below.
+                if (paramInfo.queryList != null && paramInfo.queryList.Count > 0)
+                {
+                    foreach (var item in paramInfo.queryList)
+                    {
+                        if (item.queryType == "9" && !string.IsNullOrEmpty(item.queryData))
+                        {
+                            sb.Append(" ,(select SP.NAME from SPSB SP where SP.SBID=X.SB) AS SBNAME ");
+                        }
+                    }
+                }
 
                 sb.Append(" & from SPXX X");
                 sb.Append(" WHERE X.FDBH=:FDBH");
