@@ -85,20 +85,21 @@ namespace BackEnd.Tests
         public void NumbersDrawnAtTheSameTimeForOneTableAreAllDifferent()
         {
             string table = "T" + Guid.NewGuid().ToString("N").Substring(0, 12).ToUpper();
-            DbHelper.InsertOrUpdateSqlWithTran("INSERT INTO BHZT (TBLNAME, REC_NUM, FDBH) VALUES (:A, 0, 7), (:B, 0, NULL)", new { A = table + "S", B = table });
+            DbHelper.InsertOrUpdateSqlWithTran("INSERT INTO BHZT (TBLNAME, REC_NUM, FDBH) VALUES (:A, 0, 7), (:B, 0, NULL), (:C, 0, 8)", new { A = table + "S", B = table, C = table + "U" });
             try
             {
                 var drawn = new ConcurrentBag<string>();
-                Parallel.For(0, 200, new ParallelOptions { MaxDegreeOfParallelism = 8 }, i =>
-                    drawn.Add(i % 2 == 0 ? "S" + DbUtils.UpdateBHZT1("7", table + "S") : DbUtils.UpdateBHZT(table)));
+                Parallel.For(0, 300, new ParallelOptions { MaxDegreeOfParallelism = 8 }, i =>
+                    drawn.Add(i % 3 == 0 ? "S" + DbUtils.UpdateBHZT1("7", table + "S") : i % 3 == 1 ? "U" + DbUtils.UpdateBHZT("8", table + "U") : DbUtils.UpdateBHZT(table)));
 
-                Assert.Equal(200, drawn.Distinct().Count());
+                Assert.Equal(300, drawn.Distinct().Count());
                 Assert.Contains("S100", drawn);
+                Assert.Contains("U100", drawn);
                 Assert.Contains("100", drawn);
             }
             finally
             {
-                DbHelper.InsertOrUpdateSqlWithTran("DELETE FROM BHZT WHERE TBLNAME IN (:A, :B)", new { A = table + "S", B = table });
+                DbHelper.InsertOrUpdateSqlWithTran("DELETE FROM BHZT WHERE TBLNAME IN (:A, :B, :C)", new { A = table + "S", B = table, C = table + "U" });
             }
         }
 

@@ -568,15 +568,30 @@ namespace CommonService.Utils.Db
                                         when not matched then
                                           insert (TBLNAME, REC_NUM, FDBH) values (t2.tblname, '1', :FDBH)";
 
-            // The increment and the read-back are separate statements. The value read back is
-            // whatever REC_NUM holds by then.
-            DbHelper.InsertOrUpdateSqlWithTran(sql, param);
+            // The increment and the read-back run in one transaction, so the value is read while
+            // the row lock is still held. Any exception yields an empty string and a rollback.
+            var dbprovider = DbHelper.PosProvider();
+            try
+            {
+                DbHelper.BeginTransaction(dbprovider);
+                DbHelper.InsertOrUpdateSql(dbprovider, sql, param);
 
-            // The read filters on both TBLNAME and FDBH. If no row has this store id, the result
-            // is an empty string.
-            string getRecNoSql = "select REC_NUM  from BHZT where TBLNAME = :TBLNAME AND FDBH=:FDBH";
-            DataTable tbRecNo = DbHelper.SelectAll(getRecNoSql, param);
-            return tbRecNo.Rows.Count > 0 ? tbRecNo.Rows[0][0].ToString() : "";
+                // The read filters on both TBLNAME and FDBH. If no row has this store id, the result
+                // is an empty string.
+                string getRecNoSql = "select REC_NUM  from BHZT where TBLNAME = :TBLNAME AND FDBH=:FDBH";
+                DataTable tbRecNo = dbprovider.ExecuteTable(getRecNoSql, param);
+
+                //提交事务
+                DbHelper.CommitTransaction(dbprovider);
+                return tbRecNo.Rows.Count > 0 ? tbRecNo.Rows[0][0].ToString() : "";
+            }
+            catch (Exception e)
+            {
+                LogHelper.Error("UpdateBHZT", e);
+                //回滚操作
+                DbHelper.RollBackTransaction(dbprovider);
+                return "";
+            }
         }
 
         public static string UpdateBHZT1(string storeId, string TblName)
