@@ -286,6 +286,7 @@ namespace BackEnd.Tests
             JObject first = Cart(token, "addgoods", new { barcode = Goods1, count = "2", price = "12.50" });
             Ok(first);
             Assert.Equal("25.00", (string)first["Data"]["totalAmount"]);
+            Assert.Equal(One("SELECT GOODGUID FROM ORDER_CART WHERE FDBH = :STORE"), (string)first.SelectToken("Data.goods.goodsGuid"));
             Ok(Cart(token, "addgoods_v2", new { barcode = Goods2, count = "1", price = "7.25" }));
             Assert.Equal("2|25.00|1|7.25", One("SELECT GROUP_CONCAT(CONCAT(XSSL, '|', XSJE) ORDER BY SP_ID SEPARATOR '|') FROM ORDER_CART WHERE FDBH = :STORE"));
 

@@ -202,7 +202,7 @@ namespace OrderService.Order
                 #endregion 控制负库存的商品销售
             }
 
-            goodsGuid = System.Guid.NewGuid().ToString("N");
+            goodsGuid = string.IsNullOrEmpty(paramInfo.goodsGuid) ? System.Guid.NewGuid().ToString("N") : paramInfo.goodsGuid;
 
             var wxDzbInfo = OrderService.Common.GetWeiXinInfo.GetOnlineMember(int.Parse(paramInfo.storeCode), SMG_hyid, paramInfo.ddly);
             if (goods.GoodsType != 0 && goods.Price == 0)
@@ -235,7 +235,7 @@ namespace OrderService.Order
                 }
             }
 
-            bool ret = SaveOrder_CART(SMG_hyid, paramInfo,goods, paramInfo.goodsGuid, out msgInfo);
+            bool ret = SaveOrder_CART(SMG_hyid, paramInfo,goods, goodsGuid, out msgInfo);
             if (!ret)
             {
                 goods = null;
@@ -252,7 +252,6 @@ namespace OrderService.Order
 
             msgInfo = null;
             bool ret_b = false;
-            goodsGuid = string.Empty;
             string new_tuid = string.Empty;
             int il_ret = -1;
             StringBuilder sbSql = new StringBuilder();
@@ -306,7 +305,7 @@ namespace OrderService.Order
                         dh = (tckt_inx + 1).ToString();
                     }
 
-                    new_tuid = System.Guid.NewGuid().ToString("N");
+                    new_tuid = goodsGuid;
 
                     if (!(goods.Price > 0))
                     {
