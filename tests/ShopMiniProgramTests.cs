@@ -303,6 +303,7 @@ namespace BackEnd.Tests
             Assert.Equal(3, (int)Cart(token, "getgoodsnum", new { dhfs = "32" })["Data"]);
 
             Refused(Cart(token, "addgoods_v2", new { barcode = "", count = "1" }), "传入条件无效");
+            Refused(Cart(token, "goodslist_v2", new { storeId = "0" }), "参数缺失:分店号");
         }
 
         [Fact]

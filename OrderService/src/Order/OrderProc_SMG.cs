@@ -481,7 +481,7 @@ namespace OrderService.Order
         /// <summary>
         /// 获取订单商品列表
         /// </summary>
-        public static List<Goods> GetShopCartGoodsList_SMG(string SMG_hyid, string ddly, int storeId, MsgInfo msgInfo,int selbj = 1)
+        public static List<Goods> GetShopCartGoodsList_SMG(string SMG_hyid, string ddly, int storeId, out MsgInfo msgInfo,int selbj = 1)
         {
             List<Goods> goodList = null;
             msgInfo = null;

@@ -264,7 +264,7 @@ namespace OrderService.Proc
                 {
                     // Mini-program sources read goods from the shopping cart of the given member.
                     // All other sources read the stored order lines.
-                    ticketInfo.GoodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, int.Parse(paramInfo.storeCode), msgInfo, 1);
+                    ticketInfo.GoodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, int.Parse(paramInfo.storeCode), out msgInfo, 1);
                 }
 
                 else

@@ -110,7 +110,7 @@ namespace OrderService.Proc
                 if (CheckXCX(paramInfo.ddly))
                 {
                     //微协议购物车信息
-                    orderInfo.GoodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, int.Parse(paramInfo.storeCode), msgInfo);
+                    orderInfo.GoodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, int.Parse(paramInfo.storeCode), out msgInfo);
                 }
                 else
                 {

@@ -437,7 +437,7 @@ namespace OrderService.Proc
                 OrderProc_SMG.GetCSMCDM(paramInfo.storeId, ref subfhtcode, ref cscmcdm, ref departId);
                 int _strlength = cscmcdm.Length;
 
-                List<CommonService.PubData.Goods> goodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, Convert.ToInt32(paramInfo.storeCode), msgInfo, selbj);
+                List<CommonService.PubData.Goods> goodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, Convert.ToInt32(paramInfo.storeCode), out msgInfo, selbj);
                 if (goodsList == null)
                 {
                     return info;
@@ -599,7 +599,7 @@ namespace OrderService.Proc
                 decimal totalDiscount = 0;
 
                 List<Data.SMG_DataReqAndRes.R_ShopCartGoodsItem> goodsItemlist = new List<Data.SMG_DataReqAndRes.R_ShopCartGoodsItem>();
-                List<CommonService.PubData.Goods> goodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, Convert.ToInt32(paramInfo.storeCode), msgInfo, selbj);
+                List<CommonService.PubData.Goods> goodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, Convert.ToInt32(paramInfo.storeCode), out msgInfo, selbj);
                 if (goodsList == null)
                 {
                     return info;
@@ -783,7 +783,7 @@ namespace OrderService.Proc
                     msgInfo = ErrorMsg.E2001("此订单状态，不允许此操作！");
                     return false;
                 }
-                ticketInfo.GoodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, Convert.ToInt32(paramInfo.storeCode), msgInfo, 1);
+                ticketInfo.GoodsList = OrderProc_SMG.GetShopCartGoodsList_SMG(SMG_hyid, paramInfo.ddly, Convert.ToInt32(paramInfo.storeCode), out msgInfo, 1);
                 if (ticketInfo == null || ticketInfo.GoodsList == null || ticketInfo.GoodsList.Count <= 0)
                 {
                     msgInfo = ErrorMsg.E2001("订单无商品");
