@@ -330,6 +330,9 @@ namespace BackEnd.Tests
             Sql("INSERT INTO PSFSDEF (FDBH, SHLX, NAME) VALUES (:STORE, 0, '快递配送')");
             Ok(Order(token, "updatedelivery", new { orderNum = orderNo, deliveryInfo = new { deliveryGUID = "DG" + shop.Id, deliveryType = 0, remark = "工作日送" } }));
             Assert.Equal(Member(0) + "|李四|南京路2号|工作日送", One("SELECT CONCAT(USERID, '|', RECVUSERNAME, '|', RECVADDRESS, '|', REMARK) FROM ORDER_DELIVERY WHERE ORDERNO = '" + orderNo + "'"));
+            // an address no longer in the shopper's book is refused and the order keeps the one it has
+            Refused(Order(token, "updatedelivery", new { orderNum = orderNo, deliveryInfo = new { deliveryGUID = "DX" + shop.Id, deliveryType = 0 } }), "接口:订单配送信息保存操作,操作:,错误：订单配送信息保存失败！");
+            Assert.Equal("李四", One("SELECT RECVUSERNAME FROM ORDER_DELIVERY WHERE ORDERNO = '" + orderNo + "'"));
 
             JObject list = Order(token, "orderlist", new { pageNo = "1", pageSize = "10", ordertype = "1" });
             Ok(list);

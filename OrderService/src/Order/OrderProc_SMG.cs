@@ -732,7 +732,11 @@ namespace OrderService.Order
                 {
                     retB = OrderProc_DB_SMG.Save_Order_Delivery(dataProvider, smg_hyid, paramInfo.storeCode,paramInfo.orderNo,paramInfo.sktno,long.Parse(paramInfo.jlbh), paramInfo.deliveryInfo.deliveryGUID,paramInfo.deliveryInfo.deliveryType,paramInfo.deliveryInfo.remark, out msgInfo);
                 }
-                       
+                if (!retB)
+                {
+                    DbHelper.RollBackTransaction(dataProvider);
+                    return retB;
+                }
                 DbHelper.CommitTransaction(dataProvider);
              
             }
