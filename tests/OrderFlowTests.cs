@@ -203,6 +203,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void OrderLoadedWholeWithoutATicketComesBackWithItsGoods()
+        {
+            using (var till = new Till())
+            {
+                string orderNo = till.OrderWithGoods();
+                OrderService.Data.TicketInfo ticket = null;
+                OrderService.Order.OrderDB.GetOrderInfoAll_New(till.Shop.Id, orderNo, ref ticket, out CommonService.PubData.MsgInfo msg);
+                Assert.Equal(2, ticket?.GoodsList.Count);
+            }
+        }
+
+        [Fact]
         public void CommittedSaleIsReturnedLineByLine()
         {
             using (var till = new Till())

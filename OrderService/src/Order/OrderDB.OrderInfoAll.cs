@@ -791,7 +791,7 @@ namespace OrderService.Order
         /// <param name="orderNo"></param>
         /// <param name="ticketInfo"></param>
         /// <param name="msgInfo"></param>
-        public static void GetOrderInfoAll_New(int storeId, string orderNo, TicketInfo ticketInfo, out MsgInfo msgInfo)
+        public static void GetOrderInfoAll_New(int storeId, string orderNo, ref TicketInfo ticketInfo, out MsgInfo msgInfo)
         {
             msgInfo = null;
 
