@@ -215,6 +215,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ExchangeGoodsWithoutADiscountAmountIsRefusedWithAMessage()
+        {
+            using (var till = new Till())
+            {
+                string orderNo = till.OrderWithGoods();
+                var exchange = new OrderService.Data.OrderCommReqAndRes.R_PromationGoods { id = till.Shop.Id.ToString(), deptId = till.Shop.Id.ToString(), zkje = "", zkl = "20" };
+                Assert.Null(OrderService.Proc.OrderCommProc.GetPromationGoods(1, till.Shop.Store, till.Shop.Till, orderNo, exchange, out CommonService.PubData.MsgInfo msg));
+                Assert.NotNull(msg);
+            }
+        }
+
+        [Fact]
         public void CommittedSaleIsReturnedLineByLine()
         {
             using (var till = new Till())

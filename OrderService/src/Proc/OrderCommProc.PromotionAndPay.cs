@@ -544,8 +544,8 @@ namespace OrderService.Proc
 
         /// <summary>
         /// Loads one exchange (exchangeSign 1) or gift (0) goods item, checks its department and
-        /// price, and returns it in the promotion result shape. Returns null when it fails;
-        /// exceptions are only logged, so msgInfo may then be null too.
+        /// price, and returns it in the promotion result shape. Returns null when it fails, with
+        /// msgInfo saying why.
         /// </summary>
         public static OrderCommReqAndRes.R_PromationGoods GetPromationGoods(int exchangeSign, string storeCode, string sktno, string orderNo, OrderCommReqAndRes.R_PromationGoods promationGoods, out CommonService.PubData.MsgInfo msgInfo)
         {
@@ -667,6 +667,7 @@ namespace OrderService.Proc
             catch (Exception ex)
             {
                 LogHelper.Error("GetPromationGoods异常", ex);
+                msgInfo = CommonService.PubData.ErrorMsg.E1002("促销商品处理", "", ex);
             }
 
             return billInfo;
