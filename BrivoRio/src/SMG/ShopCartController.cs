@@ -102,8 +102,8 @@ namespace BrivoRio.Controllers.SMG
                 P_AddShopCartInfo reqData =GetParamObject<P_AddShopCartInfo>(curtrace, true, out msgInfo,true,true,true);
                 if (msgInfo == null)
                 {
-                    // storeCode is filled by the add call and reused below to fetch the cart for
-                    // the same store.
+                    // storeCode is filled by the add call with the added line's goods guid and is
+                    // passed below as the goodsGuid of the cart list, which then answers that line.
                     succ = SMG_OrderCommProc.AddOrderCartGoods(this.MemberId, reqData,out storeCode,out msgInfo);
                     // Only succ is checked here. A successful add that still reports a message
                     // falls through to the list query.
