@@ -5,7 +5,9 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using PosProcLibrary.Data;
 using PosProcLibrary.Proc;
+using PosProcLibrary.Proc.PRIVOLIX;
 using PosProcLibrary.Proc.SQB;
 using PosProcLibrary.Utils;
 using Xunit;
@@ -59,6 +61,33 @@ namespace BackEnd.Tests
                 Assert.Equal(1000, lines);
             }
             Directory.Delete(dir, true);
+        }
+
+        /// <summary>A self-service (type 5) till's sale at the PRIVOLIX stand-in with a buyer code that starts with a letter: the sale reaches the gateway and waits for the buyer.</summary>
+        [Fact]
+        public void SelfServiceSaleWithLetterBuyerCodeReachesTheGateway()
+        {
+            string ip = PrivoLixConfig.Ip, port = PrivoLixConfig.Port;
+            int selfpos = PrivoLixConfig.SelfposType, cloud = PrivoLixConfig.IsCloud, transform = PrivoLixConfig.IsNeedTransformation;
+            PrivoLixConfig.Ip = "127.0.0.1";
+            PrivoLixConfig.Port = "8096";
+            PrivoLixConfig.SelfposType = 5;
+            PrivoLixConfig.IsCloud = 1;
+            PrivoLixConfig.IsNeedTransformation = 1;
+            try
+            {
+                var request = new PosO2ORequest();
+                request.Req_Base.LogPath = Path.Combine(Path.GetTempPath(), "privolix" + Guid.NewGuid().ToString("N"));
+                PosO2ORequest_Work work = request.Req_Work;
+                work.AppCode = "PRIVOLIX"; work.AppType = "SALE"; work.PosId = "T1"; work.ReceiptNo = "1"; work.ShopId = "S1"; work.PersonId = "P1";
+                work.OutTradeNo = "OT" + Guid.NewGuid().ToString("N").Substring(0, 12); work.TotalFee = "100"; work.BuyerCode = "FP1234567890123456";
+                Assert.Equal(1, O2OSaleProc.PosPay_o2o(request, out PosO2OResponse response));
+                Assert.Equal("INPROCESS", response.TradeState);
+            }
+            finally
+            {
+                PrivoLixConfig.Ip = ip; PrivoLixConfig.Port = port; PrivoLixConfig.SelfposType = selfpos; PrivoLixConfig.IsCloud = cloud; PrivoLixConfig.IsNeedTransformation = transform;
+            }
         }
     }
 }

@@ -161,13 +161,13 @@ namespace PosProcLibrary.Proc.PRIVOLIX
 
                 if (request.ReqPrivolixBase.SelfposType == 5)
                 {
-                    // Length > 2, so a 2-character code is skipped. int.Parse throws if the first
-                    // two characters are not digits. This is a buyer code starting 10 to 15, such
-                    // as "13...", that turns self-service type 5 back to 0.
+                    // Length > 2, so a 2-character code is skipped. A code whose first two
+                    // characters are not a number keeps type 5. This is a buyer code starting 10 to
+                    // 15, such as "13...", that turns self-service type 5 back to 0.
                     if (!string.IsNullOrEmpty(request.Req_Work.BuyerCode) && request.Req_Work.BuyerCode.Length > 2)
                     {
-                        int prefix = int.Parse(request.Req_Work.BuyerCode.Substring(0, 2));
-                        if (prefix >= 10 && prefix <= 15)
+                        int prefix;
+                        if (int.TryParse(request.Req_Work.BuyerCode.Substring(0, 2), out prefix) && prefix >= 10 && prefix <= 15)
                         {
                             request.ReqPrivolixBase.SelfposType = 0;
                         }
