@@ -103,10 +103,9 @@ namespace BaseService.Inventory
                             sb.Length = 0;
                             sb.Append(" update POS_INVENTORY_ITEM set COUNT=:COUNT where SKTNO = :SKTNO AND FDBH =:FDBH AND TYPE = :TYPE and LSH =:LSH and SPID=:SPID");
                             param = new{COUNT = req.goodList[i].count,SKTNO = req.sktno,FDBH = req.storeId,TYPE = req.type,LSH = req.lsh,SPID = req.goodList[i].id};
-                            // This runs through the helper's own transaction call, not the
-                            // provider used for the other writes, and rolls back the provider on
-                            // failure.
-                            iRet = DbHelper.InsertOrUpdateSqlWithTran(sb.ToString(),param);//iRet == -1建表语句
+                            // This runs through the provider used for the other writes, so it sees
+                            // and does not wait on the items this save has just inserted.
+                            iRet = DbHelper.InsertOrUpdateSql(provider, sb.ToString(), param);//iRet == -1建表语句
                             if (iRet != 1)
                             {
                                 DbHelper.RollBackTransaction(provider);
