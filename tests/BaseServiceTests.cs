@@ -1,6 +1,8 @@
 using System;
 using System.Configuration;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Web;
 using BaseService.Common;
@@ -105,6 +107,35 @@ namespace BackEnd.Tests
             finally
             {
                 RemoveCashier(db, personId);
+            }
+        }
+
+        /// <summary>
+        /// A till saves a count again under one serial number, with a new item listed before the counted one: type 1
+        /// replaces its items and type 0 adds the new item and updates the other, each item once.
+        /// </summary>
+        [Fact]
+        public void InventorySavedAgainKeepsEachItemOnce()
+        {
+            using (var shop = new Shop())
+            {
+                try
+                {
+                    foreach (string type in new[] { "1", "0" })
+                    {
+                        var first = new[] { new { id = shop.Store, count = "5", inx = 0 } };
+                        var again = new[] { new { id = (shop.Id + 1).ToString(), count = "3", inx = 0 }, new { id = shop.Store, count = "6", inx = 1 } };
+                        foreach (var goodList in new[] { first, again })
+                            Assert.Equal("0", (string)shop.Post("cyapi/pos/product/saveinventory", new { storeId = shop.Store, sktno = shop.Till, lsh = "L1", type, bj = 0, personId = shop.Store, goodList })["Code"]);
+                        DataTable items = shop.Db.ExecuteTable("SELECT SPID, COUNT FROM POS_INVENTORY_ITEM WHERE FDBH = :FDBH AND LSH = 'L10' AND TYPE = :TYPE ORDER BY SPID", new { FDBH = shop.Id, TYPE = type });
+                        Assert.Equal(new[] { "6", "3" }, items.Rows.Cast<DataRow>().Select(r => r["COUNT"].ToString()));
+                    }
+                }
+                finally
+                {
+                    shop.Sql("DELETE FROM POS_INVENTORY WHERE FDBH = :ID");
+                    shop.Sql("DELETE FROM POS_INVENTORY_ITEM WHERE FDBH = :ID");
+                }
             }
         }
 

@@ -61,7 +61,8 @@ namespace BaseService.Inventory
                 object param = new object();
                 sb.Length = 0;
                 // Re-saving the same count replaces its header, but old item rows are not deleted
-                // here; for the types handled below they are matched and updated instead.
+                // here; for the four types handled below they are matched and updated instead, and
+                // for the other types they are deleted before the items are inserted again.
                 sb.Append(" delete from POS_INVENTORY where SKTNO = :SKTNO AND FDBH =:FDBH AND TYPE = :TYPE and LSH =:LSH and BJ=:BJ");
                 param = new{ SKTNO= req.sktno,FDBH= req.storeId,TYPE= req.type,LSH= req.lsh,BJ = req.bj};
                 iRet = DbHelper.DeleteSqlWithTran(sb.ToString(), param);//iRet == -1建表语句
@@ -82,8 +83,7 @@ namespace BaseService.Inventory
 
                 #region 判断，如果来自进销存14种盘库式样，不可修改历史库存
                 // For these four types an item already in this count is updated in place rather
-                // than duplicated. Other types always insert, so re-saving them can duplicate item
-                // rows.
+                // than duplicated. Other types first delete the count's old item rows, then insert.
                 if (req.type == "0" || req.type=="2" || req.type== "3" || req.type=="4")//上述四种式样，商品的库存量不可修改
                 {
                     int count;
@@ -140,6 +140,10 @@ namespace BaseService.Inventory
                 }
                 else//非上述四种则可直接insert
                 {
+                    sb.Length = 0;
+                    sb.Append(" delete from POS_INVENTORY_ITEM where SKTNO = :SKTNO AND FDBH =:FDBH AND TYPE = :TYPE and LSH =:LSH");
+                    param = new { SKTNO = req.sktno, FDBH = req.storeId, TYPE = req.type, LSH = req.lsh };
+                    DbHelper.DeleteSql(provider, sb.ToString(), param);
                     for (int i = 0; i < req.goodList.Count; i++)
                     {
                         // 插入商品
