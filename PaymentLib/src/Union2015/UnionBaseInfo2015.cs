@@ -16,6 +16,7 @@ namespace PaymentLib.Union2015
         public string ChannelType { get; set; }
         public string MerId { get; set; }
         public string FrontTransUrl { get; set; }
+        public string BackTransUrl { get; set; }
         public string SingleQueryUrl { get; set; }
         public string ValidateCertDir { get; set; }
     }

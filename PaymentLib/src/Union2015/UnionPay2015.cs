@@ -184,7 +184,7 @@ namespace PaymentLib.Union2015
             //发送签发名
             SDKUtil.Sign(data, _baseInfo.SignCertPath, _baseInfo.SignCertPwd, Encoding.UTF8);
             //通过http发送请求
-            HttpClient hc = new HttpClient(_baseInfo.SingleQueryUrl);
+            HttpClient hc = new HttpClient(_baseInfo.BackTransUrl);
             int status = hc.Send(data, Encoding.UTF8);
             result = hc.Result;
             if (status == 200)
