@@ -63,12 +63,12 @@ namespace BackEnd.Tests
             Directory.Delete(dir, true);
         }
 
-        /// <summary>A self-service (type 5) till's sale at the PRIVOLIX stand-in with a buyer code that starts with a letter: the sale reaches the gateway and waits for the buyer.</summary>
+        /// <summary>A sale at the PRIVOLIX stand-in with a buyer code that starts with a letter: a self-service (type 5) till's sale reaches the gateway and waits for the buyer; a WeChat sale that is checked before the gateway is refused as a wrong code.</summary>
         [Fact]
-        public void SelfServiceSaleWithLetterBuyerCodeReachesTheGateway()
+        public void SaleWithLetterBuyerCodeReachesTheGatewayOrIsRefusedAsAWrongCode()
         {
             string ip = PrivoLixConfig.Ip, port = PrivoLixConfig.Port;
-            int selfpos = PrivoLixConfig.SelfposType, cloud = PrivoLixConfig.IsCloud, transform = PrivoLixConfig.IsNeedTransformation;
+            int selfpos = PrivoLixConfig.SelfposType, cloud = PrivoLixConfig.IsCloud, transform = PrivoLixConfig.IsNeedTransformation, wxzfb = PrivoLixConfig.IsWxZfb;
             PrivoLixConfig.Ip = "127.0.0.1";
             PrivoLixConfig.Port = "8096";
             PrivoLixConfig.SelfposType = 5;
@@ -83,10 +83,16 @@ namespace BackEnd.Tests
                 work.OutTradeNo = "OT" + Guid.NewGuid().ToString("N").Substring(0, 12); work.TotalFee = "100"; work.BuyerCode = "FP1234567890123456";
                 Assert.Equal(1, O2OSaleProc.PosPay_o2o(request, out PosO2OResponse response));
                 Assert.Equal("INPROCESS", response.TradeState);
+
+                PrivoLixConfig.SelfposType = 0; PrivoLixConfig.IsNeedTransformation = 0; PrivoLixConfig.IsWxZfb = 0;
+                request.ReqPrivolixBase = null;
+                work.AppCode = "WX";
+                Assert.Equal(-1, O2OSaleProc.PosPay_o2o(request, out response));
+                Assert.Equal("请输入正确的微信付款码", response.ReturnMsg);
             }
             finally
             {
-                PrivoLixConfig.Ip = ip; PrivoLixConfig.Port = port; PrivoLixConfig.SelfposType = selfpos; PrivoLixConfig.IsCloud = cloud; PrivoLixConfig.IsNeedTransformation = transform;
+                PrivoLixConfig.Ip = ip; PrivoLixConfig.Port = port; PrivoLixConfig.SelfposType = selfpos; PrivoLixConfig.IsCloud = cloud; PrivoLixConfig.IsNeedTransformation = transform; PrivoLixConfig.IsWxZfb = wxzfb;
             }
         }
     }

@@ -79,14 +79,14 @@ namespace PosProcLibrary.Proc
                     request.Req_Work.AppCode = "PRIVOLIX";
                     // The payment-code prefix check runs only when IsWxZfb is 0 and the code has
                     // at least three characters. Empty or very short codes pass through unchecked.
-                    // The two leading characters must be digits, otherwise int.Parse throws a
-                    // FormatException out of this method.
+                    // A code whose two leading characters are not digits is refused like any other
+                    // code outside the range.
                     if (request.ReqPrivolixBase.IsWxZfb == 0 && !string.IsNullOrEmpty(request.Req_Work.BuyerCode) && request.Req_Work.BuyerCode.Length > 2)
                     {
-                        int bcode = int.Parse(request.Req_Work.BuyerCode.Substring(0, 2));
+                        int bcode;
                         // Alipay codes are accepted only with a two-digit prefix from 25 to 30
                         // inclusive. For example, "28..." passes and "13..." is rejected here.
-                        if (bcode < 25 || bcode > 30)
+                        if (!int.TryParse(request.Req_Work.BuyerCode.Substring(0, 2), out bcode) || bcode < 25 || bcode > 30)
                         {
                             response.TradeState = "请输入正确的支付宝付款码";
                             response.ReturnMsg = "请输入正确的支付宝付款码";
@@ -100,10 +100,10 @@ namespace PosProcLibrary.Proc
                     request.Req_Work.Channel = "06";
                     if (request.ReqPrivolixBase.IsWxZfb == 0 && !string.IsNullOrEmpty(request.Req_Work.BuyerCode) && request.Req_Work.BuyerCode.Length > 2)
                     {
-                        int bcode = int.Parse(request.Req_Work.BuyerCode.Substring(0, 2));
+                        int bcode;
                         // WeChat codes are accepted only with a two-digit prefix from 10 to 15
                         // inclusive. For example, "13..." passes and "28..." is rejected here.
-                        if (bcode < 10 || bcode > 15)
+                        if (!int.TryParse(request.Req_Work.BuyerCode.Substring(0, 2), out bcode) || bcode < 10 || bcode > 15)
                         {
                             response.TradeState = "请输入正确的微信付款码";
                             response.ReturnMsg = "请输入正确的微信付款码";
@@ -437,8 +437,8 @@ namespace PosProcLibrary.Proc
                     {
                         if (request.Req_Work.BuyerCode.Length > 2)
                         {
-                            int bcode = int.Parse(request.Req_Work.BuyerCode.Substring(0, 2));
-                            if (bcode < 25 || bcode > 30)
+                            int bcode;
+                            if (!int.TryParse(request.Req_Work.BuyerCode.Substring(0, 2), out bcode) || bcode < 25 || bcode > 30)
                             {
 
                                 response.TradeState = "请输入正确的支付宝付款码";
@@ -490,8 +490,8 @@ namespace PosProcLibrary.Proc
                     {
                         if (request.Req_Work.BuyerCode.Length > 2)
                         {
-                            int bcode = int.Parse(request.Req_Work.BuyerCode.Substring(0, 2));
-                            if (bcode < 10 || bcode > 15)
+                            int bcode;
+                            if (!int.TryParse(request.Req_Work.BuyerCode.Substring(0, 2), out bcode) || bcode < 10 || bcode > 15)
                             {
                                 response.TradeState = "请输入正确的微信付款码";
                                 response.ReturnMsg = "请输入正确的微信付款码";
