@@ -79,7 +79,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void CategoryGoodsListTakesTheDepartmentIdAndCodeTogether()
+        public void CategoryGoodsListTakesTheDepartmentIdAndCodeTogetherAndPagesItsBrands()
         {
             using (var shop = new Shop())
             {
@@ -89,22 +89,7 @@ namespace BackEnd.Tests
                     JObject res = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code, deptId = shop.Store, deptCode = "B01" });
                     Assert.Equal("0", (string)res["Code"]);
                     Assert.Equal(new[] { "P1", "P2", "P3" }, res["Data"]["goodsList"].Select(t => (string)t["code"]));
-                }
-                finally
-                {
-                    DeleteGoods(shop, code);
-                }
-            }
-        }
 
-        [Fact]
-        public void BrandsOfACategoryArePagedByPageNumberAndSize()
-        {
-            using (var shop = new Shop())
-            {
-                string code = SeedGoods(shop);
-                try
-                {
                     JObject page1 = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code, tradeMarkId = "1", pageNo = 1, pageSize = 1 });
                     JObject page2 = shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, type = code, tradeMarkId = "1", pageNo = 2, pageSize = 1 });
                     Assert.Equal(new[] { "光明", "红富士" }, new[] { Assert.Single(page1["Data"]["tradeMarkList"]), Assert.Single(page2["Data"]["tradeMarkList"]) }
