@@ -70,6 +70,39 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>Asks BaseClass_New.GetDataprovider2 for BFPOS (or GetDataprovider_storeId1) in a domain of its own settings.</summary>
+        public class PosLoader : MarshalByRefObject
+        {
+            public string Charset(bool byStore)
+            {
+                var dp = byStore ? BaseClass_New.GetDataprovider_storeId1(DbConnection.BFPOS) : BaseClass_New.GetDataprovider2(DbConnection.BFPOS);
+                return DbUtils.GetString(dp.ExecuteTable("select @@character_set_client C", new { }).Rows[0]["C"]);
+            }
+        }
+
+        [Fact]
+        public void BfposIsTheSettingsDatabaseOnEveryCallOfTheHeadOfficeLoaders()
+        {
+            string config = Path.Combine(Path.GetTempPath(), "bfpos_" + Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(config, "<configuration><appSettings><add key=\"CHARSET\" value=\"latin1\" />"
+                + string.Concat(new[] { "providerName", "SERVER", "USER", "PWD" }.Select(k => "<add key=\"" + k + "\" value=\"" + System.Configuration.ConfigurationManager.AppSettings[k] + "\" />"))
+                + "</appSettings></configuration>");
+            AppDomain domain = AppDomain.CreateDomain("bfpos", null,
+                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                var loader = (PosLoader)domain.CreateInstanceAndUnwrap(typeof(PosLoader).Assembly.FullName, typeof(PosLoader).FullName);
+                Assert.Equal("latin1", loader.Charset(false));
+                Assert.Equal("latin1", loader.Charset(false));
+                Assert.Equal("latin1", loader.Charset(true));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(config);
+            }
+        }
+
         [Fact]
         public void DbUtilsTurnsNvlAndSysdateIntoMariaDbFunctions()
         {

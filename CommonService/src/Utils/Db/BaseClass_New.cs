@@ -413,15 +413,20 @@ namespace CommonService.Utils.Db
                     // DB_TYPE value.
                     DbUtils.iDbType = _dbType;
 
-                    // On the load call, BFPOS returns the HQ provider dp2, not dp1. Later calls
-                    // build BFPOS from the app-setting entry.
+                    // BFPOS is the app-setting database on the load call and on later calls.
                     if (dbname == DbConnection.BFPOS)
                     {
-                        return dp2;
+                        return dp1;
                     }
                 }
             }
             DbConnectionInfo connInfo = DbConnInfo[(int)dbname];
+            // The BFPOS entry holds the SERVER setting in its "host,port,db" form, which
+            // BaseClass.InitProvider reads, as for dp1 above.
+            if (dbname == DbConnection.BFPOS)
+            {
+                return BaseClass.InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw);
+            }
             return InitProvider(connInfo.dsn, connInfo.mc, connInfo.psw, connInfo.dbType);
             }
         }
@@ -526,7 +531,7 @@ namespace CommonService.Utils.Db
                     DbUtils.iDbType = _dbType;
                     if (dbname == DbConnection.BFPOS)
                     {
-                        return dp2;
+                        return dp1;
                     }
 
                 }
