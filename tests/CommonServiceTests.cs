@@ -104,6 +104,13 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void GetReportsAnUnreachableHostAsFailure()
+        {
+            string text = "";
+            Assert.False(NetUtils.Get("http://127.0.0.1:1/", ref text));
+        }
+
+        [Fact]
         public void DbUtilsTurnsNvlAndSysdateIntoMariaDbFunctions()
         {
             string sql = "select " + DbUtils.GetNvl("NVL(NULL, 5)") + " X, " + DbUtils.GetSYSDATE("SYSDATE") + " T from DUAL";

@@ -348,7 +348,7 @@ namespace CommonService.Utils.Common
         /// <returns></returns>
         public static bool Get(string url, ref string resStr)
         {
-            // Get always returns true. A failure can only be detected by resStr being "发送失败".
+            // A failed request returns false with resStr set to "发送失败".
             GC.Collect();
 
             HttpWebRequest request = null;
@@ -382,6 +382,7 @@ namespace CommonService.Utils.Common
             {
                 resStr = "发送失败";
                 LogHelper.InfoInterface("接口失败", ex.Message + "\r\n" + ex.StackTrace);
+                return false;
             }
             finally
             {
