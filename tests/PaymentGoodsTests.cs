@@ -67,6 +67,12 @@ namespace BackEnd.Tests
                     Assert.Equal(new[] { "P1", "P2", "P3" }, res["Data"]["goodsList"].Select(t => (string)t["code"]));
                     Assert.Equal(new[] { "90", "45", "30" }, res["Data"]["goodsList"].Select(t => (string)t["stock"]));
 
+                    // the category on page 2 lists its sub-categories from the first
+                    shop.Db.ExecuteNonQuery("INSERT INTO SPFL (SPFL, NAME, SPFLID) VALUES (:A, '酸奶', 4)", new { A = code + "0201" });
+                    shop.Sql("UPDATE SPXX SET SPFL = CONCAT(SPFL, '01') WHERE FDBH = :ID AND SPCODE = 'P3'");
+                    res = shop.Post("cyapi/pos/product/categorylist", new { storeCode = shop.Store, deptId = shop.Store, categoryLevel = 2, subCategory = 1, pageNo = 2, pageSize = 1 });
+                    Assert.Equal(code + "0201", (string)Assert.Single(Assert.Single(res["Data"])["subCategoryList"])["type"]);
+
                     Assert.Equal("参数非法:分店号", (string)shop.Post("cyapi/pos/product/categorylist", new { storeCode = "" })["Msg"]);
                     Assert.Equal("参数非法:商品分类", (string)shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store })["Msg"]);
                     Assert.Equal("无效的分店", (string)shop.Post("cyapi/pos/product/searchgoods", new { storeCode = "" })["Tips"]);

@@ -185,8 +185,8 @@ namespace GoodsService.Bussiness
             {
                 StringBuilder sb = new StringBuilder();
                 object param = new object();
-                // Uses the same page window as the parent query, so subcategories are paged with
-                // the caller's pageNo and pageSize.
+                // The caller's pageNo pages the parent categories only; each parent's children are
+                // listed from the first, up to the caller's pageSize.
                 int start = (paramInfo.pageNo - 1) * paramInfo.pageSize;
                 int end = paramInfo.pageNo * paramInfo.pageSize;
                 // Children sit one level deeper, so their codes are two characters longer; e.g.
@@ -206,7 +206,7 @@ namespace GoodsService.Bussiness
                 }
                 // Restricts children to codes starting with the parent code spfl.
                 sb.Append(" AND L.SPFL LIKE :SPFL");
-                string sql = DbUtils.GetToRN(sb.ToString(), paramInfo.pageNo, paramInfo.pageSize, " order by SPFL ");
+                string sql = DbUtils.GetToRN(sb.ToString(), 1, paramInfo.pageSize, " order by SPFL ");
                 param = new { RN1 = start, RN2 = end,  DEPTID = paramInfo.deptId, SPFL = spfl + "%" };
                 DataTable dt = DbHelper.SelectAll(sql, param);
                 if (dt != null && dt.Rows.Count > 0)
