@@ -61,6 +61,8 @@ namespace BackEnd.Tests
                     Assert.Equal(new[] { "香蕉", "苹果" }, res["Data"]["goodsList"].Select(t => (string)t["name"]));
                     Assert.Equal("6.8", (string)res["Data"]["goodsList"][0]["price"]);
                     Assert.Equal("红富士", (string)Assert.Single(res["Data"]["tradeMarkList"])["tradeMarkName"]);
+                    // a category given by id alone (no code) has no brands to list, and is no error
+                    Assert.Equal("0", (string)shop.Post("cyapi/pos/product/categorygoodslist", new { storeCode = shop.Store, typeId = "1", tradeMarkId = "1" })["Code"]);
 
                     res = shop.Post("cyapi/pos/product/searchgoods", new { storeCode = shop.Store, queryType = "-1", queryData = "B", sortKeyword = "1", sortType = "2" });
                     Assert.Equal("0", (string)res["Code"]);

@@ -253,8 +253,9 @@ namespace GoodsService.Bussiness
                 int start = (paramInfo.pageNo - 1) * paramInfo.pageSize;
                 int end = paramInfo.pageNo * paramInfo.pageSize;
                 // The level is taken from the length of the given code instead of categoryLevel,
-                // so spfl must be a full category code.
-                int leng = spfl.Length;
+                // so spfl must be a full category code; a missing code (a category given by id
+                // only) is taken as empty and matches no brands.
+                int leng = (spfl ?? "").Length;
                 sb.Length = 0;
                 sb.Append(" select DISTINCT L.SPFL,L.NAME,L.SPFLID,B.SBID,B.SBNAME &");
                 sb.Append(" from SPXX X, SPFL L,SPFL_SB B");
