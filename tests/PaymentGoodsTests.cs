@@ -487,6 +487,11 @@ namespace BackEnd.Tests
                     Assert.Equal(new[] { "10.00 2 T", "9.70 2 T" }, Lines(orderNo));
                     Assert.Equal(new[] { "90.00", "50.00" }, Crm(shop, "CRMSTUB_MEMBER"));
 
+                    // a closed order refuses the pay; the cards' reversal then fails too (each card has two lines) and is reported
+                    shop.Db.ExecuteNonQuery("UPDATE POS_ORDER SET STATUS = 6 WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
+                    res = shop.Post("cyapi/pos/payment/Consume", new { orderno = orderNo, storeCode = shop.Store, guid = "G3", type = 2, saleType = 0, czkCard = cards });
+                    Assert.Equal("此订单状态，不允许此操作！取消收款方式失败", (string)res["Msg"]);
+
                     res = shop.Post("cyapi/pos/payment/Consume", new { orderno = orderNo, storeCode = "", guid = "G2", type = 2, czkCard = cards });
                     Assert.Equal("storeCode数据缺失", (string)res["Tips"]);
                 }

@@ -170,8 +170,8 @@ namespace BrivoRio.Controllers.POS
                                 data = new R_Payment_Consume();
                                 // If the order write fails, the payment is reversed but b stays
                                 // false. The error reported to the caller is the order error in
-                                // errorModel, not any cancel error, which goes to cancelError and
-                                // is never returned.
+                                // errorModel; if the reversal fails too, its message is added to
+                                // it, as the payment is then not undone.
                                 b = OrderProc.OrderAddPay("", paramPayItem, out retData, out errorModel);
 
                                 if (b)
@@ -181,7 +181,10 @@ namespace BrivoRio.Controllers.POS
                                 }
                                 else
                                 {
-                                    BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
+                                    if (!BasePayment.CancelPayment(paramModel, out data, out cancelError))//撤销支付
+                                    {
+                                        errorModel.msg += cancelError.msg;
+                                    }
                                 }
                             }
                             else
@@ -367,7 +370,10 @@ namespace BrivoRio.Controllers.POS
                                 }
                                 else
                                 {
-                                    BasePayment.CancelPayment(paramModel, out data, out cancelError);//撤销支付
+                                    if (!BasePayment.CancelPayment(paramModel, out data, out cancelError))//撤销支付
+                                    {
+                                        errorModel.msg += cancelError.msg;
+                                    }
                                 }
                             }
                             else
