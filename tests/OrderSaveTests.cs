@@ -188,6 +188,15 @@ namespace BackEnd.Tests
             Assert.Equal(1, (int)again["Data"]["flowNo"]);
             Assert.Equal("1", One("SELECT COUNT(*) FROM XSJL WHERE SKTNO = :SKTNO"));
 
+            // A deposit till (ddly 2) names its store by department code; goods that carry their department id need no lookup.
+            Sql("UPDATE BM SET BMDM = CONCAT('D', :ID) WHERE DEPTID = :ID");
+            var split = new object[0];
+            Ok(Post("saveorder", new { sale.version, storeCode = "D" + Id, ddly = 2, orderNo = "BK-" + Id, sale.cashierNo, flowNo = 4, sale.saleTime, sale.jzrq, sale.totalMoney,
+                sale.totalCount, personID = shop.Cashier, sale.checkFlow, sale.payList, sale.salerInfoList, goodsList = new[] {
+                new { id = Id, inx = 1, count = 2, price = 1000, amount = 2000, deptId = Id, goodsPamentDataList = split },
+                new { id = Id + 1, inx = 2, count = 1, price = 500, amount = 500, deptId = Id, goodsPamentDataList = split } } }));
+            Assert.Equal("25.00", One("SELECT XSJE FROM XSJL WHERE SKTNO = :SKTNO AND JLBH = 4"));
+
             // Version 105 of a till's own sale (ddly 1) is a duty-free store's (FDLXDM 2).
             Sql("UPDATE FDDEF SET FDLXDM = 2 WHERE FDBH = :ID");
             Ok(Post("saveorder", new { version = "105", sale.storeCode, sale.storeId, sale.ddly, orderNo = "V105-" + Id, sale.cashierNo, flowNo = 2, sale.saleTime,

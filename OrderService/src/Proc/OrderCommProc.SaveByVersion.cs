@@ -816,8 +816,11 @@ namespace OrderService.Proc
                         }
                     }
                 }
-                // When no item needs a lookup, ParseToString throws. The catch below then returns
-                // false with the lookup-failure message.
+                // When no item needs a lookup, every item keeps its department and nothing is queried.
+                if (sessionCountMap.Count == 0)
+                {
+                    return true;
+                }
                 string parame = ParseToString(sessionCountMap);
                 OrderSave.GetDeptIdList(fdbh, parame, out sessionMap);
 
