@@ -312,11 +312,16 @@ namespace BackEnd.Tests
             Ok(Bind(orderNo));
             Ok(Post("ked", new { storeCode = Store, ddly = "23", sktno = Till, orderNo }));
             shop.Db.ExecuteNonQuery("UPDATE POS_ORDER SET STATUS = 3 WHERE ORDERNO = :ORDERNO", new { ORDERNO = orderNo });
-            shop.Db.ExecuteNonQuery("INSERT INTO POS_CH_NEW (ORDERNO, FDBH, SKTNO, JLBH, BJ, FSCS, STATUS, QDTYPE, CZSJ, GUID) VALUES (:ORDERNO, :ID, :SKTNO, 8, 0, 0, 10, 0, NOW(), :ORDERNO)",
+            Action lockSale = () => shop.Db.ExecuteNonQuery("INSERT INTO POS_CH_NEW (ORDERNO, FDBH, SKTNO, JLBH, BJ, FSCS, STATUS, QDTYPE, CZSJ, GUID) VALUES (:ORDERNO, :ID, :SKTNO, 8, 0, 0, 10, 0, NOW(), :ORDERNO)",
                 new { ORDERNO = orderNo, ID = Id, SKTNO = Till });
+            lockSale();
             Ok(Post("cancelinventorylock", new { storeCode = Store, ddly = "23", sktno = Till, orderNo }));
             Assert.Equal("2", One("SELECT STATUS FROM HNKAB_SALE WHERE ORDERNO = '" + orderNo + "'"));
             Assert.Equal("0|3|已冲红", One("SELECT CONCAT((SELECT COUNT(*) FROM POS_CH_NEW WHERE ORDERNO = '" + orderNo + "'), '|', STATUS, '|', MSG) FROM SKTPOS_CH_NEW WHERE ORDERNO = '" + orderNo + "'"));
+            // A lock that can't be released (the order has no goods left) is reported, not answered as released.
+            lockSale();
+            Sql("DELETE FROM ORDER_ITEM WHERE ORDERNO = CONCAT('D8-', :ID)");
+            Refused(Post("cancelinventorylock", new { storeCode = Store, ddly = "23", sktno = Till, orderNo }), "冲红订单额度锁定错误");
             Refused(Post("cancelinventorylock", new { storeCode = Store, ddly = "23", orderNo = "" }), "订单号无效");
 
             var check = new { storeCode = Store, ddly = "23", sktno = Till, idType = 1, idNo = Cert, local = "1",

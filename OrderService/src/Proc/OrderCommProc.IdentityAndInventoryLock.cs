@@ -1008,19 +1008,21 @@ namespace OrderService.Proc
         public static bool DoCancelOrderInventoryLock(TicketInfo ticketInfo,out CommonService.PubData.MsgInfo msgInfo, 
             CH_Status staus = CH_Status.WAIT_CLOSED, int fscs = -1)
         {
+            bool isSucc;
             try
             {
-                TaxOrderProc.UnLockKABED(ticketInfo, "", staus, out msgInfo, fscs);
+                isSucc = TaxOrderProc.UnLockKABED(ticketInfo, "", staus, out msgInfo, fscs);
                 //解锁dataProvider中每日总库存
-                TaxOrderProc.UnLockERPKC(ticketInfo, "", staus, out msgInfo, fscs);
+                isSucc = TaxOrderProc.UnLockERPKC(ticketInfo, "", staus, out msgInfo, fscs) && isSucc;
             }
             catch (Exception ex)
             {
                 msgInfo = CommonService.PubData.ErrorMsg.E1002("冲红！" + ticketInfo.OrderNo, "", ex, "");
+                return false;
             }
 
-            // Always true. An exception only fills msgInfo.
-            return true;
+            // False when either release failed; the stock lock is released even after the allowance one fails.
+            return isSucc;
         }
 
         /// <summary>
