@@ -451,6 +451,8 @@ namespace BackEnd.Tests
             Assert.Equal("1", One("SELECT STATUS FROM POS_ORDER WHERE ORDERNO = CONCAT('CC-', :ID)"));
             Assert.Equal("-25.00,25.00", One("SELECT GROUP_CONCAT(P.SKJE ORDER BY P.SKJE) FROM ORDER_PAY P WHERE P.ORDERNO = CONCAT('CC-', :ID)"));
             Refused(Post("ProcCancelMoneyToCent", new { storeCode = Store, orderNo = "CC-" + Id, originMoney = "" }), "金额数据缺失");
+            // The store's CRM code in place of its number fails the cancellation instead of answering success.
+            Refused(Post("ProcCancelMoneyToCent", new { storeCode = "M" + Id, orderNo = "CC-" + Id, originMoney = "25.00" }), "操作出现程序错误");
 
             JObject voucher = Post("ProcCancelMoneyToVoucher", new { storeCode = Store, orderNo = "CV-" + Id, promotion_id = Id, total_amount = "25.00", card_list = new[] {
                 new { id = Id, date_valid = "2099-12-31", name = "券A", cash_to_voucher = 1500, balance = 2000, memberId = Id },

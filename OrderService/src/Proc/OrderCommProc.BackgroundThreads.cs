@@ -820,8 +820,8 @@ namespace OrderService.Proc
             }
             catch (Exception ex)
             {
-                // An exception is logged but falls through to return true, with res still null.
-                ErrorMsg.E1002("取消钱买分" + paramInfo.orderNo, "", ex, "");
+                msgInfo = ErrorMsg.E1002("取消钱买分" + paramInfo.orderNo, "", ex, "");
+                return false;
             }
             return true;
         }
@@ -871,8 +871,8 @@ namespace OrderService.Proc
             }
             catch (Exception ex)
             {
-                // As with cent cancellation, an exception still returns true.
-                ErrorMsg.E1002("取消钱买券" + paramInfo.orderNo, "", ex, "");
+                msgInfo = ErrorMsg.E1002("取消钱买券" + paramInfo.orderNo, "", ex, "");
+                return false;
             }
             return true;
         }
@@ -934,7 +934,7 @@ namespace OrderService.Proc
             }
             catch (Exception ex)
             {
-                ErrorMsg.E1002("收单" + paramInfo.orderNo, "", ex, "");
+                msgInfo = ErrorMsg.E1002("收单" + paramInfo.orderNo, "", ex, "");
                 return false;
             }
 
