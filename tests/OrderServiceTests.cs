@@ -172,5 +172,23 @@ namespace BackEnd.Tests
                 DataProviderTests.Provider().ExecuteNonQuery("DELETE FROM BHZT WHERE TBLNAME = :TBLNAME", new { TBLNAME = table });
             }
         }
+
+        [Fact]
+        public void AnOrderListWithoutAnOrderNumberIsPaged()
+        {
+            IDataProvider db = DataProviderTests.Provider();
+            int store = new Random().Next(100000, int.MaxValue);
+            db.ExecuteNonQuery("INSERT INTO POS_ORDER (ORDERNO, FDBH) VALUES (CONCAT('L1-', :ID), :ID), (CONCAT('L2-', :ID), :ID), (CONCAT('L3-', :ID), :ID)", new { ID = store });
+            try
+            {
+                MsgInfo msg;
+                var query = new OrderCommReqAndRes.P_QueryOrder { storeCode = store.ToString(), pageNo = 2, pageSize = 2 };
+                Assert.Equal(new[] { "L1-" + store }, OrderService.Order.OrderDB.GetOrderList(query, out msg).Select(o => o.orderNo));
+            }
+            finally
+            {
+                db.ExecuteNonQuery("DELETE FROM POS_ORDER WHERE FDBH = :ID", new { ID = store });
+            }
+        }
     }
 }

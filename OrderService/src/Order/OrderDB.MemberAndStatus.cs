@@ -902,9 +902,9 @@ namespace OrderService.Order
                 sql.Append(" order by orderno desc");
 
                 string pageSql = sql.ToString();
-                if (!string.IsNullOrEmpty(paramInfo.orderNo))
+                if (string.IsNullOrEmpty(paramInfo.orderNo))
                 {
-                    pageSql = DbUtils.GetToRN(sql.ToString(), paramInfo.pageNo, paramInfo.pageSize);
+                    pageSql = DbUtils.GetToRN(sql.ToString(), pageNo, pageSize);
                 }
 
                 // Missing time bounds default to now only so that parsing succeeds. The matching
