@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -93,6 +94,34 @@ namespace BackEnd.Tests
             finally
             {
                 PrivoLixConfig.Ip = ip; PrivoLixConfig.Port = port; PrivoLixConfig.SelfposType = selfpos; PrivoLixConfig.IsCloud = cloud; PrivoLixConfig.IsNeedTransformation = transform; PrivoLixConfig.IsWxZfb = wxzfb;
+            }
+        }
+
+        /// <summary>A till's PRIVOLIX_MELNOFEN sale without item details (cyapi/pos/o2o) reaches the gateway stand-in whole: the buyer can pay it.</summary>
+        [Fact]
+        public void MelnofenSaleWithoutItemsReachesTheGatewayWhole()
+        {
+            using (var shop = new Shop())
+            {
+                shop.Sql("INSERT INTO POSPRIVOLIXCFG (ID, IP, PORT, ERPCODE, IS_CLOUD, IS_TRANSFORMATION) VALUES (:ID, '127.0.0.1', '8096', 'E1', 1, 1)");
+                shop.Sql("INSERT INTO POSO2OCFG (SKTNO, PRIVOLIX_MCHID, ERPCODE) VALUES (:SKTNO, '', 'E1')");
+                try
+                {
+                    shop.Post("cyapi/pos/o2o/PosPay_o2o", new { AppCode = "PRIVOLIX_MELNOFEN", AppType = "SALE", PosId = shop.Till, ReceiptNo = "1", Orderno = "O" + shop.Id,
+                        PayCode = shop.Store, Guid = "G1", OutTradeNo = "OT" + shop.Id, TotalFee = "1970", Channel = "1", PersonId = shop.Store });
+                    using (var client = new TcpClient("127.0.0.1", 8096))
+                    {
+                        byte[] line = Encoding.ASCII.GetBytes("PAY OT" + shop.Id + "\n");
+                        client.GetStream().Write(line, 0, line.Length);
+                        Assert.Equal("OK 1970", new StreamReader(client.GetStream()).ReadLine());
+                    }
+                }
+                finally
+                {
+                    shop.Sql("DELETE FROM POSPRIVOLIXCFG WHERE ID = :ID");
+                    shop.Sql("DELETE FROM POSO2OCFG WHERE SKTNO = :SKTNO");
+                    shop.Db.ExecuteNonQuery("DELETE FROM ORDER_PAYMENT_DETAIL WHERE ORDERNO = :ORDERNO", new { ORDERNO = "O" + shop.Id });
+                }
             }
         }
     }

@@ -112,7 +112,7 @@ namespace PosProcLibrary.Proc
                     return -1;
                 }
                 string commodity_payload = "";
-                string lengthPayload = "";
+                string lengthPayload = "250";
                 string lengthCommodity = "";
                 string commodity = "";
                 //商品明细
@@ -120,7 +120,7 @@ namespace PosProcLibrary.Proc
                 CommonUtils.WriteVELLAVANLog(1, posId, logPath, functionName + "<2.3.1> 【传入商品明细】 [ " + attach + " ]");
                 CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Sale", "PrivoLix_MELNOFEN Sale", attach);
                 // With no item details, lengthCommodity and commodity stay empty. lengthPayload
-                // then pads from an empty string to "000000".
+                // then counts the 250 fixed columns alone and is sent as "000250".
                 if (attach != null && !attach.Equals(""))
                 {
                     List<RespDataWozf> lsRespGood = new List<RespDataWozf>();
@@ -188,7 +188,9 @@ namespace PosProcLibrary.Proc
                 // Field widths in the request: 15 for shop, operator, POS and receipt, 64 for the
                 // order number, 30 for the buyer code, 12 for the amount, 8 for the channel and 54
                 // for the acquirer code. Order matters because the server reads by position.
-                request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
+                // ShopId comes padded to 32 by BasePrivoLix.GetPrivoLixBaseInfo, so it is trimmed
+                // first to fit its 15 columns, as in every request of this file.
+                request.Req_Work.ShopId = request.Req_Work.ShopId.Trim().PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // Only the local copy of PosId is padded, so later log lines still use the
                 // unpadded request.Req_Work.PosId.
@@ -413,7 +415,7 @@ namespace PosProcLibrary.Proc
                 string sendLog = "000142 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 原支付时间=" + request.Req_Work.OrderTime_Old;
                 CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", sendLog);
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
-                request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
+                request.Req_Work.ShopId = request.Req_Work.ShopId.Trim().PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // Unlike sale and refund, this pads request.Req_Work.PosId itself, so the caller's
                 // PosId comes back with trailing spaces.
@@ -614,7 +616,7 @@ namespace PosProcLibrary.Proc
                 // Refund field widths: 15 for shop, operator, POS and receipt, 64 for the refund
                 // number and the original order number, 14 for the original time, 12 for each
                 // amount, and 8 for the channel and the acquirer code.
-                request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
+                request.Req_Work.ShopId = request.Req_Work.ShopId.Trim().PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 posId = request.Req_Work.PosId.PadRight(15, ' ');
                 request.Req_Work.ReceiptNo = request.Req_Work.ReceiptNo.PadRight(15, ' ');
@@ -784,7 +786,7 @@ namespace PosProcLibrary.Proc
                 string sendLog = "000206 交易代码" + request.Req_Work.AppType + " 支付类型=" + request.Req_Work.AppCode + " 门店代码=" + request.Req_Work.ShopId + " 操作员=" + request.Req_Work.PersonId + " pos编号=" + request.Req_Work.PosId + " 交易号=" + request.Req_Work.ReceiptNo + " 商户退款请求单号=" + request.Req_Work.OutTradeNo + " 原商户订单号=" + request.Req_Work.OutTradeNo_Old + " 退款时间=" + request.Req_Work.OrderTime_Old;
                 CommonUtils.WriteInputLog(request.Req_Base.LogPath, "PrivoLix_MELNOFEN Query", "PrivoLix_MELNOFEN Query", sendLog);
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
-                request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
+                request.Req_Work.ShopId = request.Req_Work.ShopId.Trim().PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 // The padded POS id is a local copy; request.Req_Work.PosId is left unpadded.
                 posId = request.Req_Work.PosId.PadRight(15, ' ');
@@ -966,7 +968,7 @@ namespace PosProcLibrary.Proc
                     + "原商户订单号=" + request.Req_Work.OutTradeNo_Old + "原支付时间=" + request.Req_Work.OrderTime_Old + " 支付渠道类型=" + request.Req_Work.Channel.ToString() + " 收单机构编码=" + request.Req_Work.Terminal_Params;
                 CommonUtils.WriteInputString(request.Req_Base.LogPath, "发送报文: " + sendLog);
                 CommonUtils.WriteVELLAVANLog(1, request.Req_Work.PosId, logPath, functionName + "<2.3.5> 发送报文: [" + sendLog + " ]");
-                request.Req_Work.ShopId = request.Req_Work.ShopId.PadRight(15, ' ');
+                request.Req_Work.ShopId = request.Req_Work.ShopId.Trim().PadRight(15, ' ');
                 request.Req_Work.PersonId = request.Req_Work.PersonId.PadRight(15, ' ');
                 posId = request.Req_Work.PosId.PadRight(15, ' ');
                 request.Req_Work.ReceiptNo = request.Req_Work.ReceiptNo.PadRight(15, ' ');
