@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -213,6 +214,43 @@ namespace BackEnd.Tests
                 Assert.Equal(SuccessType.Error, cb.Type);
                 Assert.Contains("[51]", cb.Msg);
             }
+        }
+
+        /// <summary>A CMBC refund, sealed to the bank's certificate (written where CMBPay reads it), carries its refund time as yyyyMMddHHmmss,
+        /// as the payment carries its date and time. CMBPay is internal and no route reaches it: it is called by reflection.</summary>
+        [Fact]
+        public void CmbRefundSendsTheRefundTimeAsDigits()
+        {
+            var gen = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            gen.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 1024));
+            Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair key = gen.GenerateKeyPair();
+            var cert = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+            cert.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
+            cert.SetIssuerDN(new Org.BouncyCastle.Asn1.X509.X509Name("CN=bank"));
+            cert.SetSubjectDN(new Org.BouncyCastle.Asn1.X509.X509Name("CN=bank"));
+            cert.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            cert.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            cert.SetPublicKey(key.Public);
+            Directory.CreateDirectory("D:/支付接口/民生银行/公钥证书/测试环境");
+            File.WriteAllBytes("D:/支付接口/民生银行/公钥证书/测试环境/2048new.cer",
+                cert.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WithRSA", key.Private)).GetEncoded());
+            string url, sent = null;
+            try
+            {
+                using (Gateway((path, body) => { sent = body; return "cryptograph=x"; }, out url))
+                {
+                    Type cmb = typeof(PaymentLib.CMB.CMBPayInfo).Assembly.GetType("PaymentLib.CMB.CMBPay");
+                    object pay = Activator.CreateInstance(cmb, new PaymentLib.CMB.CMBBaseInfo { RefoundUri = url });
+                    cmb.GetMethod("CMB_Refund").Invoke(pay, new object[] { new PaymentLib.CMB.CMBRefundInfo { RefundTime = new DateTime(2026, 12, 13, 9, 5, 7) } });
+                }
+            }
+            finally
+            {
+                Directory.Delete("D:", true);
+            }
+            var sealedText = new Org.BouncyCastle.Cms.CmsEnvelopedData(Convert.FromBase64String(sent));
+            byte[] text = sealedText.GetRecipientInfos().GetRecipients().Cast<Org.BouncyCastle.Cms.RecipientInformation>().First().GetContent(key.Private);
+            Assert.Equal("20261213090507", Encoding.UTF8.GetString(text).Split('|')[2]);
         }
     }
 }

@@ -276,7 +276,7 @@ namespace PaymentLib.CMB
 
 
             CallBackInfo respInfo = new CallBackInfo();
-            string requestStr = info.TextCode + "|" + info.corpID + "|" + info.RefundTime + "|" + baseInfo.corpID + info.OrderNum + "|" + baseInfo.corpID + info.RefundOrderNum + "|" + info.PayAmt + "|" + info.ReqReserved1 + "|" + info.RefoundBackUri;
+            string requestStr = info.TextCode + "|" + info.corpID + "|" + info.RefundTime.ToString("yyyyMMddHHmmss") + "|" + baseInfo.corpID + info.OrderNum + "|" + baseInfo.corpID + info.RefundOrderNum + "|" + info.PayAmt + "|" + info.ReqReserved1 + "|" + info.RefoundBackUri;
 
             HttpWebResponse webResponse = GetResponse(baseInfo.RefoundUri, getEnvelopDataStr(requestStr), BaseEncoding);
             Stream result = webResponse.GetResponseStream();
