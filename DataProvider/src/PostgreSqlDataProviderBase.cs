@@ -145,9 +145,9 @@ namespace DataProvider
         /// <returns></returns>
         protected string AppendCriteria(string sql, ref ICriteria criteria)
         {
-            string _sql = sql.ToUpper();
+            string _sql = sql.ToUpper();   //查询条件按大写列名替换
             if (criteria == null) 
-                return _sql;
+                return sql;
             else
             {
                 Hashtable listType = criteria.ListType();
@@ -180,8 +180,8 @@ namespace DataProvider
                 return sql;
             }
 
-            //不区分大小写
-            string _sql = sql.ToUpper();
+            //保留SQL原有大小写，属性名不区分大小写
+            string _sql = sql;
             MatchCollection mc = Regex.Matches(_sql, REX_SQL_EX);
             Type type = arg.GetType();
             PropertyInfo pi = null;
@@ -203,7 +203,7 @@ namespace DataProvider
                 {
                     throw new Exceptions.CodingException("找不到SQL定义中名为" + columnName + "的输入参数", Exceptions.CodingExceptionType.DEV_EXCEPTIONS_PARAM_ERR);
                 }
-                switch (m.Groups[1].Value)
+                switch (m.Groups[1].Value.ToUpper())
                 {
                     //在SQL定义中判断传入参数是否为空。例如：/*{notnull COLUMNNAME}and columnname=:columnname*/
                     case EX_COMM_NOT_NULL:
