@@ -16,6 +16,13 @@ namespace BackEnd.Tests
             public string NAME { get; set; }
         }
 
+        [ModelDescription(TableName = "T_PROVIDER_TEST")]
+        public class LongRow
+        {
+            public long? ID { get; set; }
+            public string NAME { get; set; }
+        }
+
         /// <summary>The provider as CommonService builds it: the type named by providerName, from SERVER/USER/PWD.</summary>
         internal static IDataProvider Provider()
         {
@@ -55,7 +62,22 @@ namespace BackEnd.Tests
             Row row = Assert.IsType<Row>(rows.Single());
             Assert.Equal(0, row.ID);
             Assert.Equal("收银台", row.NAME);
+            Assert.Equal(0, db.ExecuteObject(typeof(int), "SELECT MAX(ID) FROM T_PROVIDER_TEST WHERE ID < 0", null));
             db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+        }
+
+        [Fact]
+        public void SelectListFillsANullableLongProperty()
+        {
+            IDataProvider db = Provider();
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS T_PROVIDER_TEST (ID INT PRIMARY KEY, NAME VARCHAR(40))", null);
+            int id = new Random().Next(1, int.MaxValue);
+            db.ExecuteNonQuery("INSERT INTO T_PROVIDER_TEST (ID, NAME) VALUES (:ID, :NAME)", new Row { ID = id, NAME = "收银台" });
+
+            object[] rows = db.GetDao().SelectList(new LongRow { ID = id });
+
+            db.ExecuteNonQuery("DELETE FROM T_PROVIDER_TEST WHERE ID = :ID", new Row { ID = id });
+            Assert.Equal(id, Assert.IsType<LongRow>(rows.Single()).ID);
         }
 
         [Fact]

@@ -504,7 +504,7 @@ namespace DataProvider
                 {
                     if (fieldCount > 0)
                     {
-                        objInstance = Convert.ChangeType(reader.GetValue(0), ret);
+                        objInstance = reader.IsDBNull(0) && ret.IsValueType ? Activator.CreateInstance(ret) : Convert.ChangeType(reader.GetValue(0), ret);
                         resultList.Add(objInstance);
                     }
                     continue;
@@ -1340,9 +1340,13 @@ namespace DataProvider
                         {
                             prop.SetValue(objInstance, Convert.ToInt32(dr[dc.ColumnName]), null);
                         }
-                        else
+                        else if (prop.PropertyType == typeof(string))
                         {
                             prop.SetValue(objInstance, dr[dc.ColumnName].ToString(), null);
+                        }
+                        else
+                        {
+                            prop.SetValue(objInstance, Convert.ChangeType(dr[dc.ColumnName], Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType), null);
                         }
                     }
                     else if (prop.PropertyType == typeof(string))
@@ -1376,9 +1380,13 @@ namespace DataProvider
                         {
                             prop.SetValue(objInstance, Convert.ToInt32(dr[dc.ColumnName]), null);
                         }
-                        else
+                        else if (prop.PropertyType == typeof(string))
                         {
                             prop.SetValue(objInstance, dr[dc.ColumnName].ToString(), null);
+                        }
+                        else
+                        {
+                            prop.SetValue(objInstance, Convert.ChangeType(dr[dc.ColumnName], Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType), null);
                         }
                     }
                     else if (prop.PropertyType == typeof(string))
